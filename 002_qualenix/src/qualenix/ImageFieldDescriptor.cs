@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+
+namespace qualenix
+{
+	/// <summary>
+	/// Image column holding raw file bytes, cached per component hash code.
+	/// </summary>
+	public class ImageFieldDescriptor : QualenixPropertyDescriptor
+	{
+		public override System.Type PropertyType 
+		{ 
+			get { return typeof(System.Drawing.Image); } 
+		}
+		
+		readonly Dictionary<int, byte[]> map = new Dictionary<int, byte[]>();
+		
+		public ImageFieldDescriptor(Class cls, string name)
+			: base(name)
+		{
+			Class = cls;
+		}
+	
+	    public override Object GetValue(Object component)
+	    {
+	    	byte[] result = null;
+	    	try
+	    	{
+	    	int key = component.GetHashCode();
+	    	string val = Get(component);
+	    	if (string.IsNullOrEmpty(val))
+	    		return result;
+	    	if (map.TryGetValue(key, out result))
+	    			return result;
+	    		
+	    		string path = string.Empty;
+			Object o = GetObject(component);
+			if (o != null){
+				string after_point = ".bmp";
+				string name = val;
+                // Splits at the first dot, so "pic.x.png" gives name "pic" and extension ".x.png";
+                // no dot means ".bmp".
+                if (val.IndexOf('.') > -1){
+                    after_point = val.Substring(val.IndexOf('.'));
+                    name = val.Substring(0, val.IndexOf('.'));
+                }
+				// A size-64 variant under "name\64" is tried before the plain file.
+				path = o.LoadFile(name + "\\64" + after_point);
+				if (string.IsNullOrEmpty(path))
+					path = o.LoadFile(name + after_point);	
+			}
+			if (!string.IsNullOrEmpty(path))
+	    		using (FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read)){
+	    			int len = (int)fs.Seek(0, SeekOrigin.End);
+	    			fs.Seek(0, SeekOrigin.Begin);
+	    			result = new byte[len];
+	    			fs.Read(result, 0, len);
+	    			fs.Close();
+				}
+				// Caches even a null result, so a missing file is not searched again.
+				map.Remove(key);
+				map.Add(key, result);
+			}
+	    	catch
+	    	{
+	    		return null;
+	    	}
+	    	return result;
+	    }
+	}
+}
