@@ -5,6 +5,8 @@ using System.IO;
 
 using System.Windows.Forms;
 using telveTor.INIParser;
+using IniParser;
+using IniParser.Model;
 
     namespace telveTor.Branding
     {
@@ -354,9 +356,8 @@ using telveTor.INIParser;
                 controlSection = this.BrandingFile[sectionName];
                 if (controlSection != null && controlSection.Count > 0)
                 {
-                    // The two-argument indexer supplies defaultValue when the key is not in the
-                    // section.
-                    return controlSection[paramName, defaultValue];
+                    // defaultValue is supplied when the key is not in the section.
+                    return controlSection.ContainsKey(paramName) ? controlSection[paramName] : defaultValue;
                 }
                 else return defaultValue;
             }

@@ -1,3 +1,6 @@
+using IniParser.Model;
+using IniParser.Model.Configuration;
+
 namespace telveTor.INIParser
 {
     /// <summary>
