@@ -1,6 +1,5 @@
 using System;
 
-using qualenix.Imports;
 
 
 namespace qualenix

@@ -17,7 +17,7 @@ namespace qualenix
 		/// BOOST_POOL_ALLOCATOR - boost::pool_allocator
 		/// MALOC_ALLOCATOR - стандартный аллокатор
 		/// </summary>
-		public enum AllocatorType { BOOST_POOL_ALLOCATOR = 0, MALOC_ALLOCATOR = 1, DEFAULT_ALLOCATOR = 1 }
+		public enum AllocatorType { BOOST_POOL_ALLOCATOR = 0, MALOC_ALLOCATOR = 1, DEFAULT_ALLOCATOR = 1, qualenixAlloc = 2 }
 		/// <summary>
 		/// Событие модификации атрибута
 		/// </summary>
@@ -673,7 +673,7 @@ namespace qualenix
 			// Runs before the Counter check so the cached root is dropped even while events are
 			// held back. The root's ID is compared with the raw native pointer, so deleting the
 			// root node invalidates the cache.
-			if (event_type == (int)xmlNode.NodeEventType.POST_DELETE_EVENT
+			if (event_type == (int)xmlNode.NodeEventType.DELETE
 				&& (long)internal_node == (long)_root.ID)
 				_root.Clear();
 
