@@ -12,7 +12,7 @@ namespace qualenix.Tests
         {
             string dir = Path.Combine(Application.StartupPath, "branding", "H_TEST_BRAND");
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "settings.ini"), "[Splash]\nCompanyName=Test Company\n");
+            System.IO.File.WriteAllText(Path.Combine(dir, "settings.ini"), "[Splash]\nCompanyName=Test Company\n");
 
             Branding b = Branding.GetBrandingByHostId("H_TEST_BRAND");
             Assert.True(b.isLoaded);

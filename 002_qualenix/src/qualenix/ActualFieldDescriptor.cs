@@ -20,7 +20,7 @@ namespace qualenix
 	    {
 	    }
 	    
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 			var dt_val = ((xmlElement)component).GetAttribute(Name);
 			DateTime dt;

@@ -897,7 +897,7 @@ namespace qualenix
         {
             get
             {
-                if (IsAbstract || AccessLevel >= AccessLevel.Read)
+                if (IsAbstract || AccessLevel >= AccessLevel.R)
                     return base.ForeColor;
                 else return Color.FromArgb(150, 100, 100);
             }

@@ -39,12 +39,12 @@ namespace qualenix
 			this.Class = sender;
 		}
 		
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    	
 	    }
 		
-		public override object GetValue(Object component)
+		public override object GetValue(object component)
 		{
 			ClassFieldDescriptor.FullItem result;
 			// Cache key is the component's hash code; rows with equal hashes share one entry.
@@ -110,7 +110,7 @@ namespace qualenix
 		    /// <summary>
 		    /// Sorting and equality go by the displayed text only.
 		    /// </summary>
-		    public int CompareTo(Object obj)
+		    public int CompareTo(object obj)
 			{
 				return ToString().CompareTo(obj.ToString());
 			}

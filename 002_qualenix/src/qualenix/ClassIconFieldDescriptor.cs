@@ -21,11 +21,11 @@ namespace qualenix
 			this.Class = sender;
 		}
 		
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 		
-		public override object GetValue(Object component)
+		public override object GetValue(object component)
 		{
 			Class tmp_cls;
 			int key = component.GetHashCode();

@@ -159,7 +159,7 @@ namespace qualenix
 			if (string.IsNullOrEmpty(XML))
 				throw new QualenixException("Ошибка в получении XML домена", this);
 
-			using (var doc = new qualenixXML.xmlDocument())
+			using (var doc = new qualenix.xmlDocument())
 			{
 				// With a root, only the identity attributes are copied into a bare element, so
 				// children are not sent along.

@@ -566,7 +566,7 @@ namespace qualenix
                     {
                         // Only concrete classes with view access or higher and GlobalSearch
                         // enabled are queried.
-                        if (!cls.IsAbstract && cls.AccessLevel >= AccessLevel.V && cls.GlobalSearch)
+                        if (!cls.IsAbstract && cls.AccessLevel >= AccessLevel.R && cls.GlobalSearch)
                         {
                             string[] res = cls.Search(search, "*", true);
                             if (res.Length == 0) continue;

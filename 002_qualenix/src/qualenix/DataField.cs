@@ -45,7 +45,7 @@ namespace qualenix
 			{
 				// Undefined means no local override, so the source field decides; with no source
 				// field the answer is false.
-				if (_tab == StateBool.Undefined)
+				if (_tab == StateBool.None)
 				{
 					return _source_field== null? false: _source_field.Table;
 				}
@@ -682,7 +682,7 @@ namespace qualenix
             // the field read-only.
             return root == null 
                 || Class == null 
-                || (!Class.IsAbstract && AccessLevel < AccessLevels.Update) 
+                || (!Class.IsAbstract && AccessLevel < AccessLevel.RW) 
                 ? true : GetBoolXPathResult(root, ReadOnly, Class.XQDeclare);
 		}
 

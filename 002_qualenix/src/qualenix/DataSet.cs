@@ -1521,7 +1521,7 @@ namespace qualenix
 			{
 				// An inserted document is assumed to be appended last, so only the children of the
 				// last top-level child are added.
-				if (type == xmlDocument.DocumentEventType.EDocInserted)
+				if (type == xmlDocument.DocumentEventType.APPEND)
 				{
 					AddList(doc.ChildElements[doc.ChildElements.Count - 1].ChildElements);
 				}
@@ -1547,13 +1547,13 @@ namespace qualenix
 			{
 				switch (type)
 				{
-					case xmlNode.NodeEventType.EDocChildChanged:
+					case xmlNode.NodeEventType.CREATE:
 						AddElement(node as xmlElement, true);
 						break;
-					case xmlNode.NodeEventType.EDocChildRemoved:
+					case xmlNode.NodeEventType.DELETE:
 						RemoveElement(node as xmlElement);
 						break;
-					case xmlNode.NodeEventType.EDocChildsLoaded:
+					case xmlNode.NodeEventType.UPDATE:
 						ResetTimer.Stop();
 						ResetTimer.Start();
 						break;

@@ -22,11 +22,11 @@ namespace qualenix
 	        parentDataSet = ds;
 	    }
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	        var element = component as xmlElement;
 	        DataSet returnValue;

@@ -20,7 +20,7 @@ namespace qualenix
 	    {
 	    }
 	    
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	    	DateTime dt;
 	    	DateTime.TryParse(Get(component), out dt);

@@ -426,6 +426,9 @@ namespace qualenix
 		/// Takes the next value after Cube, which is 189.
 		/// </summary>
 		UserRole,
+		BBG,
+		BYB,
+		BGB,
     }
     
     public enum InheritMode
@@ -630,6 +633,8 @@ namespace qualenix
         ///</summary>
         Executable = 134217728,
 
+        ObjectList = 268435456,
+
         ///<summary>
         /// Период
         ///</summary>
@@ -674,7 +679,9 @@ namespace qualenix
         TopLeft,
         TopRight,
         BottomLeft,
-        BottomRight
+        BottomRight,
+        Bottom,
+        ColorCenter
     }
 
     public enum JoinMode
@@ -693,7 +700,16 @@ namespace qualenix
 
     public enum MessageType
     {
-        Error, PopupError, ModalError, Popup, Outing, ReplaceOuting, Warning, Runable, Status, ToolTip, Statistics
+        Error, PopupError, ModalError, Popup, Outing, ReplaceOuting, Warning, Runable, Status, ToolTip, Statistics,
+
+        // The same kinds under the names the message monitor uses.
+        ShowInAlerter = PopupError,
+        MessageBox = ModalError,
+        ToProtocol = Outing,
+        ToProtocolClear = ReplaceOuting,
+        Msglog = Warning,
+        StatusBar = Status,
+        Time = Statistics
     }
 
     /// <summary>

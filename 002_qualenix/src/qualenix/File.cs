@@ -476,7 +476,7 @@ namespace qualenix
 		/// Equality compares names only, so items with the same name in different folders count as
 		/// equal.
 		/// </summary>
-		public override Boolean Equals( Object obj )
+		public override Boolean Equals( object obj )
 		{
 			var it = obj as Item;
 

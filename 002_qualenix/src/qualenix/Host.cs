@@ -5,7 +5,6 @@ using telveTor.Branding;
 
 namespace qualenix
 {
-    public delegate void HostEvent(Host host);
     public class Host : StructureItem
     {
         public override string FullLabel { get { return Label; } }

@@ -22,7 +22,7 @@ namespace qualenix
 			Class = cls;
 		}
 	
-	    public override Object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	    	byte[] result = null;
 	    	try
@@ -51,7 +51,7 @@ namespace qualenix
 					path = o.LoadFile(name + after_point);	
 			}
 			if (!string.IsNullOrEmpty(path))
-	    		using (FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read)){
+	    		using (FileStream fs = System.IO.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read)){
 	    			int len = (int)fs.Seek(0, SeekOrigin.End);
 	    			fs.Seek(0, SeekOrigin.Begin);
 	    			result = new byte[len];

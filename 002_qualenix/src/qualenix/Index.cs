@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.IO;
-using qualenixXML;
 using talriZa;
 using qualenix.core;
 
@@ -30,7 +29,7 @@ namespace qualenix
             {
                 if (_childs == null)
                 {
-                    _childs = new ItemList(Item.UniqueType.Name);
+                    _childs = new ItemList(UniqueType.Name);
                     foreach (string idx in Indexes)
                     {
                         // A child index is looked up by "parent\\child" under the same packet

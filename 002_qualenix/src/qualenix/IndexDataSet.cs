@@ -1,6 +1,3 @@
-using qualenix.Settings;
-using qualenixXML;
-using qualenix.Settings.Convert;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -435,7 +432,7 @@ namespace qualenix
 							{
 								// Only newly added elements count, and only when someone handles
 								// OnAddNew and the class access level is above USR.
-								if (AddElement(xmlElement, false) && onAddNew != null && Index.Class.AccessLevel > AccessLevels.USR)
+								if (AddElement(xmlElement, false) && onAddNew != null && Index.Class.AccessLevel > AccessLevel.R)
                                 {
                                     editorCount++;
                                     editor = xmlElement;
@@ -590,7 +587,7 @@ namespace qualenix
 			{
 				switch (type)
 				{
-					case xmlDocument.DocumentEventType.LoadChild:
+					case xmlDocument.DocumentEventType.APPEND:
 						// LoadChild appends only the children of the document's last child
 						// element. It assumes that element is the one just loaded.
 						AddList(doc.ChildElements[doc.ChildElements.Count - 1].ChildElements);
@@ -609,10 +606,10 @@ namespace qualenix
 			if (Lock) { return; }
 			switch (type)
 			{
-				case xmlNode.NodeEventType.Create:
+				case xmlNode.NodeEventType.CREATE:
 					AddElement(node as xmlElement, true);
 					break;
-				case xmlNode.NodeEventType.Delete:
+				case xmlNode.NodeEventType.DELETE:
 					RemoveElement(node as xmlElement);
 					break;
 			}

@@ -16,11 +16,11 @@ namespace qualenix
 	    {
 	    }
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 	    
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	        return component == null ? 0 : component.GetHashCode();
 	    }

@@ -132,6 +132,22 @@ namespace qualenix
             }
         }
 
+        /// <summary>
+        /// The registered items that are still alive.
+        /// </summary>
+        internal IEnumerable<Item> RegisteredItems
+        {
+            get
+            {
+                foreach (KeyValuePair<string, WeakReference> kv in ItemMap)
+                {
+                    Item item = kv.Value.Target as Item;
+                    if (item != null)
+                        yield return item;
+                }
+            }
+        }
+
         internal Boolean TryGetItem(String key, out Item item)
         {
             item = null;

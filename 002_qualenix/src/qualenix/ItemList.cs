@@ -19,6 +19,7 @@ namespace qualenix
     public sealed class ItemList :
         Item,
         IEnumerable,
+        IEnumerable<Item>,
         ICollection
     {
         /// <summary>
@@ -236,6 +237,14 @@ namespace qualenix
         /// AddRange does for its source.
         /// </summary>
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            lock (this.SyncRoot)
+            {
+                return this.itemMap.Values.GetEnumerator();
+            }
+        }
+
+        IEnumerator<Item> IEnumerable<Item>.GetEnumerator()
         {
             lock (this.SyncRoot)
             {

@@ -6,10 +6,7 @@ using System.ComponentModel;
 using System.Reflection;
 using qualenix.core;
 using qualenix.Attributes;
-using qualenix.StructureItems;
 
-using xmlElement = qualenix.Xml.xmlElement;
-using xmlNode = qualenix.Xml.xmlNode;
 
 namespace qualenix
 {
@@ -98,7 +95,7 @@ namespace qualenix
         {
             get { return "METHODS"; }
         }
-        public override qualenix.Xml.xmlElement Root
+        public override xmlElement Root
         {
             get 
             {

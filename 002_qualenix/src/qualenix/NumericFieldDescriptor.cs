@@ -21,7 +21,7 @@ namespace qualenix
 	    {
 	    }
 
-	    public override Object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	        try
 	        {
@@ -42,7 +42,7 @@ namespace qualenix
 	        }
 	    }
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    	// Written with a point separator whatever the current culture.
 	    	string value_string = value != null? value.ToString().Replace(',','.') : string.Empty;

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Design;
 using System.ComponentModel;
-using qualenixXML;
 
 namespace qualenix {
 

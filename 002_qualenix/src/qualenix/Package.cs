@@ -1,6 +1,5 @@
 using System;
 using talriZa;
-using qualenixXML;
 
 namespace qualenix
 {

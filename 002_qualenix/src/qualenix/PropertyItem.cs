@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 
 using qualenix;
-using qualenixXML;
 using telveTor;
 
 

@@ -67,7 +67,7 @@ namespace qualenix
 			if (sender is Field)
 			{
 				Field = (Field)sender;
-				readOnly = Field.ReadOnly == "True" || Field.AccessLevel < UserAccessLevel.Write;
+				readOnly = Field.ReadOnly == "True" || Field.AccessLevel < AccessLevel.RW;
 			}
 			else if (sender is Class)
 			{
@@ -80,24 +80,24 @@ namespace qualenix
 			return Label;
 		}
 
-	    public override bool CanResetValue(Object component)
+	    public override bool CanResetValue(object component)
 	    {
 	        return false;
 	    }
 
-	    public override bool ShouldSerializeValue(Object component)
+	    public override bool ShouldSerializeValue(object component)
 	    {
 	        return false;
 	    }
 
-	    public override void ResetValue(Object component)
+	    public override void ResetValue(object component)
 	    {
 		}
 
 	    /// <summary>
 	    /// Left empty so columns are display-only unless a subclass routes writes through Set.
 	    /// </summary>
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 
@@ -105,7 +105,7 @@ namespace qualenix
 	    /// Order matters: the before-change handler runs on the old value, then the attribute is
 	    /// written, then the after-change handler sees the new value.
 	    /// </summary>
-	    protected void Set(Object component, Object value)
+	    protected void Set(object component, object value)
 	    {
 	    	if (Field != null && !string.IsNullOrEmpty(Field.BeforeChangeValue)){
 	    		RunFieldEvent(component, Field.BeforeChangeValue);

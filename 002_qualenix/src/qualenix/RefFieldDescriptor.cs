@@ -17,11 +17,11 @@ namespace qualenix
 	    {
 	    }
 	
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 	    
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	    	var el = component as xmlElement;
 			if (el == null || el.ParentNode == null)

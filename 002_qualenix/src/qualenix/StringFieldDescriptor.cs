@@ -66,7 +66,7 @@ namespace qualenix
 		{
 		}
 
-	    public override Object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	    	string result = Get(component);
 			if (result == null)
@@ -80,7 +80,7 @@ namespace qualenix
 			return result;
 		}
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    	// Null writes an empty string rather than removing the attribute.
 	    	string str_val = value != null ? value.ToString() : string.Empty;

@@ -601,9 +601,9 @@ namespace qualenix
         public virtual ItemList getChilds(ItemType item_type, Deep deep)
         {
             string entity_filter = "*";
-            // Self gives "./" for direct children; any other depth gives ".//" for all
+            // Near gives "./" for direct children; any other depth gives ".//" for all
             // descendants.
-            string open_tag = deep == Deep.Self ? "/" : "//";
+            string open_tag = deep == Deep.Near ? "/" : "//";
 
             switch (item_type)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using qualenix.DataBinding;
 using System.Collections;
 using Wintellect.PowerCollections;
 using System.Collections.Generic;
@@ -868,7 +867,7 @@ namespace qualenix {
               // allows more than view access. The event fires after EndUpdate, and only when
               // exactly one row was added.
               if ( AddElement( xmlEl, false ) && nEvent != null && Class != null &&
-                  Class.AccessLevel > Access.View ) {
+                  Class.AccessLevel > AccessLevel.R ) {
                 addToListCount++;
                 xmlElem = xmlEl;
               }
@@ -1184,7 +1183,7 @@ namespace qualenix {
 		void OnDocumentChanged( xmlDocument.DocumentEventType type, xmlDocument doc ) {
 			UpdateTimer.Stop();
 			lock ( this ) {
-				if ( type == xmlDocument.DocumentEventType.SubtreeInsert ) {
+				if ( type == xmlDocument.DocumentEventType.APPEND ) {
 					// A SubtreeInsert appends only the last top-level child's elements. Any other
 					// change type runs the full diff in UpdateDataSet.
 					AddList( doc.ChildElements[doc.ChildElements.Count - 1].ChildElements );
@@ -1214,12 +1213,12 @@ namespace qualenix {
 				return;
 			}
 			switch ( type ) {
-				case xmlNode.NodeEventType.NodeInsert:
+				case xmlNode.NodeEventType.CREATE:
 					// new_item true means an already known ID is added again, so repeated inserts
 					// of the same node can duplicate a row.
 					AddElement( node as xmlElement, true );
 					break;
-				case xmlNode.NodeEventType.NodeRemove:
+				case xmlNode.NodeEventType.DELETE:
 					RemoveElement( node as xmlElement );
 					break;
 			}

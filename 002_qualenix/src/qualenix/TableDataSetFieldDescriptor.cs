@@ -21,11 +21,11 @@ namespace qualenix
 	        parentDataSet = ds;
 	    }
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	        // Starts at -1 because the loop counts the node itself; the first such sibling gets
 	        // index 0.

@@ -11,7 +11,7 @@ namespace qualenix
 		{
 		}
 
-	    public override Object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	        string result = Get(component);
 			if (string.IsNullOrEmpty(result))
@@ -20,7 +20,7 @@ namespace qualenix
 			return result;
 	    }
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 	}

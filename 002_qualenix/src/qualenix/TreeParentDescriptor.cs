@@ -15,7 +15,7 @@ namespace qualenix
         {
         }
 
-	    public override Object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 
 	        string result = Get(component);
@@ -39,7 +39,7 @@ namespace qualenix
 			return result;
 	    }
 
-	    public override void SetValue(Object component, Object value)
+	    public override void SetValue(object component, object value)
 	    {
 	    }
 	}

@@ -35,7 +35,7 @@ namespace qualenix
 			runContext = context;
 		}
 
-	    public override Object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 	        string result = Get(component);
 			if (string.IsNullOrEmpty(result))

@@ -20,7 +20,7 @@ namespace qualenix
 	    /// <summary>
 	    /// Items dated within the last two days show "New!" instead of a version number.
 	    /// </summary>
-	    public override object GetValue(Object component)
+	    public override object GetValue(object component)
 	    {
 			var dt_val = ((xmlElement)component).GetAttribute("d");
 			DateTime dt;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using talriZa;
-using qualenixXML;
 
 namespace qualenix
 {

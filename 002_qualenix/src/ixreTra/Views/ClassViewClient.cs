@@ -316,7 +316,7 @@ namespace ixreTra.Views
                                 // which is true of this class's own Classes.
                                 foreach (ClassViewClient cls in all)
                                 {
-                                    if (cls.Access >= AccessLevel.ViewOnly)
+                                    if (cls.Access >= AccessLevel.R)
                                         _accesible_classes.Add(cls);
                                 }
                             }

@@ -1,0 +1,195 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Text;
+
+namespace qualenix
+{
+    /// <summary>
+    /// Список идентификаторов (oid) объектов класса: контекст запуска метода над несколькими
+    /// объектами. Объект может принадлежать и подклассу, тогда его класс запоминается вместе с
+    /// oid.
+    /// </summary>
+    public class ObjectList : Item, IEnumerable<string>
+    {
+        private readonly List<string> _oids = new List<string>();
+
+        private readonly Dictionary<string, Class> _classes = new Dictionary<string, Class>();
+
+        public ObjectList()
+        {
+        }
+
+        public ObjectList(Class cls) : base(cls)
+        {
+            _class = cls;
+        }
+
+        public ObjectList(Object obj) : this(obj != null ? obj.Class : null)
+        {
+            if (obj != null) Add(obj.oid);
+        }
+
+        public ObjectList(Class cls, string[] oids) : this(cls)
+        {
+            AddRange(oids);
+        }
+
+        /// <summary>
+        /// The objects of the list; the class is the first object's.
+        /// </summary>
+        public ObjectList(ItemList objects) : this()
+        {
+            foreach (Item item in objects)
+            {
+                Object obj = item as Object;
+                if (obj == null) continue;
+                if (_class == null)
+                {
+                    _class = obj.Class;
+                    _owner = obj.Class;
+                }
+                Add(obj.Class, obj.oid);
+            }
+        }
+
+        public override ItemType ItemType
+        {
+            get { return ItemType.ObjectList; }
+        }
+
+        public override string Name
+        {
+            get { return Class != null ? Class.Name : string.Empty; }
+            set { }
+        }
+
+        public override string Label
+        {
+            get { return (Class != null ? Class.Label : string.Empty) + " [" + Count + "]"; }
+            set { }
+        }
+
+        public override int ImageIndex
+        {
+            get { return Images.GetImageIndex(Icons.Objects); }
+        }
+
+        public override AccessLevel AccessLevel
+        {
+            get { return Class != null ? Class.AccessLevel : AccessLevel.None; }
+        }
+
+        public int Count
+        {
+            get { return _oids.Count; }
+        }
+
+        public string this[int index]
+        {
+            get { return _oids[index]; }
+        }
+
+        /// <summary>
+        /// The oids separated by spaces, as the server takes a list of objects.
+        /// </summary>
+        [Browsable(false)]
+        public string Text
+        {
+            get
+            {
+                var sb = new StringBuilder();
+                foreach (string oid in _oids)
+                {
+                    if (sb.Length > 0) sb.Append(' ');
+                    sb.Append(oid);
+                }
+                return sb.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The objects themselves, each got from its own class.
+        /// </summary>
+        [Browsable(false)]
+        public ItemList Objects
+        {
+            get
+            {
+                var list = new ItemList(UniqueType.FullId);
+                foreach (string oid in _oids)
+                {
+                    Class cls = ClassOf(oid);
+                    if (cls != null)
+                        list.Add(cls.GetObject(oid));
+                }
+                return list;
+            }
+        }
+
+        /// <summary>
+        /// The class of the object with this oid: the one it was added with, else the list's.
+        /// </summary>
+        public Class ClassOf(string oid)
+        {
+            Class cls;
+            return _classes.TryGetValue(oid, out cls) && cls != null ? cls : Class;
+        }
+
+        public bool Contains(string oid)
+        {
+            return _classes.ContainsKey(oid);
+        }
+
+        /// <summary>
+        /// An oid already in the list is not added twice.
+        /// </summary>
+        public void Add(string oid)
+        {
+            Add(null, oid);
+        }
+
+        public void Add(Class cls, string oid)
+        {
+            if (string.IsNullOrEmpty(oid) || _classes.ContainsKey(oid)) return;
+            _oids.Add(oid);
+            _classes.Add(oid, cls);
+        }
+
+        public void AddRange(IEnumerable<string> oids)
+        {
+            if (oids == null) return;
+            foreach (string oid in oids)
+                Add(oid);
+        }
+
+        public void Remove(string oid)
+        {
+            if (_classes.Remove(oid))
+                _oids.Remove(oid);
+        }
+
+        public string[] ToArray()
+        {
+            return _oids.ToArray();
+        }
+
+        public IEnumerator<string> GetEnumerator()
+        {
+            return _oids.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return _oids.GetEnumerator();
+        }
+
+        public override void Dispose()
+        {
+            if (IsDisposed) return;
+            _oids.Clear();
+            _classes.Clear();
+            base.Dispose();
+        }
+    }
+}
