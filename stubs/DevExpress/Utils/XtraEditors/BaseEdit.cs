@@ -27,6 +27,7 @@ namespace DevExpress.XtraEditors
         private Timer delayTimer;
         private Control inner;
         private string toolTip;
+        private bool relayout;
         private BorderStyles borderStyle = BorderStyles.Default;
 
         public BaseEdit()
@@ -39,6 +40,16 @@ namespace DevExpress.XtraEditors
                 inner.Dock = DockStyle.Fill;
                 Controls.Add(inner);
                 HookInner(inner);
+                // Mono's text box takes its one-line height back when its window is made; lay it out again.
+                inner.SizeChanged += delegate
+                {
+                    if (inner.Dock == DockStyle.Fill && inner.Height != DisplayRectangle.Height && !relayout)
+                    {
+                        relayout = true;
+                        try { PerformLayout(); }
+                        finally { relayout = false; }
+                    }
+                };
             }
             SetStyle(ControlStyles.Selectable, false);
             Reapply();

@@ -56,7 +56,7 @@ namespace DevExpress.XtraEditors
         protected override RepositoryItem CreateRepositoryItem() { return new RepositoryItemMemoEdit(); }
         protected override Control CreateInnerControl()
         {
-            return new TextBox { Multiline = true, AcceptsReturn = true, AcceptsTab = false, BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D };
+            return new TextBox { Multiline = true, AutoSize = false, AcceptsReturn = true, BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D };
         }
         protected override Size DefaultSize { get { return new Size(100, 96); } }
         public new RepositoryItemMemoEdit Properties { get { return (RepositoryItemMemoEdit)base.Properties; } }
@@ -123,21 +123,33 @@ namespace DevExpress.XtraEditors
             {
                 if (!ShowsButton(button)) continue;
                 EditorButton b = button;
-                var control = new Button
+                var control = new SideButton
                 {
                     Dock = b.IsLeft ? DockStyle.Left : DockStyle.Right,
                     Width = b.Width > 0 ? b.Width : 20,
                     Enabled = b.Enabled,
                     TabStop = false,
                     Image = b.Image,
-                    Text = b.Image != null ? string.Empty : !string.IsNullOrEmpty(b.Caption) ? b.Caption : Glyph(b.Kind),
-                    Padding = Padding.Empty,
+                    Glyph = b.Image != null ? string.Empty : !string.IsNullOrEmpty(b.Caption) ? b.Caption : Glyph(b.Kind),
                 };
                 control.Click += delegate { PerformClick(b); };
                 Controls.Add(control);
                 buttonControls.Add(control);
             }
             if (InnerControl != null) InnerControl.BringToFront();
+        }
+
+        /// <summary>A side button that draws its glyph across its whole face (a narrow button has no room for padding).</summary>
+        private sealed class SideButton : Button
+        {
+            public string Glyph { get; set; }
+            protected override void OnPaint(PaintEventArgs e)
+            {
+                base.OnPaint(e);
+                if (string.IsNullOrEmpty(Glyph)) return;
+                TextRenderer.DrawText(e.Graphics, Glyph, Font, ClientRectangle, Enabled ? ForeColor : SystemColors.GrayText,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            }
         }
 
         private static string Glyph(ButtonPredefines kind)
