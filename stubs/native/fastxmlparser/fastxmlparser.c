@@ -1,0 +1,1336 @@
+/*
+ * Stand-in for fastxmlparser.dll, the XML DOM library that qualenixXML (006) imports: the same
+ * entry points, handing all the work on to libxml2. The library itself cannot be had.
+ *
+ * - Strings cross the boundary as UTF-16 (uint16_t) both ways; what C# reads as bool is 0 or 1.
+ * - Every node (N) and document (D) handed out is a new counted reference on a small handle;
+ *   each handle holds a reference on its document, so a node keeps its document alive and
+ *   finalizers may release nodes after the document has been disposed. Nodes taken out of the
+ *   tree are kept until the document goes, so no handle ever points at freed memory.
+ * - Queries (selectNodes, selectSingleNode, select_element, xquery, remove_nodes, compiled
+ *   queries) are XPath 1.0, evaluated by libxml2. An expression libxml2 cannot evaluate is an
+ *   error (XQuery_error / is_validate, XMLNode_error) and gives no result.
+ * - Changes fire the document's attribute, node and document callbacks; one recursive mutex
+ *   guards everything, because the callbacks call back in.
+ * - A node of another document is copied in; a node of the same document is moved.
+ *   append/appendXML add the loaded root's children to the root, join/joinXML add the loaded
+ *   root itself; on an empty document both load.
+ */
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <stdio.h>
+#include <stdarg.h>
+#include <pthread.h>
+#include <libxml/parser.h>
+#include <libxml/tree.h>
+#include <libxml/xpath.h>
+#include <libxml/xpathInternals.h>
+#include <libxml/xmlsave.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+/* Native event codes (xmlNode.NodeEventType, xmlDocument.DocumentEventType). */
+enum { EV_CREATE = 0, EV_DELETE = 1, EV_CHANGE_NAME = 2, EV_CHANGE_VALUE = 3, EV_UPDATE = 4 };
+enum { DOC_LOAD = 0, DOC_LOADXML = 2, DOC_APPEND = 4, DOC_APPENDXML = 6, DOC_JOIN = 8,
+       DOC_JOINXML = 10, DOC_DISPOSE = 13 };
+
+typedef void (*attr_cb)(int32_t, void *, void *);
+typedef void (*node_cb)(int32_t, void *);
+typedef void (*doc_cb)(int32_t);
+
+typedef struct xd {
+    xmlDocPtr doc;
+    int refs;
+    attr_cb on_attr;
+    node_cb on_node;
+    doc_cb on_doc;
+    void *profile;
+    uint16_t *context, *error;
+    xmlNodePtr *garbage;
+    int ngarbage, capgarbage;
+} xd;
+
+typedef struct xn {
+    xd *d;
+    xmlNodePtr n;
+    int refs;
+    uint16_t *name, *value, *cdata, *attr;
+} xn;
+
+typedef struct { uint16_t *s; int bytes; } xb;
+typedef struct { xd *d; int count; xmlNodePtr *items; } nl;
+typedef struct { xmlXPathCompExprPtr comp; uint16_t *error; int valid; } xq;
+
+static pthread_mutex_t lock_;
+static char err_buf[1024];
+static xmlDocPtr probe_doc;   /* empty document compiled queries are tried on */
+static void *const GARBAGE = (void *)"garbage";
+
+#define LOCK pthread_mutex_lock(&lock_)
+#define UNLOCK pthread_mutex_unlock(&lock_)
+
+static void capture_error(void *ctx, xmlErrorPtr e)
+{
+    (void)ctx;
+    if (err_buf[0] || e == NULL || e->message == NULL) return;
+    size_t n = strlen(e->message);
+    while (n && (e->message[n - 1] == '\n' || e->message[n - 1] == ' ')) n--;
+    if (e->domain == XML_FROM_XPATH && e->str1)
+        snprintf(err_buf, sizeof err_buf, "XPath 1.0: %.*s in \"%s\"", (int)n, e->message, e->str1);
+    else if (e->line > 0)
+        snprintf(err_buf, sizeof err_buf, "%.*s (line %d)", (int)n, e->message, e->line);
+    else
+        snprintf(err_buf, sizeof err_buf, "%.*s", (int)n, e->message);
+}
+
+/* Some errors (a function bound to an undefined prefix) come only as generic messages. */
+static void capture_generic(void *ctx, const char *fmt, ...)
+{
+    (void)ctx;
+    if (err_buf[0]) return;
+    va_list ap;
+    va_start(ap, fmt);
+    vsnprintf(err_buf, sizeof err_buf, fmt, ap);
+    va_end(ap);
+    size_t n = strlen(err_buf);
+    while (n && (err_buf[n - 1] == '\n' || err_buf[n - 1] == ' ')) err_buf[--n] = 0;
+}
+
+__attribute__((constructor)) static void init(void)
+{
+    pthread_mutexattr_t a;
+    pthread_mutexattr_init(&a);
+    pthread_mutexattr_settype(&a, PTHREAD_MUTEX_RECURSIVE);
+    pthread_mutex_init(&lock_, &a);
+    xmlInitParser();
+    probe_doc = xmlNewDoc(BAD_CAST "1.0");
+    xmlDocSetRootElement(probe_doc, xmlNewDocNode(probe_doc, NULL, BAD_CAST "X", NULL));
+}
+
+/* Errors of one operation are captured from libxml2 between these two calls. */
+static void begin_errors(void)
+{
+    err_buf[0] = 0;
+    xmlSetStructuredErrorFunc(NULL, capture_error);
+    xmlSetGenericErrorFunc(NULL, capture_generic);
+}
+
+static void end_errors(void)
+{
+    xmlSetStructuredErrorFunc(NULL, NULL);
+    xmlSetGenericErrorFunc(NULL, NULL);
+}
+
+/* ---- strings ---- */
+
+static char *to_utf8(const uint16_t *w)
+{
+    if (!w) return NULL;
+    size_t len = 0;
+    while (w[len]) len++;
+    char *s = malloc(len * 3 + 1), *p = s;
+    for (size_t i = 0; i < len; i++) {
+        uint32_t c = w[i];
+        if (c >= 0xD800 && c < 0xDC00 && i + 1 < len && w[i + 1] >= 0xDC00 && w[i + 1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (w[++i] - 0xDC00);
+        else if (c >= 0xD800 && c < 0xE000)
+            c = 0xFFFD;
+        if (c < 0x80) *p++ = (char)c;
+        else if (c < 0x800) { *p++ = 0xC0 | (c >> 6); *p++ = 0x80 | (c & 0x3F); }
+        else if (c < 0x10000) { *p++ = 0xE0 | (c >> 12); *p++ = 0x80 | ((c >> 6) & 0x3F); *p++ = 0x80 | (c & 0x3F); }
+        else { *p++ = 0xF0 | (c >> 18); *p++ = 0x80 | ((c >> 12) & 0x3F); *p++ = 0x80 | ((c >> 6) & 0x3F); *p++ = 0x80 | (c & 0x3F); }
+    }
+    *p = 0;
+    return s;
+}
+
+static uint16_t *to_utf16(const char *s, int *bytes)
+{
+    if (!s) s = "";
+    size_t len = strlen(s);
+    uint16_t *w = malloc((len + 1) * 2), *p = w;
+    const unsigned char *u = (const unsigned char *)s;
+    for (size_t i = 0; i < len;) {
+        uint32_t c = u[i];
+        int extra = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+        if (extra) c &= 0x3F >> extra;
+        i++;
+        for (; extra && i < len; extra--, i++) c = (c << 6) | (u[i] & 0x3F);
+        if (c >= 0x10000) { c -= 0x10000; *p++ = 0xD800 + (c >> 10); *p++ = 0xDC00 + (c & 0x3FF); }
+        else *p++ = (uint16_t)c;
+    }
+    *p++ = 0;
+    if (bytes) *bytes = (int)((p - w) * 2);
+    return w;
+}
+
+/* Keeps a borrowed UTF-16 copy in *slot (freed on the next call or with the owner). */
+static const uint16_t *keep(uint16_t **slot, const char *s)
+{
+    free(*slot);
+    *slot = s ? to_utf16(s, NULL) : NULL;
+    return *slot;
+}
+
+static xb *new_buffer(const char *s)
+{
+    xb *b = malloc(sizeof *b);
+    b->s = to_utf16(s, &b->bytes);
+    return b;
+}
+
+/* Path from the client: backslashes become slashes on this system. */
+static char *to_path(const uint16_t *w)
+{
+    char *s = to_utf8(w);
+    for (char *p = s; p && *p; p++) if (*p == '\\') *p = '/';
+    return s;
+}
+
+/* ---- documents and handles ---- */
+
+static xd *doc_of(xmlNodePtr n) { return n && n->doc ? (xd *)n->doc->_private : NULL; }
+
+static void set_error(xd *d, const char *msg) { if (d) keep(&d->error, msg); }
+
+static void garbage_add(xd *d, xmlNodePtr n)
+{
+    if (n->_private == GARBAGE) return;
+    n->_private = GARBAGE;
+    if (d->ngarbage == d->capgarbage) {
+        d->capgarbage = d->capgarbage ? d->capgarbage * 2 : 16;
+        d->garbage = realloc(d->garbage, d->capgarbage * sizeof(xmlNodePtr));
+    }
+    d->garbage[d->ngarbage++] = n;
+}
+
+static void doc_unref(xd *d)
+{
+    if (--d->refs > 0) return;
+    if (d->on_doc) d->on_doc(DOC_DISPOSE);
+    /* Only nodes still out of any tree are freed here: the rest go with their tree. */
+    char *loose = calloc(d->ngarbage + 1, 1);
+    for (int i = 0; i < d->ngarbage; i++) loose[i] = d->garbage[i]->parent == NULL;
+    for (int i = 0; i < d->ngarbage; i++) if (loose[i]) xmlFreeNode(d->garbage[i]);
+    free(loose);
+    free(d->garbage);
+    xmlFreeDoc(d->doc);
+    free(d->context);
+    free(d->error);
+    free(d);
+}
+
+static xn *new_handle(xd *d, xmlNodePtr n)
+{
+    if (!d || !n) return NULL;
+    xn *h = calloc(1, sizeof *h);
+    h->d = d;
+    h->n = n;
+    h->refs = 1;
+    d->refs++;
+    return h;
+}
+
+static void release_handle(xn *h)
+{
+    if (!h || --h->refs > 0) return;
+    free(h->name); free(h->value); free(h->cdata); free(h->attr);
+    xd *d = h->d;
+    free(h);
+    doc_unref(d);
+}
+
+static void clear_marks(xmlNodePtr n)
+{
+    for (; n; n = n->next) {
+        n->_private = NULL;
+        if (n->type == XML_ELEMENT_NODE) {
+            for (xmlAttrPtr a = n->properties; a; a = a->next) a->_private = NULL;
+            clear_marks(n->children);
+        }
+    }
+}
+
+static void fire_node(xd *d, int ev, xmlNodePtr n) { if (d->on_node) d->on_node(ev, n); }
+static void fire_attr(xd *d, int ev, xmlAttrPtr a) { if (d->on_attr) d->on_attr(ev, a, a->parent); }
+static void fire_doc(xd *d, int ev) { if (d->on_doc) d->on_doc(ev); }
+
+static int is_text(xmlNodePtr n) { return n->type == XML_TEXT_NODE || n->type == XML_CDATA_SECTION_NODE; }
+
+/* Takes a node out of its tree and keeps it until the document goes. */
+static void detach(xd *d, xmlNodePtr n)
+{
+    if (n->type == XML_ATTRIBUTE_NODE) fire_attr(d, EV_DELETE, (xmlAttrPtr)n);
+    else fire_node(d, EV_DELETE, n);
+    xmlUnlinkNode(n);
+    garbage_add(d, n);
+}
+
+/* Links n under parent before `before` (or last), without merging text nodes. */
+static void link_node(xmlNodePtr parent, xmlNodePtr n, xmlNodePtr before)
+{
+    n->parent = parent;
+    if (before) {
+        n->next = before;
+        n->prev = before->prev;
+        if (before->prev) before->prev->next = n; else parent->children = n;
+        before->prev = n;
+    } else {
+        n->next = NULL;
+        n->prev = parent->last;
+        if (parent->last) parent->last->next = n; else parent->children = n;
+        parent->last = n;
+    }
+}
+
+static xmlAttrPtr set_attribute(xd *d, xmlNodePtr el, const char *name, const char *value)
+{
+    xmlAttrPtr old = xmlHasProp(el, BAD_CAST name);
+    xmlAttrPtr a = xmlSetProp(el, BAD_CAST name, BAD_CAST(value ? value : ""));
+    if (a) fire_attr(d, old ? EV_CHANGE_VALUE : EV_CREATE, a);
+    return a;
+}
+
+/* The node to link under parent for the client's node `child`: a copy from another document,
+ * or the node itself moved within this one. Attributes are set on parent instead. */
+static xmlNodePtr adopt(xd *d, xmlNodePtr parent, xn *child)
+{
+    xmlNodePtr c = child->n;
+    if (c->type == XML_ATTRIBUTE_NODE) {
+        if (parent->type != XML_ELEMENT_NODE) { set_error(d, "An attribute can only be added to an element"); return NULL; }
+        xmlChar *v = xmlNodeGetContent(c);
+        xmlAttrPtr a = set_attribute(d, parent, (const char *)c->name, (const char *)v);
+        xmlFree(v);
+        return (xmlNodePtr)a;
+    }
+    if (c->type == XML_DOCUMENT_NODE) {
+        c = xmlDocGetRootElement((xmlDocPtr)c);
+        if (!c) { set_error(d, "The document has no root"); return NULL; }
+        if (child->d == d) { set_error(d, "A document cannot be inserted into itself"); return NULL; }
+    }
+    if (child->d != d) {
+        xmlNodePtr copy = xmlDocCopyNode(c, d->doc, 1);
+        if (copy) clear_marks(copy);
+        return copy;
+    }
+    for (xmlNodePtr p = parent; p; p = p->parent)
+        if (p == c) { set_error(d, "A node cannot be inserted into itself"); return NULL; }
+    xmlUnlinkNode(c);
+    return c;
+}
+
+/* Inserts the client's node under parent before `before` (NULL: last); returns the new handle. */
+static xn *insert(xd *d, xmlNodePtr parent, xn *child, xmlNodePtr before)
+{
+    if (!parent || !child) return NULL;
+    if (parent->type != XML_ELEMENT_NODE && parent->type != XML_DOCUMENT_NODE) {
+        set_error(d, "Only elements and documents hold children");
+        return NULL;
+    }
+    if (child->n == before) before = before->next;
+    xmlNodePtr n = adopt(d, parent, child);
+    if (!n) return NULL;
+    if (n->type != XML_ATTRIBUTE_NODE) {
+        if (before == n) before = n->next;
+        link_node(parent, n, before);
+        fire_node(d, EV_CREATE, n);
+    }
+    return new_handle(d, n);
+}
+
+static nl *new_list(xd *d, int cap)
+{
+    nl *l = calloc(1, sizeof *l);
+    l->d = d;
+    d->refs++;
+    l->items = malloc((cap + 1) * sizeof(xmlNodePtr));
+    return l;
+}
+
+static nl *list_children(xd *d, xmlNodePtr n, int elements_only)
+{
+    if (n->type == XML_ATTRIBUTE_NODE) return new_list(d, 0);
+    int cnt = 0;
+    for (xmlNodePtr c = n->children; c; c = c->next) cnt++;
+    nl *l = new_list(d, cnt);
+    for (xmlNodePtr c = n->children; c; c = c->next)
+        if (!elements_only || c->type == XML_ELEMENT_NODE) l->items[l->count++] = c;
+    return l;
+}
+
+static int node_type(xmlNodePtr n)
+{
+    switch (n->type) {
+    case XML_DOCUMENT_NODE: case XML_HTML_DOCUMENT_NODE: return 0;
+    case XML_ELEMENT_NODE: return 1;
+    case XML_TEXT_NODE: return 2;
+    case XML_CDATA_SECTION_NODE: return 3;
+    case XML_COMMENT_NODE: return 4;
+    case XML_DTD_NODE: return 6;
+    case XML_PI_NODE: return 7;
+    case XML_ATTRIBUTE_NODE: return 8;
+    default: return 9;
+    }
+}
+
+/* ---- serialising and hashing ---- */
+
+static void dump(xmlBufferPtr buf, xmlDocPtr doc, xmlNodePtr n, int indent)
+{
+    if (n->type == XML_DOCUMENT_NODE) {
+        for (xmlNodePtr c = n->children; c; c = c->next) {
+            dump(buf, doc, c, indent);
+            if (indent > 0 && c->next) xmlBufferCCat(buf, "\n");
+        }
+    } else if (n->type == XML_ATTRIBUTE_NODE) {
+        xmlChar *v = xmlNodeGetContent(n);
+        xmlBufferCat(buf, v);
+        xmlFree(v);
+    } else {
+        xmlNodeDump(buf, doc, n, 0, indent > 0);
+    }
+}
+
+static char *node_xml(xmlNodePtr n, int indent)
+{
+    xmlBufferPtr buf = xmlBufferCreate();
+    char spaces[33];
+    const char *saved = xmlTreeIndentString;
+    if (indent > 0) {
+        if (indent > 32) indent = 32;
+        memset(spaces, ' ', indent);
+        spaces[indent] = 0;
+        xmlTreeIndentString = spaces;
+    }
+    dump(buf, n->doc, n, indent);
+    xmlTreeIndentString = saved;
+    char *s = strdup((const char *)xmlBufferContent(buf));
+    xmlBufferFree(buf);
+    return s;
+}
+
+static uint64_t fnv(uint64_t h, const void *p, size_t len)
+{
+    const unsigned char *u = p;
+    for (size_t i = 0; i < len; i++) { h ^= u[i]; h *= 0x100000001b3ULL; }
+    return h;
+}
+
+static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strlen((const char *)s) + 1) : fnv(h, "", 1); }
+
+/* ---- XPath ---- */
+
+/* Evaluates a compiled or textual XPath with n as the context node; NULL on error (error set). */
+static xmlXPathObjectPtr eval(xd *d, xmlNodePtr n, xmlXPathCompExprPtr comp, const uint16_t *text)
+{
+    if (!comp && !text) { set_error(d, "No query"); return NULL; }
+    xmlXPathContextPtr ctx = xmlXPathNewContext(n->doc);
+    ctx->node = n;
+    begin_errors();
+    xmlXPathObjectPtr r = NULL;
+    if (comp) r = xmlXPathCompiledEval(comp, ctx);
+    else {
+        char *s = to_utf8(text);
+        xmlXPathCompExprPtr c = xmlXPathCtxtCompile(ctx, BAD_CAST s);
+        if (c) { r = xmlXPathCompiledEval(c, ctx); xmlXPathFreeCompExpr(c); }
+        free(s);
+    }
+    end_errors();
+    xmlXPathFreeContext(ctx);
+    if (!r) set_error(d, err_buf[0] ? err_buf : "XPath 1.0: the expression cannot be evaluated");
+    else set_error(d, NULL);
+    return r;
+}
+
+static xmlNodeSetPtr nodes_of(xd *d, xmlXPathObjectPtr r)
+{
+    if (r && r->type != XPATH_NODESET) {
+        set_error(d, "XPath 1.0: the expression does not select nodes");
+        return NULL;
+    }
+    return r ? r->nodesetval : NULL;
+}
+
+static int selectable(xmlNodePtr n) { return n->type != XML_NAMESPACE_DECL; }
+
+static xn *first_node(xd *d, xmlXPathObjectPtr r, int elements_only)
+{
+    xmlNodeSetPtr s = nodes_of(d, r);
+    xn *h = NULL;
+    for (int i = 0; s && i < s->nodeNr && !h; i++)
+        if (selectable(s->nodeTab[i]) && (!elements_only || s->nodeTab[i]->type == XML_ELEMENT_NODE))
+            h = new_handle(d, s->nodeTab[i]);
+    xmlXPathFreeObject(r);
+    return h;
+}
+
+static nl *all_nodes(xd *d, xmlXPathObjectPtr r)
+{
+    xmlNodeSetPtr s = nodes_of(d, r);
+    if (!s && (!r || r->type != XPATH_NODESET)) { xmlXPathFreeObject(r); return NULL; }
+    nl *l = new_list(d, s ? s->nodeNr : 0);
+    for (int i = 0; s && i < s->nodeNr; i++)
+        if (selectable(s->nodeTab[i])) l->items[l->count++] = s->nodeTab[i];
+    xmlXPathFreeObject(r);
+    return l;
+}
+
+static xb *result_text(xmlXPathObjectPtr r)
+{
+    if (!r) return NULL;
+    xb *b;
+    if (r->type == XPATH_NODESET) {
+        xmlBufferPtr buf = xmlBufferCreate();
+        for (int i = 0; r->nodesetval && i < r->nodesetval->nodeNr; i++)
+            if (selectable(r->nodesetval->nodeTab[i])) {
+                xmlNodePtr n = r->nodesetval->nodeTab[i];
+                dump(buf, n->doc, n, 0);
+            }
+        b = new_buffer((const char *)xmlBufferContent(buf));
+        xmlBufferFree(buf);
+    } else {
+        xmlChar *s = xmlXPathCastToString(r);
+        b = new_buffer((const char *)s);
+        xmlFree(s);
+    }
+    xmlXPathFreeObject(r);
+    return b;
+}
+
+/* ---- loading ---- */
+
+static xmlDocPtr parse(xd *d, const uint16_t *src, int is_file)
+{
+    char *s = is_file ? to_path(src) : to_utf8(src);
+    int opts = XML_PARSE_NODICT | XML_PARSE_NONET | XML_PARSE_NOBLANKS | XML_PARSE_NOERROR | XML_PARSE_NOWARNING;
+    begin_errors();
+    xmlDocPtr doc = !s ? NULL : is_file ? xmlReadFile(s, NULL, opts) : xmlReadMemory(s, (int)strlen(s), NULL, "UTF-8", opts);
+    end_errors();
+    if (!doc) set_error(d, err_buf[0] ? err_buf : "The XML cannot be read");
+    else if (!xmlDocGetRootElement(doc)) { set_error(d, "The XML has no root element"); xmlFreeDoc(doc); doc = NULL; }
+    else set_error(d, NULL);
+    free(s);
+    return doc;
+}
+
+/* mode 0 load, 1 append (the loaded root's children), 2 join (the loaded root). */
+static int load_into(xd *d, const uint16_t *src, int is_file, int mode, int event)
+{
+    xmlDocPtr tmp = parse(d, src, is_file);
+    if (!tmp) { fire_doc(d, event + 1); return 0; }
+    xmlNodePtr root = xmlDocGetRootElement(d->doc);
+    xmlNodePtr new_root = xmlDocGetRootElement(tmp);
+    if (mode == 0 || !root) {
+        while (d->doc->children) { xmlNodePtr c = d->doc->children; xmlUnlinkNode(c); garbage_add(d, c); }
+        for (xmlNodePtr c = tmp->children; c; c = c->next)
+            if (c->type != XML_DTD_NODE) link_node((xmlNodePtr)d->doc, xmlDocCopyNode(c, d->doc, 1), NULL);
+    } else if (mode == 1) {
+        for (xmlNodePtr c = new_root->children; c; c = c->next) link_node(root, xmlDocCopyNode(c, d->doc, 1), NULL);
+    } else {
+        link_node(root, xmlDocCopyNode(new_root, d->doc, 1), NULL);
+    }
+    xmlFreeDoc(tmp);
+    fire_doc(d, event);
+    return 1;
+}
+
+/* ---- structure summary: <S><E n= c=><A n=>first value</A>...</E></S> ---- */
+
+static xmlNodePtr struct_child(xmlNodePtr parent, const char *kind, const xmlChar *name)
+{
+    for (xmlNodePtr c = parent->children; c; c = c->next) {
+        if (c->type != XML_ELEMENT_NODE || strcmp((const char *)c->name, kind)) continue;
+        xmlChar *n = xmlGetProp(c, BAD_CAST "n");
+        int same = n && xmlStrEqual(n, name);
+        xmlFree(n);
+        if (same) return c;
+    }
+    xmlNodePtr c = xmlNewChild(parent, NULL, BAD_CAST kind, NULL);
+    xmlSetProp(c, BAD_CAST "n", name);
+    return c;
+}
+
+static void struct_of(xmlNodePtr out, xmlNodePtr in)
+{
+    for (xmlNodePtr c = in->children; c; c = c->next) {
+        if (c->type != XML_ELEMENT_NODE) continue;
+        xmlNodePtr e = struct_child(out, "E", c->name);
+        int count = 0;
+        for (xmlNodePtr s = in->children; s; s = s->next)
+            if (s->type == XML_ELEMENT_NODE && xmlStrEqual(s->name, c->name)) count++;
+        xmlChar *old = xmlGetProp(e, BAD_CAST "c");
+        if (!old || atoi((const char *)old) < count) {
+            char num[16];
+            snprintf(num, sizeof num, "%d", count);
+            xmlSetProp(e, BAD_CAST "c", BAD_CAST num);
+        }
+        xmlFree(old);
+        for (xmlAttrPtr a = c->properties; a; a = a->next) {
+            xmlNodePtr an = struct_child(e, "A", a->name);
+            if (!an->children) {
+                xmlChar *v = xmlNodeGetContent((xmlNodePtr)a);
+                xmlNodeAddContent(an, v);
+                xmlFree(v);
+            }
+        }
+        struct_of(e, c);
+    }
+}
+
+/* ================= exports: XMLDocument_ ================= */
+
+EXPORT void *XMLDocument_create_2(int32_t allocator)
+{
+    (void)allocator; /* libxml2 has one allocator */
+    LOCK;
+    xd *d = calloc(1, sizeof *d);
+    d->doc = xmlNewDoc(BAD_CAST "1.0");
+    d->doc->_private = d;
+    xn *h = new_handle(d, (xmlNodePtr)d->doc);
+    UNLOCK;
+    return h;
+}
+
+EXPORT void *XMLDocument_create(void) { return XMLDocument_create_2(1); }
+
+EXPORT void *XMLDocument_root(xn *dh)
+{
+    if (!dh) return NULL;
+    LOCK;
+    xn *h = new_handle(dh->d, xmlDocGetRootElement(dh->d->doc));
+    UNLOCK;
+    return h;
+}
+
+static int32_t doc_load(xn *dh, const uint16_t *src, int is_file, int mode, int event)
+{
+    if (!dh || !src) return 0;
+    LOCK;
+    int r = load_into(dh->d, src, is_file, mode, event);
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLDocument_load(xn *d, const uint16_t *f) { return doc_load(d, f, 1, 0, DOC_LOAD); }
+EXPORT int32_t XMLDocument_loadXML(xn *d, const uint16_t *s) { return doc_load(d, s, 0, 0, DOC_LOADXML); }
+EXPORT int32_t XMLDocument_append(xn *d, const uint16_t *f) { return doc_load(d, f, 1, 1, DOC_APPEND); }
+EXPORT int32_t XMLDocument_appendXML(xn *d, const uint16_t *s) { return doc_load(d, s, 0, 1, DOC_APPENDXML); }
+EXPORT int32_t XMLDocument_join(xn *d, const uint16_t *f) { return doc_load(d, f, 1, 2, DOC_JOIN); }
+EXPORT int32_t XMLDocument_joinXML(xn *d, const uint16_t *s) { return doc_load(d, s, 0, 2, DOC_JOINXML); }
+
+EXPORT int32_t XMLDocument_save(xn *dh, const uint16_t *file)
+{
+    if (!dh || !file) return 0;
+    LOCK;
+    char *path = to_path(file);
+    begin_errors();
+    int r = xmlSaveFormatFileEnc(path, dh->d->doc, "UTF-8", 1) >= 0;
+    end_errors();
+    set_error(dh->d, r ? NULL : err_buf[0] ? err_buf : "The document cannot be saved");
+    free(path);
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLDocument_save_binary(xn *dh, const uint16_t *file)
+{
+    /* The library's binary format is not known: the stand-in refuses rather than write another. */
+    (void)file;
+    if (!dh) return 0;
+    LOCK;
+    set_error(dh->d, "The binary format is not supported by this XML library");
+    UNLOCK;
+    return 0;
+}
+
+EXPORT int32_t XMLDocument_setOnAttributeChanged(xn *dh, attr_cb f) { if (!dh) return 0; LOCK; dh->d->on_attr = f; UNLOCK; return 1; }
+EXPORT int32_t XMLDocument_setOnNodeChanged(xn *dh, node_cb f) { if (!dh) return 0; LOCK; dh->d->on_node = f; UNLOCK; return 1; }
+EXPORT int32_t XMLDocument_setOnDocumentChanged(xn *dh, doc_cb f) { if (!dh) return 0; LOCK; dh->d->on_doc = f; UNLOCK; return 1; }
+EXPORT int32_t XMLDocument_set_profile(xn *dh, void *p) { if (!dh) return 0; LOCK; dh->d->profile = p; UNLOCK; return 1; }
+
+EXPORT const uint16_t *XMLDocument_get_doc_context(xn *dh) { return dh ? dh->d->context : NULL; }
+
+EXPORT void XMLDocument_set_doc_context(xn *dh, const uint16_t *ctx)
+{
+    if (!dh) return;
+    LOCK;
+    char *s = to_utf8(ctx);
+    keep(&dh->d->context, s);
+    free(s);
+    UNLOCK;
+}
+
+EXPORT void *XMLDocument_get_struct_xml(xn *dh)
+{
+    if (!dh) return NULL;
+    LOCK;
+    xmlDocPtr s = xmlNewDoc(BAD_CAST "1.0");
+    xmlNodePtr root = xmlNewDocNode(s, NULL, BAD_CAST "S", NULL);
+    xmlDocSetRootElement(s, root);
+    struct_of(root, (xmlNodePtr)dh->d->doc);
+    char *x = node_xml(root, 0);
+    xb *b = new_buffer(x);
+    free(x);
+    xmlFreeDoc(s);
+    UNLOCK;
+    return b;
+}
+
+EXPORT void *XMLNode_create(xmlNodePtr raw)
+{
+    LOCK;
+    xn *h = new_handle(doc_of(raw), raw);
+    UNLOCK;
+    return h;
+}
+
+EXPORT void *XMLAttribute_create(xmlNodePtr raw_attr, xmlNodePtr raw_node)
+{
+    (void)raw_node;
+    return XMLNode_create(raw_attr);
+}
+
+/* ================= exports: XMLNode_ ================= */
+
+EXPORT void XMLNode_add(void *d, xn *h) { (void)d; if (!h) return; LOCK; h->refs++; UNLOCK; }
+EXPORT void XMLNode_release(void *d, xn *h) { (void)d; if (!h) return; LOCK; release_handle(h); UNLOCK; }
+
+EXPORT void *XMLNode_xml(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    char *s = node_xml(h->n, 0);
+    xb *b = new_buffer(s);
+    free(s);
+    UNLOCK;
+    return b;
+}
+
+EXPORT void *XMLNode_xml_indent(void *d, xn *h, int32_t indent)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    char *s = node_xml(h->n, indent);
+    xb *b = new_buffer(s);
+    free(s);
+    UNLOCK;
+    return b;
+}
+
+EXPORT int64_t XMLNode_xml_size(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return 0;
+    LOCK;
+    char *s = node_xml(h->n, 0);
+    int64_t n = (int64_t)strlen(s);
+    free(s);
+    UNLOCK;
+    return n;
+}
+
+EXPORT void *XMLNode_xquery(void *d, xn *h, const uint16_t *q)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xb *b = result_text(eval(h->d, h->n, NULL, q));
+    UNLOCK;
+    return b;
+}
+
+EXPORT void *XMLNode_xquery_timeout(void *d, xn *h, const uint16_t *q, uint32_t timeout)
+{
+    (void)timeout; /* an XPath 1.0 evaluation is not interrupted */
+    return XMLNode_xquery(d, h, q);
+}
+
+EXPORT void *XMLNode_xquery_compiled(void *d, xn *h, xq *q)
+{
+    (void)d;
+    if (!h || !q || !q->valid) return NULL;
+    LOCK;
+    xb *b = result_text(eval(h->d, h->n, q->comp, NULL));
+    UNLOCK;
+    return b;
+}
+
+EXPORT void *XMLNode_xquery_compiled_timeout(void *d, xn *h, xq *q, uint32_t timeout)
+{
+    (void)timeout;
+    return XMLNode_xquery_compiled(d, h, q);
+}
+
+EXPORT int32_t XMLNode_type(void *d, xn *h) { (void)d; return h ? node_type(h->n) : 9; }
+
+EXPORT void *XMLNode_parent(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xn *r = new_handle(h->d, h->n->parent);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_selectSingleNode(void *d, xn *h, const uint16_t *q)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xn *r = first_node(h->d, eval(h->d, h->n, NULL, q), 0);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_selectSingleNode_compiled(void *d, xn *h, xq *q)
+{
+    (void)d;
+    if (!h || !q || !q->valid) return NULL;
+    LOCK;
+    xn *r = first_node(h->d, eval(h->d, h->n, q->comp, NULL), 0);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_select_element(void *d, xn *h, const uint16_t *q)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xn *r = first_node(h->d, eval(h->d, h->n, NULL, q), 1);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_selectNodes(void *d, xn *h, const uint16_t *q)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    nl *r = all_nodes(h->d, eval(h->d, h->n, NULL, q));
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_selectNodes_compiled(void *d, xn *h, xq *q)
+{
+    (void)d;
+    if (!h || !q || !q->valid) return NULL;
+    LOCK;
+    nl *r = all_nodes(h->d, eval(h->d, h->n, q->comp, NULL));
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLNode_remove_nodes(void *d, xn *h, const uint16_t *q)
+{
+    (void)d;
+    if (!h) return 0;
+    LOCK;
+    nl *l = all_nodes(h->d, eval(h->d, h->n, NULL, q));
+    int r = l != NULL;
+    for (int i = 0; l && i < l->count; i++)
+        if (l->items[i]->type != XML_DOCUMENT_NODE && l->items[i]->parent) detach(h->d, l->items[i]);
+    if (l) { doc_unref(l->d); free(l->items); free(l); }
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_childs(void *d, xn *h) { (void)d; if (!h) return NULL; LOCK; nl *l = list_children(h->d, h->n, 0); UNLOCK; return l; }
+EXPORT void *XMLNode_childs_elements(void *d, xn *h) { (void)d; if (!h) return NULL; LOCK; nl *l = list_children(h->d, h->n, 1); UNLOCK; return l; }
+
+EXPORT void *XMLNode_attributes(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    int cnt = 0;
+    xmlAttrPtr first = h->n->type == XML_ELEMENT_NODE ? h->n->properties : NULL;
+    for (xmlAttrPtr a = first; a; a = a->next) cnt++;
+    nl *l = new_list(h->d, cnt);
+    for (xmlAttrPtr a = first; a; a = a->next) l->items[l->count++] = (xmlNodePtr)a;
+    UNLOCK;
+    return l;
+}
+
+EXPORT void *XMLNode_append_child(void *d, xn *h, xn *child)
+{
+    (void)d;
+    if (!h || !child) return NULL;
+    LOCK;
+    xn *r = insert(h->d, h->n, child, NULL);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_append_list_2(void *d, xn *h, xn **children)
+{
+    (void)d;
+    if (!h || !children) return NULL;
+    LOCK;
+    int cnt = 0;
+    while (children[cnt]) cnt++;
+    nl *l = new_list(h->d, cnt);
+    for (int i = 0; i < cnt; i++) {
+        xn *c = insert(h->d, h->n, children[i], NULL);
+        if (c) { l->items[l->count++] = c->n; release_handle(c); }
+    }
+    UNLOCK;
+    return l;
+}
+
+/* Each child (matched by name and @oid, else by name and @id) replaces this node's like child,
+ * or is added when there is none. */
+EXPORT void *XMLNode_update_child_objects_2(void *d, xn *h, xn **children)
+{
+    (void)d;
+    if (!h || !children) return NULL;
+    LOCK;
+    for (int i = 0; children[i]; i++) {
+        xmlNodePtr c = children[i]->n, old = NULL;
+        if (c->type != XML_ELEMENT_NODE) continue;
+        const char *key = xmlHasProp(c, BAD_CAST "oid") ? "oid" : xmlHasProp(c, BAD_CAST "id") ? "id" : NULL;
+        xmlChar *v = key ? xmlGetProp(c, BAD_CAST key) : NULL;
+        for (xmlNodePtr o = h->n->children; o && v && !old; o = o->next) {
+            if (o == c || o->type != XML_ELEMENT_NODE || !xmlStrEqual(o->name, c->name)) continue;
+            xmlChar *ov = xmlGetProp(o, BAD_CAST key);
+            if (ov && xmlStrEqual(ov, v)) old = o;
+            xmlFree(ov);
+        }
+        xmlFree(v);
+        xn *r = insert(h->d, h->n, children[i], old);
+        if (r && old) detach(h->d, old);
+        release_handle(r);
+    }
+    fire_node(h->d, EV_UPDATE, h->n);
+    UNLOCK;
+    return NULL;
+}
+
+EXPORT uint64_t XMLNode_xml_hash(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return 0;
+    LOCK;
+    xmlNodePtr n = h->n;
+    uint64_t x = 0xcbf29ce484222325ULL;
+    int t = node_type(n);
+    x = fnv(x, &t, sizeof t);
+    x = fnv_s(x, n->type == XML_ELEMENT_NODE || n->type == XML_ATTRIBUTE_NODE || n->type == XML_PI_NODE ? n->name : NULL);
+    if (n->type == XML_ELEMENT_NODE)
+        for (xmlAttrPtr a = n->properties; a; a = a->next) {
+            xmlChar *v = xmlNodeGetContent((xmlNodePtr)a);
+            x = fnv_s(fnv_s(x, a->name), v);
+            xmlFree(v);
+        }
+    else if (n->type != XML_DOCUMENT_NODE) {
+        xmlChar *v = xmlNodeGetContent(n);
+        x = fnv_s(x, v);
+        xmlFree(v);
+    }
+    UNLOCK;
+    return x ? x : 1;
+}
+
+EXPORT void XMLNode_xml_hash_128(void *d, xn *h, uint64_t *hi, uint64_t *lo)
+{
+    (void)d;
+    if (!h || !hi || !lo) return;
+    LOCK;
+    char *s = node_xml(h->n, 0);
+    size_t len = strlen(s);
+    int t = node_type(h->n);
+    *hi = fnv(fnv(0xcbf29ce484222325ULL, &t, sizeof t), s, len);
+    *lo = fnv(fnv(0x84222325cbf29ce4ULL, s, len), &t, sizeof t);
+    if (!*hi && !*lo) *lo = 1;
+    free(s);
+    UNLOCK;
+}
+
+EXPORT void *XMLNode_create_child(void *d, xn *h, int32_t type, const uint16_t *wname, const uint16_t *wvalue)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xd *x = h->d;
+    xmlNodePtr p = h->n, n = NULL;
+    char *name = to_utf8(wname), *value = to_utf8(wvalue);
+    int named = type == 1 || type == 7 || type == 8;
+    xn *r = NULL;
+    if (p->type != XML_ELEMENT_NODE && p->type != XML_DOCUMENT_NODE)
+        set_error(x, "Only elements and documents hold children");
+    else if (named && (!name || xmlValidateName(BAD_CAST name, 0) != 0))
+        set_error(x, "Invalid node name");
+    else if (type == 8) {
+        if (p->type != XML_ELEMENT_NODE) set_error(x, "An attribute can only be added to an element");
+        else r = new_handle(x, (xmlNodePtr)set_attribute(x, p, name, value));
+    } else {
+        switch (type) {
+        case 1:
+            n = xmlNewDocNode(x->doc, NULL, BAD_CAST name, NULL);
+            if (value && *value) xmlAddChild(n, xmlNewDocText(x->doc, BAD_CAST value));
+            break;
+        case 2: n = xmlNewDocText(x->doc, BAD_CAST(value ? value : "")); break;
+        case 3: n = xmlNewCDataBlock(x->doc, BAD_CAST(value ? value : ""), value ? (int)strlen(value) : 0); break;
+        case 4: n = xmlNewDocComment(x->doc, BAD_CAST(value ? value : "")); break;
+        case 7: n = xmlNewDocPI(x->doc, BAD_CAST name, BAD_CAST value); break;
+        default: set_error(x, "This node type cannot be created");
+        }
+        if (n) {
+            link_node(p, n, NULL);
+            fire_node(x, EV_CREATE, n);
+            r = new_handle(x, n);
+        }
+    }
+    free(name);
+    free(value);
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLNode_erase_2(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return 0;
+    LOCK;
+    int r = h->n->type != XML_DOCUMENT_NODE;
+    if (!r) set_error(h->d, "The document cannot be erased");
+    else if (h->n->parent) detach(h->d, h->n);
+    UNLOCK;
+    return r;
+}
+
+EXPORT const uint16_t *XMLNode_error(void *d, xn *h) { (void)d; return h ? h->d->error : NULL; }
+
+EXPORT const uint16_t *XMLNode_name(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xmlNodePtr n = h->n;
+    int named = n->type == XML_ELEMENT_NODE || n->type == XML_ATTRIBUTE_NODE || n->type == XML_PI_NODE;
+    const uint16_t *r = keep(&h->name, named ? (const char *)n->name : NULL);
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLNode_set_name(void *d, xn *h, const uint16_t *wname)
+{
+    (void)d;
+    if (!h) return 0;
+    LOCK;
+    xmlNodePtr n = h->n;
+    char *name = to_utf8(wname);
+    int r = (n->type == XML_ELEMENT_NODE || n->type == XML_ATTRIBUTE_NODE || n->type == XML_PI_NODE)
+        && name && xmlValidateName(BAD_CAST name, 0) == 0;
+    if (!r) set_error(h->d, "Invalid node name");
+    else {
+        xmlNodeSetName(n, BAD_CAST name);
+        if (n->type == XML_ATTRIBUTE_NODE) fire_attr(h->d, EV_CHANGE_NAME, (xmlAttrPtr)n);
+        else fire_node(h->d, EV_CHANGE_NAME, n);
+    }
+    free(name);
+    UNLOCK;
+    return r;
+}
+
+/* The text of an element is that of its own text (or CDATA) children. */
+static char *own_text(xmlNodePtr n, int cdata_only)
+{
+    if (n->type != XML_ELEMENT_NODE) return n->type == XML_DOCUMENT_NODE ? NULL : (char *)xmlNodeGetContent(n);
+    xmlBufferPtr buf = xmlBufferCreate();
+    for (xmlNodePtr c = n->children; c; c = c->next)
+        if (cdata_only ? c->type == XML_CDATA_SECTION_NODE : is_text(c)) xmlBufferCat(buf, c->content);
+    char *s = strdup((const char *)xmlBufferContent(buf));
+    xmlBufferFree(buf);
+    return s;
+}
+
+static int set_text(xn *h, const uint16_t *wvalue, int cdata)
+{
+    xmlNodePtr n = h->n;
+    char *value = to_utf8(wvalue);
+    const char *v = value ? value : "";
+    int r = 1;
+    if (n->type == XML_ELEMENT_NODE) {
+        xmlNodePtr c = n->children, next;
+        for (; c; c = next) {
+            next = c->next;
+            if (cdata ? c->type == XML_CDATA_SECTION_NODE : is_text(c)) { xmlUnlinkNode(c); garbage_add(h->d, c); }
+        }
+        xmlNodePtr t = cdata ? xmlNewCDataBlock(n->doc, BAD_CAST v, (int)strlen(v)) : xmlNewDocText(n->doc, BAD_CAST v);
+        link_node(n, t, n->children);
+        fire_node(h->d, EV_CHANGE_VALUE, n);
+    } else if (n->type == XML_ATTRIBUTE_NODE) {
+        xmlNodeSetContent(n, BAD_CAST v);
+        fire_attr(h->d, EV_CHANGE_VALUE, (xmlAttrPtr)n);
+    } else if (n->type != XML_DOCUMENT_NODE) {
+        xmlNodeSetContent(n, BAD_CAST v);
+        fire_node(h->d, EV_CHANGE_VALUE, n);
+    } else {
+        set_error(h->d, "The document has no value");
+        r = 0;
+    }
+    free(value);
+    return r;
+}
+
+EXPORT const uint16_t *XMLNode_value(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    char *s = own_text(h->n, 0);
+    const uint16_t *r = keep(&h->value, s);
+    free(s);
+    UNLOCK;
+    return r;
+}
+
+EXPORT const uint16_t *XMLNode_cdata(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    char *s = own_text(h->n, 1);
+    const uint16_t *r = keep(&h->cdata, s);
+    free(s);
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLNode_set_value(void *d, xn *h, const uint16_t *v) { (void)d; if (!h) return 0; LOCK; int r = set_text(h, v, 0); UNLOCK; return r; }
+EXPORT int32_t XMLNode_set_cdata(void *d, xn *h, const uint16_t *v) { (void)d; if (!h) return 0; LOCK; int r = set_text(h, v, 1); UNLOCK; return r; }
+
+/* `parent` is this node; new goes after/before ref, a child of this node. */
+static void *insert_at(xn *h, xn *newn, xn *ref, int after)
+{
+    if (!h || !newn || !ref) return NULL;
+    LOCK;
+    xn *r = NULL;
+    if (ref->d != h->d || ref->n->parent != h->n) set_error(h->d, "The reference node is not a child of this node");
+    else if (newn->n != ref->n) r = insert(h->d, h->n, newn, after ? ref->n->next : ref->n);
+    else r = new_handle(h->d, newn->n);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_insert_after(void *d, xn *h, xn *newn, xn *ref) { (void)d; return insert_at(h, newn, ref, 1); }
+EXPORT void *XMLNode_insert_before(void *d, xn *h, xn *newn, xn *ref) { (void)d; return insert_at(h, newn, ref, 0); }
+
+/* This node goes after/before ref, in ref's parent. */
+static void *insert_beside(xn *h, xn *ref, int after)
+{
+    if (!h || !ref) return NULL;
+    LOCK;
+    xn *r = NULL;
+    xmlNodePtr parent = ref->n->parent;
+    if (!parent || ref->n->type == XML_ATTRIBUTE_NODE) set_error(ref->d, "The reference node has no parent");
+    else if (h->n == ref->n) r = new_handle(ref->d, h->n);
+    else r = insert(ref->d, parent, h, after ? ref->n->next : ref->n);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_insert_after_2(void *d, xn *h, xn *ref) { (void)d; return insert_beside(h, ref, 1); }
+EXPORT void *XMLNode_insert_before_2(void *d, xn *h, xn *ref) { (void)d; return insert_beside(h, ref, 0); }
+
+EXPORT void *XMLNode_replace_child(void *d, xn *h, xn *newn, xn *old)
+{
+    (void)d;
+    if (!h || !newn || !old) return NULL;
+    LOCK;
+    xn *r = NULL;
+    if (old->d != h->d || old->n->parent != h->n || old->n->type == XML_ATTRIBUTE_NODE)
+        set_error(h->d, "The node to replace is not a child of this node");
+    else if (newn->n == old->n) r = new_handle(h->d, old->n);
+    else if ((r = insert(h->d, h->n, newn, old->n)) != NULL) detach(h->d, old->n);
+    UNLOCK;
+    return r;
+}
+
+static xmlNodePtr sibling(xmlNodePtr n, int next)
+{
+    if (n->type == XML_ATTRIBUTE_NODE) return NULL;
+    for (xmlNodePtr s = next ? n->next : n->prev; s; s = next ? s->next : s->prev)
+        if (s->type == n->type) return s;
+    return NULL;
+}
+
+EXPORT void *XMLNode_next_sibling(void *d, xn *h) { (void)d; if (!h) return NULL; LOCK; xn *r = new_handle(h->d, sibling(h->n, 1)); UNLOCK; return r; }
+EXPORT void *XMLNode_previous_sibling(void *d, xn *h) { (void)d; if (!h) return NULL; LOCK; xn *r = new_handle(h->d, sibling(h->n, 0)); UNLOCK; return r; }
+
+EXPORT uint64_t XMLNode_getID_2(xn *h) { return h ? (uint64_t)(uintptr_t)h->n : 0; }
+
+EXPORT void *XMLNode_clone_node(void *d, xn *h)
+{
+    (void)d;
+    if (!h || h->n->type == XML_DOCUMENT_NODE) return NULL;
+    LOCK;
+    xmlNodePtr c = xmlDocCopyNode(h->n, h->d->doc, 1);
+    xn *r = NULL;
+    if (c) {
+        clear_marks(c);
+        garbage_add(h->d, c);
+        r = new_handle(h->d, c);
+    }
+    UNLOCK;
+    return r;
+}
+
+/* Position among the preceding siblings of the same kind and name (0 for the first). */
+EXPORT int64_t XMLNode_index(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return -1;
+    LOCK;
+    int64_t i = 0;
+    xmlNodePtr n = h->n;
+    if (n->type == XML_ATTRIBUTE_NODE) {
+        for (xmlAttrPtr a = ((xmlAttrPtr)n)->prev; a; a = a->prev) i++;
+    } else {
+        for (xmlNodePtr s = n->prev; s; s = s->prev)
+            if (s->type == n->type && (n->type != XML_ELEMENT_NODE || xmlStrEqual(s->name, n->name))) i++;
+    }
+    UNLOCK;
+    return i;
+}
+
+/* ---- element attributes ---- */
+
+EXPORT int32_t XMLNode_remove_attribute_2(void *d, xn *h, const uint16_t *wname)
+{
+    (void)d;
+    if (!h || !wname) return 0;
+    LOCK;
+    char *name = to_utf8(wname);
+    xmlAttrPtr a = h->n->type == XML_ELEMENT_NODE ? xmlHasProp(h->n, BAD_CAST name) : NULL;
+    if (a && a->type == XML_ATTRIBUTE_NODE) detach(h->d, (xmlNodePtr)a);
+    free(name);
+    UNLOCK;
+    return a != NULL;
+}
+
+EXPORT int32_t XMLNode_set_attribute(void *d, xn *h, const uint16_t *wname, const uint16_t *wvalue)
+{
+    (void)d;
+    if (!h || !wname) return 0;
+    LOCK;
+    char *name = to_utf8(wname), *value = to_utf8(wvalue);
+    int r = 0;
+    if (h->n->type != XML_ELEMENT_NODE) set_error(h->d, "Only an element has attributes");
+    else if (xmlValidateName(BAD_CAST name, 0) != 0) set_error(h->d, "Invalid attribute name");
+    else r = set_attribute(h->d, h->n, name, value) != NULL;
+    free(name);
+    free(value);
+    UNLOCK;
+    return r;
+}
+
+EXPORT const uint16_t *XMLNode_get_attribute(void *d, xn *h, const uint16_t *wname)
+{
+    (void)d;
+    if (!h || !wname) return NULL;
+    LOCK;
+    char *name = to_utf8(wname);
+    xmlChar *v = h->n->type == XML_ELEMENT_NODE && xmlHasProp(h->n, BAD_CAST name) ? xmlGetProp(h->n, BAD_CAST name) : NULL;
+    const uint16_t *r = keep(&h->attr, (const char *)v);
+    xmlFree(v);
+    free(name);
+    UNLOCK;
+    return r;
+}
+
+EXPORT void *XMLNode_first_child(void *d, xn *h)
+{
+    (void)d;
+    if (!h) return NULL;
+    LOCK;
+    xmlNodePtr c = h->n->type == XML_ATTRIBUTE_NODE ? NULL : h->n->children;
+    while (c && c->type != XML_ELEMENT_NODE) c = c->next;
+    xn *r = new_handle(h->d, c);
+    UNLOCK;
+    return r;
+}
+
+EXPORT int32_t XMLNode_is_has_childs(void *d, xn *h)
+{
+    (void)d;
+    if (!h || h->n->type == XML_ATTRIBUTE_NODE) return 0;
+    LOCK;
+    int r = 0;
+    for (xmlNodePtr c = h->n->children; c && !r; c = c->next) r = c->type == XML_ELEMENT_NODE;
+    UNLOCK;
+    return r;
+}
+
+/* ================= exports: XMLBuffer_, XMLNodesList_ ================= */
+
+EXPORT void XMLBuffer_release(xb *b) { if (b) { free(b->s); free(b); } }
+EXPORT const uint16_t *XMLBuffer_c_str(xb *b) { return b ? b->s : NULL; }
+EXPORT int32_t XMLBuffer_get_bytes_allocated(xb *b) { return b ? b->bytes : 0; }
+
+EXPORT void XMLNodesList_release(nl *l)
+{
+    if (!l) return;
+    LOCK;
+    doc_unref(l->d);
+    free(l->items);
+    free(l);
+    UNLOCK;
+}
+
+EXPORT int32_t XMLNodesList_count(nl *l) { return l ? l->count : 0; }
+
+EXPORT void *XMLNodesList_item(nl *l, int32_t i)
+{
+    if (!l || i < 0 || i >= l->count) return NULL;
+    LOCK;
+    xn *h = new_handle(l->d, l->items[i]);
+    UNLOCK;
+    return h;
+}
+
+/* ================= exports: XQuery_ ================= */
+
+/* Compiles the query as XPath 1.0 and tries it once on an empty document, so a function,
+ * prefix or variable libxml2 does not know is an error here, not a wrong result later. */
+EXPORT void *XQuery_create(const uint16_t *text, int32_t flags)
+{
+    (void)flags;
+    LOCK;
+    xq *q = calloc(1, sizeof *q);
+    char *s = to_utf8(text);
+    xmlXPathContextPtr ctx = xmlXPathNewContext(probe_doc);
+    ctx->node = xmlDocGetRootElement(probe_doc);
+    begin_errors();
+    q->comp = s ? xmlXPathCtxtCompile(ctx, BAD_CAST s) : NULL;
+    xmlXPathObjectPtr r = q->comp ? xmlXPathCompiledEval(q->comp, ctx) : NULL;
+    end_errors();
+    q->valid = r != NULL;
+    if (!q->valid) keep(&q->error, err_buf[0] ? err_buf : "XPath 1.0: the expression cannot be evaluated");
+    xmlXPathFreeObject(r);
+    xmlXPathFreeContext(ctx);
+    free(s);
+    UNLOCK;
+    return q;
+}
+
+EXPORT void XQuery_release(xq *q)
+{
+    if (!q) return;
+    LOCK;
+    if (q->comp) xmlXPathFreeCompExpr(q->comp);
+    free(q->error);
+    free(q);
+    UNLOCK;
+}
+
+EXPORT const uint16_t *XQuery_error(xq *q) { return q ? q->error : NULL; }
+EXPORT int32_t XQuery_is_validate(xq *q) { return q && q->valid ? 1 : 0; }
+/* XPath 1.0 has no update expressions. */
+EXPORT int32_t XQuery_is_use_xquery_update(xq *q) { (void)q; return 0; }
