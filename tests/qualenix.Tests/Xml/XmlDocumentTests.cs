@@ -36,7 +36,7 @@ namespace qualenix.Tests.Xml
                     Assert.NotEqual(string.Empty, doc.Root.Error);
                 }
             }
-            finally { File.Delete(file); }
+            finally { System.IO.File.Delete(file); }
         }
 
         [Fact]
