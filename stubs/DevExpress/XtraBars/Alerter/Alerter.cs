@@ -105,6 +105,7 @@ namespace DevExpress.XtraBars.Alerter
         public AlertFormDisplaySpeed FormDisplaySpeed { get; set; } = AlertFormDisplaySpeed.Moderate;
         public AlertFormShowingEffect FormShowingEffect { get; set; }
         public int FormMaxCount { get; set; }
+        public object Images { get; set; }
 
         public event AlertClickEventHandler AlertClick;
         public event AlertFormEventHandler BeforeFormShow;

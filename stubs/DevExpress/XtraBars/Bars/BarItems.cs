@@ -180,7 +180,20 @@ namespace DevExpress.XtraBars
         public bool Enabled { get { return enabled; } set { enabled = value; UpdateViews(); } }
         public BarItemVisibility Visibility { get { return visibility; } set { visibility = value; UpdateViews(); } }
         public BarItemLinkAlignment Alignment { get { return alignment; } set { alignment = value; UpdateViews(); } }
-        public AppearanceObject Appearance { get { return appearance ?? (appearance = new AppearanceObject()); } }
+        public AppearanceObject Appearance
+        {
+            get
+            {
+                if (appearance == null)
+                {
+                    appearance = new AppearanceObject();
+                    appearance.Changed += (s, e) => UpdateViews();
+                }
+                return appearance;
+            }
+        }
+        /// <summary>The font the item is shown with.</summary>
+        public Font Font { get { return Appearance.Font; } }
         public BarItemImageOptions ImageOptions { get { return imageOptions ?? (imageOptions = new BarItemImageOptions(this)); } }
 
         public event ItemClickEventHandler ItemClick;

@@ -174,13 +174,14 @@ namespace DevExpress.XtraBars.Docking
             Options = new DockPanelOptions(this);
             CustomHeaderButtons = new CustomHeaderButtonCollection(this);
             header.Dock = DockStyle.Top;
-            header.Height = 22;
+            header.Height = 25;
             caption.Dock = DockStyle.Fill;
             caption.TextAlign = ContentAlignment.MiddleLeft;
             caption.Font = new Font(Control.DefaultFont, FontStyle.Bold);
             buttons.Dock = DockStyle.Right;
             buttons.GripStyle = ToolStripGripStyle.Hidden;
             buttons.AutoSize = true;
+            buttons.CanOverflow = false;
             buttons.BackColor = Color.Transparent;
             header.Controls.Add(caption);
             header.Controls.Add(buttons);

@@ -78,11 +78,13 @@ namespace DevExpress.XtraLayout
         protected BaseLayoutItem()
         {
             AppearanceItemCaption = new AppearanceObject();
+            AppearanceItemCaption.Changed += (s, e) => Relayout();
             Padding = new Utils.Padding(5);
             Spacing = new Utils.Padding(0);
         }
 
         public string Name { get; set; }
+        public object Tag { get; set; }
         public string CustomizationFormText { get; set; }
         public AppearanceObject AppearanceItemCaption { get; private set; }
         public Utils.Padding Padding { get; set; }
@@ -148,6 +150,7 @@ namespace DevExpress.XtraLayout
 
         public OptionsToolTip OptionsToolTip { get; private set; }
         public bool TrimClientAreaToControl { get; set; } = true;
+        public TextAlignModeItem TextAlignMode { get; set; }
         public int TextToControlDistance { get; set; }
 
         public Control Control
@@ -279,6 +282,7 @@ namespace DevExpress.XtraLayout
         {
             Items = new LayoutGroupItemCollection(this);
             AppearanceGroup = new AppearanceObject();
+            AppearanceGroup.Changed += (s, e) => Relayout();
             OptionsItemText = new OptionsItemTextGroup();
         }
 
