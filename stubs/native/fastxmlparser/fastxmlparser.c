@@ -13,8 +13,9 @@
  * - Changes fire the document's attribute, node and document callbacks; one recursive mutex
  *   guards everything, because the callbacks call back in.
  * - A node of another document is copied in; a node of the same document is moved.
- *   append/appendXML add the loaded root's children to the root, join/joinXML add the loaded
- *   root itself; on an empty document both load.
+ * - A document may hold several top-level elements (its root is the first). append/appendXML
+ *   add the loaded top-level elements after the document's own; join/joinXML add the loaded
+ *   root's children to the root, and load when the document is empty.
  */
 #include <stdint.h>
 #include <stdlib.h>
@@ -64,6 +65,7 @@ typedef struct { xmlXPathCompExprPtr comp; uint16_t *error; int valid; } xq;
 
 static pthread_mutex_t lock_;
 static char err_buf[1024];
+static int err_code;          /* libxml2 code of the error in err_buf */
 static xmlDocPtr probe_doc;   /* empty document compiled queries are tried on */
 static void *const GARBAGE = (void *)"garbage";
 
@@ -74,6 +76,7 @@ static void capture_error(void *ctx, xmlErrorPtr e)
 {
     (void)ctx;
     if (err_buf[0] || e == NULL || e->message == NULL) return;
+    err_code = e->code;
     size_t n = strlen(e->message);
     while (n && (e->message[n - 1] == '\n' || e->message[n - 1] == ' ')) n--;
     if (e->domain == XML_FROM_XPATH && e->str1)
@@ -112,6 +115,7 @@ __attribute__((constructor)) static void init(void)
 static void begin_errors(void)
 {
     err_buf[0] = 0;
+    err_code = 0;
     xmlSetStructuredErrorFunc(NULL, capture_error);
     xmlSetGenericErrorFunc(NULL, capture_generic);
 }
@@ -500,12 +504,56 @@ static xb *result_text(xmlXPathObjectPtr r)
 
 /* ---- loading ---- */
 
+/* Documents of this library may hold several top-level elements: text that a strict parse
+ * finds extra content in is read again inside a wrapper, whose children become top-level. */
+static xmlDocPtr parse_forest(const char *text, int opts)
+{
+    if (!strncmp(text, "<?xml", 5) && strstr(text, "?>")) text = strstr(text, "?>") + 2;
+    size_t len = strlen(text);
+    char *w = malloc(len + 8);
+    memcpy(w, "<X>", 3);
+    memcpy(w + 3, text, len);
+    memcpy(w + 3 + len, "</X>", 5);
+    xmlDocPtr doc = xmlReadMemory(w, (int)len + 7, NULL, "UTF-8", opts);
+    free(w);
+    if (!doc) return NULL;
+    xmlNodePtr x = xmlDocGetRootElement(doc);
+    xmlUnlinkNode(x);
+    int stray = 0;
+    for (xmlNodePtr c = x->children, next; c; c = next) {
+        next = c->next;
+        if (is_text(c) && !xmlIsBlankNode(c)) stray = 1;
+        else if (c->type != XML_TEXT_NODE) { xmlUnlinkNode(c); link_node((xmlNodePtr)doc, c, NULL); }
+    }
+    xmlFreeNode(x);
+    if (stray) { xmlFreeDoc(doc); return NULL; }
+    return doc;
+}
+
+static char *read_file(const char *path)
+{
+    FILE *f = fopen(path, "rb");
+    if (!f) return NULL;
+    fseek(f, 0, SEEK_END);
+    long n = ftell(f);
+    fseek(f, 0, SEEK_SET);
+    char *s = malloc(n + 1);
+    s[fread(s, 1, n, f)] = 0;
+    fclose(f);
+    return s;
+}
+
 static xmlDocPtr parse(xd *d, const uint16_t *src, int is_file)
 {
     char *s = is_file ? to_path(src) : to_utf8(src);
     int opts = XML_PARSE_NODICT | XML_PARSE_NONET | XML_PARSE_NOBLANKS | XML_PARSE_NOERROR | XML_PARSE_NOWARNING;
     begin_errors();
     xmlDocPtr doc = !s ? NULL : is_file ? xmlReadFile(s, NULL, opts) : xmlReadMemory(s, (int)strlen(s), NULL, "UTF-8", opts);
+    if (!doc && err_code == XML_ERR_DOCUMENT_END) {
+        char *text = is_file ? read_file(s) : s;
+        if (text) doc = parse_forest(text, opts);
+        if (text != s) free(text);
+    }
     end_errors();
     if (!doc) set_error(d, err_buf[0] ? err_buf : "The XML cannot be read");
     else if (!xmlDocGetRootElement(doc)) { set_error(d, "The XML has no root element"); xmlFreeDoc(doc); doc = NULL; }
@@ -514,21 +562,24 @@ static xmlDocPtr parse(xd *d, const uint16_t *src, int is_file)
     return doc;
 }
 
-/* mode 0 load, 1 append (the loaded root's children), 2 join (the loaded root). */
+/* mode 0 load, 1 append (the loaded top-level nodes after the document's own), 2 join (the
+ * loaded root's children into the root; on an empty document a load). */
 static int load_into(xd *d, const uint16_t *src, int is_file, int mode, int event)
 {
     xmlDocPtr tmp = parse(d, src, is_file);
     if (!tmp) { fire_doc(d, event + 1); return 0; }
     xmlNodePtr root = xmlDocGetRootElement(d->doc);
-    xmlNodePtr new_root = xmlDocGetRootElement(tmp);
-    if (mode == 0 || !root) {
-        while (d->doc->children) { xmlNodePtr c = d->doc->children; xmlUnlinkNode(c); garbage_add(d, c); }
+    if (mode == 2 && root) {
+        for (xmlNodePtr c = xmlDocGetRootElement(tmp)->children; c; c = c->next)
+            link_node(root, xmlDocCopyNode(c, d->doc, 1), NULL);
+    } else {
+        while (mode == 0 && d->doc->children) {
+            xmlNodePtr c = d->doc->children;
+            xmlUnlinkNode(c);
+            garbage_add(d, c);
+        }
         for (xmlNodePtr c = tmp->children; c; c = c->next)
             if (c->type != XML_DTD_NODE) link_node((xmlNodePtr)d->doc, xmlDocCopyNode(c, d->doc, 1), NULL);
-    } else if (mode == 1) {
-        for (xmlNodePtr c = new_root->children; c; c = c->next) link_node(root, xmlDocCopyNode(c, d->doc, 1), NULL);
-    } else {
-        link_node(root, xmlDocCopyNode(new_root, d->doc, 1), NULL);
     }
     xmlFreeDoc(tmp);
     fire_doc(d, event);
