@@ -64,8 +64,10 @@ namespace DevExpress.XtraBars
                     strip.GripStyle = ToolStripGripStyle.Hidden;
                     strip.Text = Text;
                     strip.Visible = visible;
-                    if (DockStyle == BarDockStyle.Left || DockStyle == BarDockStyle.Right)
-                        strip.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
+                    // Items that do not fit wrap to a new row rather than go to an overflow menu.
+                    strip.LayoutStyle = DockStyle == BarDockStyle.Left || DockStyle == BarDockStyle.Right
+                        ? ToolStripLayoutStyle.VerticalStackWithOverflow
+                        : DockStyle == BarDockStyle.Bottom ? ToolStripLayoutStyle.HorizontalStackWithOverflow : ToolStripLayoutStyle.Flow;
                     BarStrips.Fill(strip.Items, itemLinks, false);
                 }
                 return strip;
@@ -120,11 +122,17 @@ namespace DevExpress.XtraBars
 
         protected override void OnLayout(LayoutEventArgs e)
         {
-            base.OnLayout(e);
             bool vertical = Dock == DockStyle.Left || Dock == DockStyle.Right;
+            if (!vertical)
+                foreach (Control c in Controls)
+                {
+                    var strip = c as ToolStrip;
+                    if (strip != null && strip.LayoutStyle == ToolStripLayoutStyle.Flow) strip.Height = strip.GetPreferredSize(new Size(Width, 0)).Height;
+                }
+            base.OnLayout(e);
             int size = 0;
             foreach (Control c in Controls)
-                if (c.Visible) size = vertical ? size + c.PreferredSize.Width : size + c.PreferredSize.Height;
+                if (c.Visible) size = vertical ? size + c.PreferredSize.Width : size + c.GetPreferredSize(new Size(Width, 0)).Height;
             if (vertical) { if (Width != size) Width = size; }
             else if (Height != size) Height = size;
         }
@@ -133,6 +141,7 @@ namespace DevExpress.XtraBars
         {
             bool vertical = Dock == DockStyle.Left || Dock == DockStyle.Right;
             strip.Dock = vertical ? DockStyle.Left : DockStyle.Top;
+            strip.AutoSize = vertical || strip.LayoutStyle != ToolStripLayoutStyle.Flow;
             if (strip.Parent != this)
             {
                 Controls.Add(strip);

@@ -184,6 +184,8 @@ namespace DevExpress.XtraBars.Ribbon
             header.GripStyle = pageStrip.GripStyle = ToolStripGripStyle.Hidden;
             header.Dock = pageStrip.Dock = DockStyle.Top;
             pageStrip.ImageScalingSize = new Size(24, 24);
+            pageStrip.LayoutStyle = ToolStripLayoutStyle.Flow;
+            pageStrip.AutoSize = false;
             appButton.Click += (s, e) => ShowApplicationMenu();
             Controls.Add(pageStrip);
             Controls.Add(header);
@@ -343,8 +345,10 @@ namespace DevExpress.XtraBars.Ribbon
 
         protected override void OnLayout(LayoutEventArgs e)
         {
+            int page = pageStrip.GetPreferredSize(new Size(Width, 0)).Height;
+            if (pageStrip.Height != page) pageStrip.Height = page;
             base.OnLayout(e);
-            int h = header.PreferredSize.Height + (pageStrip.Visible ? pageStrip.PreferredSize.Height : 0);
+            int h = header.PreferredSize.Height + (pageStrip.Visible ? page : 0);
             if (Height != h) Height = h;
         }
     }
