@@ -25,7 +25,6 @@ namespace DevExpress.XtraWaitForm
         public ProgressPanel()
         {
             SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint, true);
-            appearance.Attach(this);
             appearance.Changed += delegate { Invalidate(); };
             BarAnimationElementThickness = 5;
             timer.Tick += delegate { phase = (phase + 1) % 8; Invalidate(); };
@@ -59,14 +58,25 @@ namespace DevExpress.XtraWaitForm
             timer.Enabled = Visible;
         }
 
+        /// <summary>The appearance's back colour, when used, wins over the panel's own.</summary>
+        protected override void OnPaintBackground(PaintEventArgs e)
+        {
+            if (appearance.Options.UseBackColor && !appearance.BackColor.IsEmpty)
+                using (var brush = new SolidBrush(appearance.BackColor)) e.Graphics.FillRectangle(brush, ClientRectangle);
+            else base.OnPaintBackground(e);
+        }
+
+        private Color TextColor { get { return appearance.Options.UseForeColor && !appearance.ForeColor.IsEmpty ? appearance.ForeColor : ForeColor; } }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
             const int ring = 28;
-            Font captionFont = new Font(Font.FontFamily, Font.Size + 2, FontStyle.Regular);
+            Font font = appearance.Options.UseFont ? appearance.Font : Font;
+            Font captionFont = new Font(font.FontFamily, font.Size + 2, FontStyle.Regular);
             string text2 = showDescription ? description ?? string.Empty : string.Empty;
             Size s1 = showCaption ? TextRenderer.MeasureText(caption ?? string.Empty, captionFont) : Size.Empty;
-            Size s2 = TextRenderer.MeasureText(text2, Font);
+            Size s2 = TextRenderer.MeasureText(text2, font);
             int width = ring + 10 + Math.Max(s1.Width, s2.Width), height = Math.Max(ring, s1.Height + s2.Height);
             int h = (int)contentAlignment;
             int x = (h & 0x111) != 0 ? 8 : (h & 0x444) != 0 ? ClientSize.Width - width - 8 : (ClientSize.Width - width) / 2;
@@ -82,8 +92,8 @@ namespace DevExpress.XtraWaitForm
                     e.Graphics.FillEllipse(brush, cx + (int)(Math.Cos(angle) * (ring / 2 - d)) - d / 2, cy + (int)(Math.Sin(angle) * (ring / 2 - d)) - d / 2, d, d);
             }
             int tx = x + ring + 10, ty = y + (height - s1.Height - s2.Height) / 2;
-            if (showCaption) TextRenderer.DrawText(e.Graphics, caption, captionFont, new Point(tx, ty), ForeColor);
-            TextRenderer.DrawText(e.Graphics, text2, Font, new Point(tx, ty + s1.Height), ForeColor);
+            if (showCaption) TextRenderer.DrawText(e.Graphics, caption, captionFont, new Point(tx, ty), TextColor);
+            TextRenderer.DrawText(e.Graphics, text2, font, new Point(tx, ty + s1.Height), TextColor);
             captionFont.Dispose();
         }
 

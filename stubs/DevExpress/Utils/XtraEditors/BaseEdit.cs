@@ -118,7 +118,8 @@ namespace DevExpress.XtraEditors
         {
             if (inner == null) return;
             properties.Appearance.ApplyTo(inner);
-            if (inner.AllowDrop != properties.HasDragHandlers) inner.AllowDrop = properties.HasDragHandlers;
+            bool allowDrop = AllowDrop || properties.HasDragHandlers;
+            if (inner.AllowDrop != allowDrop) inner.AllowDrop = allowDrop;
         }
 
         /// <summary>The editor's value: set it to show it, read it for what the user entered.</summary>
@@ -182,6 +183,17 @@ namespace DevExpress.XtraEditors
 
         /// <summary>True while the value is shown by code (changes of the control are not the user's).</summary>
         protected bool IsShowingValue { get { return lockDisplay > 0; } }
+
+        /// <summary>Drops on the hosted control reach this editor's drag events.</summary>
+        public override bool AllowDrop
+        {
+            get { return base.AllowDrop; }
+            set
+            {
+                base.AllowDrop = value;
+                if (inner != null) inner.AllowDrop = value || properties.HasDragHandlers;
+            }
+        }
 
         public override string Text
         {

@@ -163,16 +163,36 @@ namespace DevExpress.XtraEditors
         public AppearanceObject Appearance { get { return appearance; } }
         public UserLookAndFeel LookAndFeel { get { return lookAndFeel; } }
 
-        /// <summary>The size of the first panel (the splitter's distance from the left or top).</summary>
+        /// <summary>
+        /// The size of the first panel (the splitter's distance from the left or top). A position the
+        /// current size cannot take yet is kept and placed once the control is large enough.
+        /// </summary>
         public int SplitterPosition
         {
-            get { return SplitterDistance; }
+            get { return pendingPosition >= 0 ? pendingPosition : SplitterDistance; }
             set
             {
-                int max = (Orientation == Orientation.Vertical ? Width : Height) - SplitterWidth - Panel2MinSize;
-                if (max < Panel1MinSize) return; // not laid out yet: too small to place the splitter
-                SplitterDistance = Math.Max(Panel1MinSize, Math.Min(max, value));
+                pendingPosition = value;
+                PlaceSplitter();
             }
+        }
+
+        private int pendingPosition = -1;
+
+        private void PlaceSplitter()
+        {
+            if (pendingPosition < 0) return;
+            int max = (Orientation == Orientation.Vertical ? Width : Height) - SplitterWidth - Panel2MinSize;
+            if (max < Panel1MinSize || max < pendingPosition) return;
+            int position = Math.Max(Panel1MinSize, pendingPosition);
+            pendingPosition = -1;
+            SplitterDistance = position;
+        }
+
+        protected override void OnSizeChanged(EventArgs e)
+        {
+            base.OnSizeChanged(e);
+            PlaceSplitter();
         }
 
         /// <summary>Which panel Collapsed hides.</summary>

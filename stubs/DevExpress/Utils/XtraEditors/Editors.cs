@@ -17,11 +17,48 @@ namespace DevExpress.XtraEditors
     /// <summary>A one-line text editor over a TextBox; EditValue is the text the user enters.</summary>
     public class TextEdit : BaseEdit
     {
+        private Label prompt;
+
         public TextEdit()
         {
             // Editors over a ComboBox or a date picker read their own value from it.
-            if (InnerControl is TextBox)
-                InnerControl.TextChanged += delegate { if (!IsShowingValue) SetEditValueFromUser(ParseText(InnerControl.Text)); };
+            TextBox box = TextBox;
+            if (box == null) return;
+            box.TextChanged += delegate
+            {
+                if (!IsShowingValue) SetEditValueFromUser(ParseText(box.Text));
+                UpdatePrompt();
+            };
+            box.GotFocus += delegate { UpdatePrompt(); };
+            box.LostFocus += delegate { UpdatePrompt(); };
+            UpdatePrompt();
+        }
+
+        /// <summary>
+        /// Shows Properties.NullValuePrompt (or NullText for a null value) in grey over the empty,
+        /// unfocused text box; the prompt is never the editor's text.
+        /// </summary>
+        private void UpdatePrompt()
+        {
+            TextBox box = TextBox;
+            if (box == null) return;
+            bool isNull = EditValue == null || EditValue is DBNull;
+            string text = !string.IsNullOrEmpty(Properties.NullValuePrompt) && box.TextLength == 0 ? Properties.NullValuePrompt
+                : isNull && box.TextLength == 0 ? Properties.NullText : null;
+            bool show = !string.IsNullOrEmpty(text) && !box.Focused;
+            if (!show)
+            {
+                if (prompt != null) prompt.Visible = false;
+                return;
+            }
+            if (prompt == null)
+            {
+                prompt = new Label { AutoSize = true, Location = new Point(1, 1), ForeColor = SystemColors.GrayText, BackColor = Color.Transparent, Cursor = Cursors.IBeam };
+                prompt.Click += delegate { box.Focus(); };
+                box.Controls.Add(prompt);
+            }
+            prompt.Text = text;
+            prompt.Visible = true;
         }
 
         protected override RepositoryItem CreateRepositoryItem() { return new RepositoryItemTextEdit(); }
@@ -41,7 +78,14 @@ namespace DevExpress.XtraEditors
                 TextBox.ReadOnly = Properties.ReadOnly;
                 TextBox.MaxLength = Properties.MaxLength > 0 ? Properties.MaxLength : 32767;
                 if (Properties.PasswordChar != '\0') TextBox.PasswordChar = Properties.PasswordChar;
+                UpdatePrompt();
             }
+        }
+
+        protected override void ShowValue(object value)
+        {
+            base.ShowValue(value);
+            UpdatePrompt();
         }
 
         public void SelectAll() { if (TextBox != null) TextBox.SelectAll(); }

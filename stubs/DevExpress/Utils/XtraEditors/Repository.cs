@@ -25,7 +25,8 @@ namespace DevExpress.XtraEditors.Repository
         private readonly AppearanceObject appearanceReadOnly = new AppearanceObject();
         private readonly AppearanceObject appearanceDisabled = new AppearanceObject();
         private readonly UserLookAndFeel lookAndFeel;
-        private int updateCount, initCount;
+        private int updateCount;
+        private int initCount;
         private bool readOnly, autoHeight = true;
         private BorderStyles borderStyle = BorderStyles.Default;
         private string nullText = string.Empty;
@@ -85,9 +86,11 @@ namespace DevExpress.XtraEditors.Repository
 
         public virtual void BeginUpdate() { updateCount++; }
         public virtual void EndUpdate() { if (updateCount > 0 && --updateCount == 0) OnPropertiesChanged(); }
-        public void BeginInit() { initCount++; }
-        public void EndInit() { if (initCount > 0 && --initCount == 0) OnPropertiesChanged(); }
+        public virtual void BeginInit() { initCount++; }
+        public virtual void EndInit() { if (initCount > 0 && --initCount == 0) OnPropertiesChanged(); }
         public bool IsLoading { get { return initCount > 0; } }
+        /// <summary>How many BeginInit calls are open.</summary>
+        protected int InitLevel { get { return initCount; } }
 
         /// <summary>The text an editor shows for a value, after CustomDisplayText handlers.</summary>
         public virtual string GetDisplayText(object editValue)
@@ -129,7 +132,8 @@ namespace DevExpress.XtraEditors.Repository
     {
         private int maxLength;
         public override string EditorTypeName { get { return "TextEdit"; } }
-        public string NullValuePrompt { get; set; }
+        private string nullValuePrompt;
+        public string NullValuePrompt { get { return nullValuePrompt; } set { nullValuePrompt = value; OnPropertiesChanged(); } }
         public int MaxLength { get { return maxLength; } set { maxLength = value; OnPropertiesChanged(); } }
         public char PasswordChar { get; set; }
     }
@@ -153,11 +157,27 @@ namespace DevExpress.XtraEditors.Repository
         private readonly EditorButtonCollection buttons = new EditorButtonCollection();
         private TextEditStyles textEditStyle = TextEditStyles.Standard;
 
+        private EditorButton defaultButton;
+
         public RepositoryItemButtonEdit()
         {
             ButtonPredefines kind;
-            if (HasDefaultButton(out kind)) buttons.Add(new EditorButton(kind));
+            if (HasDefaultButton(out kind)) buttons.Add(defaultButton = new EditorButton(kind));
             buttons.CollectionChanged += delegate { OnPropertiesChanged(); };
+        }
+
+        /// <summary>Designer code lists every button itself: the untouched default one makes way for them.</summary>
+        public override void BeginInit()
+        {
+            if (!IsLoading && buttons.Count == 1 && buttons[0] == defaultButton) buttons.Remove(defaultButton);
+            base.BeginInit();
+        }
+
+        /// <summary>An item left without buttons after designer code gets its default one back.</summary>
+        public override void EndInit()
+        {
+            if (InitLevel == 1 && buttons.Count == 0 && defaultButton != null) buttons.Add(defaultButton);
+            base.EndInit();
         }
 
         /// <summary>The button a new item of this kind starts with.</summary>
