@@ -298,35 +298,35 @@ namespace qualenix
             if (this.IsDisposed == true) return;//30.05.2017 проверка, что уже удалили объект. 
             base.Dispose(disposing);
 
-            Visual.ClearBeforeBase(this);
+            Services.Visual.ClearBeforeBase(this);
 
             if (this.cmsDropDownMenu != null)
             {
-                Visual.ClearAndDispose(this.cmsDropDownMenu);
+                Services.Visual.ClearAndDispose(this.cmsDropDownMenu);
                 this.cmsDropDownMenu = null;
             }
 
             if (sbtnLeft != null)
             {
-                Visual.ClearAndDispose(this.sbtnLeft);
+                Services.Visual.ClearAndDispose(this.sbtnLeft);
                 this.sbtnLeft = null;
             }
 
             if (sbtnList != null)
             {
-                Visual.ClearAndDispose(this.sbtnList);
+                Services.Visual.ClearAndDispose(this.sbtnList);
                 this.sbtnList = null;
             }
 
             if (sbtnRight != null)
             {
-                Visual.ClearAndDispose(this.sbtnRight);
+                Services.Visual.ClearAndDispose(this.sbtnRight);
                 this.sbtnRight = null;
             }
             
             if (_tsmiLastSelect != null)
             {
-                Visual.ClearAndDispose(_tsmiLastSelect);
+                Services.Visual.ClearAndDispose(_tsmiLastSelect);
                 _tsmiLastSelect = null;
             }
             
@@ -337,7 +337,7 @@ namespace qualenix
                 components.Dispose();
             }
 
-            Visual.ClearAfterBase(this);
+            Services.Visual.ClearAfterBase(this);
         }
 
         private void InitializeComponent()

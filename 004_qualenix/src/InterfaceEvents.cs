@@ -6,9 +6,6 @@ using QWhale.Common;
 
 namespace qualenix
 {
-    /// <summary>Обработчик выполняемой фоновой задачи</summary>
-    public delegate void SimpleMethod();
-
     /// <summary>Обработчик проверки сетевого соединения</summary>
     public delegate void CheckWebConnectionEvent(string Url, string Error, bool Connect);
 

@@ -342,7 +342,7 @@ namespace qualenix
 
 			// Runs only once. The IsDisposed check above returns early on any repeated call.
 			base.Dispose(disposing);
-			Visual.ClearBeforeBase(this);
+			Services.Visual.ClearBeforeBase(this);
 
 			if(_timer != null)
 			{
@@ -383,22 +383,22 @@ namespace qualenix
 			}
 			if(cmsDropDownMenu != null)
 			{
-				Visual.ClearAndDispose(cmsDropDownMenu);
+				Services.Visual.ClearAndDispose(cmsDropDownMenu);
 				cmsDropDownMenu = null;
 			}
 			if(sbtnLeft != null)
 			{
-				Visual.ClearAndDispose(sbtnLeft);
+				Services.Visual.ClearAndDispose(sbtnLeft);
 				sbtnLeft = null;
 			}
 			if(sbtnRight != null)
 			{
-				Visual.ClearAndDispose(sbtnRight);
+				Services.Visual.ClearAndDispose(sbtnRight);
 				sbtnRight = null;
 			}
 			if(sbtnList != null)
 			{
-				Visual.ClearAndDispose(sbtnList);
+				Services.Visual.ClearAndDispose(sbtnList);
 				sbtnList = null;
 			}
 			if(Class != null)
@@ -420,7 +420,7 @@ namespace qualenix
 			{
 				components.Dispose();
 			}
-			Visual.ClearAfterBase(this);
+			Services.Visual.ClearAfterBase(this);
 		}
 
 		private void Class_RemoteEvent(Item sender)

@@ -1484,43 +1484,43 @@ namespace qualenix
                         _class.RemoteEvent -= this.Class_RemoteEvent;
                         _class = null;
                     }
-                    Visual.ClearAndDispose(this.contextMenuStrip1);
+                    Services.Visual.ClearAndDispose(this.contextMenuStrip1);
                     if (_activeItem != null)
                     {
-                        Visual.ClearAndDispose(_activeItem);
+                        Services.Visual.ClearAndDispose(_activeItem);
                         this._activeItem = null;
                     }
                     if (images != null)
                     {
                         images.Clear();
-                        Visual.ClearAndDispose(this.images);
+                        Services.Visual.ClearAndDispose(this.images);
                         this.images = null;
                     }
                     if (_packs_list != null)
                     {
                         _packs_list.Clear();
-                        Visual.ClearAndDispose(_packs_list);
+                        Services.Visual.ClearAndDispose(_packs_list);
                         _packs_list = null;
                     }
                     if (Parent != null && Parent is PackControl)
                     {
-                        Visual.ClearAndDispose(Parent);
+                        Services.Visual.ClearAndDispose(Parent);
                         Parent = null;
                     }
                     if (_packs != null)
                     {
                         _packs.Clear();
-                        Visual.ClearAndDispose(_packs);
+                        Services.Visual.ClearAndDispose(_packs);
                         _packs = null;
                     }
                     this.OnChangePack = null;
-                    Visual.ClearBeforeBase(this);
+                    Services.Visual.ClearBeforeBase(this);
                 }
                 catch { }
             }
             if (disposing)
             {
-                Visual.ClearAfterBase(this);
+                Services.Visual.ClearAfterBase(this);
                 if (this.components != null)
                     this.components.Dispose();
             }

@@ -9,11 +9,6 @@ using System.Text.RegularExpressions;
 using Wintellect.PowerCollections;
 
 namespace qualenix {
-    public delegate void XQChange(object sender);
-    /// <summary>
-    /// The value is not stored. The SourceType property derives it from SourceXML and SourcePath.
-    /// </summary>
-    public enum SourceType { Item, Файл, Папка, Url, Текст, Нет }
     public class XQueryDataSource : IDisposable {
         public event XQChange Changed;
         public event XQueryChange XQueryChanged;

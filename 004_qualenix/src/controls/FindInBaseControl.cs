@@ -423,10 +423,4 @@ namespace qualenix.controls
 			}
 		}
 	}
-
-	/// <summary>
-	/// None never widens the search. Full widens up to the connection. Parents widens only through
-	/// bases on the same host.
-	/// </summary>
-	public enum FindMode { None, Full, Parents }
 }

@@ -3,7 +3,9 @@ using System.Windows.Forms;
 namespace qualenix.controls
 {
     /// <summary>
-    /// Local is the default value 0; the members are implicitly numbered in the order listed.
+    /// How far FindInBaseControl widens its search. None never widens. Full widens up to the
+    /// connection. Parents widens only through bases on the same host. Local and Supports widen
+    /// through the bases like Parents, without the host limit.
     /// </summary>
-    internal enum FindMode { Local, Parents, Supports, Full }
+    public enum FindMode { None, Local, Parents, Supports, Full }
 }
