@@ -14,7 +14,8 @@ namespace DevExpress.Utils
     public enum WordWrap { Default, Wrap, NoWrap }
     public enum Trimming { Default, None, Character, Word, EllipsisCharacter, EllipsisWord, EllipsisPath }
     public enum EditorShowMode { Default, MouseDown, MouseUp, Click, MouseDownFocused }
-    public enum Locations { Default, Top, Bottom, Left, Right }
+    // Captions beside a control (Left, Right) come before those above or below it: 004 ObjectControl compares with <= Right.
+    public enum Locations { Default, Left, Right, Top, Bottom }
     public enum ToolTipAnchor { Default, Object, Cursor }
 
     /// <summary>Which of an appearance's values override the control's own.</summary>
