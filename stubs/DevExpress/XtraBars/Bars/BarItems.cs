@@ -148,7 +148,7 @@ namespace DevExpress.XtraBars
     {
         private string caption = string.Empty, hint;
         private Image glyph;
-        private int imageIndex = -1, updating;
+        private int imageIndex = -1, updating, width;
         private bool enabled = true;
         private BarItemVisibility visibility = BarItemVisibility.Always;
         private BarItemLinkAlignment alignment;
@@ -169,7 +169,7 @@ namespace DevExpress.XtraBars
         public bool CloseSubMenuOnClick { get; set; } = true;
         public BorderStyles Border { get; set; }
         public StringAlignment TextAlignment { get; set; }
-        public int Width { get; set; }
+        public int Width { get { return width; } set { width = value; UpdateViews(); } }
         public bool IsDisposed { get; private set; }
         public BarManager Manager { get; internal set; }
 

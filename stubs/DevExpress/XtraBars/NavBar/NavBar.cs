@@ -92,7 +92,7 @@ namespace DevExpress.XtraNavBar
         private readonly FlowLayoutPanel buttons = new FlowLayoutPanel();
         private NavBarGroup activeGroup;
         private int updating;
-        private bool hideGroupCaptions;
+        private bool hideGroupCaptions, inUpdate, again;
 
         public NavBarControl()
         {
@@ -145,9 +145,22 @@ namespace DevExpress.XtraNavBar
         public void BeginInit() { BeginUpdate(); }
         public void EndInit() { EndUpdate(); }
 
+        /// <summary>Shows the active group's container and a button per group. Showing a container can make the
+        /// project's controls change their group (VisibleChanged handlers); such changes are applied after.</summary>
         internal void UpdateView()
         {
             if (updating > 0) return;
+            if (inUpdate) { again = true; return; }
+            inUpdate = true;
+            try
+            {
+                do { again = false; Arrange(); } while (again);
+            }
+            finally { inUpdate = false; }
+        }
+
+        private void Arrange()
+        {
             if (activeGroup == null || !activeGroup.Visible || activeGroup.NavBar != this)
             {
                 activeGroup = null;
