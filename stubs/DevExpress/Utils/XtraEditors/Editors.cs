@@ -381,8 +381,12 @@ namespace DevExpress.XtraEditors
 
         private ComboBox Combo { get { return (ComboBox)InnerControl; } }
 
+        /// <summary>With the text editor hidden only the buttons show, and the Combo button opens a list of the items.</summary>
+        private bool TextHidden { get { return Properties.TextEditStyle == TextEditStyles.HideTextEditor; } }
+
         protected override bool ShowsButton(EditorButton button)
         {
+            if (TextHidden) return base.ShowsButton(button);
             return base.ShowsButton(button) && button.Kind != ButtonPredefines.Combo && button.Kind != ButtonPredefines.DropDown;
         }
 
@@ -390,6 +394,7 @@ namespace DevExpress.XtraEditors
         {
             base.ApplyProperties();
             ComboBox combo = Combo;
+            combo.Visible = !TextHidden;
             rebuilding = true;
             try
             {
@@ -434,9 +439,40 @@ namespace DevExpress.XtraEditors
         public event EventHandler SelectedValueChanged { add { Properties.SelectedValueChanged += value; } remove { Properties.SelectedValueChanged -= value; } }
         public event EventHandler SelectedIndexChanged { add { Properties.SelectedIndexChanged += value; } remove { Properties.SelectedIndexChanged -= value; } }
 
-        public override bool IsPopupOpen { get { return Combo.DroppedDown; } }
-        public override void ShowPopup() { if (CanShowPopup()) Combo.DroppedDown = true; }
-        public override void ClosePopup() { Combo.DroppedDown = false; }
+        public override bool IsPopupOpen { get { return TextHidden ? base.IsPopupOpen : Combo.DroppedDown; } }
+
+        public override void ShowPopup()
+        {
+            if (TextHidden) base.ShowPopup();
+            else if (CanShowPopup()) Combo.DroppedDown = true;
+        }
+
+        public override void ClosePopup()
+        {
+            if (TextHidden) base.ClosePopup();
+            else Combo.DroppedDown = false;
+        }
+
+        /// <summary>The list of items a hidden-text combo box drops down; a click or Enter chooses.</summary>
+        protected override Form CreatePopupForm()
+        {
+            var form = new PopupContainerForm();
+            var list = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
+            foreach (object item in Properties.Items) list.Items.Add(item);
+            list.SelectedIndex = Properties.Items.IndexOf(EditValue);
+            list.Click += delegate { if (list.SelectedIndex >= 0) ClosePopup(); };
+            list.KeyDown += delegate(object s, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) ClosePopup(); };
+            form.Controls.Add(list);
+            int rows = Math.Max(1, Math.Min(Properties.DropDownRows, Properties.Items.Count));
+            form.ClientSize = new Size(Math.Max(Width, 120), rows * list.ItemHeight + 4);
+            return form;
+        }
+
+        protected override object GetPopupValue(Form popup)
+        {
+            var list = (ListBox)popup.Controls[0];
+            return list.SelectedIndex >= 0 ? list.SelectedItem : EditValue;
+        }
     }
 
     public class MRUEdit : ComboBoxEdit
