@@ -98,11 +98,10 @@ namespace DevExpress.DashboardWpf.Internal
         void FillMasterFilterItems(string itemName)
         {
             var masterFilterItems = new List<string>();
-            // The master name is added only if this item has a master view model; the check uses
-            // itemName, not masterFilterItem.
+            // The master name is added only if the provider has a master view model for it.
             foreach (string masterFilterItem in DevExpress.DashboardCommon.Native.DashboardExportModelConfigurator.GetMasterFilterItems(dashboard, itemName))
             {
-                if(itemProvider.GetMasterItem(itemName) != null) {
+                if(itemProvider.GetMasterItem(masterFilterItem) != null) {
                     masterFilterItems.Add(masterFilterItem);
                 }
             }

@@ -6,7 +6,9 @@ namespace DevExpress.DashboardWpf.Internal {
     using DevExpress.DashboardCommon;
     using DevExpress.DashboardCommon.ViewModel;
     using DevExpress.DashboardCommon.Native;
+    using DevExpress.DashboardCommon.Printing;
     using DevExpress.DashboardCommon.ViewerData;
+    using DashboardRestfulService = DevExpress.DashboardCommon.Native.DashboardRestfulService;
 
     /// <summary>
     /// Base behavior for non-grid items: keeps the master filter tuples and drill-down path of one

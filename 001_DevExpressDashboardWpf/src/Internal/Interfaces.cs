@@ -183,3 +183,38 @@ namespace DevExpress.DashboardWpf.Internal {
         GridLength ItemHeight { get; set; }
     }
 }
+namespace DevExpress.DashboardWpf.Internal {
+    /// <exclude />
+    /// <summary>
+    /// For internal use.
+    /// </summary>
+    public interface IBaseDashboardViewModel {
+        DevExpress.Mvvm.BindableBase Title { get; }
+        IDashboardItemWrapper Layout { get; }
+        void Invalidate(Action action);
+    }
+    /// <exclude />
+    /// <summary>
+    /// For internal use.
+    /// </summary>
+    public interface IDashboardItemWrapper {
+        ILayoutItemViewModel ViewModel { get; }
+        IEnumerable<IDashboardItemWrapper> Children { get; }
+    }
+    /// <exclude />
+    /// <summary>
+    /// For internal use.
+    /// </summary>
+    public interface IDashboardItemViewModelXpf {
+        string DashboardItemName { get; }
+        DashboardItemType ItemType { get; }
+    }
+    /// <exclude />
+    /// <summary>
+    /// The rendered size of an item's panel, for exporting it at that size.
+    /// </summary>
+    public interface ILayoutItemSizeService {
+        double ActualWidth { get; }
+        double ActualHeight { get; }
+    }
+}
