@@ -45,7 +45,7 @@ namespace DevExpress.DashboardWpf {
 		/// Runs the action on the control's dispatcher once the current work is done.
 		/// </summary>
 		public void Add(Action action) {
-			Dispatcher.BeginInvoke(action);
+			Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
 		}
 		public object FindResource(object resourceKey) {
 			object resource;

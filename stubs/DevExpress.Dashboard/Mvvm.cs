@@ -101,7 +101,7 @@ namespace DevExpress.Mvvm.UI {
 	public class DispatcherService : ViewServiceBase {
 		readonly Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 		public DispatcherOperation BeginInvoke(Action action) {
-			return dispatcher.BeginInvoke(action);
+			return dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
 		}
 	}
 }

@@ -15,38 +15,57 @@ namespace DevExpress.DashboardWpf.Internal {
 	/// when the batch started. A cancelled batch hands on nothing more.
 	/// </summary>
 	public class AsyncLoader {
-		public Task Load(Dictionary<string, IList<string>> itemToMasterGraph, Dictionary<string, IEnumerable<DashboardItemState>> initialStates, IDashboardInteractivityItemProvider itemProvider, CancellationToken cancellationToken, DashboardErrorViewModel dashboardError) {
-			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-			Dictionary<string, List<DashboardItemState>> startStates = initialStates.ToDictionary(pair => pair.Key, pair => pair.Value.ToList());
-			List<string> order = GetLoadOrder(itemToMasterGraph);
-			return Task.Factory.StartNew(() => {
-				Dictionary<string, DashboardItemState> loadedStates = new Dictionary<string, DashboardItemState>();
-				foreach(string itemName in order) {
-					if(cancellationToken.IsCancellationRequested)
-						return;
-					List<DashboardItemState> masterStates = itemToMasterGraph[itemName].Select(master => loadedStates.ContainsKey(master) ? loadedStates[master] : GetStartState(startStates, itemName, master))
-						.Where(state => state != null && !state.IsEmpty()).ToList();
-					DashboardItemDataInfo data = null;
-					Exception error = null;
-					try {
-						data = itemProvider.GetItemData(itemName, masterStates);
-					} catch(Exception e) {
-						error = e;
-					}
-					dispatcher.Invoke(new Action(() => {
-						if(cancellationToken.IsCancellationRequested)
-							return;
-						IDashboardInteractivityItem item = itemProvider.GetItem(itemName);
-						if(error != null) {
-							dashboardError.HasErrors = true;
-							dashboardError.ErrorMessage = error.Message;
-						} else {
-							item.SetItemData(data, item.IsCompleteDataNeeded ? item.CompleteItemData : null);
-						}
-						loadedStates[itemName] = item.OnLoadData(data);
-					}));
+		readonly Dictionary<string, DashboardItemState> loadedStates = new Dictionary<string, DashboardItemState>();
+		Dictionary<string, IList<string>> itemToMasterGraph;
+		Dictionary<string, List<DashboardItemState>> startStates;
+		IDashboardInteractivityItemProvider itemProvider;
+		CancellationToken cancellationToken;
+		DashboardErrorViewModel dashboardError;
+		Dispatcher dispatcher;
+		List<string> order;
+		public void Load(Dictionary<string, IList<string>> itemToMasterGraph, Dictionary<string, IEnumerable<DashboardItemState>> initialStates, IDashboardInteractivityItemProvider itemProvider, CancellationToken cancellationToken, DashboardErrorViewModel dashboardError) {
+			this.itemToMasterGraph = itemToMasterGraph;
+			this.startStates = initialStates.ToDictionary(pair => pair.Key, pair => pair.Value.ToList());
+			this.itemProvider = itemProvider;
+			this.cancellationToken = cancellationToken;
+			this.dashboardError = dashboardError;
+			this.dispatcher = Dispatcher.CurrentDispatcher;
+			this.order = GetLoadOrder(itemToMasterGraph);
+			LoadNext(0);
+		}
+		/// <summary>
+		/// The data is fetched on a worker thread; the result goes to the item on the dispatcher,
+		/// which then starts the next item.
+		/// </summary>
+		void LoadNext(int index) {
+			if(index == order.Count || cancellationToken.IsCancellationRequested)
+				return;
+			string itemName = order[index];
+			List<DashboardItemState> masterStates = itemToMasterGraph[itemName].Select(master => loadedStates.ContainsKey(master) ? loadedStates[master] : GetStartState(startStates, itemName, master))
+				.Where(state => state != null && !state.IsEmpty()).ToList();
+			Task.Factory.StartNew(() => {
+				DashboardItemDataInfo data = null;
+				Exception error = null;
+				try {
+					data = itemProvider.GetItemData(itemName, masterStates);
+				} catch(Exception e) {
+					error = e;
 				}
-			}, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+				dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => OnItemDataLoaded(index, data, error)));
+			});
+		}
+		void OnItemDataLoaded(int index, DashboardItemDataInfo data, Exception error) {
+			if(cancellationToken.IsCancellationRequested)
+				return;
+			IDashboardInteractivityItem item = itemProvider.GetItem(order[index]);
+			if(error != null) {
+				dashboardError.HasErrors = true;
+				dashboardError.ErrorMessage = error.Message;
+			} else {
+				item.SetItemData(data, item.IsCompleteDataNeeded ? item.CompleteItemData : null);
+			}
+			loadedStates[order[index]] = item.OnLoadData(data);
+			LoadNext(index + 1);
 		}
 		static DashboardItemState GetStartState(Dictionary<string, List<DashboardItemState>> startStates, string itemName, string masterName) {
 			List<DashboardItemState> states;
