@@ -142,11 +142,7 @@ namespace DevExpress.XtraGrid
 
         void ISupportInitialize.BeginInit() { updateCount++; }
 
-        void ISupportInitialize.EndInit()
-        {
-            if (updateCount > 0)
-                updateCount--;
-        }
+        void ISupportInitialize.EndInit() { EndUpdate(); }
     }
 
     /// <summary>The record navigator below the grid; the stand-in keeps its format only.</summary>
