@@ -101,7 +101,7 @@ namespace DevExpress.XtraTreeList
             View.AfterCheck += (s, e) =>
             {
                 var node = e.Node.Tag as TreeListNode;
-                if (syncing || node == null || e.Action == TreeViewAction.Unknown)
+                if (syncing || node == null)
                     return;
                 OnUserCheck(node, e.Node.Checked);
             };
@@ -146,6 +146,22 @@ namespace DevExpress.XtraTreeList
             View.DragOver += (s, e) => OnDragOver(e);
             View.DragDrop += (s, e) => OnDragDrop(e);
             View.DragLeave += (s, e) => OnDragLeave(e);
+            // The TreeView tells nothing of scrolling: the top row is checked after what can scroll it.
+            View.MouseWheel += (s, e) => CheckTopNode();
+            View.KeyUp += (s, e) => CheckTopNode();
+            View.AfterExpand += (s, e) => CheckTopNode();
+            View.AfterCollapse += (s, e) => CheckTopNode();
+            View.AfterSelect += (s, e) => CheckTopNode();
+        }
+
+        private TreeNode lastTopNode;
+
+        private void CheckTopNode()
+        {
+            if (View.TopNode == lastTopNode)
+                return;
+            lastTopNode = View.TopNode;
+            TopVisibleNodeIndexChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void ApplyOptions()
@@ -892,13 +908,16 @@ namespace DevExpress.XtraTreeList
                 if (n1 == null || n2 == null)
                     return 0;
                 int result = string.Compare(n1.GetDisplayText(column), n2.GetDisplayText(column), StringComparison.CurrentCulture);
+                if (column.SortOrder == SortOrder.Descending)
+                    result = -result;
+                // A custom sort's handler gives the final order (its result already counts the sort order).
                 if (column.SortMode == DevExpress.XtraGrid.ColumnSortMode.Custom && treeList.CustomColumnSort != null)
                 {
                     var args = new CustomColumnSortEventArgs(n1, n2, column, column.SortOrder, result);
                     treeList.CustomColumnSort(treeList, args);
                     result = args.Result;
                 }
-                return column.SortOrder == SortOrder.Descending ? -result : result;
+                return result;
             }
         }
 
