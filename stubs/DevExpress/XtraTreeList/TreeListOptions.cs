@@ -301,12 +301,7 @@ namespace DevExpress.XtraTreeList.Menu
         {
             var strip = new ContextMenuStrip();
             foreach (DXMenuItem item in Items)
-            {
-                DXMenuItem source = item;
-                var menuItem = new ToolStripMenuItem(item.Caption, item.Image) { Enabled = item.Enabled };
-                menuItem.Click += (s, e) => source.PerformClick();
-                strip.Items.Add(menuItem);
-            }
+                strip.Items.Add(item.CreateToolStripItem());
             strip.Closed += (s, e) => treeList.BeginInvoke(new Action(strip.Dispose));
             strip.Show(treeList, pt);
         }

@@ -274,11 +274,11 @@ namespace DevExpress.XtraGrid.Views.Base
                     gc.SortMode = DataGridViewColumnSortMode.NotSortable;
                     gc.Frozen = column.Fixed == FixedStyle.Left;
                     gc.Tag = column;
-                    if (!column.AppearanceCell.BackColor.IsEmpty)
+                    if (column.AppearanceCell.Options.UseBackColor)
                         gc.DefaultCellStyle.BackColor = column.AppearanceCell.BackColor;
-                    if (!column.AppearanceCell.ForeColor.IsEmpty)
+                    if (column.AppearanceCell.Options.UseForeColor)
                         gc.DefaultCellStyle.ForeColor = column.AppearanceCell.ForeColor;
-                    if (column.AppearanceCell.Font != null)
+                    if (column.AppearanceCell.Options.UseFont)
                         gc.DefaultCellStyle.Font = column.AppearanceCell.Font;
                     grid.Columns.Add(gc);
                 }

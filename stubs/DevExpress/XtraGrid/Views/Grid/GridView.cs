@@ -222,12 +222,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             var strip = new ContextMenuStrip();
             foreach (DXMenuItem item in Items)
-            {
-                DXMenuItem source = item;
-                var menuItem = new ToolStripMenuItem(item.Caption, item.Image) { Enabled = item.Enabled, Tag = item.Tag };
-                menuItem.Click += (s, e) => source.PerformClick();
-                strip.Items.Add(menuItem);
-            }
+                strip.Items.Add(item.CreateToolStripItem());
             strip.Closed += (s, e) => control.BeginInvoke(new Action(strip.Dispose));
             strip.Show(control, location);
         }
