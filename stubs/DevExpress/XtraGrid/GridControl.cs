@@ -15,7 +15,7 @@ namespace DevExpress.XtraGrid
     public enum ColumnSortMode { Default, Value, DisplayText, Custom }
 
     /// <summary>Grid control: a UserControl with a docked DataGridView that shows the rows of its DataSource.</summary>
-    public class GridControl : UserControl, ISupportInitialize
+    public class GridControl : UserControl, ISupportInitialize, ISupportLookAndFeel
     {
         public const int InvalidRowHandle = int.MinValue;
 

@@ -19,7 +19,7 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
-    public class TreeList : Control, ISupportInitialize
+    public class TreeList : Control, ISupportInitialize, ISupportLookAndFeel
     {
         internal readonly TreeView View;
         private readonly Dictionary<TreeListColumn, string> autoFilters = new Dictionary<TreeListColumn, string>();

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.Utils.Menu;
 using DevExpress.XtraEditors.Controls;
+using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Drawing;
 using DevExpress.XtraGrid.Views.Base;
@@ -358,21 +359,14 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// <summary>The checked-list filter popup of a column header (the stand-in has no header filter popup).</summary>
     public class FilterPopupCheckedListBoxEventArgs : EventArgs
     {
-        public FilterPopupCheckedListBoxEventArgs(GridColumn column, FilterPopupCheckedComboBox checkedComboBox)
+        public FilterPopupCheckedListBoxEventArgs(GridColumn column, RepositoryItemCheckedComboBoxEdit checkedComboBox)
         {
             Column = column;
             CheckedComboBox = checkedComboBox;
         }
 
         public GridColumn Column { get; private set; }
-        public FilterPopupCheckedComboBox CheckedComboBox { get; private set; }
-    }
-
-    public class FilterPopupCheckedComboBox
-    {
-        public event EventHandler Popup;
-
-        protected void OnPopup() { Popup?.Invoke(this, EventArgs.Empty); }
+        public RepositoryItemCheckedComboBoxEdit CheckedComboBox { get; private set; }
     }
 
     public delegate void FooterCellCustomDrawEventHandler(object sender, FooterCellCustomDrawEventArgs e);
