@@ -389,13 +389,15 @@ namespace DevExpress.XtraLayout
             return h;
         }
 
-        /// <summary>Caption width shared by the left captions of this group's items.</summary>
+        /// <summary>Caption width shared by the left captions of this group's items: the widest text (a set
+        /// TextSize is a least width, or the exact width under custom size constraints).</summary>
         private int CaptionWidth()
         {
             int w = 0;
             foreach (var c in Items.List.OfType<LayoutControlItem>())
                 if (c.TextVisible && c.CaptionLeft && c.Visibility != LayoutVisibility.Never)
-                    w = Math.Max(w, c.HasCustomTextSize ? c.TextSize.Width : c.MeasureText().Width);
+                    w = Math.Max(w, c.HasCustomTextSize && c.SizeConstraintsType == SizeConstraintsType.Custom ? c.TextSize.Width
+                        : Math.Max(c.MeasureText().Width, c.HasCustomTextSize ? c.TextSize.Width : 0));
             return w;
         }
 
