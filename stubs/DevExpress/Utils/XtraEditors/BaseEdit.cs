@@ -20,7 +20,6 @@ namespace DevExpress.XtraEditors
     [DefaultEvent("EditValueChanged"), DefaultProperty("EditValue")]
     public class BaseEdit : Control, ISupportLookAndFeel
     {
-        private static ToolTip toolTips;
         private RepositoryItem properties;
         private object editValue;
         private int lockDisplay;
@@ -222,9 +221,8 @@ namespace DevExpress.XtraEditors
             set
             {
                 toolTip = value;
-                if (toolTips == null) toolTips = new ToolTip();
-                toolTips.SetToolTip(this, value);
-                if (inner != null) toolTips.SetToolTip(inner, value);
+                SharedToolTip.Set(this, value);
+                if (inner != null) SharedToolTip.Set(inner, value);
             }
         }
 
