@@ -148,12 +148,15 @@ namespace DevExpress.XtraEditors
             properties.RaiseEditValueChanged(this, EventArgs.Empty);
         }
 
-        /// <summary>Stores what the user entered; fires now, or after the delay in Delayed mode.</summary>
+        /// <summary>
+        /// Stores what the user entered; fires now, or in Buffered and Delayed mode once the input has
+        /// paused for EditValueChangedDelay milliseconds (one event for a burst of typing).
+        /// </summary>
         protected void SetEditValueFromUser(object value)
         {
             if (lockDisplay > 0 || Equals(editValue, value)) return;
             editValue = value;
-            if (properties.EditValueChangedFiringMode == EditValueChangedFiringMode.Delayed && properties.EditValueChangedDelay > 0)
+            if (properties.EditValueChangedFiringMode != EditValueChangedFiringMode.Default && properties.EditValueChangedDelay > 0)
             {
                 if (delayTimer == null)
                 {
