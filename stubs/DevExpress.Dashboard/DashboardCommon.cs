@@ -160,10 +160,6 @@ namespace DevExpress.DashboardCommon {
 	/// Look-up values that the data service loads from a data source when they are asked for.
 	/// </summary>
 	public class DynamicListLookUpSettings {
-		public string DataSourceName { get; set; }
-		public string DataMember { get; set; }
-		public string ValueMember { get; set; }
-		public string DisplayMember { get; set; }
 	}
 
 	/// <summary>
@@ -214,6 +210,5 @@ namespace DevExpress.DashboardCommon {
 	public delegate void MasterFilterSetEventHandler(object sender, MasterFilterSetEventArgs e);
 	public delegate void MasterFilterClearedEventHandler(object sender, MasterFilterClearedEventArgs e);
 	public class ExcelDataSourceBeforeFillEventArgs : EventArgs {
-		public string DataSourceName { get; set; }
 	}
 }
