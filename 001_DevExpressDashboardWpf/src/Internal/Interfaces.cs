@@ -182,8 +182,6 @@ namespace DevExpress.DashboardWpf.Internal {
         GridLength ItemWidth { get; set; }
         GridLength ItemHeight { get; set; }
     }
-}
-namespace DevExpress.DashboardWpf.Internal {
     /// <exclude />
     /// <summary>
     /// For internal use.
