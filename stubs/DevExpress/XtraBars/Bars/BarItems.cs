@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.Utils;
+using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 
@@ -242,7 +243,7 @@ namespace DevExpress.XtraBars
         internal virtual void UpdateView(ToolStripItem view)
         {
             var link = view.Tag as BarItemLink;
-            view.Text = caption;
+            if (!(view is ToolStripControlHost)) view.Text = caption;
             view.ToolTipText = string.IsNullOrEmpty(hint) ? caption : hint;
             view.Enabled = enabled;
             view.Available = visibility != BarItemVisibility.Never && (link == null || link.Visible);
@@ -379,31 +380,14 @@ namespace DevExpress.XtraBars
         }
         public event EventHandler EditValueChanged;
 
+        /// <summary>Hosts the editor the repository item builds; its EditValue follows the item's both ways.</summary>
         internal override ToolStripItem CreateViewCore(BarItemLink link, bool inMenu)
         {
-            ToolStripItem view;
-            if (edit is RepositoryItemProgressBar || edit is RepositoryItemMarqueeProgressBar)
-                view = new ToolStripProgressBar { Style = edit is RepositoryItemMarqueeProgressBar ? ProgressBarStyle.Marquee : ProgressBarStyle.Continuous };
-            else if (edit is RepositoryItemComboBox)
-            {
-                var combo = new ToolStripComboBox();
-                foreach (object o in ((RepositoryItemComboBox)edit).Items) combo.Items.Add(o);
-                combo.DropDown += (s, e) =>
-                {
-                    combo.Items.Clear();
-                    foreach (object o in ((RepositoryItemComboBox)edit).Items) combo.Items.Add(o);
-                };
-                combo.TextChanged += (s, e) => { if (!syncing) EditValue = combo.Text; };
-                view = combo;
-            }
-            else
-            {
-                var text = new ToolStripTextBox();
-                text.TextChanged += (s, e) => { if (!syncing) EditValue = text.Text; };
-                view = text;
-            }
-            view.Click += (s, e) => OnClick(link);
-            return view;
+            BaseEdit editor = (edit ?? new RepositoryItemTextEdit()).CreateEditor();
+            editor.InplaceType = InplaceType.Bars;
+            editor.EditValueChanged += (s, e) => { if (s == editor && !syncing) EditValue = editor.EditValue; };
+            editor.Click += (s, e) => OnClick(link);
+            return new ToolStripControlHost(editor) { AutoSize = false };
         }
 
         private bool syncing;
@@ -412,18 +396,13 @@ namespace DevExpress.XtraBars
         {
             base.UpdateView(view);
             view.ToolTipText = string.IsNullOrEmpty(Hint) ? Caption : Hint;
-            int w = EditWidth > 0 ? EditWidth : Width;
-            if (w > 0) view.Size = new Size(w, view.Height);
+            var host = (ToolStripControlHost)view;
+            int w = EditWidth > 0 ? EditWidth : Width > 0 ? Width : 100;
+            int h = EditHeight > 0 ? EditHeight : host.Control.PreferredSize.Height;
+            view.Size = new Size(w, h);
+            var editor = (BaseEdit)host.Control;
             syncing = true;
-            try
-            {
-                var bar = view as ToolStripProgressBar;
-                int v;
-                if (bar != null && editValue != null && int.TryParse(editValue.ToString(), out v))
-                    bar.Value = Math.Max(bar.Minimum, Math.Min(bar.Maximum, v));
-                else if (!(view is ToolStripProgressBar) && view.Text != Convert.ToString(editValue))
-                    view.Text = Convert.ToString(editValue);
-            }
+            try { if (!Equals(editor.EditValue, editValue)) editor.EditValue = editValue; }
             finally { syncing = false; }
         }
     }

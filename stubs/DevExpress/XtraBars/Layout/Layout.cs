@@ -554,7 +554,7 @@ namespace DevExpress.XtraLayout
     }
 
     [ToolboxItem(false)]
-    public class LayoutControl : Panel, ISupportInitialize
+    public class LayoutControl : Panel, ISupportInitialize, ISupportLookAndFeel
     {
         private LayoutControlGroup root;
         private int updating;

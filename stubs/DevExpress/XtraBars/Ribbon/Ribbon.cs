@@ -20,7 +20,7 @@ namespace DevExpress.XtraBars.Ribbon
     public enum RibbonVisibility { Auto, Visible, Hidden }
 
     /// <summary>A form whose ribbon and status bar are set by the designer.</summary>
-    public class RibbonForm : Form
+    public class RibbonForm : Form, ISupportLookAndFeel
     {
         private RibbonControl ribbon;
 

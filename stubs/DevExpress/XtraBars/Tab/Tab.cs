@@ -103,7 +103,7 @@ namespace DevExpress.XtraTab
     }
 
     [ToolboxItem(false)]
-    public class XtraTabControl : TabControl, ISupportInitialize
+    public class XtraTabControl : TabControl, ISupportInitialize, ISupportLookAndFeel
     {
         private const int CloseBoxWidth = 14;
         private readonly XtraTabPageCollection pages;
