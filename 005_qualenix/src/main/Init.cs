@@ -7,17 +7,10 @@ using qualenix.Attributes;
 using System.ComponentModel;
 using qualenix.Visual.Grid;
 using cyroVel.Dialogs;
-using qualenix.Drags;
-using qualenix.Dialogs.WForm;
 using System.Drawing;
 using System.Collections.Generic;
-using ixreTra.query;
-using qualenix.Visual.Grid.Columns;
-using qualenix.oi;
 using QWhale.Editor;
-using qualenix.init;
 
-using StandartIni = ixreTra.Ini;
 
 namespace main
 {

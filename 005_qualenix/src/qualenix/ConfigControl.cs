@@ -8,7 +8,6 @@ using DevExpress.XtraVerticalGrid.Rows;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraVerticalGrid.Events;
 
-using qualenixServices;
 using System.Drawing;
 
 namespace qualenix

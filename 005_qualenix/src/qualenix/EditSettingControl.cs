@@ -5,6 +5,8 @@ using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using qualenix.Services;
 using telveTor.INIParser;
+using IniParser;
+using IniParser.Model;
 
 namespace qualenix
 {
@@ -243,7 +245,7 @@ namespace qualenix
                 {
                     // Errors from the pre-base cleanup are swallowed so base.Dispose and disposal
                     // of components still run.
-                    Visual.ClearBeforeBase(this);
+                    Services.Visual.ClearBeforeBase(this);
                     _iniData = null;
                 }
                 catch
@@ -255,7 +257,7 @@ namespace qualenix
 
             if (disposing)
             {
-                Visual.ClearAfterBase(this);
+                Services.Visual.ClearAfterBase(this);
                 if (components != null)
                 {
                     components.Dispose();

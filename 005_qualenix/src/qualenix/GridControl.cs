@@ -25,7 +25,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 using qualenix.Services;
-using qualenixXML;
 
 namespace qualenix
 {

@@ -4,10 +4,8 @@ using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using cyroVel.Controls;
-using cyroVel.Controls.ItemLists;
 using qualenix.forms;
 using qualenix.Services;
-using qualenixXML;
 using Image = System.Drawing.Image;
 
 namespace qualenix
@@ -623,7 +621,7 @@ namespace qualenix
             }
             if (disposing)
             {
-                Visual.ClearBeforeBase(this);
+                Services.Visual.ClearBeforeBase(this);
                 if (_host != null)
                 {
                     _host = null;
@@ -637,7 +635,7 @@ namespace qualenix
             base.Dispose(disposing);
             if (disposing)
             {
-                Visual.ClearAfterBase(this);
+                Services.Visual.ClearAfterBase(this);
             }
         }
 
@@ -1028,7 +1026,7 @@ namespace qualenix
 
         private void OnContextMenuStripOpening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Visual.ClearAndDispose(ContextMenuStrip.Items);
+            Services.Visual.ClearAndDispose(ContextMenuStrip.Items);
             ContextMenuStrip.Items.Clear();
             if (Active)
             {

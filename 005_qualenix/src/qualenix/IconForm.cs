@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 
-using qualenixXML;
 using DevExpress.XtraBars.Alerter;
 
 namespace qualenix {

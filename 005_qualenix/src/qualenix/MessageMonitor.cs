@@ -1,4 +1,4 @@
-namespace qualenix;
+namespace qualenix {
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -46,7 +46,7 @@ public class MessageMonitor : QualenixControl {
 
   internal event SimpleEvent OnChangeState;
 
-  readonly INI ini = new("MESSAGES");
+  readonly INI ini = new INI("MESSAGES");
 
   public MessageMonitor() {
     this.InitializeComponent();
@@ -75,7 +75,7 @@ public class MessageMonitor : QualenixControl {
     }
     // Marshals to the UI thread, since callers may come from worker threads and the tab controls
     // may only be touched from the thread that created them.
-    this.BeginInvoke(() => CallAddMessage(text, category, replace));
+    this.BeginInvoke(new Action(() => CallAddMessage(text, category, replace)));
   }
 
   private void CallAddMessage(string text, string category, bool replace) {
@@ -157,9 +157,10 @@ public class MessageMonitor : QualenixControl {
 
       // если текст - XML, то форматируем его
       if (text.StartsWith("<?xml")) {
-        using xmlDocument doc = new();
-        if (doc.LoadXML(text) && doc.Root != null) {
-          text = doc.Root.GetXML(0);
+        using (xmlDocument doc = new xmlDocument()) {
+          if (doc.LoadXML(text) && doc.Root != null) {
+            text = doc.Root.GetXML(0);
+          }
         }
       }
       string[] lines = text.Split(new char[] { '\n' });
@@ -723,4 +724,5 @@ public class MessageMonitor : QualenixControl {
   private DevExpress.XtraTreeList.TreeList treeListError;
   private DevExpress.XtraTreeList.Columns.TreeListColumn description;
   private RepositoryItemMemoEdit repositoryItemDescriptionMemo;
+}
 }

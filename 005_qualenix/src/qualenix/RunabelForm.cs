@@ -145,7 +145,7 @@ namespace qualenix
                 //участие в отслеживании существования
                 try
                 {
-                    Visual.ClearBeforeBase(this);
+                    Services.Visual.ClearBeforeBase(this);
                 }
                 catch { }
             }
@@ -156,7 +156,7 @@ namespace qualenix
             if (disposing)
             {
                 //участие в отслеживании существования
-                Visual.ClearAfterBase(this);
+                Services.Visual.ClearAfterBase(this);
             }
         }
         #endregion

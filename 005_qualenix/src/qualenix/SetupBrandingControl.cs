@@ -1,6 +1,8 @@
 namespace qualenix
 {
     using global::telveTor.INIParser;
+    using IniParser;
+    using IniParser.Model;
     using System;
     using System.ComponentModel;
     using System.IO;

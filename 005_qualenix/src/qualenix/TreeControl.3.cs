@@ -125,7 +125,7 @@ namespace qualenix
 			// 
 			// tsmiPrint
 			// 
-			this.tsmiPrint.Image = qualenix.Services.Images.getImage(16, Icons.C_PRINTER);
+			this.tsmiPrint.Image = Images.getImage(16, Icons.C_PRINTER);
 			this.tsmiPrint.ImageTransparentColor = System.Drawing.Color.Fuchsia;
 			this.tsmiPrint.Name = "tsmiPrint";
 			this.tsmiPrint.ShortcutKeys = ((System.Windows.Forms.Keys)(((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift) | System.Windows.Forms.Keys.P)));
@@ -135,7 +135,7 @@ namespace qualenix
 			// 
 			// tsmiExpand
 			// 
-			this.tsmiExpand.Image = qualenix.Services.Images.getImage(16, Icons.C_TREE);
+			this.tsmiExpand.Image = Images.getImage(16, Icons.C_TREE);
 			this.tsmiExpand.ImageTransparentColor = System.Drawing.Color.Fuchsia;
 			this.tsmiExpand.Name = "tsmiExpand";
 			this.tsmiExpand.Size = new System.Drawing.Size(238, 22);
@@ -144,7 +144,7 @@ namespace qualenix
 			// 
 			// tsmiUp
 			// 
-			this.tsmiUp.Image = qualenix.Services.Images.getImage(16, Icons.C_ARROW_NW);
+			this.tsmiUp.Image = Images.getImage(16, Icons.C_ARROW_NW);
 			this.tsmiUp.ImageTransparentColor = System.Drawing.Color.Fuchsia;
 			this.tsmiUp.Name = "tsmiUp";
 			this.tsmiUp.Size = new System.Drawing.Size(238, 22);
@@ -153,7 +153,7 @@ namespace qualenix
 			// 
 			// tsmiExportInXLS
 			// 
-			this.tsmiExportInXLS.Image = qualenix.Services.Images.getImage(16, Icons.C_SHEET_SHOW_ALL_DATA);
+			this.tsmiExportInXLS.Image = Images.getImage(16, Icons.C_SHEET_SHOW_ALL_DATA);
 			this.tsmiExportInXLS.Name = "экспортВXLSToolStripMenuItem";
 			this.tsmiExportInXLS.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.E)));
 			this.tsmiExportInXLS.Size = new System.Drawing.Size(238, 22);
@@ -170,7 +170,7 @@ namespace qualenix
 			this.tsmiView.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
 			    this.tsmiParameters,
 			    this.tsmiSaveForAll});
-			this.tsmiView.Image = qualenix.Services.Images.getImage(16, Icons.C_TREE);
+			this.tsmiView.Image = Images.getImage(16, Icons.C_TREE);
 			this.tsmiView.ImageTransparentColor = System.Drawing.Color.Olive;
 			this.tsmiView.Name = "tsmiView";
 			this.tsmiView.Size = new System.Drawing.Size(238, 22);
@@ -178,7 +178,7 @@ namespace qualenix
 			// 
 			// tsmiParameters
 			// 
-			this.tsmiParameters.Image = qualenix.Services.Images.getImage(16, Icons.C_INSPECTORNODE);
+			this.tsmiParameters.Image = Images.getImage(16, Icons.C_INSPECTORNODE);
 			this.tsmiParameters.ImageTransparentColor = System.Drawing.Color.Olive;
 			this.tsmiParameters.Name = "tsmiParameters";
 			this.tsmiParameters.Size = new System.Drawing.Size(202, 22);
@@ -187,7 +187,7 @@ namespace qualenix
 			// 
 			// tsmiSaveForAll
 			// 
-			this.tsmiSaveForAll.Image = qualenix.Services.Images.getImage(16, Icons.C_SAVE);
+			this.tsmiSaveForAll.Image = Images.getImage(16, Icons.C_SAVE);
 			this.tsmiSaveForAll.Name = "tsmiSaveForAll";
 			this.tsmiSaveForAll.Size = new System.Drawing.Size(202, 22);
 			this.tsmiSaveForAll.Text = "Сохранить вид для всех";
@@ -195,7 +195,7 @@ namespace qualenix
             // 
             // tsmiSearch
             // 
-            this.tsmiSearch.Image = qualenix.Services.Images.getImage(16, Icons.C_TXTBOX_REDUCED);
+            this.tsmiSearch.Image = Images.getImage(16, Icons.C_TXTBOX_REDUCED);
             this.tsmiSearch.Name = "tsmiSearch";
             this.tsmiSearch.ShortcutKeys = System.Windows.Forms.Keys.F3;
             this.tsmiSearch.Size = new System.Drawing.Size(238, 22);
@@ -227,7 +227,7 @@ namespace qualenix
 			// 
 			// tbFind
 			// 
-			this.tbFind.Image = qualenix.Services.Images.getImage(16, Icons.C_TXTBOX_REDUCED);
+			this.tbFind.Image = Images.getImage(16, Icons.C_TXTBOX_REDUCED);
 			this.tbFind.ImageTransparentColor = System.Drawing.Color.White;
 			this.tbFind.Name = "tbFind";
 			this.tbFind.Size = new System.Drawing.Size(62, 22);
@@ -237,7 +237,7 @@ namespace qualenix
 			// 
 			// tbUp
 			// 
-			this.tbUp.Image = qualenix.Services.Images.getImage(16, Icons.C_ARROW_NW);
+			this.tbUp.Image = Images.getImage(16, Icons.C_ARROW_NW);
 			this.tbUp.ImageTransparentColor = System.Drawing.Color.White;
 			this.tbUp.Name = "tbUp";
 			this.tbUp.Size = new System.Drawing.Size(62, 22);
@@ -247,7 +247,7 @@ namespace qualenix
 			// 
 			// tbExpand
 			// 
-			this.tbExpand.Image = qualenix.Services.Images.getImage(16, Icons.C_TREE);
+			this.tbExpand.Image = Images.getImage(16, Icons.C_TREE);
 			this.tbExpand.ImageTransparentColor = System.Drawing.Color.White;
 			this.tbExpand.Name = "tbExpand";
 			this.tbExpand.Size = new System.Drawing.Size(62, 22);
@@ -257,7 +257,7 @@ namespace qualenix
 			// 
 			// tbCollapse
 			// 
-			this.tbCollapse.Image = qualenix.Services.Images.getImage(16, Icons.C_TREE);
+			this.tbCollapse.Image = Images.getImage(16, Icons.C_TREE);
 			this.tbCollapse.ImageTransparentColor = System.Drawing.Color.White;
 			this.tbCollapse.Name = "tbCollapse";
 			this.tbCollapse.Size = new System.Drawing.Size(62, 22);
@@ -303,7 +303,7 @@ namespace qualenix
 			this.btnBackFilter.AllowFocus = false;
 			this.btnBackFilter.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.btnBackFilter.Dock = System.Windows.Forms.DockStyle.Left;
-			this.btnBackFilter.Image = qualenix.Services.Images.getImage(16, Icons.C_ARROW_LEFT);
+			this.btnBackFilter.Image = Images.getImage(16, Icons.C_ARROW_LEFT);
 			this.btnBackFilter.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 			this.btnBackFilter.Location = new System.Drawing.Point(2, 2);
 			this.btnBackFilter.LookAndFeel.SkinName = "Caramel";
@@ -333,7 +333,7 @@ namespace qualenix
 			this.btnCloseFilter.AllowFocus = false;
 			this.btnCloseFilter.Cursor = System.Windows.Forms.Cursors.Hand;
 			this.btnCloseFilter.Dock = System.Windows.Forms.DockStyle.Right;
-			this.btnCloseFilter.Image = qualenix.Services.Images.getImage(16, Icons.C_DELETE);
+			this.btnCloseFilter.Image = Images.getImage(16, Icons.C_DELETE);
 			this.btnCloseFilter.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 			this.btnCloseFilter.Location = new System.Drawing.Point(626, 2);
 			this.btnCloseFilter.LookAndFeel.SkinName = "Caramel";

@@ -2,10 +2,6 @@ using System;
 using System.Windows.Forms;
 using qualenix.Services;
 using System.ComponentModel;
-using qualenix.Items.Class;
-using qualenix.Items.Common;
-using qualenix.Items.Structure;
-using qualenix.Items.Visual;
 using DevExpress.XtraEditors;
 using Wintellect.PowerCollections;
 using System.Collections.Generic;
@@ -18,7 +14,7 @@ using DevExpress.Utils;
 namespace qualenix
 {
 
-    public class ViewForm : QualenixForm, IViewForm
+    public partial class ViewForm : QualenixForm, IViewForm
     {
 
         #region Fields and Properties

@@ -71,7 +71,7 @@ namespace cyroVel.Controls
             // stay visible when the window shrinks.
             splitContainer1.Panel2MinSize = 160;
 
-            Button viewSQLQueryButton = new Button();
+            System.Windows.Forms.Button viewSQLQueryButton = new System.Windows.Forms.Button();
             viewSQLQueryButton.Text = "Показать SQL-запрос";
             viewSQLQueryButton.Click += viewSQLQuery_Click;
             viewSQLQueryButton.AutoSize = true;

@@ -2,8 +2,6 @@ using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
 using DevExpress.Skins;
 using FastColoredTextBoxNS;
-using qualenix.forms.Separator;
-using qualenixForms;
 using cyroVel.AsyncSearch;
 using cyroVel.SystemForms;
 using System;
@@ -13,7 +11,6 @@ using System.Drawing;
 using System.IO;
 using System.Security.AccessControl;
 using System.Windows.Forms;
-using qualenix.forms.Forms;
 using Branding = telveTor.Branding;
 
 

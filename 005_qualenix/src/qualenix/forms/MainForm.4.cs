@@ -21,13 +21,10 @@ using DevExpress.XtraBars.Docking;
 using DevExpress.XtraBars.Docking2010.Views.WindowsUI;
 using DevExpress.XtraNavBar;
 
-using qualenix.Collections;
-using qualenix.Library;
 using cyroVel.SystemForms;
 using FastColoredTextBoxNS;
 
 using telveTor.Branding;
-using qualenix.WinExecutable1.forms;
 
 namespace qualenix.forms
 {
@@ -588,7 +585,7 @@ namespace qualenix.forms
 
         private void OnClearUserCacheClick(object sender, EventArgs e)
         {
-            ClearDirectory(Library.INI.UserSettingsPath);
+            ClearDirectory(INI.UserSettingsPath);
             // The application restarts after clearing, so nothing keeps using the removed cache
             // files.
             Common.Restart();
@@ -597,7 +594,7 @@ namespace qualenix.forms
         private void OnClearSystemCacheClick(object sender, EventArgs e)
         {
             ClearDirectory(Utils.GetAppPath("caches"));
-            ClearDirectory(Path.Combine(Library.INI.AllSettingsPath, "caches"));
+            ClearDirectory(Path.Combine(INI.AllSettingsPath, "caches"));
             Common.Restart();
         }
 
@@ -787,7 +784,7 @@ namespace qualenix.forms
 
         private void OnOpenPersonalFolderClick(object sender, EventArgs e)
         {
-            Process.Start("explorer", Library.INI.UserSettingsPath);
+            Process.Start("explorer", INI.UserSettingsPath);
         }
 
         private void OnFolderWithModulesClick(object sender, EventArgs e)
@@ -796,7 +793,7 @@ namespace qualenix.forms
         }
         private void OnOpenSystemFolderClick(object sender, EventArgs e)
         {
-            Process.Start("explorer", Library.INI.AllSettingsPath);
+            Process.Start("explorer", INI.AllSettingsPath);
         }
 
         private void OnTrafficClick(object sender, EventArgs e)

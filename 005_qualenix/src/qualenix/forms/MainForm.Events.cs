@@ -19,8 +19,6 @@ using DevExpress.XtraWaitForm;
 using qualenix.Controls;
 using telveTor;
 using telveTor.Branding;
-using telveTor.Branding.Icon;
-using static qualenix.forms.ClassTree;
 
 namespace qualenix.forms
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
-using System.Deployment.Application;
 using System.IO;
 using System.Reflection;
 using System.Security.Principal;
@@ -30,11 +29,6 @@ using DevExpress.XtraTreeList.Nodes;
 using qualenix;
 using qualenix.Attributes;
 using System.ComponentModel;
-using qualenix.common;
-using qualenix.Forms;
-using qualenix.Library;
-using qualenix.operations;
-using qualenixXML.xml;
 using telveTor.Branding;
 
 namespace qualenix.forms
@@ -457,7 +451,7 @@ namespace qualenix.forms
                     {
                         if (new FileInfo(versionFileSettings).Exists)
                         {
-                            using (var sr = File.OpenText(versionFileSettings))
+                            using (var sr = System.IO.File.OpenText(versionFileSettings))
                                 versionFromSettings = sr.ReadToEnd();
                         }
                     }

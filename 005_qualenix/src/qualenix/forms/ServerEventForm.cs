@@ -145,7 +145,7 @@ namespace qualenix.forms
                 // Failures in ClearBeforeBase are swallowed so that base.Dispose still runs.
                 try
                 {
-                    Visual.ClearBeforeBase(this);
+                    Services.Visual.ClearBeforeBase(this);
                 }
                 catch
                 {
@@ -157,7 +157,7 @@ namespace qualenix.forms
             {
                 // This runs after base.Dispose, so the child controls are already disposed when it
                 // is called.
-                Visual.ClearAfterBase(this);
+                Services.Visual.ClearAfterBase(this);
 
                 if (components != null)
                 {

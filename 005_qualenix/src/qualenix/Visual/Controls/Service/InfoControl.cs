@@ -4,7 +4,6 @@ namespace qualenix.Visual.Controls.Service {
     using DevExpress.XtraTreeList;
     using DevExpress.XtraTreeList.Columns;
     using DevExpress.XtraTreeList.Nodes;
-    using qualenix.Common;
     using cyroVel.Controls;
     using System;
     using System.Collections.Generic;
