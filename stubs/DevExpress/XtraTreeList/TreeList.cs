@@ -278,7 +278,12 @@ namespace DevExpress.XtraTreeList
                 if (value == null)
                     ClearNodes();
                 else
+                {
+                    // The columns are there at once (code sets them up before EndUpdate); the nodes may wait for EndUpdate.
+                    if (Columns.Count == 0)
+                        PopulateColumns();
                     Rebind();
+                }
             }
         }
 
@@ -765,6 +770,14 @@ namespace DevExpress.XtraTreeList
                 || e.ListChangedType == ListChangedType.PropertyDescriptorChanged)
                 properties = null;
             Rebind();
+        }
+
+        /// <summary>Reads the data source again (a bound list may have changed without telling) and repaints.</summary>
+        public override void Refresh()
+        {
+            if (dataSource != null && updateCount == 0)
+                RebuildFromData();
+            base.Refresh();
         }
 
         /// <summary>Makes one column for each property of the data source's records.</summary>
