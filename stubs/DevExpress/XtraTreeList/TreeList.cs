@@ -135,10 +135,10 @@ namespace DevExpress.XtraTreeList
             // The tree list's own mouse, key and drag events come from the hosted TreeView.
             View.Click += (s, e) => OnClick(e);
             View.DoubleClick += (s, e) => OnDoubleClick(e);
-            View.MouseClick += (s, e) => OnMouseClick(e);
-            View.MouseDown += (s, e) => OnMouseDown(e);
-            View.MouseUp += (s, e) => OnMouseUp(e);
-            View.MouseMove += (s, e) => OnMouseMove(e);
+            View.MouseClick += (s, e) => OnMouseClick(ToTreeList(e));
+            View.MouseDown += (s, e) => OnMouseDown(ToTreeList(e));
+            View.MouseUp += (s, e) => OnMouseUp(ToTreeList(e));
+            View.MouseMove += (s, e) => OnMouseMove(ToTreeList(e));
             View.KeyDown += (s, e) => OnKeyDown(e);
             View.KeyUp += (s, e) => OnKeyUp(e);
             View.KeyPress += (s, e) => OnKeyPress(e);
@@ -155,6 +155,18 @@ namespace DevExpress.XtraTreeList
         }
 
         private TreeNode lastTopNode;
+
+        /// <summary>Mouse events of the TreeView in the tree list's coordinates (the TreeView sits inside the Padding).</summary>
+        private MouseEventArgs ToTreeList(MouseEventArgs e)
+        {
+            return new MouseEventArgs(e.Button, e.Clicks, e.X + View.Left, e.Y + View.Top, e.Delta);
+        }
+
+        /// <summary>The TreeView's node at a point of the tree list.</summary>
+        internal TreeNode ViewNodeAt(Point pt)
+        {
+            return View.GetNodeAt(pt.X - View.Left, pt.Y - View.Top);
+        }
 
         private void CheckTopNode()
         {
@@ -487,7 +499,7 @@ namespace DevExpress.XtraTreeList
 
         public TreeListHitInfo CalcHitInfo(Point pt)
         {
-            TreeNode viewNode = View.GetNodeAt(pt);
+            TreeNode viewNode = ViewNodeAt(pt);
             var node = viewNode != null ? viewNode.Tag as TreeListNode : null;
             return new TreeListHitInfo(node, node != null ? FirstVisibleColumn() : null);
         }

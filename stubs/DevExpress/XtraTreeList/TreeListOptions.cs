@@ -279,7 +279,7 @@ namespace DevExpress.XtraTreeList.ViewInfo
         /// <summary>The row at a point of the tree list, null over empty space.</summary>
         public RowInfo GetRowInfoByPoint(Point pt)
         {
-            TreeNode viewNode = treeList.View.GetNodeAt(pt);
+            TreeNode viewNode = treeList.ViewNodeAt(pt);
             TreeListNode node = viewNode != null ? viewNode.Tag as TreeListNode : null;
             return node != null ? new RowInfo(node, viewNode.Bounds) : null;
         }
