@@ -61,7 +61,8 @@ namespace DevExpress.XtraGrid.Views.Base
         void ISupportInitialize.EndInit() { }
     }
 
-    /// <summary>A view with columns over the rows of the data source.</summary>
+    /// <summary>A view with columns over the rows of the data source. The DataGridView is bound to the rows that pass
+    /// the view's filter (a ViewRowList); a row handle stays the row's index in the data source.</summary>
     public abstract class ColumnView : BaseView
     {
         private readonly Regex filterPattern = new Regex(@"^\s*\[(?<field>[^\]]+)\]\s*=\s*'(?<value>.*)'\s*$");
@@ -70,7 +71,7 @@ namespace DevExpress.XtraGrid.Views.Base
         private bool columnsDirty;
         private bool syncing;
         private string activeFilterString = string.Empty;
-        private readonly HashSet<int> hiddenRows = new HashSet<int>();
+        private ViewRowList rows;
 
         protected ColumnView()
         {
@@ -146,7 +147,7 @@ namespace DevExpress.XtraGrid.Views.Base
             grid.MouseDown += (s, e) => MouseDown?.Invoke(this, e);
             grid.MouseUp += (s, e) => OnGridMouseUp(e);
             grid.MouseWheel += (s, e) => MouseWheel?.Invoke(this, e);
-            grid.DataBindingComplete += (s, e) => { ApplyFilter(); UpdateFocusedRow(); };
+            grid.DataBindingComplete += (s, e) => { if (!syncing) RestoreFocus(); };
             grid.CellValueChanged += (s, e) => OnGridCellValueChanged(e);
             ApplyOptions();
             if (DataSource != null)
@@ -162,12 +163,16 @@ namespace DevExpress.XtraGrid.Views.Base
 
         internal override void OnDataSourceChanged()
         {
-            hiddenRows.Clear();
+            if (rows != null)
+            {
+                rows.Dispose();
+                rows = null;
+            }
+            if (Grid != null)
+                Grid.DataSource = null;
             if (DataSource == null)
             {
-                if (Grid != null)
-                    Grid.DataSource = null;
-                UpdateFocusedRow();
+                SetFocusedRow(GridControl.InvalidRowHandle);
                 return;
             }
             Bind();
@@ -182,18 +187,19 @@ namespace DevExpress.XtraGrid.Views.Base
                 PopulateColumns();
             if (grid.BindingContext == null)
                 grid.BindingContext = new BindingContext();
-            if (grid.DataSource != DataSource)
+            if (rows != null && grid.DataSource == rows)
+                return;
+            if (rows == null)
+                rows = new ViewRowList(this, DataSource);
+            syncing = true;
+            try
             {
-                syncing = true;
-                try
-                {
-                    SyncGridColumns();
-                    grid.DataSource = DataSource;
-                }
-                finally { syncing = false; }
-                ApplyFilter();
-                UpdateFocusedRow();
+                rows.Refilter(PassesFilter());
+                SyncGridColumns();
+                grid.DataSource = rows;
             }
+            finally { syncing = false; }
+            RestoreFocus();
         }
 
         /// <summary>Makes one column for each property of the data source's rows (replacing the columns there were).</summary>
@@ -259,7 +265,6 @@ namespace DevExpress.XtraGrid.Views.Base
             syncing = true;
             try
             {
-                int row = focusedRowHandle;
                 grid.Columns.Clear();
                 foreach (GridColumn column in VisibleColumnList())
                 {
@@ -282,11 +287,9 @@ namespace DevExpress.XtraGrid.Views.Base
                         gc.DefaultCellStyle.Font = column.AppearanceCell.Font;
                     grid.Columns.Add(gc);
                 }
-                if (row >= 0 && row < grid.Rows.Count && grid.Columns.Count > 0 && grid.Rows[row].Visible)
-                    grid.CurrentCell = grid.Rows[row].Cells[FirstDisplayedColumnIndex(grid)];
             }
             finally { syncing = wasSyncing; }
-            ApplyFilter();
+            RestoreFocus();
         }
 
         private static int FirstDisplayedColumnIndex(DataGridView grid)
@@ -323,16 +326,13 @@ namespace DevExpress.XtraGrid.Views.Base
             RefreshData();
         }
 
+        /// <summary>Reads the data source's rows again.</summary>
         public override void RefreshData()
         {
             if (Grid == null)
                 return;
             if (columnsDirty && updateCount == 0)
                 SyncGridColumns();
-            var cm = DataSource != null && Grid.BindingContext != null && Grid.DataSource != null
-                ? Grid.BindingContext[DataSource] as CurrencyManager : null;
-            if (cm != null)
-                cm.Refresh();
             ApplyFilter();
             Grid.Invalidate();
         }
@@ -341,12 +341,25 @@ namespace DevExpress.XtraGrid.Views.Base
 
         #region Rows, focus and selection
 
+        /// <summary>The grid row showing a row handle, -1 when the row is filtered out.</summary>
+        private int GridRowOf(int rowHandle)
+        {
+            return rows != null ? rows.IndexOfHandle(rowHandle) : -1;
+        }
+
+        private int HandleOfGridRow(int gridRow)
+        {
+            return rows != null && gridRow >= 0 && gridRow < rows.Count ? rows.HandleAt(gridRow) : GridControl.InvalidRowHandle;
+        }
+
         public override int DataRowCount
         {
             get
             {
+                if (rows != null)
+                    return rows.Count;
                 IList list = List;
-                return list == null ? 0 : list.Count - hiddenRows.Count(i => i < list.Count);
+                return list != null ? list.Count : 0;
             }
         }
 
@@ -354,8 +367,10 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public bool IsValidRowHandle(int rowHandle)
         {
+            if (rows != null)
+                return GridRowOf(rowHandle) >= 0;
             IList list = List;
-            return list != null && rowHandle >= 0 && rowHandle < list.Count && !hiddenRows.Contains(rowHandle);
+            return list != null && rowHandle >= 0 && rowHandle < list.Count;
         }
 
         public object GetRow(int rowHandle)
@@ -385,38 +400,52 @@ namespace DevExpress.XtraGrid.Views.Base
             get { return focusedRowHandle; }
             set
             {
-                DataGridView grid = Grid;
-                if (grid != null && value >= 0 && value < grid.Rows.Count && grid.Columns.Count > 0)
-                {
-                    if (!grid.Rows[value].Visible)
-                        return;
-                    int col = grid.CurrentCell != null ? grid.CurrentCell.ColumnIndex : FirstDisplayedColumnIndex(grid);
-                    grid.CurrentCell = grid.Rows[value].Cells[col];
-                }
-                SetFocusedRow(IsValidRowHandle(value) ? value : GridControl.InvalidRowHandle);
+                if (!IsValidRowHandle(value))
+                    return;
+                ShowFocus(value);
+                SetFocusedRow(value);
             }
+        }
+
+        /// <summary>Puts the grid's current cell on the row of a handle.</summary>
+        private void ShowFocus(int rowHandle)
+        {
+            DataGridView grid = Grid;
+            int gridRow = GridRowOf(rowHandle);
+            if (grid == null || gridRow < 0 || gridRow >= grid.Rows.Count || grid.Columns.Count == 0)
+                return;
+            int col = grid.CurrentCell != null ? grid.CurrentCell.ColumnIndex : FirstDisplayedColumnIndex(grid);
+            bool wasSyncing = syncing;
+            syncing = true;
+            try { grid.CurrentCell = grid.Rows[gridRow].Cells[col]; }
+            catch (InvalidOperationException) { }
+            finally { syncing = wasSyncing; }
+        }
+
+        /// <summary>After the rows were read again: the focused row keeps the focus while it is shown, else the first row takes it.</summary>
+        private void RestoreFocus()
+        {
+            if (IsValidRowHandle(focusedRowHandle))
+                ShowFocus(focusedRowHandle);
+            else
+                UpdateFocusedRow();
         }
 
         private void UpdateFocusedRow()
         {
             DataGridView grid = Grid;
-            if (grid == null)
-                return;
-            if (grid.CurrentCell != null)
-                SetFocusedRow(grid.CurrentCell.RowIndex);
+            if (grid != null && grid.CurrentCell != null && rows != null)
+                SetFocusedRow(HandleOfGridRow(grid.CurrentCell.RowIndex));
             else if (!IsValidRowHandle(focusedRowHandle))
                 SetFocusedRow(FirstVisibleRow());
         }
 
         private int FirstVisibleRow()
         {
+            if (rows != null)
+                return HandleOfGridRow(0);
             IList list = List;
-            if (list == null)
-                return GridControl.InvalidRowHandle;
-            for (int i = 0; i < list.Count; i++)
-                if (!hiddenRows.Contains(i))
-                    return i;
-            return GridControl.InvalidRowHandle;
+            return list != null && list.Count > 0 ? 0 : GridControl.InvalidRowHandle;
         }
 
         private void SetFocusedRow(int rowHandle)
@@ -443,13 +472,18 @@ namespace DevExpress.XtraGrid.Views.Base
                 DataGridView grid = Grid;
                 if (grid == null || value == null || !grid.Columns.Contains(value.FieldName))
                     return;
-                int row = grid.CurrentCell != null ? grid.CurrentCell.RowIndex : focusedRowHandle;
-                if (row >= 0 && row < grid.Rows.Count && grid.Rows[row].Visible)
-                    grid.CurrentCell = grid.Rows[row].Cells[grid.Columns[value.FieldName].Index];
+                int gridRow = grid.CurrentCell != null ? grid.CurrentCell.RowIndex : GridRowOf(focusedRowHandle);
+                if (gridRow >= 0 && gridRow < grid.Rows.Count)
+                    grid.CurrentCell = grid.Rows[gridRow].Cells[grid.Columns[value.FieldName].Index];
             }
         }
 
-        public void MoveFirst() { FocusedRowHandle = FirstVisibleRow(); }
+        public void MoveFirst()
+        {
+            int first = FirstVisibleRow();
+            if (IsValidRowHandle(first))
+                FocusedRowHandle = first;
+        }
 
         public void MoveNext() { MoveBy(1); }
 
@@ -457,29 +491,25 @@ namespace DevExpress.XtraGrid.Views.Base
 
         private void MoveBy(int step)
         {
-            IList list = List;
-            if (list == null)
-                return;
-            for (int i = focusedRowHandle + step; i >= 0 && i < list.Count; i += step)
-                if (!hiddenRows.Contains(i))
-                {
-                    FocusedRowHandle = i;
-                    return;
-                }
+            int gridRow = GridRowOf(focusedRowHandle);
+            if (gridRow >= 0 && gridRow + step >= 0 && gridRow + step < DataRowCount)
+                FocusedRowHandle = HandleOfGridRow(gridRow + step);
         }
 
         public void MakeRowVisible(int rowHandle)
         {
             DataGridView grid = Grid;
-            if (grid != null && rowHandle >= 0 && rowHandle < grid.Rows.Count && grid.Rows[rowHandle].Visible)
-                grid.FirstDisplayedScrollingRowIndex = rowHandle;
+            int gridRow = GridRowOf(rowHandle);
+            if (grid != null && gridRow >= 0 && gridRow < grid.Rows.Count)
+                grid.FirstDisplayedScrollingRowIndex = gridRow;
         }
 
         public void SelectRow(int rowHandle)
         {
             DataGridView grid = Grid;
-            if (grid != null && rowHandle >= 0 && rowHandle < grid.Rows.Count)
-                grid.Rows[rowHandle].Selected = true;
+            int gridRow = GridRowOf(rowHandle);
+            if (grid != null && gridRow >= 0 && gridRow < grid.Rows.Count)
+                grid.Rows[gridRow].Selected = true;
         }
 
         public void ClearSelection()
@@ -499,7 +529,7 @@ namespace DevExpress.XtraGrid.Views.Base
             DataGridView grid = Grid;
             if (grid == null)
                 return new int[0];
-            return grid.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index).OrderBy(i => i).ToArray();
+            return grid.SelectedRows.Cast<DataGridViewRow>().Select(r => HandleOfGridRow(r.Index)).OrderBy(i => i).ToArray();
         }
 
         public int SelectedRowsCount { get { return Grid != null ? Grid.SelectedRows.Count : 0; } }
@@ -539,8 +569,8 @@ namespace DevExpress.XtraGrid.Views.Base
             ColumnFilterChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Hides the rows that do not pass the column filters and the filter string.</summary>
-        internal void ApplyFilter()
+        /// <summary>Which rows of the data source pass the column filters and the filter string.</summary>
+        private Func<object, bool> PassesFilter()
         {
             var conditions = new List<KeyValuePair<PropertyDescriptor, string>>();
             var filters = ActiveFilter.Cast<ViewColumnFilterInfo>().Select(f => f.Filter.FilterString).ToList();
@@ -553,48 +583,132 @@ namespace DevExpress.XtraGrid.Views.Base
                 if (pd != null)
                     conditions.Add(new KeyValuePair<PropertyDescriptor, string>(pd, m.Groups["value"].Value.Replace("''", "'")));
             }
-            hiddenRows.Clear();
-            IList list = List;
-            if (list != null)
-                for (int i = 0; i < list.Count; i++)
-                    foreach (var c in conditions)
-                        if (Convert.ToString(c.Key.GetValue(list[i])) != c.Value)
-                        {
-                            hiddenRows.Add(i);
-                            break;
-                        }
-            DataGridView grid = Grid;
-            if (grid == null || grid.Rows.Count == 0)
+            return row => conditions.All(c => Convert.ToString(c.Key.GetValue(row)) == c.Value);
+        }
+
+        /// <summary>Reads the rows again and shows those that pass the filter.</summary>
+        internal void ApplyFilter()
+        {
+            if (rows == null)
                 return;
             bool wasSyncing = syncing;
             syncing = true;
-            try
-            {
-                DataGridViewCell current = grid.CurrentCell;
-                if (current != null && hiddenRows.Contains(current.RowIndex))
-                    grid.CurrentCell = null;
-                var cm = grid.BindingContext != null && DataSource != null ? grid.BindingContext[DataSource] as CurrencyManager : null;
-                if (cm != null)
-                    cm.SuspendBinding();
-                try
-                {
-                    foreach (DataGridViewRow row in grid.Rows)
-                        row.Visible = !hiddenRows.Contains(row.Index);
-                }
-                finally
-                {
-                    if (cm != null)
-                        cm.ResumeBinding();
-                }
-            }
-            catch (InvalidOperationException)
-            {
-            }
+            try { rows.Refilter(PassesFilter()); }
             finally { syncing = wasSyncing; }
-            UpdateFocusedRow();
+            RestoreFocus();
         }
 
         #endregion
+    }
+
+    /// <summary>The rows of a data source that pass a view's filter, as the list its DataGridView is bound to.
+    /// Its properties are the data source's; a change of the data source is passed on.</summary>
+    internal sealed class ViewRowList : IBindingList, ITypedList, IDisposable
+    {
+        private readonly ColumnView view;
+        private readonly object dataSource;
+        private readonly IList source;
+        private readonly IBindingList notifier;
+        private List<int> handles = new List<int>();
+        private Func<object, bool> passes = row => true;
+
+        public ViewRowList(ColumnView view, object dataSource)
+        {
+            this.view = view;
+            this.dataSource = dataSource;
+            source = ListBindingHelper.GetList(dataSource) as IList ?? new object[0];
+            notifier = source as IBindingList;
+            if (notifier != null)
+                notifier.ListChanged += OnSourceChanged;
+        }
+
+        public int HandleAt(int index) { return handles[index]; }
+
+        public int IndexOfHandle(int rowHandle) { return handles.IndexOf(rowHandle); }
+
+        public void Refilter(Func<object, bool> filter)
+        {
+            passes = filter;
+            handles = Enumerable.Range(0, source.Count).Where(i => passes(source[i])).ToList();
+            ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
+        }
+
+        private void OnSourceChanged(object sender, ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.ItemChanged && e.NewIndex >= 0 && e.NewIndex < source.Count)
+            {
+                int index = handles.IndexOf(e.NewIndex);
+                if (index >= 0 && passes(source[e.NewIndex]))
+                {
+                    ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemChanged, index));
+                    return;
+                }
+            }
+            view.ApplyFilter();
+        }
+
+        public void Dispose()
+        {
+            if (notifier != null)
+                notifier.ListChanged -= OnSourceChanged;
+        }
+
+        public event ListChangedEventHandler ListChanged;
+
+        public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors)
+        {
+            return ListBindingHelper.GetListItemProperties(dataSource);
+        }
+
+        public string GetListName(PropertyDescriptor[] listAccessors) { return string.Empty; }
+
+        public object this[int index]
+        {
+            get { return source[handles[index]]; }
+            set { throw new NotSupportedException(); }
+        }
+
+        public int Count { get { return handles.Count; } }
+        public bool IsReadOnly { get { return false; } }
+        public bool IsFixedSize { get { return true; } }
+        public bool IsSynchronized { get { return false; } }
+        public object SyncRoot { get { return this; } }
+        public bool AllowNew { get { return false; } }
+        public bool AllowEdit { get { return true; } }
+        public bool AllowRemove { get { return false; } }
+        public bool SupportsChangeNotification { get { return true; } }
+        public bool SupportsSearching { get { return false; } }
+        public bool SupportsSorting { get { return false; } }
+        public bool IsSorted { get { return false; } }
+        public PropertyDescriptor SortProperty { get { return null; } }
+        public ListSortDirection SortDirection { get { return ListSortDirection.Ascending; } }
+
+        public bool Contains(object value) { return IndexOf(value) >= 0; }
+        public int IndexOf(object value) { return handles.IndexOf(source.IndexOf(value)); }
+
+        public void CopyTo(Array array, int index)
+        {
+            for (int i = 0; i < handles.Count; i++)
+                array.SetValue(this[i], index + i);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            foreach (int handle in handles.ToArray())
+                yield return source[handle];
+        }
+
+        public int Add(object value) { throw new NotSupportedException(); }
+        public void Clear() { throw new NotSupportedException(); }
+        public void Insert(int index, object value) { throw new NotSupportedException(); }
+        public void Remove(object value) { throw new NotSupportedException(); }
+        public void RemoveAt(int index) { throw new NotSupportedException(); }
+        public object AddNew() { throw new NotSupportedException(); }
+        public void AddIndex(PropertyDescriptor property) { }
+        public void RemoveIndex(PropertyDescriptor property) { }
+        public void ApplySort(PropertyDescriptor property, ListSortDirection direction) { throw new NotSupportedException(); }
+        public void RemoveSort() { throw new NotSupportedException(); }
+        public int Find(PropertyDescriptor property, object key) { throw new NotSupportedException(); }
     }
 
     /// <summary>The view's current-row settings.</summary>
