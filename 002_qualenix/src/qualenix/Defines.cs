@@ -41,30 +41,7 @@ namespace qualenix
         RW = 3, 
         RWC = 4, 
         RWCD = 5, 
-        Admin = 6,
-
-        // The same levels under the names the controls and commands use; hidden from property
-        // grids, which list each level once.
-        [Browsable(false)] Visitor = P,
-        [Browsable(false)] Browse = R,
-        [Browsable(false)] Show = R,
-        [Browsable(false)] Read = R,
-        [Browsable(false)] READ = R,
-        [Browsable(false)] V = R,
-        [Browsable(false)] ViewOnly = R,
-        [Browsable(false)] review = R,
-        [Browsable(false)] Update = RW,
-        [Browsable(false)] Write = RW,
-        [Browsable(false)] Edit = RW,
-        [Browsable(false)] Add = RWC,
-        [Browsable(false)] Create = RWC,
-        [Browsable(false)] Delete = RWCD,
-        [Browsable(false)] Configurator = Admin,
-        [Browsable(false)] Administrator = Admin,
-        [Browsable(false)] full = Admin,
-        [Browsable(false)] development = Admin,
-        [Browsable(false)] System = Admin,
-        [Browsable(false)] SYSTEM = Admin
+        Admin = 6
     }
 
     public enum AccountType
@@ -737,6 +714,8 @@ namespace qualenix
         LOG = (1L << 62) + 22,
         RootDir_Lib = (1L << 62) + 23,
         _TEMPLATE_RootDir_Lib = (1L << 62) + 24,
+        Unknown = (1L << 62) + 25,
+        UnknownItem = (1L << 62) + 26,
         DataField = Field,
         FIELD = Field,
         ClassDesigner = ClassView,
@@ -758,9 +737,6 @@ namespace qualenix
         PROPERTY = Property,
         FORM = Form,
         TABLE = Tables,
-        NA = None,
-        Unknown = None,
-        UnknownItem = None,
 
         ///<summary>
         /// Период
@@ -943,11 +919,7 @@ namespace qualenix
         NotUse = 0,
         Day = 1, Month = 2, Quart = 3, Year = 4,
         Alpha = 5, Field = 6, Concat = 7,
-        SplitBySong = 8, User = 9,
-        // The same modes under the names the pack controls use.
-        [Browsable(false)] None = NotUse,
-        [Browsable(false)] NonUse = NotUse,
-        [Browsable(false)] ToDay = Day
+        SplitBySong = 8, User = 9
     }
 
     public delegate void ParamMethod(params object[] param);
@@ -1084,9 +1056,10 @@ namespace qualenix
         ChildList = 0x1000,
         Tree = 0x2000,
         Grid = 0x4000,
-        // The same places under the names the controls use: a button, no place given.
-        Button = ToolButton,
-        Unknown = None
+        // No place given (methods without a ViewMode attribute are not filtered by it).
+        Unknown = 0x8000,
+        // The same place under the name the controls use.
+        Button = ToolButton
     }
 
     public enum XQMode

@@ -173,7 +173,7 @@ namespace qualenix
 
         /// <summary>
         /// The wrapper for the server element's type; a domain's class comes from its subtype,
-        /// and the domains directly under a host are its parts.
+        /// and the domains directly under a host (or of subtype PART) are its parts.
         /// </summary>
         private static Item Create(QUALENIXItem item, Item owner)
         {
@@ -190,6 +190,8 @@ namespace qualenix
             if (item.Type == QUALENIXItem.ItemType.SOLUTION_ITEM) return new DomainSolution(domain, owner);
             switch (item.SubType.ToUpperInvariant())
             {
+                case "PART":
+                    return new Part(domain, owner);
                 case "ORGANIZATION":
                 case "BASE":
                     return new DomainOrganization(domain, owner);

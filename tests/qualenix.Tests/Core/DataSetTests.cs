@@ -1,0 +1,40 @@
+using System.Linq;
+using Xunit;
+
+namespace qualenix.Tests.Core
+{
+    [Collection("Core")]
+    public class DataSetTests
+    {
+        private readonly CoreFixture core;
+
+        public DataSetTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        [Fact]
+        public void DatasetDocumentGivesRowsAndTheFieldsOfItsMetadata()
+        {
+            using (var doc = new xmlDocument("<DATASET><METADATA><ATTR Name='name' Label='Имя'/><ATTR Name='qty' Label='Кол'/></METADATA>"
+                + "<DATA><R name='a' qty='1'/><R name='b' qty='2'/></DATA></DATASET>"))
+            {
+                var ds = new DataSet(doc.Root);
+                ds.DataReload();
+                Assert.Equal(2, ds.Count);
+                Assert.Equal(new[] { "name", "qty" }, ds.Fields.Cast<Item>().Select(f => f.Name).ToArray());
+                Assert.Equal("2", ds[1].GetAttribute("qty"));
+            }
+        }
+
+        [Fact]
+        public void ClassDatasetHasARowPerObject()
+        {
+            Class clients = core.Clients;
+            DataSet ds = clients.GetDataSet();
+            ds.DataReload();
+            Assert.Equal(clients.ObjectList.Count, ds.Count);
+            Assert.Contains("000000000000111", ds.Select(el => el.GetAttribute("oid")));
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using Xunit;
+
+namespace qualenix.Tests.Core
+{
+    [Collection("Core")]
+    public class ObjectTests
+    {
+        private readonly CoreFixture core;
+
+        public ObjectTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        [Fact]
+        public void NewObjectIsStoredEditedAndDeleted()
+        {
+            Class clients = core.Clients;
+            Object obj = clients.CreateObject();
+            Assert.False(obj.InBase);
+            Assert.True(obj.IsObject);
+            string oid = obj.oid;
+
+            obj.Root.SetAttribute("name", "ООО Тест");
+            Assert.True(obj.Save());
+            Assert.True(obj.InBase);
+            obj.Root.SetAttribute("city", "Тверь");
+            Assert.True(obj.Save());
+            using (var stored = new xmlDocument(clients.LoadObjectXml(oid)))
+            {
+                Assert.Equal("ООО Тест", stored.Root.GetAttribute("name"));
+                Assert.Equal("Тверь", stored.Root.GetAttribute("city"));
+            }
+
+            Assert.True(clients.DeleteObject(oid, false));
+            Assert.Equal(string.Empty, clients.LoadObjectXml(oid));
+        }
+
+        [Fact]
+        public void ObjectIsKeptPerClassAndGoesBackToTheStoredState()
+        {
+            Object obj = core.Clients.GetObject("000000000000112");
+            Assert.Equal("АО Василёк", obj.Root.GetAttribute("name"));
+            Assert.Same(core.Clients, obj.Class);
+            Assert.Same(obj, core.Clients.GetObject("000000000000112"));
+
+            obj.Root.SetAttribute("name", "changed, not saved");
+            obj.RollBack();
+            Assert.Equal("АО Василёк", obj.Root.GetAttribute("name"));
+        }
+    }
+}
