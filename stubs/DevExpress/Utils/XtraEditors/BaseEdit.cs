@@ -20,7 +20,6 @@ namespace DevExpress.XtraEditors
     [DefaultEvent("EditValueChanged"), DefaultProperty("EditValue")]
     public class BaseEdit : Control, ISupportLookAndFeel
     {
-        private static ToolTip toolTips;
         private RepositoryItem properties;
         private object editValue;
         private int lockDisplay;
@@ -149,12 +148,15 @@ namespace DevExpress.XtraEditors
             properties.RaiseEditValueChanged(this, EventArgs.Empty);
         }
 
-        /// <summary>Stores what the user entered; fires now, or after the delay in Delayed mode.</summary>
+        /// <summary>
+        /// Stores what the user entered; fires now, or in Buffered and Delayed mode once the input has
+        /// paused for EditValueChangedDelay milliseconds (one event for a burst of typing).
+        /// </summary>
         protected void SetEditValueFromUser(object value)
         {
             if (lockDisplay > 0 || Equals(editValue, value)) return;
             editValue = value;
-            if (properties.EditValueChangedFiringMode == EditValueChangedFiringMode.Delayed && properties.EditValueChangedDelay > 0)
+            if (properties.EditValueChangedFiringMode != EditValueChangedFiringMode.Default && properties.EditValueChangedDelay > 0)
             {
                 if (delayTimer == null)
                 {
@@ -222,9 +224,8 @@ namespace DevExpress.XtraEditors
             set
             {
                 toolTip = value;
-                if (toolTips == null) toolTips = new ToolTip();
-                toolTips.SetToolTip(this, value);
-                if (inner != null) toolTips.SetToolTip(inner, value);
+                SharedToolTip.Set(this, value);
+                if (inner != null) SharedToolTip.Set(inner, value);
             }
         }
 
