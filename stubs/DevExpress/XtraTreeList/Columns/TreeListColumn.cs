@@ -99,7 +99,13 @@ namespace DevExpress.XtraTreeList.Columns
         public SummaryItemType SummaryFooter { get; set; }
         public SummaryItemType RowFooterSummary { get; set; }
 
-        public RepositoryItem ColumnEdit { get; set; }
+        private RepositoryItem columnEdit;
+
+        public RepositoryItem ColumnEdit
+        {
+            get { return columnEdit; }
+            set { columnEdit = value; Changed(); }
+        }
 
         public AppearanceObject AppearanceCell { get; private set; }
         public AppearanceObject AppearanceHeader { get; private set; }

@@ -149,11 +149,27 @@ namespace DevExpress.XtraTreeList.Nodes
             }
         }
 
-        public string GetDisplayText(TreeListColumn column) { return Convert.ToString(GetValue(column)) ?? string.Empty; }
+        /// <summary>The text the column shows for the node: its editor's display text, else the value as text.</summary>
+        public string GetDisplayText(TreeListColumn column)
+        {
+            object value = GetValue(column);
+            if (column != null && column.ColumnEdit != null)
+                return column.ColumnEdit.GetDisplayText(value);
+            return Convert.ToString(value) ?? string.Empty;
+        }
 
-        public string GetDisplayText(int columnIndex) { return Convert.ToString(GetValue(columnIndex)) ?? string.Empty; }
+        public string GetDisplayText(int columnIndex)
+        {
+            if (columnIndex >= 0 && columnIndex < TreeList.Columns.Count)
+                return GetDisplayText(TreeList.Columns[columnIndex]);
+            return Convert.ToString(GetValue(columnIndex)) ?? string.Empty;
+        }
 
-        public string GetDisplayText(string fieldName) { return Convert.ToString(GetValue(fieldName)) ?? string.Empty; }
+        public string GetDisplayText(string fieldName)
+        {
+            TreeListColumn column = TreeList.Columns[fieldName];
+            return column != null ? GetDisplayText(column) : Convert.ToString(GetValue(fieldName)) ?? string.Empty;
+        }
 
         #endregion
 

@@ -149,6 +149,7 @@ namespace DevExpress.XtraGrid.Views.Base
             grid.MouseWheel += (s, e) => MouseWheel?.Invoke(this, e);
             grid.DataBindingComplete += (s, e) => { if (!syncing) RestoreFocus(); };
             grid.CellValueChanged += (s, e) => OnGridCellValueChanged(e);
+            grid.CellFormatting += OnGridCellFormatting;
             ApplyOptions();
             if (DataSource != null)
                 Bind();
@@ -160,6 +161,22 @@ namespace DevExpress.XtraGrid.Views.Base
         }
 
         protected virtual void OnGridCellValueChanged(DataGridViewCellEventArgs e) { }
+
+        /// <summary>A cell shows its column editor's display text (CustomDisplayText handlers included).</summary>
+        private void OnGridCellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            var column = e.ColumnIndex >= 0 ? Grid.Columns[e.ColumnIndex].Tag as GridColumn : null;
+            if (column == null || column.ColumnEdit == null || column.ColumnEdit is RepositoryItemCheckEdit)
+                return;
+            try
+            {
+                e.Value = column.ColumnEdit.GetDisplayText(e.Value);
+                e.FormattingApplied = true;
+            }
+            catch (Exception)
+            {
+            }
+        }
 
         internal override void OnDataSourceChanged()
         {
