@@ -223,7 +223,7 @@ namespace DevExpress.XtraTreeList
         public string PreviewFieldName { get; set; }
         public ShowButtonModeEnum ShowButtonMode { get; set; }
         public ScrollVisibility VertScrollVisibility { get; set; }
-        public object ColumnsImageList { get; set; }
+        public ImageList ColumnsImageList { get; set; }
 
         public BorderStyles BorderStyle
         {

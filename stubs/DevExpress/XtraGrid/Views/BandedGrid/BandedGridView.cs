@@ -16,7 +16,7 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
     {
         public BandedGridView()
         {
-            Bands = new GridBandCollection(this);
+            Bands = new GridBandCollection(this, null);
         }
 
         public GridBandCollection Bands { get; private set; }
@@ -63,6 +63,7 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
             AppearanceHeader = new AppearanceObject();
             OptionsBand = new GridBandOptions();
             Columns = new GridBandColumnCollection(this);
+            Children = new GridBandCollection(null, this);
         }
 
         public string Caption { get; set; }
@@ -73,8 +74,24 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
         public GridBandOptions OptionsBand { get; private set; }
         public GridBandColumnCollection Columns { get; private set; }
 
-        /// <summary>The view the band belongs to.</summary>
-        public BandedGridView View { get; internal set; }
+        /// <summary>The bands nested under this one.</summary>
+        public GridBandCollection Children { get; private set; }
+
+        public GridBand ParentBand { get; internal set; }
+
+        private BandedGridView view;
+
+        /// <summary>The view the band belongs to (its nested bands belong to it too).</summary>
+        public BandedGridView View
+        {
+            get { return view; }
+            internal set
+            {
+                view = value;
+                foreach (GridBand child in Children)
+                    child.View = value;
+            }
+        }
     }
 
     public class GridBandOptions
@@ -118,9 +135,14 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
     public class GridBandCollection : IEnumerable
     {
         private readonly BandedGridView view;
+        private readonly GridBand ownerBand;
         private readonly List<GridBand> bands = new List<GridBand>();
 
-        internal GridBandCollection(BandedGridView view) { this.view = view; }
+        internal GridBandCollection(BandedGridView view, GridBand ownerBand)
+        {
+            this.view = view;
+            this.ownerBand = ownerBand;
+        }
 
         public int Count { get { return bands.Count; } }
 
@@ -135,7 +157,8 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
         public GridBand Add(GridBand band)
         {
             bands.Add(band);
-            band.View = view;
+            band.View = view ?? ownerBand.View;
+            band.ParentBand = ownerBand;
             return band;
         }
 
