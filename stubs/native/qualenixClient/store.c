@@ -314,8 +314,8 @@ xmlNodePtr item_owner(xmlNodePtr n)
 {
 	if (!n || !n->parent || n->parent->type != XML_ELEMENT_NODE) return NULL;
 	if (is_el(n, "O")) return n->parent;
-	if (is_el(n, "C")) return is_el(n->parent, "C") ? n->parent : n->parent; /* root class: its domain */
-	if (is_el(n, "D")) return n->parent;
+	if (is_el(n, "C")) return n->parent; /* a root class belongs to its domain */
+	if (is_el(n, "D")) return strcmp(attr(n, "t"), "PART") ? n->parent : host_of(n); /* parts belong to their host */
 	if (is_el(n, "DIR")) return n->parent;
 	return NULL;
 }
@@ -466,14 +466,21 @@ void clear_err(item *h)
 	h->error = NULL;
 }
 
-/* Calls the update callback of every handle that names node (the client only posts the event). */
+/* Calls the update callback of every handle that names node (the client only posts the event).
+ * The callbacks are collected first, so a callback that releases handles does no harm. */
 void fire_update(xmlNodePtr node, int type, const char *params)
 {
 	item *h;
+	update_cb *cbs = NULL;
+	int n = 0, i;
 	uint16_t *w = u16(params ? params : "");
 	for (h = g_items; h; h = h->next)
-		if (h->node == node && h->on_update && (h->type == T_CLASS || h->type == T_OBJECT || h->type == T_DOMAIN || h->type == T_HOST || h->type == T_FOLDER))
-			h->on_update(type, w);
+		if (h->node == node && h->on_update && (h->type == T_CLASS || h->type == T_OBJECT || h->type == T_DOMAIN || h->type == T_HOST || h->type == T_FOLDER)) {
+			cbs = realloc(cbs, (n + 1) * sizeof *cbs);
+			cbs[n++] = h->on_update;
+		}
+	for (i = 0; i < n; i++) cbs[i](type, w);
+	free(cbs);
 	free(w);
 }
 
