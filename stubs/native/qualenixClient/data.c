@@ -301,13 +301,19 @@ EXPORT int QUALENIXClass_get_object_count_by_mask_3(item *h, const uint16_t *wma
 	return n;
 }
 
-static int contains_ci(const char *hay, const char *needle)
+/* Lower case for Latin and Cyrillic letters, so searches ignore case. */
+static char *fold(const char *s)
 {
-	size_t n = strlen(needle);
-	if (!n) return 1;
-	for (; *hay; hay++)
-		if (!strncasecmp(hay, needle, n)) return 1;
-	return 0;
+	uint16_t *w = u16(s), *c;
+	char *r;
+	for (c = w; *c; c++) {
+		if (*c >= 'A' && *c <= 'Z') *c += 0x20;
+		else if (*c >= 0x410 && *c <= 0x42F) *c += 0x20;
+		else if (*c >= 0x400 && *c <= 0x40F) *c += 0x50;
+	}
+	r = u8(w);
+	free(w);
+	return r;
 }
 
 /* Text of an object: its attribute values and text, lower-case compared. */
@@ -329,19 +335,20 @@ static int obj_matches(xmlNodePtr x, char **words, int nw, int all)
 			n = n && n != x ? n->next : NULL;
 		}
 	}
-	text = (char *)xmlBufferContent(b);
+	text = fold((char *)xmlBufferContent(b));
 	for (i = 0; i < nw; i++) {
-		int c = contains_ci(text, words[i]);
+		int c = strstr(text, words[i]) != NULL;
 		if (all && !c) { hit = 0; break; }
 		if (c) hit = 1;
 	}
 	xmlBufferFree(b);
+	free(text);
 	return hit;
 }
 
 static char *search(xmlNodePtr c, const char *phrase, const char *pack, int all)
 {
-	char *p = strdup(phrase ? phrase : ""), *words[64], *tok, *save = NULL;
+	char *p = fold(phrase ? phrase : ""), *words[64], *tok, *save = NULL;
 	int nw = 0;
 	xmlNodePtr o;
 	xmlBufferPtr b = xmlBufferCreate();

@@ -117,7 +117,7 @@ EXPORT int QUALENIXItem_get_validate(item *h)
 {
 	int r = 0;
 	qc_lock();
-	if (hcheck(h)) r = h->type == T_SERVER ? g_logged_in : alive(h->node);
+	if (hcheck(h)) r = h->type == T_SERVER ? h->progress : alive(h->node);
 	qc_unlock();
 	return r;
 }

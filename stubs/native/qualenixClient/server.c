@@ -39,22 +39,33 @@ EXPORT item *TalriZa_create(void)
 	return h;
 }
 
+/* The process is signed in while one of its server handles is (progress = 1 on a server handle). */
+static void recount(void)
+{
+	extern item *qc_first(void);
+	item *h;
+	g_logged_in = 0;
+	for (h = qc_first(); h; h = h->next)
+		if (h->type == T_SERVER && h->progress) g_logged_in = 1;
+	if (!g_logged_in && g_user) set_attr(g_user, "online", NULL);
+}
+
 EXPORT void TalriZa_destroy(void)
 {
 	qc_lock();
-	g_logged_in = 0;
+	recount();
 	qc_unlock();
 }
 
 static int sign_in(item *h, xmlNodePtr u)
 {
 	if (!u) {
-		g_logged_in = 0;
 		set_err(h, "Неверное имя пользователя или пароль");
 		return 0;
 	}
-	if (g_user) set_attr(g_user, "online", NULL);
+	if (g_user && g_user != u) set_attr(g_user, "online", NULL);
 	g_user = u;
+	h->progress = 1;
 	g_logged_in = 1;
 	set_attr(u, "online", "1");
 	clear_err(h);
@@ -112,10 +123,9 @@ EXPORT int TalriZa_show_login_form(item *h, int force)
 EXPORT int TalriZa_logout(item *h)
 {
 	qc_lock();
-	g_logged_in = 0;
-	if (g_user) set_attr(g_user, "online", NULL);
+	if (hcheck(h)) h->progress = 0;
+	recount();
 	qc_unlock();
-	(void)h;
 	return 1;
 }
 
@@ -125,7 +135,7 @@ EXPORT int TalriZa_change_password(item *h, const uint16_t *wold, const uint16_t
 	int r = 0;
 	qc_lock();
 	if (hcheck(h)) {
-		if (!g_logged_in || !g_user) set_err(h, "Вход не выполнен");
+		if (!h->progress || !g_user) set_err(h, "Вход не выполнен");
 		else if (strcmp(attr(g_user, "password"), o ? o : "")) set_err(h, "Неверный пароль");
 		else { set_attr(g_user, "password", n ? n : ""); r = 1; }
 	}

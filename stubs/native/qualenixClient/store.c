@@ -425,6 +425,8 @@ item *hnew(int type, xmlNodePtr node)
 	return h;
 }
 
+item *qc_first(void) { return g_items; }
+
 void qc_unlink(item *h)
 {
 	if (h->prev) h->prev->next = h->next; else g_items = h->next;
@@ -466,21 +468,21 @@ void clear_err(item *h)
 	h->error = NULL;
 }
 
-/* Calls the update callback of every handle that names node (the client only posts the event).
- * The callbacks are collected first, so a callback that releases handles does no harm. */
+/* Calls the update callback of the item's oldest handle that has one: the client keeps one item
+ * per FullId, and that item holds the first handle it got; later handles of the same item are
+ * short-lived wrappers (a finalizable wrapper's callback must not be called). The callback runs
+ * after the search, so one that releases handles does no harm. */
 void fire_update(xmlNodePtr node, int type, const char *params)
 {
 	item *h;
-	update_cb *cbs = NULL;
-	int n = 0, i;
-	uint16_t *w = u16(params ? params : "");
+	update_cb cb = NULL;
+	uint16_t *w;
 	for (h = g_items; h; h = h->next)
-		if (h->node == node && h->on_update && (h->type == T_CLASS || h->type == T_OBJECT || h->type == T_DOMAIN || h->type == T_HOST || h->type == T_FOLDER)) {
-			cbs = realloc(cbs, (n + 1) * sizeof *cbs);
-			cbs[n++] = h->on_update;
-		}
-	for (i = 0; i < n; i++) cbs[i](type, w);
-	free(cbs);
+		if (h->node == node && h->on_update && h->type != T_INDEX && h->type != T_PACK && h->type != T_ASYNC)
+			cb = h->on_update;
+	if (!cb) return;
+	w = u16(params ? params : "");
+	cb(type, w);
 	free(w);
 }
 
