@@ -109,6 +109,7 @@ namespace qualenix.Tests.Server
             Assert.True(o.Save());
             Assert.Equal(count + 1, cls.RemoteClass.GetObjectCountByMask("*"));
             Assert.Contains("ООО Тест", cls.LoadObjectXml(o.oid));
+            cls.GetIndex(XQMode.Names).Requery(); // the client keeps an index until it asks again
             Assert.Contains(o.oid, cls.ObjectList.Cast<string>());
 
             Assert.True(o.Remove());
