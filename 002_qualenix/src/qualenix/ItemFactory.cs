@@ -104,6 +104,9 @@ namespace qualenix
             if (item == null) return null;
             Item found = FindRegistered(item);
             if (found != null) return found;
+            // Items kept by their owner only (the objects of a class).
+            if (owner != null && owner.TryGetItem(Clean(item.FullId), out found) && !found.IsDisposed)
+                return found;
             QUALENIXItem remote_owner = item.Owner;
             if (remote_owner != null && (owner == null || Clean(remote_owner.FullId) != owner.FullId))
             {

@@ -12,9 +12,10 @@ namespace talriZa {
 		#region types
 
 		/// <summary>
-		/// How abstract the class is, as the native side reports it: None is not abstract,
-		/// NoFields has no fields of its own, HasFields has fields, AbstractAttrTrue has the
-		/// Abstract attribute set. The numbers are the native codes.
+		/// How abstract the class is: None is a concrete class (it has fields of its own),
+		/// NoFields is abstract for having no fields, AbstractAttrTrue has the Abstract attribute
+		/// set; HasFields (abstract, with fields) comes from merging with the parent classes
+		/// (Class.AbstractLevel). The numbers are the native codes.
 		/// </summary>
 		public enum AbstractLevelType {
 			None = 0,

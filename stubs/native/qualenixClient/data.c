@@ -227,7 +227,7 @@ EXPORT int QUALENIXClass_has_modules(item *h)
 	return r;
 }
 
-/* AbstractLevelType: 1 NoFields, 2 HasFields, 3 AbstractAttrTrue. */
+/* AbstractLevelType: 0 None (a class with fields of its own is concrete), 1 NoFields, 3 AbstractAttrTrue. */
 EXPORT int QUALENIXClass_get_abstract_level(item *h)
 {
 	int r = 0;
@@ -235,7 +235,7 @@ EXPORT int QUALENIXClass_get_abstract_level(item *h)
 	if (cls(h)) {
 		xmlNodePtr x = class_xml(h->node), m = child_el(x, "METADATA");
 		if (!strcmp(attr(x, "Abstract"), "True")) r = 3;
-		else r = m && child_el(m, "ATTR") ? 2 : 1;
+		else r = m && child_el(m, "ATTR") ? 0 : 1;
 	}
 	qc_unlock();
 	return r;

@@ -32,6 +32,13 @@ namespace qualenix.Tests.Core
         }
 
         [Fact]
+        public void ClassWithFieldsIsConcreteAndTheDomainRootClassAbstract()
+        {
+            Assert.False(core.Clients.IsAbstract);
+            Assert.True(core.Demo.Class.IsAbstract);
+        }
+
+        [Fact]
         public void UnknownTokenIsRefusedAndTheServerErrorReported()
         {
             QualenixMessage got = null;
