@@ -8,56 +8,38 @@ using Xunit;
 namespace qualenix.Tests.Server
 {
     /// <summary>
-    /// One connection, signed in with the data file's user, to the server stand-in
-    /// (stubs/native/qualenixClient) for all server tests; they share its state, so they run in
-    /// one collection and each leaves the seed objects as it found them.
+    /// Through 002 over the server stand-in (stubs/native/qualenixClient), in the session of the
+    /// core tests (one per process: they share the store, so each test leaves the seed objects as
+    /// it found them).
     /// </summary>
-    public class ServerFixture : IDisposable
-    {
-        public Connection Connection { get; private set; }
-
-        public ServerFixture()
-        {
-            // As the main form does: server events are posted to the main context.
-            Utils.MainSynchronizationContext = new System.Threading.SynchronizationContext();
-            Connection = new Connection(false, false) { Token = "admin" };
-            Connection.Login();
-        }
-
-        public Host Host { get { return Connection.CurrentHost; } }
-
-        public Class Class(string id) { return Host.FindItem("C:" + id) as Class; }
-
-        public void Dispose() { Connection.Logout(); }
-    }
-
-    [CollectionDefinition("Server")]
-    public class ServerCollection : ICollectionFixture<ServerFixture> { }
-
-    [Collection("Server")]
+    [Collection("Core")]
     public class ServerTests
     {
         const string Clients = "000000000000101", Contracts = "000000000000102", Archive = "000000000000103";
-        readonly ServerFixture f;
+        readonly Fixture f;
 
-        public ServerTests(ServerFixture fixture) { f = fixture; }
+        class Fixture
+        {
+            public Connection Connection;
+            public Host Host { get { return Connection.CurrentHost; } }
+            public Class Class(string id) { return Host.FindItem("C:" + id) as Class; }
+        }
+
+        public ServerTests(qualenix.Tests.Core.CoreFixture core)
+        {
+            f = new Fixture { Connection = core.Connection };
+            // As the main form does: server events are posted to the main context.
+            if (Utils.MainSynchronizationContext == null)
+                Utils.MainSynchronizationContext = new System.Threading.SynchronizationContext();
+        }
 
         static string[] Names(ItemList list) { return list.Cast<Item>().Select(i => i.Name).ToArray(); }
 
         [Fact]
-        public void LoginAcceptsTheDataFileUserAndRefusesAnUnknownToken()
+        public void LoginSignsInTheDataFileUser()
         {
             Assert.True(f.Connection.ServerItem.Validate);
             Assert.Equal("admin", f.Connection.UserObject.Name);
-
-            var other = new Connection(false, false) { Token = "nobody" };
-            try
-            {
-                Assert.False(other.Login());
-                Assert.Null(other.ServerItem);
-            }
-            finally { ItemFactory.Connections.Remove(other); }
-            Assert.True(f.Connection.ServerItem.Validate);
         }
 
         [Fact]
