@@ -244,6 +244,14 @@ namespace qualenix
             return fld;
         }
 
+        /// <summary>
+        /// The value of a field of the object (the attribute of that name).
+        /// </summary>
+        public string GetValue(string name)
+        {
+            return Root != null ? Root.GetAttribute(name) : string.Empty;
+        }
+
         public void setParent(Object parent)
         {
             if (Root == null) return;

@@ -169,6 +169,12 @@ namespace qualenix
                 _oids.Remove(oid);
         }
 
+        public void Clear()
+        {
+            _oids.Clear();
+            _classes.Clear();
+        }
+
         public string[] ToArray()
         {
             return _oids.ToArray();
@@ -187,8 +193,7 @@ namespace qualenix
         public override void Dispose()
         {
             if (IsDisposed) return;
-            _oids.Clear();
-            _classes.Clear();
+            Clear();
             base.Dispose();
         }
     }
