@@ -314,8 +314,8 @@ xmlNodePtr item_owner(xmlNodePtr n)
 {
 	if (!n || !n->parent || n->parent->type != XML_ELEMENT_NODE) return NULL;
 	if (is_el(n, "O")) return n->parent;
-	if (is_el(n, "C")) return is_el(n->parent, "C") ? n->parent : n->parent; /* root class: its domain */
-	if (is_el(n, "D")) return n->parent;
+	if (is_el(n, "C")) return n->parent; /* a root class belongs to its domain */
+	if (is_el(n, "D")) return strcmp(attr(n, "t"), "PART") ? n->parent : host_of(n); /* parts belong to their host */
 	if (is_el(n, "DIR")) return n->parent;
 	return NULL;
 }
@@ -425,6 +425,8 @@ item *hnew(int type, xmlNodePtr node)
 	return h;
 }
 
+item *qc_first(void) { return g_items; }
+
 void qc_unlink(item *h)
 {
 	if (h->prev) h->prev->next = h->next; else g_items = h->next;
@@ -466,14 +468,21 @@ void clear_err(item *h)
 	h->error = NULL;
 }
 
-/* Calls the update callback of every handle that names node (the client only posts the event). */
+/* Calls the update callback of the item's oldest handle that has one: the client keeps one item
+ * per FullId, and that item holds the first handle it got; later handles of the same item are
+ * short-lived wrappers (a finalizable wrapper's callback must not be called). The callback runs
+ * after the search, so one that releases handles does no harm. */
 void fire_update(xmlNodePtr node, int type, const char *params)
 {
 	item *h;
-	uint16_t *w = u16(params ? params : "");
+	update_cb cb = NULL;
+	uint16_t *w;
 	for (h = g_items; h; h = h->next)
-		if (h->node == node && h->on_update && (h->type == T_CLASS || h->type == T_OBJECT || h->type == T_DOMAIN || h->type == T_HOST || h->type == T_FOLDER))
-			h->on_update(type, w);
+		if (h->node == node && h->on_update && h->type != T_INDEX && h->type != T_PACK && h->type != T_ASYNC)
+			cb = h->on_update;
+	if (!cb) return;
+	w = u16(params ? params : "");
+	cb(type, w);
 	free(w);
 }
 
