@@ -75,6 +75,7 @@ void fire_update(xmlNodePtr node, int type, const char *params);
 void fire_server_event(xmlNodePtr node, const char *event);
 item *hcheck(void *p);
 void qc_unlink(item *h);
+void queue_event(update_cb cb, server_event_cb scb, int type, uint16_t *a, uint16_t *b);
 int access_of(xmlNodePtr n);
 void QUALENIXVariantsList_release(vlist *l);
 xmlNodePtr resolve_path(xmlNodePtr from, const char *path);                   /* NULL if p is not a live handle */

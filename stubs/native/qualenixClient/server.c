@@ -286,13 +286,10 @@ EXPORT void TalriZa_set_on_server_event(item *h, server_event_cb cb)
 void fire_server_event(xmlNodePtr node, const char *event)
 {
 	char *id;
-	uint16_t *wid, *wev;
 	if (!g_server_event) return;
 	id = full_id(node);
-	wid = u16(id);
-	wev = u16(event);
-	g_server_event(wid, wev);
-	free(id); free(wid); free(wev);
+	queue_event(NULL, g_server_event, 0, u16(id), u16(event));
+	free(id);
 }
 
 /* A source is an entry of the connections class (SYSTEM/000000000000010): an object with name and path. */

@@ -36,8 +36,36 @@ static void make_mutex(void)
 	pthread_mutex_init(&g_mutex, &a);
 }
 
-void qc_lock(void) { pthread_once(&g_once, make_mutex); pthread_mutex_lock(&g_mutex); }
-void qc_unlock(void) { pthread_mutex_unlock(&g_mutex); }
+/* Events wait until the outermost call of this thread has let the lock go: a callback may call
+ * back in, and an exception out of it then leaves no lock held. */
+typedef struct event { update_cb cb; server_event_cb scb; int type; uint16_t *a, *b; struct event *next; } event;
+static __thread int t_depth;
+static __thread event *t_events, *t_last;
+
+void qc_lock(void) { pthread_once(&g_once, make_mutex); pthread_mutex_lock(&g_mutex); t_depth++; }
+
+void qc_unlock(void)
+{
+	pthread_mutex_unlock(&g_mutex);
+	if (--t_depth > 0) return;
+	while (t_events) {
+		event e = *t_events;
+		free(t_events);
+		t_events = e.next;
+		if (!t_events) t_last = NULL;
+		if (e.cb) e.cb(e.type, e.a); else e.scb(e.a, e.b);
+		free(e.a);
+		free(e.b);
+	}
+}
+
+void queue_event(update_cb cb, server_event_cb scb, int type, uint16_t *a, uint16_t *b)
+{
+	event *e = calloc(1, sizeof *e);
+	e->cb = cb; e->scb = scb; e->type = type; e->a = a; e->b = b;
+	if (t_last) t_last->next = e; else t_events = e;
+	t_last = e;
+}
 
 /* ---------- strings ---------- */
 
@@ -470,8 +498,7 @@ void clear_err(item *h)
 
 /* Calls the update callback of the item's oldest handle that has one: the client keeps one item
  * per FullId, and that item holds the first handle it got; later handles of the same item are
- * short-lived wrappers (a finalizable wrapper's callback must not be called). The callback runs
- * after the search, so one that releases handles does no harm. */
+ * short-lived wrappers (a finalizable wrapper's callback must not be called). */
 void fire_update(xmlNodePtr node, int type, const char *params)
 {
 	item *h;
@@ -482,8 +509,7 @@ void fire_update(xmlNodePtr node, int type, const char *params)
 			cb = h->on_update;
 	if (!cb) return;
 	w = u16(params ? params : "");
-	cb(type, w);
-	free(w);
+	queue_event(cb, NULL, type, w, NULL);
 }
 
 /* ---------- lists ---------- */
