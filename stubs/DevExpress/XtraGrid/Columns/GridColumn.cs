@@ -38,13 +38,13 @@ namespace DevExpress.XtraGrid.Columns
         public string FieldName
         {
             get { return fieldName; }
-            set { fieldName = value ?? string.Empty; Changed(); }
+            set { if (fieldName != (value ?? string.Empty)) { fieldName = value ?? string.Empty; Changed(); } }
         }
 
         public string Caption
         {
             get { return string.IsNullOrEmpty(caption) ? fieldName : caption; }
-            set { caption = value; Changed(); }
+            set { if (caption != value) { caption = value; Changed(); } }
         }
 
         public bool Visible
@@ -80,7 +80,7 @@ namespace DevExpress.XtraGrid.Columns
         public int Width
         {
             get { return width; }
-            set { width = value; Changed(); }
+            set { if (width != value) { width = value; Changed(); } }
         }
 
         public int VisibleWidth { get { return visible ? width : 0; } }
@@ -90,7 +90,7 @@ namespace DevExpress.XtraGrid.Columns
         public RepositoryItem ColumnEdit
         {
             get { return columnEdit; }
-            set { columnEdit = value; Changed(); }
+            set { if (columnEdit != value) { columnEdit = value; Changed(); } }
         }
 
         /// <summary>The editor used for the cells: the column's own, else none (plain text).</summary>
@@ -136,13 +136,13 @@ namespace DevExpress.XtraGrid.Columns
         public bool AllowEdit
         {
             get { return allowEdit; }
-            set { allowEdit = value; owner.Changed(); }
+            set { if (allowEdit != value) { allowEdit = value; owner.Changed(); } }
         }
 
         public bool ReadOnly
         {
             get { return readOnly; }
-            set { readOnly = value; owner.Changed(); }
+            set { if (readOnly != value) { readOnly = value; owner.Changed(); } }
         }
 
         public bool AllowSize { get; set; } = true;
