@@ -550,13 +550,44 @@ namespace DevExpress.XtraTreeList
                 if (Selection.Contains(n))
                     Selection.Remove(n);
             }
-            if (focusedNode != null && gone.Contains(focusedNode))
+            if (focusedNode != null && gone.Contains(focusedNode) && clearing > 0)
+                focusLost = true;
+            else if (focusedNode != null && gone.Contains(focusedNode))
             {
                 TreeListNode next = node.NextNode ?? node.PrevNode ?? node.ParentNode;
                 if (next == null && Nodes.Count > 0 && Nodes[0] != node)
                     next = Nodes[0];
                 SetFocusedNode(next);
             }
+        }
+
+        private int clearing;
+        private bool focusLost;
+        private bool clearingLocksView;
+
+        /// <summary>Nodes cleared together: the focus moves once, at the end.</summary>
+        internal void BeginClear()
+        {
+            if (clearing++ == 0 && updateCount == 0)
+            {
+                clearingLocksView = true;
+                View.BeginUpdate();
+            }
+        }
+
+        internal void EndClear(TreeListNode parent)
+        {
+            if (--clearing > 0)
+                return;
+            if (clearingLocksView)
+            {
+                clearingLocksView = false;
+                View.EndUpdate();
+            }
+            if (!focusLost)
+                return;
+            focusLost = false;
+            SetFocusedNode(parent ?? Nodes.FirstNode);
         }
 
         private TreeNode CreateViewNode(TreeListNode node)
@@ -831,6 +862,7 @@ namespace DevExpress.XtraTreeList
 
             building = true;
             TreeListNode newFocus = null;
+            focusedNode = null;
             try
             {
                 Nodes.Clear();

@@ -338,8 +338,13 @@ namespace DevExpress.XtraTreeList.Nodes
 
         public void Clear()
         {
-            foreach (TreeListNode node in nodes.ToArray())
-                Remove(node);
+            TreeList.BeginClear();
+            try
+            {
+                foreach (TreeListNode node in nodes.ToArray())
+                    Remove(node);
+            }
+            finally { TreeList.EndClear(ParentNode); }
         }
 
         public void ExpandAll()
