@@ -236,7 +236,7 @@ namespace qualenix
                 return res;
             }
         }
-        internal qualenix.core.CoreInit MainInit
+        public qualenix.core.CoreInit MainInit
         {
             get
             {

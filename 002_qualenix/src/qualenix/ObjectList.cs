@@ -175,6 +175,35 @@ namespace qualenix
             _classes.Clear();
         }
 
+        /// <summary>
+        /// Moves every object of the list into the class on the server.
+        /// </summary>
+        public void MoveTo(Class cls)
+        {
+            Transfer(cls, true);
+        }
+
+        /// <summary>
+        /// Copies every object of the list into the class on the server.
+        /// </summary>
+        public void CopyTo(Class cls)
+        {
+            Transfer(cls, false);
+        }
+
+        private void Transfer(Class cls, bool move)
+        {
+            if (cls == null || cls.RemoteClass == null) return;
+            foreach (Item item in Objects)
+            {
+                Object obj = item as Object;
+                if (obj == null || obj.RemoteObject == null) continue;
+                using (var result = move ? obj.RemoteObject.MoveTo(cls.RemoteClass) : obj.RemoteObject.CopyTo(cls.RemoteClass))
+                    if (result == null || !result.Validate)
+                        throw new QualenixException(obj.RemoteObject.error, obj);
+            }
+        }
+
         public string[] ToArray()
         {
             return _oids.ToArray();
