@@ -243,6 +243,15 @@ namespace DevExpress.XtraEditors
             }
         }
 
+        /// <summary>The height the hosted control needs on one line (a text box or combo box), else the current height.</summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            var box = inner as TextBox;
+            if (box != null && !box.Multiline) return new Size(Width, box.PreferredHeight);
+            if (inner is ComboBox) return new Size(Width, Math.Max(Height, inner.PreferredSize.Height));
+            return Size;
+        }
+
         /// <summary>Makes the registered view info of this editor and lays it out in the editor's bounds.</summary>
         public BaseEditViewInfo CreateViewInfo()
         {
