@@ -332,7 +332,9 @@ static int delete_children(item *h, const uint16_t *wmask, const char *kind)
 		r = 1;
 		for (c = h->node->children; c; c = next) {
 			next = c->next;
-			if (is_el(c, kind) && mask_match(mask, attr(c, "n"))) { xmlUnlinkNode(c); xmlFreeNode(c); }
+			if (!is_el(c, kind) || !mask_match(mask, attr(c, "n"))) continue;
+			if (is_el(c, "DIR")) trash(c); /* folder handles may still name it */
+			else { xmlUnlinkNode(c); xmlFreeNode(c); }
 		}
 	}
 	qc_unlock();
