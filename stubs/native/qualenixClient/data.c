@@ -562,6 +562,11 @@ static void sync_class(xmlNodePtr c)
 	xmlSetProp(x, BAD_CAST "ClassId", BAD_CAST attr(c, "i"));
 	if (*attr(x, "Name")) set_attr(c, "n", attr(x, "Name"));
 	set_attr(c, "l", *attr(x, "Label") ? attr(x, "Label") : NULL);
+	/* A domain's root class names the domain (renaming a domain saves its root class). */
+	if (is_el(c->parent, "D") && strcmp(attr(c->parent, "t"), "PART")) {
+		set_attr(c->parent, "n", attr(c, "n"));
+		set_attr(c->parent, "l", *attr(c, "l") ? attr(c, "l") : NULL);
+	}
 }
 
 static int put_class_xml(item *h, xmlNodePtr c, const char *xml)
