@@ -1,19 +1,17 @@
+// The project's tree view state (TreeControl uses it; the class was missing from the sources), written from its
+// callers: it remembers which nodes of a tree list are expanded and which one is focused, by the nodes' key field
+// values (their ids when the tree has no key field), and restores that after the tree has been loaded again.
 using System.Collections.Generic;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 
 namespace qualenix
 {
-    /// <summary>
-    /// Состояние дерева: какие узлы раскрыты и какой в фокусе. Узел узнаётся по пути из ключей
-    /// (Tag, иначе текст первой колонки) от корня, поэтому состояние переживает перезагрузку
-    /// дерева, при которой меняются Id узлов.
-    /// </summary>
     public class TreeListViewState
     {
         private readonly TreeList treeList;
-        private readonly HashSet<string> expanded = new HashSet<string>();
-        private string focused;
+        private readonly List<object> expandedKeys = new List<object>();
+        private object focusedKey;
 
         public TreeListViewState(TreeList treeList)
         {
@@ -22,19 +20,9 @@ namespace qualenix
 
         public void SaveState()
         {
-            expanded.Clear();
-            focused = treeList.FocusedNode != null ? GetPath(treeList.FocusedNode) : null;
-            SaveNodes(treeList.Nodes);
-        }
-
-        private void SaveNodes(TreeListNodes nodes)
-        {
-            foreach (TreeListNode node in nodes)
-            {
-                if (!node.Expanded) continue;
-                expanded.Add(GetPath(node));
-                SaveNodes(node.Nodes);
-            }
+            expandedKeys.Clear();
+            SaveExpanded(treeList.Nodes);
+            focusedKey = treeList.FocusedNode != null ? GetKey(treeList.FocusedNode) : null;
         }
 
         public void LoadState()
@@ -42,38 +30,43 @@ namespace qualenix
             treeList.BeginUpdate();
             try
             {
-                LoadNodes(treeList.Nodes);
+                foreach (object key in expandedKeys)
+                {
+                    TreeListNode node = FindNode(key);
+                    if (node != null)
+                        node.Expanded = true;
+                }
             }
             finally
             {
                 treeList.EndUpdate();
             }
+            TreeListNode focused = focusedKey != null ? FindNode(focusedKey) : null;
+            if (focused != null)
+                treeList.FocusedNode = focused;
         }
 
-        private void LoadNodes(TreeListNodes nodes)
+        private void SaveExpanded(TreeListNodes nodes)
         {
             foreach (TreeListNode node in nodes)
             {
-                string path = GetPath(node);
-                if (path == focused) treeList.FocusedNode = node;
-                if (!expanded.Contains(path)) continue;
-                node.Expanded = true;
-                LoadNodes(node.Nodes);
+                if (!node.Expanded)
+                    continue;
+                expandedKeys.Add(GetKey(node));
+                SaveExpanded(node.Nodes);
             }
         }
 
-        private static string GetPath(TreeListNode node)
+        private object GetKey(TreeListNode node)
         {
-            string path = string.Empty;
-            for (; node != null; node = node.ParentNode)
-                path = "/" + GetKey(node) + path;
-            return path;
+            return string.IsNullOrEmpty(treeList.KeyFieldName) ? node.Id : node.GetValue(treeList.KeyFieldName);
         }
 
-        private static string GetKey(TreeListNode node)
+        private TreeListNode FindNode(object key)
         {
-            if (node.Tag != null) return node.Tag.ToString();
-            return node.TreeList.Columns.Count > 0 ? node.GetDisplayText(0) : node.Id.ToString();
+            return string.IsNullOrEmpty(treeList.KeyFieldName)
+                ? treeList.FindNodeByID((int)key)
+                : treeList.FindNodeByFieldValue(treeList.KeyFieldName, key);
         }
     }
 }

@@ -135,10 +135,10 @@ namespace DevExpress.XtraTreeList
             // The tree list's own mouse, key and drag events come from the hosted TreeView.
             View.Click += (s, e) => OnClick(e);
             View.DoubleClick += (s, e) => OnDoubleClick(e);
-            View.MouseClick += (s, e) => OnMouseClick(e);
-            View.MouseDown += (s, e) => OnMouseDown(e);
-            View.MouseUp += (s, e) => OnMouseUp(e);
-            View.MouseMove += (s, e) => OnMouseMove(e);
+            View.MouseClick += (s, e) => OnMouseClick(ToTreeList(e));
+            View.MouseDown += (s, e) => OnMouseDown(ToTreeList(e));
+            View.MouseUp += (s, e) => OnMouseUp(ToTreeList(e));
+            View.MouseMove += (s, e) => OnMouseMove(ToTreeList(e));
             View.KeyDown += (s, e) => OnKeyDown(e);
             View.KeyUp += (s, e) => OnKeyUp(e);
             View.KeyPress += (s, e) => OnKeyPress(e);
@@ -155,6 +155,18 @@ namespace DevExpress.XtraTreeList
         }
 
         private TreeNode lastTopNode;
+
+        /// <summary>Mouse events of the TreeView in the tree list's coordinates (the TreeView sits inside the Padding).</summary>
+        private MouseEventArgs ToTreeList(MouseEventArgs e)
+        {
+            return new MouseEventArgs(e.Button, e.Clicks, e.X + View.Left, e.Y + View.Top, e.Delta);
+        }
+
+        /// <summary>The TreeView's node at a point of the tree list.</summary>
+        internal TreeNode ViewNodeAt(Point pt)
+        {
+            return View.GetNodeAt(pt.X - View.Left, pt.Y - View.Top);
+        }
 
         private void CheckTopNode()
         {
@@ -211,7 +223,7 @@ namespace DevExpress.XtraTreeList
         public string PreviewFieldName { get; set; }
         public ShowButtonModeEnum ShowButtonMode { get; set; }
         public ScrollVisibility VertScrollVisibility { get; set; }
-        public object ColumnsImageList { get; set; }
+        public ImageList ColumnsImageList { get; set; }
 
         public BorderStyles BorderStyle
         {
@@ -278,7 +290,12 @@ namespace DevExpress.XtraTreeList
                 if (value == null)
                     ClearNodes();
                 else
+                {
+                    // The columns are there at once (code sets them up before EndUpdate); the nodes may wait for EndUpdate.
+                    if (Columns.Count == 0)
+                        PopulateColumns();
                     Rebind();
+                }
             }
         }
 
@@ -482,7 +499,7 @@ namespace DevExpress.XtraTreeList
 
         public TreeListHitInfo CalcHitInfo(Point pt)
         {
-            TreeNode viewNode = View.GetNodeAt(pt);
+            TreeNode viewNode = ViewNodeAt(pt);
             var node = viewNode != null ? viewNode.Tag as TreeListNode : null;
             return new TreeListHitInfo(node, node != null ? FirstVisibleColumn() : null);
         }
@@ -533,13 +550,44 @@ namespace DevExpress.XtraTreeList
                 if (Selection.Contains(n))
                     Selection.Remove(n);
             }
-            if (focusedNode != null && gone.Contains(focusedNode))
+            if (focusedNode != null && gone.Contains(focusedNode) && clearing > 0)
+                focusLost = true;
+            else if (focusedNode != null && gone.Contains(focusedNode))
             {
                 TreeListNode next = node.NextNode ?? node.PrevNode ?? node.ParentNode;
                 if (next == null && Nodes.Count > 0 && Nodes[0] != node)
                     next = Nodes[0];
                 SetFocusedNode(next);
             }
+        }
+
+        private int clearing;
+        private bool focusLost;
+        private bool clearingLocksView;
+
+        /// <summary>Nodes cleared together: the focus moves once, at the end.</summary>
+        internal void BeginClear()
+        {
+            if (clearing++ == 0 && updateCount == 0)
+            {
+                clearingLocksView = true;
+                View.BeginUpdate();
+            }
+        }
+
+        internal void EndClear(TreeListNode parent)
+        {
+            if (--clearing > 0)
+                return;
+            if (clearingLocksView)
+            {
+                clearingLocksView = false;
+                View.EndUpdate();
+            }
+            if (!focusLost)
+                return;
+            focusLost = false;
+            SetFocusedNode(parent ?? Nodes.FirstNode);
         }
 
         private TreeNode CreateViewNode(TreeListNode node)
@@ -767,6 +815,14 @@ namespace DevExpress.XtraTreeList
             Rebind();
         }
 
+        /// <summary>Reads the data source again (a bound list may have changed without telling) and repaints.</summary>
+        public override void Refresh()
+        {
+            if (dataSource != null && updateCount == 0)
+                RebuildFromData();
+            base.Refresh();
+        }
+
         /// <summary>Makes one column for each property of the data source's records.</summary>
         public void PopulateColumns()
         {
@@ -806,6 +862,7 @@ namespace DevExpress.XtraTreeList
 
             building = true;
             TreeListNode newFocus = null;
+            focusedNode = null;
             try
             {
                 Nodes.Clear();

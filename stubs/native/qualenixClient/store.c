@@ -36,8 +36,36 @@ static void make_mutex(void)
 	pthread_mutex_init(&g_mutex, &a);
 }
 
-void qc_lock(void) { pthread_once(&g_once, make_mutex); pthread_mutex_lock(&g_mutex); }
-void qc_unlock(void) { pthread_mutex_unlock(&g_mutex); }
+/* Events wait until the outermost call of this thread has let the lock go: a callback may call
+ * back in, and an exception out of it then leaves no lock held. */
+typedef struct event { update_cb cb; server_event_cb scb; int type; uint16_t *a, *b; struct event *next; } event;
+static __thread int t_depth;
+static __thread event *t_events, *t_last;
+
+void qc_lock(void) { pthread_once(&g_once, make_mutex); pthread_mutex_lock(&g_mutex); t_depth++; }
+
+void qc_unlock(void)
+{
+	pthread_mutex_unlock(&g_mutex);
+	if (--t_depth > 0) return;
+	while (t_events) {
+		event e = *t_events;
+		free(t_events);
+		t_events = e.next;
+		if (!t_events) t_last = NULL;
+		if (e.cb) e.cb(e.type, e.a); else e.scb(e.a, e.b);
+		free(e.a);
+		free(e.b);
+	}
+}
+
+void queue_event(update_cb cb, server_event_cb scb, int type, uint16_t *a, uint16_t *b)
+{
+	event *e = calloc(1, sizeof *e);
+	e->cb = cb; e->scb = scb; e->type = type; e->a = a; e->b = b;
+	if (t_last) t_last->next = e; else t_events = e;
+	t_last = e;
+}
 
 /* ---------- strings ---------- */
 
@@ -314,8 +342,8 @@ xmlNodePtr item_owner(xmlNodePtr n)
 {
 	if (!n || !n->parent || n->parent->type != XML_ELEMENT_NODE) return NULL;
 	if (is_el(n, "O")) return n->parent;
-	if (is_el(n, "C")) return is_el(n->parent, "C") ? n->parent : n->parent; /* root class: its domain */
-	if (is_el(n, "D")) return n->parent;
+	if (is_el(n, "C")) return n->parent; /* a root class belongs to its domain */
+	if (is_el(n, "D")) return strcmp(attr(n, "t"), "PART") ? n->parent : host_of(n); /* parts belong to their host */
 	if (is_el(n, "DIR")) return n->parent;
 	return NULL;
 }
@@ -425,6 +453,8 @@ item *hnew(int type, xmlNodePtr node)
 	return h;
 }
 
+item *qc_first(void) { return g_items; }
+
 void qc_unlink(item *h)
 {
 	if (h->prev) h->prev->next = h->next; else g_items = h->next;
@@ -466,15 +496,20 @@ void clear_err(item *h)
 	h->error = NULL;
 }
 
-/* Calls the update callback of every handle that names node (the client only posts the event). */
+/* Calls the update callback of the item's oldest handle that has one: the client keeps one item
+ * per FullId, and that item holds the first handle it got; later handles of the same item are
+ * short-lived wrappers (a finalizable wrapper's callback must not be called). */
 void fire_update(xmlNodePtr node, int type, const char *params)
 {
 	item *h;
-	uint16_t *w = u16(params ? params : "");
+	update_cb cb = NULL;
+	uint16_t *w;
 	for (h = g_items; h; h = h->next)
-		if (h->node == node && h->on_update && (h->type == T_CLASS || h->type == T_OBJECT || h->type == T_DOMAIN || h->type == T_HOST || h->type == T_FOLDER))
-			h->on_update(type, w);
-	free(w);
+		if (h->node == node && h->on_update && h->type != T_INDEX && h->type != T_PACK && h->type != T_ASYNC)
+			cb = h->on_update;
+	if (!cb) return;
+	w = u16(params ? params : "");
+	queue_event(cb, NULL, type, w, NULL);
 }
 
 /* ---------- lists ---------- */
