@@ -39,7 +39,7 @@ namespace main
  
         [DisplayName("Выбрать объект")]
         [Description("Выбирает объект из таблицы")]
-        [AccessLevel(AccessLevel.Add)]
+        [AccessLevel(AccessLevel.RWC)]
         [RunContext(ItemType.Field | ItemType.StaticField | ItemType.DataField)]
         [Icon(Icons.OpenItem, Icons.SelectObject)]
         [MethodType(MethodType.Select)]
@@ -109,7 +109,7 @@ namespace main
  
         #region ShowHostWeb
         [RunContext(ItemType.Host)]
-        [AccessLevel(AccessLevel.Configurator)]
+        [AccessLevel(AccessLevel.Admin)]
         [Active(true)]
         public void ShowHostWeb()
         {
@@ -123,7 +123,7 @@ namespace main
  
         #region ShowHostLog
         [Active(true)]
-        [AccessLevel(AccessLevel.Configurator)]
+        [AccessLevel(AccessLevel.Admin)]
         [DisplayName("Открыть логи"), 
         RunContext(ItemType.Host),
         ViewMode(ViewModes.Global),
@@ -159,7 +159,7 @@ namespace main
             Item item = RunItem;
             if (item == null)
                 throw new Exception("RunItem == null");
-            if (item is ClassItem && item.AccessLevel < AccessLevel.Visitor)
+            if (item is ClassItem && item.AccessLevel < AccessLevel.P)
                 throw new Exception("Нет прав на просмотр '" + item.Label + "'!!!");
 
             // Walk up the parent chain to find the ViewForm hosting this control, if there is one.
@@ -303,7 +303,7 @@ namespace main
         {
             // Hosts are always listed. Every other item needs at least Visitor access.
             State.Visible = RunItem != null &&
-               (RunItem is Host || RunItem.AccessLevel >= AccessLevel.Visitor);
+               (RunItem is Host || RunItem.AccessLevel >= AccessLevel.P);
             // From a menu the command is always enabled. Elsewhere it is disabled when RunItem is
             // the item the view already shows, so the current item is not reopened over itself.
             State.Enabled = State.Source == ViewModes.Menu || RunItem != ViewItem;
@@ -338,7 +338,7 @@ namespace main
                 item = RunItem.Class;
                 if (item == null) throw new Exception("run == null");
             }
-            if (item.AccessLevel < AccessLevel.Visitor)
+            if (item.AccessLevel < AccessLevel.P)
                 throw new Exception("Нет прав на просмотр '" + item.Label + "'!!!");
 
             // The link is copied to the clipboard first, so it remains available even if opening
@@ -351,7 +351,7 @@ namespace main
         protected void state_OpenWeb()
         {
             State.Visible = RunItem != null &&
-                (RunItem is Host || RunItem.AccessLevel >= AccessLevel.Visitor);
+                (RunItem is Host || RunItem.AccessLevel >= AccessLevel.P);
         }
         #endregion
 
@@ -365,7 +365,7 @@ namespace main
         ItemType.XQuery | ItemType.Dir | ItemType.Class),
         ViewContext(ItemType.ClassAll),
         ActiveAttribute(true),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         SortIndex(-100), ShortCut(Keys.F4)
         , ShortName("Конфигуратор")    // отображается в списке меню без описания контекста
         ]
@@ -433,7 +433,7 @@ namespace main
         Description("Показать историю изменений объекта"),
         RunContext(ItemType.Object),
         ViewContext(ItemType.Object),
-        AccessLevel(AccessLevel.Edit),
+        AccessLevel(AccessLevel.RW),
         MethodType(MethodType.ShowControl/*  этот метод возвращает контрол */)]
         public qualenix.ViewControl ShowObjectHistory()
         {
@@ -448,7 +448,7 @@ namespace main
         Description("Показать историю изменений объектов"),
         RunContext(ItemType.Class | ItemType.DataField),
         ViewContext(ItemType.Class),
-        AccessLevel(AccessLevel.Edit),
+        AccessLevel(AccessLevel.RW),
         Icon(Icons.Calendar),
         Active(true),
         Category("Информация"),
@@ -480,7 +480,7 @@ namespace main
             // only to configurators of the domain.
             if (RunItem is DomainOrganization || RunItem is DomainDeveloper)
             {
-                State.Enabled = State.Visible = Domain.AccessLevel == AccessLevel.Configurator;
+                State.Enabled = State.Visible = Domain.AccessLevel == AccessLevel.Admin;
                 if (State.Visible)
                 {
                     State.DisplayName = "Реквизиты организации";
@@ -510,7 +510,7 @@ namespace main
         [DisplayName("Создать элемент"),// отображается в списке команд всплывающей подсказкой
         Description("Создать дочерний элемент от выбранного контекста"),
         RunContext(ItemType.Menu | ItemType.ClassDesigner),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.Add, Icons.Class),
         Active(true),
         Category("deploy")
@@ -534,7 +534,7 @@ namespace main
         Description("Просмотр архива изменений"),
         RunContext(ItemType.Class | ItemType.DataField),
         ViewContext(ItemType.Class),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.Calendar),
         Active(true), // это активный метод
         Category("Информация"),
@@ -590,7 +590,7 @@ namespace main
         RunContext(ItemType.Menu | ItemType.ClassDesigner),
         ShortCut(Keys.F4),
         Icon(Icons.Find, Icons.Properties),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         IgnoreAbstract(false),
         ShortName("Конфигуратор"), // отображается в списке меню без описания контекста
         MethodType(MethodType.ShowControl/*  этот метод возвращает контрол */)]
@@ -619,7 +619,7 @@ namespace main
         #region SetSecurity
         [DisplayName("Безопасность"), Active(true),
         RunContext(ItemType.Domain),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.Remove),
         Category("Security")]
         public void SetSecurity()
@@ -707,7 +707,7 @@ namespace main
         [DisplayName("Назначить пользователей"),
         Active(true), RunContext(ItemType.Domain | ItemType.Workbench | ItemType.Storage | ItemType.DomView | ItemType.Class | ItemType.StaticField),
         UseInPart(ItemType.Class),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.SecurityRights),
         Category("Security")]
         public void SetUsers()
@@ -759,7 +759,7 @@ namespace main
 
         #region SetupBranding
         [DisplayName("Настроить брендинг"), 
-        Active(true), AccessLevel(AccessLevel.Configurator), Category("Security"),
+        Active(true), AccessLevel(AccessLevel.Admin), Category("Security"),
         Icon(Icons.BrandName),
         RunContext(ItemType.Host)]
         public void SetupBranding()
@@ -774,7 +774,7 @@ namespace main
         [DisplayName("Назначить администраторов"),
         Active(true), 
         RunContext(ItemType.Workbench | ItemType.Storage | ItemType.Class | ItemType.StaticField | ItemType.Files), 
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.SecurityRights),
         Category("Security")]
         public void SetAdmins()
@@ -806,7 +806,7 @@ namespace main
         [DisplayName("Назначить пользователя на рабочие места"),
         Active(true),
         RunContext(ItemType.Workbench | ItemType.Workbench2 | ItemType.WorkPlace2),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.People, Icons.OrgStaff),
         Category("Security")]
         public void SetUserToWorkplace()
@@ -827,7 +827,7 @@ namespace main
         [DisplayName("Наследовать класс/рабочее место в организации"),
         Active(true),
         RunContext(ItemType.Workbench | ItemType.Workbench2 | ItemType.WorkPlace2),
-        AccessLevel(AccessLevel.Configurator),
+        AccessLevel(AccessLevel.Admin),
         Icon(Icons.People, Icons.ClassToDomain),
         Category("Администратор")]
         public void SetClassToDomain()

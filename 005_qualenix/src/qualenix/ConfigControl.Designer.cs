@@ -160,7 +160,7 @@ namespace qualenix
             this.classTree.Size = new System.Drawing.Size(307, 534);
             this.classTree.TabIndex = 4;
             this.classTree.TabStop = false;
-            this.classTree.TreeMode = qualenix.ClassTreeMode.Standart;
+            this.classTree.TreeMode = qualenix.ClassTreeMode.Navigate;
             this.classTree.UseCheckBox = false;
             this.classTree.UseUp = false;
             this.classTree.ViewContext = null;

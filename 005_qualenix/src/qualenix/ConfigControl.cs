@@ -37,7 +37,7 @@ namespace qualenix
         /// </summary>
         public override bool Save_Visible
         {
-            get { return Class != null && Class.AccessLevel == AccessLevel.full; }
+            get { return Class != null && Class.AccessLevel == AccessLevel.Admin; }
         }
         /// <summary>
         /// true если кнопка "сохранить" активна
@@ -92,7 +92,7 @@ namespace qualenix
             base.Init(parent, runable);
             try
             {
-                classTree.TreeMode = ClassTreeMode.Config;
+                classTree.TreeMode = ClassTreeMode.ClassConfig;
 
                 ViewContext = runable;
                 classTree.CreateTree(ViewContext);
@@ -141,7 +141,7 @@ namespace qualenix
                 base.SetControls();
                 // The jump-up button is shown only when the parent class exists and allows full
                 // access.
-                if (Class.Class != null && Class.Class.AccessLevel == AccessLevel.full)
+                if (Class.Class != null && Class.Class.AccessLevel == AccessLevel.Admin)
                 {
                     btnAbove.Visible = true;
                     btnAbove.ToolTipText = Class.Class.Name;
@@ -431,10 +431,10 @@ namespace qualenix
                             {
                                 if (p2.DeclaringType.IsPublic && p2.DeclaringType.IsVisible)
                                 {
-                                    Object o1 = p1.GetValue(item1, null);
+                                    object o1 = p1.GetValue(item1, null);
                                     if (o1 != null)
                                     {
-                                        Object o2 = p2.GetValue(item2, null);
+                                        object o2 = p2.GetValue(item2, null);
                                         String v1 = o1.ToString(), v2 = o2 != null ? o2.ToString() : String.Empty;
                                         // Values count as equal when their ToString texts match or
                                         // the references are the same; a null o2 compares as the

@@ -140,7 +140,7 @@ namespace qualenix
                     // back to DefaultValue has nothing to remove.
                     btnReset.Enabled = deviceProfile.ContainsKey(ParamName);
 
-                    SetEditorValue(deviceProfile[ParamName, DefaultValue]);
+                    SetEditorValue(deviceProfile.ContainsKey(ParamName) ? deviceProfile[ParamName] : DefaultValue);
 
                     _initingValue = false;
                 }

@@ -1710,7 +1710,7 @@ return
 
             // The menu is rebuilt from the current run context on each opening, and cancelled when
             // no items are produced.
-            ItemContextMenuStrip.Items.ClearAndChildsDispose();
+            Services.Visual.ClearAndChildsDispose(ItemContextMenuStrip.Items);
             if (ViewContext != null) 
                 Menus.CreateMenuItems(ItemContextMenuStrip.Items, RunContext, ViewContext);
             e.Cancel = ItemContextMenuStrip.Items.Count == 0;
@@ -1777,7 +1777,7 @@ return
                     _menuItemSetValue = null;
                     OnMyDoubleClick = null;
                     OnChangeSelected = null;
-                    this.ClearBeforeBase();
+                    Services.Visual.ClearBeforeBase(this);
 
                     // DisposeDataSet unbinds the grid and unsubscribes the data set events before
                     // the data set is disposed.
@@ -1794,12 +1794,12 @@ return
 
 
                     if (toolStripSearch != null)
-                        toolStripSearch.ClearAndDispose();
+                        Services.Visual.ClearAndDispose(toolStripSearch);
 
                     if (ItemContextMenuStrip != null)
                     {
                         ItemContextMenuStrip.Opening -= ItemContextMenuStrip_Opening;
-                        ItemContextMenuStrip.ClearAndDispose();
+                        Services.Visual.ClearAndDispose(ItemContextMenuStrip);
                     }
                 }
                 catch 
@@ -1810,7 +1810,7 @@ return
             }
             base.Dispose(disposing);
             if (!disposing) return;
-            this.ClearAfterBase();
+            Services.Visual.ClearAfterBase(this);
             if (components != null)
                 components.Dispose();
         }

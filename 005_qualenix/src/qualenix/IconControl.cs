@@ -200,7 +200,7 @@ namespace qualenix
                     {
                         res = Host.RemoteItem.FindItem(_inPath);
                     }
-                    _item = ItemFactory.getStorageItem(res);
+                    _item = ItemFactory.getStorageItem(res) as QualenixItem;
 
                     if (_item == null)
                     {
@@ -1211,7 +1211,7 @@ namespace qualenix
             // the whole selection when more than one icon is selected.
             if (DateTime.Now - _mouseDownTime > TimeSpan.FromMilliseconds(100))
             {
-                object obj2 = _tableControl.Selected > 1 ? _tableControl.Selection : this;
+                object obj2 = _tableControl.Selected > 1 ? (object)_tableControl.Selection : this;
                 DoDragDrop(obj2, DragDropEffects.Move);
                 isMouseDown = false;
             }

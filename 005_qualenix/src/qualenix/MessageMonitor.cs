@@ -307,13 +307,13 @@ public class MessageMonitor : QualenixControl {
           if (ex is QualenixException exception1) {
             if (exception1.MessageType == MessageType.Error) {
               Bitmap image = Images.GetImage(exception1.ImageIndex);
-              DevExpress.XtraBars.Alerter.AlertInfo info = new(exception1.Caption, exception1.Message, exception1.Message, image, exception1.Item);
+              DevExpress.XtraBars.Alerter.AlertInfo info = new DevExpress.XtraBars.Alerter.AlertInfo(exception1.Caption, exception1.Message, exception1.Message, image, exception1.Item);
               MainForm.IconForm.AlertControl.Show(MainForm.IconForm, info);
             }
           }
           else if (alert) {
             Bitmap image = Images.getImage(item);
-            DevExpress.XtraBars.Alerter.AlertInfo info = new("ОШИБКА!", text, text, image, item);
+            DevExpress.XtraBars.Alerter.AlertInfo info = new DevExpress.XtraBars.Alerter.AlertInfo("ОШИБКА!", text, text, image, item);
             MainForm.IconForm.AlertControl.Show(MainForm.IconForm, info);
           }
         }
@@ -417,7 +417,7 @@ public class MessageMonitor : QualenixControl {
           }
           // MainForm is checked before posting but read again when the callback runs, so it can be
           // null by then.
-          this.BeginInvoke(() => MainForm.ShowPopupMessage(msg));
+          this.BeginInvoke(new Action(() => MainForm.ShowPopupMessage(msg)));
           break;
         }
       case MessageType.ToProtocol:

@@ -428,7 +428,7 @@ return
 				xmlDocument curr;
 				// Deleted-object and object-structure rows are compared with the live object.
 				// Class rows are compared with the class's current XML.
-				if ((int)backupType == (int) ItemType.Document)
+				if (backupType == ItemType.Document)
 				{
 					var currObj = Class.GetObject(xml1.Root.GetAttribute("oid"));
 					

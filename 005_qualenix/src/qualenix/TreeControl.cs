@@ -200,7 +200,7 @@ namespace qualenix
 
             // Menu items and filter hooks are added in Load, after Init has set Class, because
             // their Enabled state reads Class.AccessLevel.
-            this.Load += delegate(Object s0, EventArgs e0)
+            this.Load += delegate(object s0, EventArgs e0)
             {
                 #region Меню для клиентов
 

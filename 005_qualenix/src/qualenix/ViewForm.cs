@@ -530,7 +530,7 @@ namespace qualenix
             else if (qualenixControls.Count > 1)
             {
                 // найдено больше одного сохраняемого окна, выводим диалог
-                Set<Object> resultQualenixControls = new Set<object>();
+                Set<object> resultQualenixControls = new Set<object>();
                 foreach (QualenixControl control in qualenixControls.Keys) resultQualenixControls.Add(control);
                 object[] qualenixControlsToSave = (object[])Dialog.ShowCheckBox(resultQualenixControls, "Сохранить изменения?",
                                                                             resultQualenixControls);

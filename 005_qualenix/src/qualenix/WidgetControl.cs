@@ -93,7 +93,7 @@ namespace qualenix
 			if (root.GetAttribute("Position").Equals("Back")) this.SendToBack();
 			else this.BringToFront();
 
-            if (workTableControl.ViewContext.AccessLevel != AccessLevel.Administrator)
+            if (workTableControl.ViewContext.AccessLevel != AccessLevel.Admin)
             {
                 this.btnPosition.Enabled = false;
                 this.btnView.Enabled = false;
@@ -222,7 +222,7 @@ namespace qualenix
 			if (sender == null) return;
 			if (e.X >= (ClientRectangle.Right - Padding.Right))
 			{
-				if (e.Y >= (ClientRectangle.Bottom - Padding.Bottom) && workTableControl.ViewContext.AccessLevel == AccessLevel.Administrator)
+				if (e.Y >= (ClientRectangle.Bottom - Padding.Bottom) && workTableControl.ViewContext.AccessLevel == AccessLevel.Admin)
 				{
 					
 					Cursor = Cursors.SizeNWSE;
@@ -259,7 +259,7 @@ namespace qualenix
 		private void WidgetControl_MouseDown(object sender, MouseEventArgs e)
 		{
 			if (e.Button != MouseButtons.Left || sender == null) return;
-            if (workTableControl.ViewContext.AccessLevel != AccessLevel.Administrator)
+            if (workTableControl.ViewContext.AccessLevel != AccessLevel.Admin)
             {
                 return;
             }
@@ -296,7 +296,7 @@ namespace qualenix
 		{
 			if (e.Button != MouseButtons.Left || sender == null) return;
 			if (Dock != DockStyle.None) return;
-            if (workTableControl.ViewContext.AccessLevel != AccessLevel.Administrator)
+            if (workTableControl.ViewContext.AccessLevel != AccessLevel.Admin)
             {
                 return;
             }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Wintellect.PowerCollections
 {
-    public class Set<T> : ICollection<T>
+    public class Set<T> : ICollection<T>, ICollection
     {
         private readonly HashSet<T> items;
 
@@ -22,6 +22,9 @@ namespace Wintellect.PowerCollections
         public void Clear() { items.Clear(); }
         public T[] ToArray() { var a = new T[items.Count]; items.CopyTo(a); return a; }
         public void CopyTo(T[] array, int arrayIndex) { items.CopyTo(array, arrayIndex); }
+        void ICollection.CopyTo(System.Array array, int index) { foreach (T item in items) array.SetValue(item, index++); }
+        bool ICollection.IsSynchronized { get { return false; } }
+        object ICollection.SyncRoot { get { return items; } }
         public IEnumerator<T> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }

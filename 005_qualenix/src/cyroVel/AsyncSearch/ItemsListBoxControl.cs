@@ -144,7 +144,7 @@ namespace cyroVel.AsyncSearch
                 new Rectangle(tX + 16 + 3, e.Bounds.Y + 4, e.Bounds.Width - 40, 18),
                 e.Appearance.GetStringFormat());
 
-            if (item.AccessLevel < AccessLevel.READ)
+            if (item.AccessLevel < AccessLevel.R)
             {
                 // The lock sits 18 px left of the type icon: 16 px for the icon plus a 2 px gap.
                 e.Graphics.DrawImage(LOCK_ICON_16, new Rectangle(tX - 18, e.Bounds.Y + 4, 16, 16));

@@ -70,7 +70,7 @@ namespace cyroVel.Dialogs
 					items.AddRange(GetDomains(value, ItemType.DomainSolution));
 				} else
 				{
-					items = value.GetUsers();
+					items = value.GetUsers(QUALENIXItem.UsersTypes.Assigned);
 				}
 
 				using (new WaitCursor())
@@ -191,7 +191,7 @@ namespace cyroVel.Dialogs
 							? value.AllDomains
 							: value.Domains
 							).ToArray(),
-						x => x != null && (x.ItemType ^ ItemType.OrgManager) != ItemType.NA && (x.ItemType & type) != ItemType.NA
+						x => x != null && (x.ItemType ^ ItemType.OrgManager) != ItemType.None && (x.ItemType & type) != ItemType.None
 					)
 				);
 		}
@@ -370,14 +370,14 @@ namespace cyroVel.Dialogs
 			{
 				return false;
 			}
-			Item find = domOrg.FindClass(itm.Id) ?? domOrg.FindDomain(itm.Id);
+			Item find = (Item)domOrg.FindClass(itm.Id) ?? domOrg.FindDomain(itm.Id);
 			return find != null && find.Domain == domain;
 		}
 
 		private static bool IsDomainContainsUser(Item domain, User user)
 		{
 			var box = domain as DomainSolution;
-			return box.GetUsers(QUALENIXItem.UsersTypes.Direct).Contains(user);
+			return box.GetUsers(QUALENIXItem.UsersTypes.Assigned).Contains(user);
 		}
 
 		/// <summary>
@@ -532,13 +532,13 @@ namespace cyroVel.Dialogs
 			bool exist;
 			if (_classMode)
 			{
-				Item find = ownr.FindClass(current.Id) ?? ownr.FindDomain(current.Id);
+				Item find = (Item)ownr.FindClass(current.Id) ?? ownr.FindDomain(current.Id);
 				// A domain counts as containing the item only when it is the item's direct owner,
 				// the same rule used by IsDomainContainsItem.
 				exist = find?.Domain == ownr;
 			} else
 			{
-				ItemList lst = ownr.GetUsers(QUALENIXItem.UsersTypes.Direct);
+				ItemList lst = ownr.GetUsers(QUALENIXItem.UsersTypes.Assigned);
 				exist = lst.Contains(current);
 			}
 			OnCheck(current, ownr, node.Checked, exist);

@@ -125,7 +125,7 @@ namespace cyroVel.SystemForms
             lock (treeList1) {
                 int count = 0;
                 foreach (TreeListNode node in RootNode.Nodes) {
-                    Object val = node.GetValue(1);
+                    object val = node.GetValue(1);
                     if ((val != null) && (val is int)) {
                         count += (int)val;
                     }

@@ -303,7 +303,7 @@ namespace qualenix.forms
 			// starts, however many of the optional items the branding has shown.
 			menuCount = chooseHostPopupMenu.ItemLinks.Count;
 
-			foreach (var host in Connection.Hosts.Sorted)
+			foreach (Host host in Connection.Hosts.Sorted)
 			{
 				// Unsubscribing before subscribing again keeps a host that is already listed from
 				// getting a second handler each time the menu is rebuilt.
@@ -531,7 +531,7 @@ namespace qualenix.forms
 			if (string.IsNullOrEmpty(p)) return false;
 
 			var s = Utils.SupposeItemId(p);
-			if (s != Utils.SupposeItemIdResult.Id && s != Utils.SupposeItemIdResult.Number) return false;
+			if (s == Utils.SupposeItemIdResult.Error) return false;
 
 			if (onItemRunAction == null)
 				Common.Find(p);

@@ -321,7 +321,7 @@ namespace qualenix.forms
                 }
 
                 // The local base path item is enabled only for a local host with SYSTEM access.
-                miLocalBasePath.Enabled = Connection.LocalHost != null && Connection.LocalHost.AccessLevel == AccessLevel.SYSTEM;
+                miLocalBasePath.Enabled = Connection.LocalHost != null && Connection.LocalHost.AccessLevel == AccessLevel.Admin;
                 SetNavControl(MainNavBar);
                 SetNavControl(InfoNavBar);
                 Common.SetStatusText();

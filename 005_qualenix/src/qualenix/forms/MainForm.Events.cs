@@ -127,7 +127,7 @@ namespace qualenix.forms
 		                throw new ExternalException("Connection.UserObject == null");
 	                }
 
-                    Item item = Connection.UserObject.Class.CreateObject();
+                    Object item = Connection.UserObject.Class.CreateObject();
                     // Loading into a new object of the user's class keeps the current user object
                     // unchanged if the file cannot be read or saved.
                     if (!item.XmlDoc.Load(openFile.FileName)) {
@@ -477,7 +477,7 @@ namespace qualenix.forms
 			var cCls = Connection.FindClass(CLASS_CONNECTIONS_PATH);
 			if (cCls != null)
 			{
-				foreach (var connectionsClass in cCls.Classes)
+				foreach (Class connectionsClass in cCls.Classes)
 				{
 					// Для обновления списка IP соединений. На старте, после загрузки списка с сервера.
 					connectionsClass.OnChangeDataParam -= OnConnectionsChangeDataParam;
@@ -798,7 +798,7 @@ namespace qualenix.forms
 			selectedNavGroupIndex--;
 		}
 
-		internal void SelectNavGroup(Object p) {
+		internal void SelectNavGroup(object p) {
 			// SelectNavGroup exits when a selection is already in progress, so the
 			// ActiveGroupChanged it raises cannot start another SelectNavGroup.
 			if (selectedNavGroupIndex > 0) {

@@ -114,7 +114,7 @@ namespace cyroVel.Tasks.Runnables {
             if ((host == null) || !host.OnLine || String.IsNullOrEmpty(pattern)) return;
 
             Utils.SupposeItemIdResult result = Utils.SupposeItemId(pattern);
-            if (result != Utils.SupposeItemIdResult.None) {
+            if (result != Utils.SupposeItemIdResult.Error) {
                 // When the pattern looks like an item id, only the part after the last '/' or ':'
                 // is searched. For example, "a/b:c" becomes "c". A separator at index 0 or at the
                 // very end leaves the pattern as it is.

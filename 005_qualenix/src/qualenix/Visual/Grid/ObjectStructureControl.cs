@@ -15,7 +15,7 @@ namespace qualenix.Visual.Grid
         /// <summary>
         /// The save button is shown only when access is above Browse.
         /// </summary>
-        public override bool Save_Visible { get { return RunContext != null && RunContext.AccessLevel > AccessLevel.Browse; } }
+        public override bool Save_Visible { get { return RunContext != null && RunContext.AccessLevel > AccessLevel.R; } }
         public override bool Save_Enabled { get { return RunContext != null && RunContext.IsChanged; } }
         public ObjectStructureControl() { InitializeComponent(); }
         public ObjectStructureControl(Control parent, Item item)

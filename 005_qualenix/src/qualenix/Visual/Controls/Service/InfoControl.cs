@@ -184,7 +184,7 @@ namespace qualenix.Visual.Controls.Service {
                 Item tag = treeList.FocusedNode.Tag as Item;
                 // Only items at System access level are exposed as the run context; any other node
                 // yields null.
-                if ((tag != null) && (tag.AccessLevel == AccessLevel.System)) {
+                if ((tag != null) && (tag.AccessLevel == AccessLevel.Admin)) {
                     return tag;
                 }
                 return null;
