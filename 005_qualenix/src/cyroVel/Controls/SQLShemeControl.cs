@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using cyroVel.Controls;
 using qualenix;
-using qualenixLib;
 
 using cyroVel.Controls.SQL;
 
@@ -161,9 +160,9 @@ namespace cyroVel.Controls
             });
         }
 
-        private Dictionary<SQLField, Object> getQueryFields(SQLShemeTable.Property property)
+        private Dictionary<SQLField, object> getQueryFields(SQLShemeTable.Property property)
         {
-            Dictionary<SQLField, Object> list = new Dictionary<SQLField, object>();
+            Dictionary<SQLField, object> list = new Dictionary<SQLField, object>();
 
             foreach (SQLShemeTable.Column column in _table.DataSource.Items)
             {
@@ -377,11 +376,11 @@ namespace cyroVel.Controls
                 return new SQLField(createSQLFieldPairByItem(item.Owner), createSQLFieldPairByItem(item));
             }
 
-            private static Object getAttribute(System.Reflection.PropertyInfo propertyInfo, Type attributeClass) => Array.Find<Object>(propertyInfo.GetCustomAttributes(true), a => a.GetType().Equals(attributeClass));
+            private static object getAttribute(System.Reflection.PropertyInfo propertyInfo, Type attributeClass) => Array.Find<object>(propertyInfo.GetCustomAttributes(true), a => a.GetType().Equals(attributeClass));
 
             private static String getDisplayNameAttribute(System.Reflection.PropertyInfo propertyInfo, String defaultValue)
             {
-                Object attribute = getAttribute(propertyInfo, typeof(System.ComponentModel.DisplayNameAttribute));
+                object attribute = getAttribute(propertyInfo, typeof(System.ComponentModel.DisplayNameAttribute));
 
                 return attribute == null ? defaultValue : (attribute as System.ComponentModel.DisplayNameAttribute).DisplayName;
             }
@@ -396,7 +395,7 @@ namespace cyroVel.Controls
                 {
                     TreeGraphNode staticTreeNode = new TreeGraphNode(null, "Статические поля", Color.Silver);
 
-                    foreach (Object item in staticFields)
+                    foreach (object item in staticFields)
                     {
                         GraphNode fieldNode = createFieldNodeByItem((Field)item);
                         fieldNode.AllowDrag = true;
@@ -413,7 +412,7 @@ namespace cyroVel.Controls
                 // SystemFields. Each property is labelled by its DisplayName or, without one, by
                 // its property name. Their pairs carry no Item, so getItem returns null for these
                 // nodes and they are never expanded or copied.
-                foreach (System.Reflection.PropertyInfo propertyInfo in (target.SystemFields as Object).GetType().GetProperties())
+                foreach (System.Reflection.PropertyInfo propertyInfo in (target.SystemFields as object).GetType().GetProperties())
                 {
                     propertyInfo.GetCustomAttributes(true);
                     String label = getDisplayNameAttribute(propertyInfo, propertyInfo.Name);
@@ -496,7 +495,7 @@ namespace cyroVel.Controls
                 node.AllowDrag = true;
                 // The drop data carries both the node itself and its SQLField, so a target can
                 // take either the node or the field.
-                node.DefaultDropData = new Object[2] { node, node.Embed };
+                node.DefaultDropData = new object[2] { node, node.Embed };
 
                 GraphNode.ExpandNodeDelegate expandRoot = null;
                
@@ -629,7 +628,7 @@ namespace cyroVel.Controls
 
                     Args.Accept = current != null;
 
-                    Args.Container = Sender.Root.getNode(current.Base, (Object a, GraphNode b) => { return getItem(b) == a; });
+                    Args.Container = Sender.Root.getNode(current.Base, (object a, GraphNode b) => { return getItem(b) == a; });
 
                     Sender.removeAction(expandAction);
                     Sender.Drop -= drop;
