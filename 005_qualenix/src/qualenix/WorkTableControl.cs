@@ -213,7 +213,7 @@ namespace qualenix
             {
                 try
                 {
-                    Point p = (Point)pc.ConvertFromInvariantString(iconIni.ReadArrayValue(tab, path, 0));
+                    Point p = (Point)pc.ConvertFromString(iconIni.ReadArrayValue(tab, path, 0));
                     new IconControl(this, tab, path, p).Visible = true;
                 }
                 catch (Exception ex)
