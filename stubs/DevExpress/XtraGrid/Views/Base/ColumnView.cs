@@ -162,21 +162,35 @@ namespace DevExpress.XtraGrid.Views.Base
 
         protected virtual void OnGridCellValueChanged(DataGridViewCellEventArgs e) { }
 
-        /// <summary>A cell shows its column editor's display text (CustomDisplayText handlers included).</summary>
+        /// <summary>A cell shows its column editor's display text (CustomDisplayText handlers included), in the colours
+        /// the view's handlers give it.</summary>
         private void OnGridCellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
             var column = e.ColumnIndex >= 0 ? Grid.Columns[e.ColumnIndex].Tag as GridColumn : null;
-            if (column == null || column.ColumnEdit == null || column.ColumnEdit is RepositoryItemCheckEdit)
+            if (column == null || e.RowIndex < 0)
                 return;
-            try
+            object cellValue = e.Value;
+            if (column.ColumnEdit != null && !(column.ColumnEdit is RepositoryItemCheckEdit))
             {
-                e.Value = column.ColumnEdit.GetDisplayText(e.Value);
-                e.FormattingApplied = true;
+                try
+                {
+                    e.Value = column.ColumnEdit.GetDisplayText(e.Value);
+                    e.FormattingApplied = true;
+                }
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception)
-            {
-            }
+            bool wasFormatting = formatting;
+            formatting = true;
+            try { OnCellFormatting(column, HandleOfGridRow(e.RowIndex), cellValue, e); }
+            finally { formatting = wasFormatting; }
         }
+
+        private bool formatting;
+        private bool syncPosted;
+
+        protected virtual void OnCellFormatting(GridColumn column, int rowHandle, object cellValue, DataGridViewCellFormattingEventArgs e) { }
 
         internal override void OnDataSourceChanged()
         {
@@ -261,6 +275,22 @@ namespace DevExpress.XtraGrid.Views.Base
             if (updateCount > 0 || (GridControl != null && GridControl.IsUpdateLocked))
             {
                 columnsDirty = true;
+                return;
+            }
+            if (formatting)
+            {
+                // A handler changed a column while a cell was being formatted: the columns are rebuilt afterwards.
+                columnsDirty = true;
+                if (!syncPosted && Grid.IsHandleCreated)
+                {
+                    syncPosted = true;
+                    Grid.BeginInvoke(new Action(() =>
+                    {
+                        syncPosted = false;
+                        if (columnsDirty && updateCount == 0)
+                            SyncGridColumns();
+                    }));
+                }
                 return;
             }
             SyncGridColumns();

@@ -115,6 +115,41 @@ namespace DevExpress.XtraGrid.Views.Grid
                 ? DataGridViewEditMode.EditOnEnter : DataGridViewEditMode.EditOnKeystrokeOrF2;
         }
 
+        /// <summary>CustomDrawCell handlers set a cell's colours and font (the DataGridView paints the cell; Graphics is null).</summary>
+        protected override void OnCellFormatting(GridColumn column, int rowHandle, object cellValue, DataGridViewCellFormattingEventArgs e)
+        {
+            if (CustomDrawCell == null)
+                return;
+            DataGridView grid = Grid;
+            DataGridViewCellStyle style = e.CellStyle;
+            bool selected = grid.Rows[e.RowIndex].Selected;
+            var state = GridRowCellState.Default;
+            if (selected)
+                state |= GridRowCellState.Selected;
+            if (grid.CurrentCell != null && grid.CurrentCell.RowIndex == e.RowIndex)
+                state |= GridRowCellState.Focused | (grid.Focused ? GridRowCellState.GridFocused : GridRowCellState.Default);
+            var appearance = new AppearanceObject
+            {
+                BackColor = selected ? style.SelectionBackColor : style.BackColor,
+                ForeColor = selected ? style.SelectionForeColor : style.ForeColor,
+                Font = style.Font ?? grid.Font,
+            };
+            var args = new RowCellCustomDrawEventArgs(null, grid.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false), appearance,
+                rowHandle, column, cellValue, new GridCellInfo(column, rowHandle, state));
+            CustomDrawCell(this, args);
+            if (selected)
+            {
+                style.SelectionBackColor = appearance.BackColor;
+                style.SelectionForeColor = appearance.ForeColor;
+            }
+            else
+            {
+                style.BackColor = appearance.BackColor;
+                style.ForeColor = appearance.ForeColor;
+            }
+            style.Font = appearance.Font;
+        }
+
         /// <summary>The visible column at this position, null past the last.</summary>
         public GridColumn GetVisibleColumn(int visibleIndex)
         {
