@@ -9,6 +9,7 @@
 #include "qc.h"
 #include <dlfcn.h>
 #include <fnmatch.h>
+#include <ftw.h>
 #include <pthread.h>
 #include <stdarg.h>
 #include <stdio.h>
@@ -166,15 +167,26 @@ char *now_stamp(int part)
 
 /* ---------- store ---------- */
 
+static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
+{
+	(void)st; (void)flag; (void)ftw;
+	return remove(path);
+}
+
+static char g_cache[512];
+
+/* The local copies of loaded files go when the process ends. */
+static void remove_cache(void) { nftw(g_cache, remove_entry, 16, FTW_DEPTH | FTW_PHYS); }
+
 const char *qc_cache_dir(void)
 {
-	static char dir[512];
-	if (!dir[0]) {
+	if (!g_cache[0]) {
 		const char *t = getenv("TMPDIR");
-		snprintf(dir, sizeof dir, "%s/qualenixClient-%d", t && *t ? t : "/tmp", (int)getpid());
-		mkdir(dir, 0700);
+		snprintf(g_cache, sizeof g_cache, "%s/qualenixClient-%d", t && *t ? t : "/tmp", (int)getpid());
+		mkdir(g_cache, 0700);
+		atexit(remove_cache);
 	}
-	return dir;
+	return g_cache;
 }
 
 static void scan_ids(xmlNodePtr n)
