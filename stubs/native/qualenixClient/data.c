@@ -8,7 +8,6 @@
  */
 #define _GNU_SOURCE
 #include "qc.h"
-#include <ctype.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -101,11 +100,10 @@ static xmlNodePtr obj_create(xmlNodePtr cls, const char *xml, int listed, char *
 	return o;
 }
 
-xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml, int history)
+xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml)
 {
 	char *err = NULL;
 	xmlNodePtr o = obj_create(cls, xml, 1, &err);
-	(void)history;
 	if (!o) set_err(h, "%s", err ? err : "");
 	free(err);
 	return o;

@@ -110,7 +110,7 @@ xmlNodePtr obj_xml(xmlNodePtr o);       /* the OBJECT element of an object */
 int obj_listed(xmlNodePtr o);
 xmlNodePtr new_class(xmlNodePtr parent, const char *id, const char *name);
 xmlNodePtr new_domain(xmlNodePtr parent, const char *name, const char *type);
-xmlNodePtr obj_save(item *h, xmlNodePtr o, const char *xml, int history);
+xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml);  /* a new saved object in cls */
 xmlNodePtr find_object(xmlNodePtr cls, const char *oid);
 xmlNodePtr root_folder(xmlNodePtr owner);
 char *config_xml(xmlNodePtr n);

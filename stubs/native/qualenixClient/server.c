@@ -302,7 +302,7 @@ EXPORT int TalriZa_create_source(const uint16_t *wname, const uint16_t *wpath)
 		xmlNodePtr cls = find_desc(local_host(), "C", "i", "000000000000010");
 		if (cls && name && *name) {
 			char *xml = xprintf("<OBJECT name=\"\" path=\"\"/>");
-			xmlNodePtr o = obj_save(NULL, cls, xml, 0);
+			xmlNodePtr o = obj_save(NULL, cls, xml);
 			free(xml);
 			if (o) {
 				set_attr(obj_xml(o), "name", name);

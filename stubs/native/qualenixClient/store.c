@@ -2,8 +2,8 @@
  * Stand-in for the application server's client library (qualenixClient.dll); there is no real
  * server behind it. This file holds the in-memory store: one libxml2 tree seeded at start from
  * qualenixClient.xml (found beside the library), guarded by one recursive mutex; the handles,
- * string buffers and lists handed to the client; and the QUALENIXItem_, QUALENIXStringBuffer_ and
- * QUALENIXVariantsList_ entry points.
+ * string buffers and lists handed to the client with their entry points (QUALENIXStringBuffer_,
+ * QUALENIXVariantsList_); the update callbacks.
  */
 #define _GNU_SOURCE
 #include "qc.h"
