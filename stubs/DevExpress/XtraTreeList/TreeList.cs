@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using DevExpress.LookAndFeel;
+using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList.Columns;
@@ -146,6 +147,7 @@ namespace DevExpress.XtraTreeList
             View.DragOver += (s, e) => OnDragOver(e);
             View.DragDrop += (s, e) => OnDragDrop(e);
             View.DragLeave += (s, e) => OnDragLeave(e);
+            View.DrawNode += OnViewDrawNode;
             // The TreeView tells nothing of scrolling: the top row is checked after what can scroll it.
             View.MouseWheel += (s, e) => CheckTopNode();
             View.KeyUp += (s, e) => CheckTopNode();
@@ -324,7 +326,60 @@ namespace DevExpress.XtraTreeList
         public event CustomRowFilterEventHandler CustomRowFilter;
         public event EventHandler SelectionChanged;
         public event EventHandler TopVisibleNodeIndexChanged;
-        public event CustomDrawNodeCellEventHandler CustomDrawNodeCell;
+        private CustomDrawNodeCellEventHandler customDrawNodeCell;
+
+        /// <summary>Raised as the TreeView paints a node's text (the first visible column): handlers set the appearance or
+        /// the text, or paint the cell themselves and set Handled.</summary>
+        public event CustomDrawNodeCellEventHandler CustomDrawNodeCell
+        {
+            add
+            {
+                customDrawNodeCell += value;
+                View.DrawMode = TreeViewDrawMode.OwnerDrawText;
+            }
+            remove
+            {
+                customDrawNodeCell -= value;
+                if (customDrawNodeCell == null)
+                    View.DrawMode = TreeViewDrawMode.Normal;
+            }
+        }
+
+        private void OnViewDrawNode(object sender, DrawTreeNodeEventArgs e)
+        {
+            var node = e.Node.Tag as TreeListNode;
+            if (node == null || customDrawNodeCell == null || e.Bounds.Width <= 0 || e.Bounds.Height <= 0)
+            {
+                e.DrawDefault = true;
+                return;
+            }
+            TreeListColumn column = FirstVisibleColumn();
+            bool focused = (e.State & TreeNodeStates.Selected) != 0;
+            var appearance = new AppearanceObject
+            {
+                BackColor = focused ? SystemColors.Highlight : View.BackColor,
+                ForeColor = focused ? SystemColors.HighlightText : View.ForeColor,
+                Font = e.Node.NodeFont ?? View.Font,
+            };
+            if (column != null && !focused)
+            {
+                if (column.AppearanceCell.Options.UseBackColor)
+                    appearance.BackColor = column.AppearanceCell.BackColor;
+                if (column.AppearanceCell.Options.UseForeColor)
+                    appearance.ForeColor = column.AppearanceCell.ForeColor;
+            }
+            if (column != null && column.AppearanceCell.Options.UseFont)
+                appearance.Font = column.AppearanceCell.Font;
+            object value = column != null ? node.GetValue(column) : node.GetValue(0);
+            var args = new CustomDrawNodeCellEventArgs(e.Graphics, e.Bounds, appearance, node, column, value, e.Node.Text, focused);
+            customDrawNodeCell(this, args);
+            if (args.Handled)
+                return;
+            using (var brush = new SolidBrush(appearance.BackColor))
+                e.Graphics.FillRectangle(brush, e.Bounds);
+            TextRenderer.DrawText(e.Graphics, args.CellText, appearance.Font, e.Bounds, appearance.ForeColor,
+                TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix | TextFormatFlags.NoClipping);
+        }
         public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
         public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
         public event CustomDrawNodeIndicatorEventHandler CustomDrawNodeIndicator;
