@@ -23,6 +23,7 @@ namespace DevExpress.XtraTreeList
     public class TreeList : Control, ISupportInitialize, ISupportLookAndFeel
     {
         internal readonly TreeView View;
+        private readonly Panel header;
         private readonly Dictionary<TreeListColumn, string> autoFilters = new Dictionary<TreeListColumn, string>();
         private readonly HashSet<TreeListNode> hiddenByFilter = new HashSet<TreeListNode>();
         private object dataSource;
@@ -45,6 +46,9 @@ namespace DevExpress.XtraTreeList
         {
             View = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
             Controls.Add(View);
+            header = new Panel { Dock = DockStyle.Top, Visible = false };
+            header.Paint += OnHeaderPaint;
+            Controls.Add(header);
             Nodes = new TreeListNodes(this, null);
             Columns = new TreeListColumnCollection(this);
             Selection = new TreeListMultiSelection(this);
@@ -148,6 +152,7 @@ namespace DevExpress.XtraTreeList
             View.DragDrop += (s, e) => OnDragDrop(e);
             View.DragLeave += (s, e) => OnDragLeave(e);
             View.DrawNode += OnViewDrawNode;
+            View.Resize += (s, e) => OnColumnLayoutChanged();
             // The TreeView tells nothing of scrolling: the top row is checked after what can scroll it.
             View.MouseWheel += (s, e) => CheckTopNode();
             View.KeyUp += (s, e) => CheckTopNode();
@@ -187,6 +192,8 @@ namespace DevExpress.XtraTreeList
             View.ShowRootLines = OptionsView.ShowRoot;
             View.ShowLines = treeLineStyle != LineStyle.None;
             View.LabelEdit = OptionsBehavior.Editable;
+            if (Columns != null)
+                UpdateDrawMode();
         }
 
         public override bool AllowDrop
@@ -328,61 +335,129 @@ namespace DevExpress.XtraTreeList
         public event EventHandler TopVisibleNodeIndexChanged;
         private CustomDrawNodeCellEventHandler customDrawNodeCell;
 
-        /// <summary>Raised as the TreeView paints a node's text (the first visible column): handlers set the appearance or
-        /// the text, or paint the cell themselves and set Handled.</summary>
+        /// <summary>Raised as the TreeView paints a node's cells (the first visible column is the node's text, the others
+        /// follow in their columns): handlers set the appearance or the text, or paint the cell themselves and set Handled.</summary>
         public event CustomDrawNodeCellEventHandler CustomDrawNodeCell
         {
             add
             {
                 customDrawNodeCell += value;
-                View.DrawMode = TreeViewDrawMode.OwnerDrawText;
+                UpdateDrawMode();
             }
             remove
             {
                 customDrawNodeCell -= value;
-                if (customDrawNodeCell == null)
-                    View.DrawMode = TreeViewDrawMode.Normal;
+                UpdateDrawMode();
+            }
+        }
+
+        /// <summary>The visible columns with their left edge and width; with AutoWidth they share the client width.</summary>
+        private List<KeyValuePair<TreeListColumn, Rectangle>> ColumnLayout()
+        {
+            List<TreeListColumn> visible = Columns.Where(c => c.Visible).OrderBy(c => c.RawVisibleIndex).ToList();
+            int total = visible.Sum(c => Math.Max(c.Width, c.MinWidth));
+            int client = View.ClientSize.Width;
+            var result = new List<KeyValuePair<TreeListColumn, Rectangle>>();
+            int x = 0;
+            foreach (TreeListColumn column in visible)
+            {
+                int width = Math.Max(column.Width, column.MinWidth);
+                if (OptionsView.AutoWidth && total > 0 && client > 0)
+                    width = column == visible[visible.Count - 1] ? client - x : width * client / total;
+                result.Add(new KeyValuePair<TreeListColumn, Rectangle>(column, new Rectangle(x, 0, width, 0)));
+                x += width;
+            }
+            return result;
+        }
+
+        /// <summary>The TreeView paints the nodes itself, unless there are more columns to show or handlers to ask.</summary>
+        private void UpdateDrawMode()
+        {
+            int visible = Columns.Count(c => c.Visible);
+            View.DrawMode = customDrawNodeCell != null || visible > 1 ? TreeViewDrawMode.OwnerDrawText : TreeViewDrawMode.Normal;
+            header.Visible = OptionsView.ShowColumns && visible > 1;
+            header.Height = Math.Max(ColumnPanelRowHeight, Font.Height + 6);
+            header.Invalidate();
+            View.Invalidate();
+        }
+
+        private void OnHeaderPaint(object sender, PaintEventArgs e)
+        {
+            foreach (var cell in ColumnLayout())
+            {
+                var bounds = new Rectangle(cell.Value.X, 0, cell.Value.Width, header.Height);
+                ControlPaint.DrawButton(e.Graphics, bounds, ButtonState.Flat);
+                TextRenderer.DrawText(e.Graphics, cell.Key.Caption, Font, bounds, SystemColors.ControlText,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.EndEllipsis);
             }
         }
 
         private void OnViewDrawNode(object sender, DrawTreeNodeEventArgs e)
         {
             var node = e.Node.Tag as TreeListNode;
-            if (node == null || customDrawNodeCell == null || e.Bounds.Width <= 0 || e.Bounds.Height <= 0)
+            if (node == null || e.Bounds.Width <= 0 || e.Bounds.Height <= 0)
             {
                 e.DrawDefault = true;
                 return;
             }
-            TreeListColumn column = FirstVisibleColumn();
             bool focused = (e.State & TreeNodeStates.Selected) != 0;
+            List<KeyValuePair<TreeListColumn, Rectangle>> layout = ColumnLayout();
+            if (layout.Count == 0)
+            {
+                e.DrawDefault = true;
+                return;
+            }
+            for (int i = 0; i < layout.Count; i++)
+            {
+                TreeListColumn column = layout[i].Key;
+                // The first column's cell starts at the node's text; the others stand in their columns.
+                int left = i == 0 ? e.Bounds.Left : layout[i].Value.X;
+                int right = i + 1 < layout.Count ? layout[i + 1].Value.X : Math.Max(View.ClientSize.Width, e.Bounds.Right);
+                // A single column's text may run past the node's bounds; with more columns each text stays in its column.
+                int width = layout.Count == 1 ? Math.Max(right - left, e.Bounds.Width) : right - left;
+                if (width <= 0)
+                    continue;
+                var bounds = new Rectangle(left, e.Bounds.Top, width, e.Bounds.Height);
+                DrawCell(e.Graphics, bounds, node, column, i == 0 ? e.Node.Text : node.GetDisplayText(column), focused, layout.Count == 1);
+            }
+        }
+
+        private void DrawCell(Graphics graphics, Rectangle bounds, TreeListNode node, TreeListColumn column, string text, bool focused, bool overflow)
+        {
             var appearance = new AppearanceObject
             {
                 BackColor = focused ? SystemColors.Highlight : View.BackColor,
                 ForeColor = focused ? SystemColors.HighlightText : View.ForeColor,
-                Font = e.Node.NodeFont ?? View.Font,
+                Font = node.ViewNode != null && node.ViewNode.NodeFont != null ? node.ViewNode.NodeFont : View.Font,
             };
-            if (column != null && !focused)
-            {
-                if (column.AppearanceCell.Options.UseBackColor)
-                    appearance.BackColor = column.AppearanceCell.BackColor;
-                if (column.AppearanceCell.Options.UseForeColor)
-                    appearance.ForeColor = column.AppearanceCell.ForeColor;
-            }
-            if (column != null && column.AppearanceCell.Options.UseFont)
+            if (!focused && column.AppearanceCell.Options.UseBackColor)
+                appearance.BackColor = column.AppearanceCell.BackColor;
+            if (!focused && column.AppearanceCell.Options.UseForeColor)
+                appearance.ForeColor = column.AppearanceCell.ForeColor;
+            if (column.AppearanceCell.Options.UseFont)
                 appearance.Font = column.AppearanceCell.Font;
-            object value = column != null ? node.GetValue(column) : node.GetValue(0);
-            var args = new CustomDrawNodeCellEventArgs(e.Graphics, e.Bounds, appearance, node, column, value, e.Node.Text, focused);
-            customDrawNodeCell(this, args);
+            object value = node.GetValue(column);
+            var args = new CustomDrawNodeCellEventArgs(graphics, bounds, appearance, node, column, value, text, focused);
+            if (customDrawNodeCell != null)
+                customDrawNodeCell(this, args);
             if (args.Handled)
                 return;
             using (var brush = new SolidBrush(appearance.BackColor))
-                e.Graphics.FillRectangle(brush, e.Bounds);
-            TextRenderer.DrawText(e.Graphics, args.CellText, appearance.Font, e.Bounds, appearance.ForeColor,
-                TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix | TextFormatFlags.NoClipping);
+                graphics.FillRectangle(brush, bounds);
+            var check = column.ColumnEdit as RepositoryItemCheckEdit;
+            if (check != null)
+            {
+                int size = Math.Min(13, bounds.Height - 2);
+                var box = new Rectangle(bounds.Left + (bounds.Width - size) / 2, bounds.Top + (bounds.Height - size) / 2, size, size);
+                CheckState state = check.GetCheckState(value);
+                ControlPaint.DrawCheckBox(graphics, box, state == CheckState.Checked ? ButtonState.Checked | ButtonState.Flat
+                    : state == CheckState.Indeterminate ? ButtonState.Checked | ButtonState.Inactive | ButtonState.Flat : ButtonState.Flat);
+                return;
+            }
+            TextRenderer.DrawText(graphics, args.CellText, appearance.Font, bounds, appearance.ForeColor,
+                TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix
+                | (overflow ? TextFormatFlags.NoClipping : TextFormatFlags.EndEllipsis));
         }
-        public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
-        public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
-        public event CustomDrawNodeIndicatorEventHandler CustomDrawNodeIndicator;
 
         internal bool RaiseBeforeExpand(TreeListNode node)
         {
@@ -689,8 +764,15 @@ namespace DevExpress.XtraTreeList
                 node.ViewNode.Text = NodeText(node);
         }
 
+        internal void OnColumnLayoutChanged()
+        {
+            header.Invalidate();
+            View.Invalidate();
+        }
+
         internal void OnColumnsChanged()
         {
+            UpdateDrawMode();
             if (updateCount > 0)
                 textsDirty = true;
             else

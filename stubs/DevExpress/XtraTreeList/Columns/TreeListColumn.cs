@@ -53,7 +53,7 @@ namespace DevExpress.XtraTreeList.Columns
         public string Caption
         {
             get { return string.IsNullOrEmpty(caption) ? fieldName : caption; }
-            set { caption = value; }
+            set { caption = value; LayoutChanged(); }
         }
 
         public bool Visible
@@ -84,8 +84,11 @@ namespace DevExpress.XtraTreeList.Columns
 
         internal int RawVisibleIndex { get { return visibleIndex; } }
 
-        public int Width { get; set; }
-        public int MinWidth { get; set; }
+        private int width;
+        private int minWidth;
+
+        public int Width { get { return width; } set { width = value; LayoutChanged(); } }
+        public int MinWidth { get { return minWidth; } set { minWidth = value; LayoutChanged(); } }
         public FixedStyle Fixed { get; set; }
         public int ImageIndex { get; set; }
         public ColumnSortMode SortMode { get; set; }
@@ -125,6 +128,12 @@ namespace DevExpress.XtraTreeList.Columns
                 PropertyDescriptor pd = TreeList != null ? TreeList.FindProperty(fieldName) : null;
                 return pd != null ? pd.PropertyType : typeof(object);
             }
+        }
+
+        private void LayoutChanged()
+        {
+            if (TreeList != null)
+                TreeList.OnColumnLayoutChanged();
         }
 
         private void Changed()
