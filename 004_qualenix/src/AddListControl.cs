@@ -3,7 +3,6 @@ namespace qualenix
 	using System;
 	using System.Windows.Forms;
 	using System.Collections.Generic;
-	using telveTor.Property;
 
 	public class AddListControl : QualenixControl
 	{

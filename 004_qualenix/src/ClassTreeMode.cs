@@ -4,7 +4,6 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 
 using ixreTra;
-using qualenixXML;
 
 namespace qualenix
 {

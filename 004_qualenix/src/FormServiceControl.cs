@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
-using qualenixXML;
 
 namespace qualenix
 {

@@ -4,7 +4,6 @@ namespace qualenix
 	using System.Collections.Generic;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using qualenix.Common;
 
 	using qualenix.Services;
 	using DevExpress.Utils;

@@ -1,4 +1,3 @@
-using qualenix.Editors;
 using qualenix.Services;
 using talriZa;
 using System;

@@ -1,6 +1,5 @@
 #region
 
-using qualenix.Core.Controls;
 
 #endregion
 

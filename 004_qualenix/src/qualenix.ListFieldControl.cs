@@ -7,9 +7,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
-using qualenix.Structs;
-using qualenix.Plugins;
-using qualenix.Plugins.Interfaces;
 
 namespace qualenix
 {
@@ -43,12 +40,12 @@ namespace qualenix
 		}
 
 		// Position описание подписи к полю
-		public override Item.TextPos TextPosition
+		public override TextPos TextPosition
 		{
 			get
 			{
 
-				return Item.TextPos.Top;
+				return TextPos.Top;
 			}
 		}
 

@@ -10,7 +10,6 @@ using DevExpress.XtraVerticalGrid;
 using ixreTra;
 using qualenix;
 using qualenix.Services;
-using qualenixXML;
 
 namespace QueryDesigner
 {

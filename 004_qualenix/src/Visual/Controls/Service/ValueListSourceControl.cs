@@ -1,8 +1,6 @@
 // <summary>Редактор значений списка</summary>
 using System;
 
-using qualenix.Xml;
-using qualenix.Visual.Service;
 using DevExpress.XtraTreeList.Nodes;
 using System.Collections.Generic;
 
