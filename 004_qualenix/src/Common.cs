@@ -227,7 +227,6 @@ namespace qualenix
         {
             if (band == null) return;
             band.Visible = true;
-            foreach (GridBand child in band.Children) RestoreBand(view, child);
         }
 
         /// <summary>

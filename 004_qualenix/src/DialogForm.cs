@@ -55,8 +55,8 @@ namespace qualenix
         {
             FormBorderStyle = FormBorderStyle.Sizable;
             Text = control.Text;
-            Button cancel = AddButton("Отмена", DialogResult.Cancel);
-            Button ok = AddButton("OK", DialogResult.OK);
+            System.Windows.Forms.Button cancel = AddButton("Отмена", DialogResult.Cancel);
+            System.Windows.Forms.Button ok = AddButton("OK", DialogResult.OK);
             AcceptButton = ok;
             CancelButton = cancel;
             Size size = control.Size;
@@ -80,7 +80,7 @@ namespace qualenix
                 object value = values[i];
                 DialogButton db = value as DialogButton;
                 string caption = db != null ? db.Caption : Convert.ToString(value);
-                Button bt = AddButton(string.IsNullOrEmpty(caption) ? "OK" : caption, DialogResult.OK);
+                System.Windows.Forms.Button bt = AddButton(string.IsNullOrEmpty(caption) ? "OK" : caption, DialogResult.OK);
                 bt.Click += (s, e) => { Result = number; ButtonResult = value; };
                 if (db != null)
                 {
@@ -118,9 +118,9 @@ namespace qualenix
                                   Math.Max(labelSize.Height, 32) + 2 * MARGIN + pnlButtons.PreferredSize.Height);
         }
 
-        private Button AddButton(string text, DialogResult result)
+        private System.Windows.Forms.Button AddButton(string text, DialogResult result)
         {
-            Button bt = new Button { Text = text, DialogResult = result, AutoSize = true, MinimumSize = new Size(80, 0) };
+            System.Windows.Forms.Button bt = new System.Windows.Forms.Button { Text = text, DialogResult = result, AutoSize = true, MinimumSize = new Size(80, 0) };
             pnlButtons.Controls.Add(bt);
             return bt;
         }

@@ -140,17 +140,15 @@ namespace qualenix
             return val == null ? def : val.GetAttribute("value");
         }
 
-        public string ReadString(string section, object key)
-        {
-            return ReadString(section, key, string.Empty);
-        }
-
         /// <summary>
-        /// Reads from the default section.
+        /// Two call forms: (section, key) when the file has that section, giving an empty string
+        /// for a missing key; otherwise (key, default) in the default section.
         /// </summary>
-        public string ReadString(object key, string def)
+        public string ReadString(string section_or_key, string key_or_default)
         {
-            return ReadString(null, key, def);
+            if (GetSection(section_or_key, false) != null)
+                return ReadString(section_or_key, key_or_default, string.Empty);
+            return ReadString(null, section_or_key, key_or_default);
         }
 
         public bool ReadBool(string section, object key, bool def)
@@ -304,7 +302,7 @@ namespace qualenix
         {
             List<string> res = new List<string>();
             foreach (string key in ReadSection(section))
-                res.Add(ReadString(section, key));
+                res.Add(ReadString(section, key, string.Empty));
             return res.ToArray();
         }
         #endregion

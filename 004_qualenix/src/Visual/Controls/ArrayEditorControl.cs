@@ -56,9 +56,9 @@ namespace qualenix.Visual
             FillList(0);
         }
 
-        private static Button CreateButton(string text, EventHandler click)
+        private static System.Windows.Forms.Button CreateButton(string text, EventHandler click)
         {
-            Button bt = new Button { Text = text, AutoSize = true };
+            System.Windows.Forms.Button bt = new System.Windows.Forms.Button { Text = text, AutoSize = true };
             bt.Click += click;
             return bt;
         }
