@@ -276,7 +276,7 @@ namespace qualenix {
                     {
                         //Диалог выбора поля по которому группировать
                         var fields = Dialog.ShowCheckBox(Class.Fields, "Выберите поля для группировки");
-                        if (fields == null || fields.Count == 0)
+                        if (fields == null || fields.Length == 0)
                         {
                             return;
                         }
@@ -360,7 +360,7 @@ namespace qualenix {
 
                         //Выбор групп для объединения
                         var ground = Dialog.ShowCheckBox(groundList.ToArray(), "Выберите значения для объединения", groundList.ToArray());
-                        if (ground == null || ground.Count == 0)
+                        if (ground == null || ground.Length == 0)
                         {
                             return;
                         }

@@ -1210,7 +1210,7 @@ namespace qualenix {
             }
             var f = new CheckBoxControl(ic);
             f.Text = "Выберите дизайн из архива";
-            f.Add("Сбросить");
+            f.Add(new[] { "Сбросить" });
             f.CheckMode = false;
             if (f.ShowDialogForm() != DialogResult.OK) return;
             if (f.FocusedValue == null) return;

@@ -754,7 +754,7 @@ namespace qualenix
 
             Common.ResetWaitCursor();
 
-            Helper.Owner.Control.Focus();
+            Focus();
 
             // Blocks the caller until the form is hidden, while still pumping messages every 10
             // ms. Handlers can therefore run again inside this call.

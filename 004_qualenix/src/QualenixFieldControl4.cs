@@ -47,7 +47,7 @@ namespace qualenix
                 // Read-only when the user has less than edit access to a class that is not
                 // abstract (this part only counts when a record is loaded), or when the object or
                 // the field is read-only for the current record.
-                return Root != null && (!Class.IsAbstract && Class.AccessLevel < Access.Edit) || Object.ReadOnly || DataField.GetReadOnly(Root);
+                return Root != null && (!Class.IsAbstract && Class.AccessLevel < AccessLevel.RW) || Object.ReadOnly || DataField.GetReadOnly(Root);
             }
         }
         public bool Hide

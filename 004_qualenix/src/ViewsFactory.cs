@@ -11,7 +11,7 @@ namespace qualenix
 	/// </summary>
 	public static class ViewsFactory
 	{
-		public enum ViewPlace {None, Local, Remote}
+		public enum ViewPlace {None, Local, Remote, Default}
 
 		private const string SETTINGS_VIEW = @"settings\view\";
 		private static INI _ViewIni;
@@ -61,8 +61,8 @@ namespace qualenix
 			// The key in the view INI depends on the context kind: a branch uses its own id, a
 			// class view uses its source id, anything else uses the class id joined to the item
 			// id.
-			if (context.ItemType == ItemTypes.Branch) itemID = context.Id;
-			else if (context.ItemType == ItemTypes.ClassView) itemID = (context as ixreTra.Views.ClassView).Source.Id;
+			if (context.ItemType == ItemType.Branch) itemID = context.Id;
+			else if (context.ItemType == ItemType.ClassView) itemID = (context as ixreTra.Views.ClassView).Source.Id;
 			else itemID = context.Class.Id + '_' + context.Id;
 
 			// The stored entry is read positionally: [0] view name, [1] ViewPlace name, [2]

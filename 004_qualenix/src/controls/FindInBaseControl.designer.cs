@@ -17,7 +17,7 @@ namespace qualenix.controls
 		{
 			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FindInBaseControl));
-			this.checkBoxControl1 = new qualenix.controls.CheckBoxControl();
+			this.checkBoxControl1 = new qualenix.CheckBoxControl();
 			this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
 			this.textEdit1 = new DevExpress.XtraEditors.TextEdit();
 			this.btnUp = new DevExpress.XtraEditors.SimpleButton();
