@@ -20,7 +20,6 @@ namespace DevExpress.XtraEditors
     [DefaultEvent("EditValueChanged"), DefaultProperty("EditValue")]
     public class BaseEdit : Control, ISupportLookAndFeel
     {
-        private static ToolTip toolTips;
         private RepositoryItem properties;
         private object editValue;
         private int lockDisplay;
@@ -118,7 +117,8 @@ namespace DevExpress.XtraEditors
         {
             if (inner == null) return;
             properties.Appearance.ApplyTo(inner);
-            if (inner.AllowDrop != properties.HasDragHandlers) inner.AllowDrop = properties.HasDragHandlers;
+            bool allowDrop = AllowDrop || properties.HasDragHandlers;
+            if (inner.AllowDrop != allowDrop) inner.AllowDrop = allowDrop;
         }
 
         /// <summary>The editor's value: set it to show it, read it for what the user entered.</summary>
@@ -148,12 +148,15 @@ namespace DevExpress.XtraEditors
             properties.RaiseEditValueChanged(this, EventArgs.Empty);
         }
 
-        /// <summary>Stores what the user entered; fires now, or after the delay in Delayed mode.</summary>
+        /// <summary>
+        /// Stores what the user entered; fires now, or in Buffered and Delayed mode once the input has
+        /// paused for EditValueChangedDelay milliseconds (one event for a burst of typing).
+        /// </summary>
         protected void SetEditValueFromUser(object value)
         {
             if (lockDisplay > 0 || Equals(editValue, value)) return;
             editValue = value;
-            if (properties.EditValueChangedFiringMode == EditValueChangedFiringMode.Delayed && properties.EditValueChangedDelay > 0)
+            if (properties.EditValueChangedFiringMode != EditValueChangedFiringMode.Default && properties.EditValueChangedDelay > 0)
             {
                 if (delayTimer == null)
                 {
@@ -183,6 +186,17 @@ namespace DevExpress.XtraEditors
         /// <summary>True while the value is shown by code (changes of the control are not the user's).</summary>
         protected bool IsShowingValue { get { return lockDisplay > 0; } }
 
+        /// <summary>Drops on the hosted control reach this editor's drag events.</summary>
+        public override bool AllowDrop
+        {
+            get { return base.AllowDrop; }
+            set
+            {
+                base.AllowDrop = value;
+                if (inner != null) inner.AllowDrop = value || properties.HasDragHandlers;
+            }
+        }
+
         public override string Text
         {
             get { return inner != null ? inner.Text : base.Text; }
@@ -210,9 +224,8 @@ namespace DevExpress.XtraEditors
             set
             {
                 toolTip = value;
-                if (toolTips == null) toolTips = new ToolTip();
-                toolTips.SetToolTip(this, value);
-                if (inner != null) toolTips.SetToolTip(inner, value);
+                SharedToolTip.Set(this, value);
+                if (inner != null) SharedToolTip.Set(inner, value);
             }
         }
 

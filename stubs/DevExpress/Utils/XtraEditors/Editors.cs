@@ -17,11 +17,48 @@ namespace DevExpress.XtraEditors
     /// <summary>A one-line text editor over a TextBox; EditValue is the text the user enters.</summary>
     public class TextEdit : BaseEdit
     {
+        private Label prompt;
+
         public TextEdit()
         {
             // Editors over a ComboBox or a date picker read their own value from it.
-            if (InnerControl is TextBox)
-                InnerControl.TextChanged += delegate { if (!IsShowingValue) SetEditValueFromUser(ParseText(InnerControl.Text)); };
+            TextBox box = TextBox;
+            if (box == null) return;
+            box.TextChanged += delegate
+            {
+                if (!IsShowingValue) SetEditValueFromUser(ParseText(box.Text));
+                UpdatePrompt();
+            };
+            box.GotFocus += delegate { UpdatePrompt(); };
+            box.LostFocus += delegate { UpdatePrompt(); };
+            UpdatePrompt();
+        }
+
+        /// <summary>
+        /// Shows Properties.NullValuePrompt (or NullText for a null value) in grey over the empty,
+        /// unfocused text box; the prompt is never the editor's text.
+        /// </summary>
+        private void UpdatePrompt()
+        {
+            TextBox box = TextBox;
+            if (box == null) return;
+            bool isNull = EditValue == null || EditValue is DBNull;
+            string text = !string.IsNullOrEmpty(Properties.NullValuePrompt) && box.TextLength == 0 ? Properties.NullValuePrompt
+                : isNull && box.TextLength == 0 ? Properties.NullText : null;
+            bool show = !string.IsNullOrEmpty(text) && !box.Focused;
+            if (!show)
+            {
+                if (prompt != null) prompt.Visible = false;
+                return;
+            }
+            if (prompt == null)
+            {
+                prompt = new Label { AutoSize = true, Location = new Point(1, 1), ForeColor = SystemColors.GrayText, BackColor = Color.Transparent, Cursor = Cursors.IBeam };
+                prompt.Click += delegate { box.Focus(); };
+                box.Controls.Add(prompt);
+            }
+            prompt.Text = text;
+            prompt.Visible = true;
         }
 
         protected override RepositoryItem CreateRepositoryItem() { return new RepositoryItemTextEdit(); }
@@ -41,7 +78,14 @@ namespace DevExpress.XtraEditors
                 TextBox.ReadOnly = Properties.ReadOnly;
                 TextBox.MaxLength = Properties.MaxLength > 0 ? Properties.MaxLength : 32767;
                 if (Properties.PasswordChar != '\0') TextBox.PasswordChar = Properties.PasswordChar;
+                UpdatePrompt();
             }
+        }
+
+        protected override void ShowValue(object value)
+        {
+            base.ShowValue(value);
+            UpdatePrompt();
         }
 
         public void SelectAll() { if (TextBox != null) TextBox.SelectAll(); }
@@ -337,8 +381,12 @@ namespace DevExpress.XtraEditors
 
         private ComboBox Combo { get { return (ComboBox)InnerControl; } }
 
+        /// <summary>With the text editor hidden only the buttons show, and the Combo button opens a list of the items.</summary>
+        private bool TextHidden { get { return Properties.TextEditStyle == TextEditStyles.HideTextEditor; } }
+
         protected override bool ShowsButton(EditorButton button)
         {
+            if (TextHidden) return base.ShowsButton(button);
             return base.ShowsButton(button) && button.Kind != ButtonPredefines.Combo && button.Kind != ButtonPredefines.DropDown;
         }
 
@@ -346,6 +394,7 @@ namespace DevExpress.XtraEditors
         {
             base.ApplyProperties();
             ComboBox combo = Combo;
+            combo.Visible = !TextHidden;
             rebuilding = true;
             try
             {
@@ -390,9 +439,40 @@ namespace DevExpress.XtraEditors
         public event EventHandler SelectedValueChanged { add { Properties.SelectedValueChanged += value; } remove { Properties.SelectedValueChanged -= value; } }
         public event EventHandler SelectedIndexChanged { add { Properties.SelectedIndexChanged += value; } remove { Properties.SelectedIndexChanged -= value; } }
 
-        public override bool IsPopupOpen { get { return Combo.DroppedDown; } }
-        public override void ShowPopup() { if (CanShowPopup()) Combo.DroppedDown = true; }
-        public override void ClosePopup() { Combo.DroppedDown = false; }
+        public override bool IsPopupOpen { get { return TextHidden ? base.IsPopupOpen : Combo.DroppedDown; } }
+
+        public override void ShowPopup()
+        {
+            if (TextHidden) base.ShowPopup();
+            else if (CanShowPopup()) Combo.DroppedDown = true;
+        }
+
+        public override void ClosePopup()
+        {
+            if (TextHidden) base.ClosePopup();
+            else Combo.DroppedDown = false;
+        }
+
+        /// <summary>The list of items a hidden-text combo box drops down; a click or Enter chooses.</summary>
+        protected override Form CreatePopupForm()
+        {
+            var form = new PopupContainerForm();
+            var list = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
+            foreach (object item in Properties.Items) list.Items.Add(item);
+            list.SelectedIndex = Properties.Items.IndexOf(EditValue);
+            list.Click += delegate { if (list.SelectedIndex >= 0) ClosePopup(); };
+            list.KeyDown += delegate(object s, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) ClosePopup(); };
+            form.Controls.Add(list);
+            int rows = Math.Max(1, Math.Min(Properties.DropDownRows, Properties.Items.Count));
+            form.ClientSize = new Size(Math.Max(Width, 120), rows * list.ItemHeight + 4);
+            return form;
+        }
+
+        protected override object GetPopupValue(Form popup)
+        {
+            var list = (ListBox)popup.Controls[0];
+            return list.SelectedIndex >= 0 ? list.SelectedItem : EditValue;
+        }
     }
 
     public class MRUEdit : ComboBoxEdit
