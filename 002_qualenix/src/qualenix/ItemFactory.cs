@@ -104,6 +104,9 @@ namespace qualenix
             if (item == null) return null;
             Item found = FindRegistered(item);
             if (found != null) return found;
+            // Items kept by their owner only (the objects of a class).
+            if (owner != null && owner.TryGetItem(Clean(item.FullId), out found) && !found.IsDisposed)
+                return found;
             QUALENIXItem remote_owner = item.Owner;
             if (remote_owner != null && (owner == null || Clean(remote_owner.FullId) != owner.FullId))
             {
@@ -173,7 +176,7 @@ namespace qualenix
 
         /// <summary>
         /// The wrapper for the server element's type; a domain's class comes from its subtype,
-        /// and the domains directly under a host are its parts.
+        /// and the domains directly under a host (or of subtype PART) are its parts.
         /// </summary>
         private static Item Create(QUALENIXItem item, Item owner)
         {
@@ -190,6 +193,8 @@ namespace qualenix
             if (item.Type == QUALENIXItem.ItemType.SOLUTION_ITEM) return new DomainSolution(domain, owner);
             switch (item.SubType.ToUpperInvariant())
             {
+                case "PART":
+                    return new Part(domain, owner);
                 case "ORGANIZATION":
                 case "BASE":
                     return new DomainOrganization(domain, owner);

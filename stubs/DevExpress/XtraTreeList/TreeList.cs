@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using DevExpress.LookAndFeel;
+using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList.Columns;
@@ -135,10 +136,10 @@ namespace DevExpress.XtraTreeList
             // The tree list's own mouse, key and drag events come from the hosted TreeView.
             View.Click += (s, e) => OnClick(e);
             View.DoubleClick += (s, e) => OnDoubleClick(e);
-            View.MouseClick += (s, e) => OnMouseClick(e);
-            View.MouseDown += (s, e) => OnMouseDown(e);
-            View.MouseUp += (s, e) => OnMouseUp(e);
-            View.MouseMove += (s, e) => OnMouseMove(e);
+            View.MouseClick += (s, e) => OnMouseClick(ToTreeList(e));
+            View.MouseDown += (s, e) => OnMouseDown(ToTreeList(e));
+            View.MouseUp += (s, e) => OnMouseUp(ToTreeList(e));
+            View.MouseMove += (s, e) => OnMouseMove(ToTreeList(e));
             View.KeyDown += (s, e) => OnKeyDown(e);
             View.KeyUp += (s, e) => OnKeyUp(e);
             View.KeyPress += (s, e) => OnKeyPress(e);
@@ -146,6 +147,7 @@ namespace DevExpress.XtraTreeList
             View.DragOver += (s, e) => OnDragOver(e);
             View.DragDrop += (s, e) => OnDragDrop(e);
             View.DragLeave += (s, e) => OnDragLeave(e);
+            View.DrawNode += OnViewDrawNode;
             // The TreeView tells nothing of scrolling: the top row is checked after what can scroll it.
             View.MouseWheel += (s, e) => CheckTopNode();
             View.KeyUp += (s, e) => CheckTopNode();
@@ -155,6 +157,18 @@ namespace DevExpress.XtraTreeList
         }
 
         private TreeNode lastTopNode;
+
+        /// <summary>Mouse events of the TreeView in the tree list's coordinates (the TreeView sits inside the Padding).</summary>
+        private MouseEventArgs ToTreeList(MouseEventArgs e)
+        {
+            return new MouseEventArgs(e.Button, e.Clicks, e.X + View.Left, e.Y + View.Top, e.Delta);
+        }
+
+        /// <summary>The TreeView's node at a point of the tree list.</summary>
+        internal TreeNode ViewNodeAt(Point pt)
+        {
+            return View.GetNodeAt(pt.X - View.Left, pt.Y - View.Top);
+        }
 
         private void CheckTopNode()
         {
@@ -211,7 +225,7 @@ namespace DevExpress.XtraTreeList
         public string PreviewFieldName { get; set; }
         public ShowButtonModeEnum ShowButtonMode { get; set; }
         public ScrollVisibility VertScrollVisibility { get; set; }
-        public object ColumnsImageList { get; set; }
+        public ImageList ColumnsImageList { get; set; }
 
         public BorderStyles BorderStyle
         {
@@ -278,7 +292,12 @@ namespace DevExpress.XtraTreeList
                 if (value == null)
                     ClearNodes();
                 else
+                {
+                    // The columns are there at once (code sets them up before EndUpdate); the nodes may wait for EndUpdate.
+                    if (Columns.Count == 0)
+                        PopulateColumns();
                     Rebind();
+                }
             }
         }
 
@@ -307,7 +326,60 @@ namespace DevExpress.XtraTreeList
         public event CustomRowFilterEventHandler CustomRowFilter;
         public event EventHandler SelectionChanged;
         public event EventHandler TopVisibleNodeIndexChanged;
-        public event CustomDrawNodeCellEventHandler CustomDrawNodeCell;
+        private CustomDrawNodeCellEventHandler customDrawNodeCell;
+
+        /// <summary>Raised as the TreeView paints a node's text (the first visible column): handlers set the appearance or
+        /// the text, or paint the cell themselves and set Handled.</summary>
+        public event CustomDrawNodeCellEventHandler CustomDrawNodeCell
+        {
+            add
+            {
+                customDrawNodeCell += value;
+                View.DrawMode = TreeViewDrawMode.OwnerDrawText;
+            }
+            remove
+            {
+                customDrawNodeCell -= value;
+                if (customDrawNodeCell == null)
+                    View.DrawMode = TreeViewDrawMode.Normal;
+            }
+        }
+
+        private void OnViewDrawNode(object sender, DrawTreeNodeEventArgs e)
+        {
+            var node = e.Node.Tag as TreeListNode;
+            if (node == null || customDrawNodeCell == null || e.Bounds.Width <= 0 || e.Bounds.Height <= 0)
+            {
+                e.DrawDefault = true;
+                return;
+            }
+            TreeListColumn column = FirstVisibleColumn();
+            bool focused = (e.State & TreeNodeStates.Selected) != 0;
+            var appearance = new AppearanceObject
+            {
+                BackColor = focused ? SystemColors.Highlight : View.BackColor,
+                ForeColor = focused ? SystemColors.HighlightText : View.ForeColor,
+                Font = e.Node.NodeFont ?? View.Font,
+            };
+            if (column != null && !focused)
+            {
+                if (column.AppearanceCell.Options.UseBackColor)
+                    appearance.BackColor = column.AppearanceCell.BackColor;
+                if (column.AppearanceCell.Options.UseForeColor)
+                    appearance.ForeColor = column.AppearanceCell.ForeColor;
+            }
+            if (column != null && column.AppearanceCell.Options.UseFont)
+                appearance.Font = column.AppearanceCell.Font;
+            object value = column != null ? node.GetValue(column) : node.GetValue(0);
+            var args = new CustomDrawNodeCellEventArgs(e.Graphics, e.Bounds, appearance, node, column, value, e.Node.Text, focused);
+            customDrawNodeCell(this, args);
+            if (args.Handled)
+                return;
+            using (var brush = new SolidBrush(appearance.BackColor))
+                e.Graphics.FillRectangle(brush, e.Bounds);
+            TextRenderer.DrawText(e.Graphics, args.CellText, appearance.Font, e.Bounds, appearance.ForeColor,
+                TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix | TextFormatFlags.NoClipping);
+        }
         public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
         public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
         public event CustomDrawNodeIndicatorEventHandler CustomDrawNodeIndicator;
@@ -482,7 +554,7 @@ namespace DevExpress.XtraTreeList
 
         public TreeListHitInfo CalcHitInfo(Point pt)
         {
-            TreeNode viewNode = View.GetNodeAt(pt);
+            TreeNode viewNode = ViewNodeAt(pt);
             var node = viewNode != null ? viewNode.Tag as TreeListNode : null;
             return new TreeListHitInfo(node, node != null ? FirstVisibleColumn() : null);
         }
@@ -533,13 +605,44 @@ namespace DevExpress.XtraTreeList
                 if (Selection.Contains(n))
                     Selection.Remove(n);
             }
-            if (focusedNode != null && gone.Contains(focusedNode))
+            if (focusedNode != null && gone.Contains(focusedNode) && clearing > 0)
+                focusLost = true;
+            else if (focusedNode != null && gone.Contains(focusedNode))
             {
                 TreeListNode next = node.NextNode ?? node.PrevNode ?? node.ParentNode;
                 if (next == null && Nodes.Count > 0 && Nodes[0] != node)
                     next = Nodes[0];
                 SetFocusedNode(next);
             }
+        }
+
+        private int clearing;
+        private bool focusLost;
+        private bool clearingLocksView;
+
+        /// <summary>Nodes cleared together: the focus moves once, at the end.</summary>
+        internal void BeginClear()
+        {
+            if (clearing++ == 0 && updateCount == 0)
+            {
+                clearingLocksView = true;
+                View.BeginUpdate();
+            }
+        }
+
+        internal void EndClear(TreeListNode parent)
+        {
+            if (--clearing > 0)
+                return;
+            if (clearingLocksView)
+            {
+                clearingLocksView = false;
+                View.EndUpdate();
+            }
+            if (!focusLost)
+                return;
+            focusLost = false;
+            SetFocusedNode(parent ?? Nodes.FirstNode);
         }
 
         private TreeNode CreateViewNode(TreeListNode node)
@@ -767,6 +870,14 @@ namespace DevExpress.XtraTreeList
             Rebind();
         }
 
+        /// <summary>Reads the data source again (a bound list may have changed without telling) and repaints.</summary>
+        public override void Refresh()
+        {
+            if (dataSource != null && updateCount == 0)
+                RebuildFromData();
+            base.Refresh();
+        }
+
         /// <summary>Makes one column for each property of the data source's records.</summary>
         public void PopulateColumns()
         {
@@ -806,6 +917,7 @@ namespace DevExpress.XtraTreeList
 
             building = true;
             TreeListNode newFocus = null;
+            focusedNode = null;
             try
             {
                 Nodes.Clear();

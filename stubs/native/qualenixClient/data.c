@@ -8,7 +8,6 @@
  */
 #define _GNU_SOURCE
 #include "qc.h"
-#include <ctype.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -101,11 +100,10 @@ static xmlNodePtr obj_create(xmlNodePtr cls, const char *xml, int listed, char *
 	return o;
 }
 
-xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml, int history)
+xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml)
 {
 	char *err = NULL;
 	xmlNodePtr o = obj_create(cls, xml, 1, &err);
-	(void)history;
 	if (!o) set_err(h, "%s", err ? err : "");
 	free(err);
 	return o;
@@ -227,7 +225,7 @@ EXPORT int QUALENIXClass_has_modules(item *h)
 	return r;
 }
 
-/* AbstractLevelType: 1 NoFields, 2 HasFields, 3 AbstractAttrTrue. */
+/* AbstractLevelType: 0 None (a class with fields of its own is concrete), 1 NoFields, 3 AbstractAttrTrue. */
 EXPORT int QUALENIXClass_get_abstract_level(item *h)
 {
 	int r = 0;
@@ -235,7 +233,7 @@ EXPORT int QUALENIXClass_get_abstract_level(item *h)
 	if (cls(h)) {
 		xmlNodePtr x = class_xml(h->node), m = child_el(x, "METADATA");
 		if (!strcmp(attr(x, "Abstract"), "True")) r = 3;
-		else r = m && child_el(m, "ATTR") ? 2 : 1;
+		else r = m && child_el(m, "ATTR") ? 0 : 1;
 	}
 	qc_unlock();
 	return r;
@@ -301,13 +299,19 @@ EXPORT int QUALENIXClass_get_object_count_by_mask_3(item *h, const uint16_t *wma
 	return n;
 }
 
-static int contains_ci(const char *hay, const char *needle)
+/* Lower case for Latin and Cyrillic letters, so searches ignore case. */
+static char *fold(const char *s)
 {
-	size_t n = strlen(needle);
-	if (!n) return 1;
-	for (; *hay; hay++)
-		if (!strncasecmp(hay, needle, n)) return 1;
-	return 0;
+	uint16_t *w = u16(s), *c;
+	char *r;
+	for (c = w; *c; c++) {
+		if (*c >= 'A' && *c <= 'Z') *c += 0x20;
+		else if (*c >= 0x410 && *c <= 0x42F) *c += 0x20;
+		else if (*c >= 0x400 && *c <= 0x40F) *c += 0x50;
+	}
+	r = u8(w);
+	free(w);
+	return r;
 }
 
 /* Text of an object: its attribute values and text, lower-case compared. */
@@ -329,19 +333,20 @@ static int obj_matches(xmlNodePtr x, char **words, int nw, int all)
 			n = n && n != x ? n->next : NULL;
 		}
 	}
-	text = (char *)xmlBufferContent(b);
+	text = fold((char *)xmlBufferContent(b));
 	for (i = 0; i < nw; i++) {
-		int c = contains_ci(text, words[i]);
+		int c = strstr(text, words[i]) != NULL;
 		if (all && !c) { hit = 0; break; }
 		if (c) hit = 1;
 	}
 	xmlBufferFree(b);
+	free(text);
 	return hit;
 }
 
 static char *search(xmlNodePtr c, const char *phrase, const char *pack, int all)
 {
-	char *p = strdup(phrase ? phrase : ""), *words[64], *tok, *save = NULL;
+	char *p = fold(phrase ? phrase : ""), *words[64], *tok, *save = NULL;
 	int nw = 0;
 	xmlNodePtr o;
 	xmlBufferPtr b = xmlBufferCreate();
@@ -555,6 +560,11 @@ static void sync_class(xmlNodePtr c)
 	xmlSetProp(x, BAD_CAST "ClassId", BAD_CAST attr(c, "i"));
 	if (*attr(x, "Name")) set_attr(c, "n", attr(x, "Name"));
 	set_attr(c, "l", *attr(x, "Label") ? attr(x, "Label") : NULL);
+	/* A domain's root class names the domain (renaming a domain saves its root class). */
+	if (is_el(c->parent, "D") && strcmp(attr(c->parent, "t"), "PART")) {
+		set_attr(c->parent, "n", attr(c, "n"));
+		set_attr(c->parent, "l", *attr(c, "l") ? attr(c, "l") : NULL);
+	}
 }
 
 static int put_class_xml(item *h, xmlNodePtr c, const char *xml)
