@@ -141,7 +141,11 @@ namespace DevExpress.XtraTreeList
             View.Click += (s, e) => OnClick(e);
             View.DoubleClick += (s, e) => OnDoubleClick(e);
             View.MouseClick += (s, e) => OnMouseClick(ToTreeList(e));
-            View.MouseDown += (s, e) => OnMouseDown(ToTreeList(e));
+            View.MouseDown += (s, e) =>
+            {
+                OnCellMouseDown(e);
+                OnMouseDown(ToTreeList(e));
+            };
             View.MouseUp += (s, e) => OnMouseUp(ToTreeList(e));
             View.MouseMove += (s, e) => OnMouseMove(ToTreeList(e));
             View.KeyDown += (s, e) => OnKeyDown(e);
@@ -169,10 +173,23 @@ namespace DevExpress.XtraTreeList
             return new MouseEventArgs(e.Button, e.Clicks, e.X + View.Left, e.Y + View.Top, e.Delta);
         }
 
-        /// <summary>The TreeView's node at a point of the tree list.</summary>
+        /// <summary>The TreeView's node in the row at a point of the tree list (anywhere in the row, as a tree list's rows span it).</summary>
         internal TreeNode ViewNodeAt(Point pt)
         {
-            return View.GetNodeAt(pt.X - View.Left, pt.Y - View.Top);
+            return RowNodeAt(pt.Y - View.Top);
+        }
+
+        private TreeNode RowNodeAt(int y)
+        {
+            for (TreeNode n = View.TopNode; n != null; n = n.NextVisibleNode)
+            {
+                Rectangle bounds = n.Bounds;
+                if (y < bounds.Top)
+                    return null;
+                if (y < bounds.Bottom)
+                    return n;
+            }
+            return null;
         }
 
         private void CheckTopNode()
@@ -379,6 +396,40 @@ namespace DevExpress.XtraTreeList
             header.Height = Math.Max(ColumnPanelRowHeight, Font.Height + 6);
             header.Invalidate();
             View.Invalidate();
+        }
+
+        /// <summary>A click focuses the cell's column; a click in an editable check column's cell toggles its value.</summary>
+        private void OnCellMouseDown(MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+                return;
+            List<KeyValuePair<TreeListColumn, Rectangle>> layout = ColumnLayout();
+            int index = layout.FindLastIndex(c => c.Value.X <= e.X);
+            TreeNode viewNode = RowNodeAt(e.Y);
+            bool wasFocused = viewNode != null && View.SelectedNode == viewNode;
+            // A click anywhere in a row focuses its node (the TreeView itself selects on the text only).
+            if (viewNode != null && !wasFocused && e.X > viewNode.Bounds.Right)
+                View.SelectedNode = viewNode;
+            if (index <= 0 || viewNode == null)
+            {
+                if (index == 0 && viewNode != null)
+                    FocusedColumn = layout[0].Key;
+                return;
+            }
+            TreeListColumn column = layout[index].Key;
+            FocusedColumn = column;
+            var node = viewNode.Tag as TreeListNode;
+            var check = column.ColumnEdit as RepositoryItemCheckEdit;
+            // As an in-place check editor: the click that focuses the row only focuses it.
+            if (node == null || check == null || !wasFocused || !OptionsBehavior.Editable || column.ReadOnly)
+                return;
+            CheckState state = check.GetCheckState(node.GetValue(column));
+            object value = check.GetValue(state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked);
+            var args = new CellValueChangedEventArgs(node, column, value);
+            CellValueChanging?.Invoke(this, args);
+            node.SetValue(column, value);
+            View.Invalidate(viewNode.Bounds.IsEmpty ? View.ClientRectangle : new Rectangle(0, viewNode.Bounds.Top, View.ClientSize.Width, viewNode.Bounds.Height));
+            CellValueChanged?.Invoke(this, args);
         }
 
         private void OnHeaderPaint(object sender, PaintEventArgs e)
