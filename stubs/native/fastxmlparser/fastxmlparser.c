@@ -8,8 +8,9 @@
  *   finalizers may release nodes after the document has been disposed. Nodes taken out of the
  *   tree are kept until the document goes, so no handle ever points at freed memory.
  * - Queries (selectNodes, selectSingleNode, select_element, xquery, remove_nodes, compiled
- *   queries) are XPath 1.0, evaluated by libxml2. An expression libxml2 cannot evaluate is an
- *   error (XQuery_error / is_validate, XMLNode_error) and gives no result.
+ *   queries) are XPath 1.0, evaluated by libxml2, plus the XPath 2.0 / XQuery forms the client
+ *   sends that are listed at "queries" below. Any other expression is an error (XQuery_error /
+ *   is_validate, XMLNode_error) and gives no result.
  * - Changes fire the document's attribute, node and document callbacks; one recursive mutex
  *   guards everything, because the callbacks call back in.
  * - A node of another document is copied in; a node of the same document is moved.
@@ -17,7 +18,12 @@
  *   add the loaded top-level elements after the document's own; join/joinXML add the loaded
  *   root's children to the root, and load when the document is empty.
  */
+#define _GNU_SOURCE
 #include <stdint.h>
+#include <ctype.h>
+#include <math.h>
+#include <locale.h>
+#include <wctype.h>
 #include <stdlib.h>
 #include <string.h>
 #include <stdio.h>
@@ -27,6 +33,7 @@
 #include <libxml/tree.h>
 #include <libxml/xpath.h>
 #include <libxml/xpathInternals.h>
+#include <libxml/parserInternals.h>
 #include <libxml/xmlsave.h>
 
 #define EXPORT __attribute__((visibility("default")))
@@ -61,12 +68,13 @@ typedef struct xn {
 
 typedef struct { uint16_t *s; int bytes; } xb;
 typedef struct { xd *d; int count; xmlNodePtr *items; } nl;
-typedef struct { xmlXPathCompExprPtr comp; uint16_t *error; int valid; } xq;
+typedef struct { xmlXPathCompExprPtr comp; char *text; uint16_t *error; int valid; } xq;
 
 static pthread_mutex_t lock_;
 static char err_buf[1024];
 static int err_code;          /* libxml2 code of the error in err_buf */
 static xmlDocPtr probe_doc;   /* empty document compiled queries are tried on */
+static locale_t utf8_locale;  /* for lower-case and upper-case */
 static void *const GARBAGE = (void *)"garbage";
 
 #define LOCK pthread_mutex_lock(&lock_)
@@ -109,6 +117,8 @@ __attribute__((constructor)) static void init(void)
     xmlInitParser();
     probe_doc = xmlNewDoc(BAD_CAST "1.0");
     xmlDocSetRootElement(probe_doc, xmlNewDocNode(probe_doc, NULL, BAD_CAST "X", NULL));
+    utf8_locale = newlocale(LC_CTYPE_MASK, "C.UTF-8", (locale_t)0);
+    if (!utf8_locale) utf8_locale = duplocale(LC_GLOBAL_LOCALE);
 }
 
 /* Errors of one operation are captured from libxml2 between these two calls. */
@@ -423,34 +433,702 @@ static uint64_t fnv(uint64_t h, const void *p, size_t len)
 
 static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strlen((const char *)s) + 1) : fnv(h, "", 1); }
 
-/* ---- XPath ---- */
+/* ---- queries ----
+ * A query libxml2 compiles is evaluated as XPath 1.0. Otherwise these XPath 2.0 / XQuery forms
+ * of the client's queries are evaluated here, their XPath 1.0 parts by libxml2:
+ *   a, b                          a sequence: the items of a, then those of b
+ *   P/(a, b)[p]/R, (a, b)[p]      a sequence as a step: per node of P its members in order, then
+ *                                 the predicates on each member, then the rest of the path
+ *   P/f(...)                      a function as a step: one value per node of P
+ *   P/s[p]                        a step whose predicates hold one of these forms
+ *   f(..., a, ...)                a sequence (or another of these forms) passed to a function
+ *   for $v in S [group by K] [order by K [ascending|descending]] return R
+ * Atomic values in a sequence are text nodes of a scratch document (`atoms`), so every sequence
+ * is a libxml2 node set, kept in sequence order. Functions added: string-join, exists,
+ * distinct-values, subsequence, lower-case, upper-case, ends-with, xs:string, and qualenix:first,
+ * last (an item of a sequence), left (the first n characters), num (a number) and select (the
+ * elements whose attribute named by the second argument has one of the values of the third,
+ * split at the fourth). Any other form (let, where, if, constructors, updates) is an error. */
 
-/* Evaluates a compiled or textual XPath with n as the context node; NULL on error (error set). */
-static xmlXPathObjectPtr eval(xd *d, xmlNodePtr n, xmlXPathCompExprPtr comp, const uint16_t *text)
+static xmlXPathContextPtr qctx;   /* context of the query being evaluated */
+static xmlDocPtr atoms;           /* atomic values of its sequences */
+static int nvars;                 /* variables bound to sequences passed to functions */
+
+static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n);
+
+static void *fail(const char *msg, const char *e)
 {
-    if (!comp && !text) { set_error(d, "No query"); return NULL; }
-    xmlXPathContextPtr ctx = xmlXPathNewContext(n->doc);
-    ctx->node = n;
-    begin_errors();
-    xmlXPathObjectPtr r = NULL;
-    if (comp) r = xmlXPathCompiledEval(comp, ctx);
-    else {
-        char *s = to_utf8(text);
-        xmlXPathCompExprPtr c = xmlXPathCtxtCompile(ctx, BAD_CAST s);
-        if (c) { r = xmlXPathCompiledEval(c, ctx); xmlXPathFreeCompExpr(c); }
-        free(s);
+    if (!err_buf[0]) snprintf(err_buf, sizeof err_buf, "%s: \"%s\"", msg, e);
+    return NULL;
+}
+
+static int is_atom(xmlNodePtr n) { return n->doc == atoms; }
+
+static xmlNodePtr atom(const xmlChar *s)
+{
+    xmlNodePtr holder = xmlNewDocNode(atoms, NULL, BAD_CAST "a", NULL);
+    xmlAddChild(xmlDocGetRootElement(atoms), holder);
+    return xmlAddChild(holder, xmlNewDocText(atoms, s));
+}
+
+/* Adds the items of r to s and frees r; in a path a node already in s is not added again. */
+static void add_items(xmlNodeSetPtr s, xmlXPathObjectPtr r, int path)
+{
+    if (r->type == XPATH_NODESET) {
+        for (int i = 0; r->nodesetval && i < r->nodesetval->nodeNr; i++)
+            if (path) xmlXPathNodeSetAdd(s, r->nodesetval->nodeTab[i]);
+            else xmlXPathNodeSetAddUnique(s, r->nodesetval->nodeTab[i]);
+    } else {
+        xmlChar *v = xmlXPathCastToString(r);
+        xmlXPathNodeSetAddUnique(s, atom(v));
+        xmlFree(v);
     }
+    xmlXPathFreeObject(r);
+}
+
+static xmlXPathObjectPtr as_seq(xmlXPathObjectPtr r)
+{
+    if (r && r->type == XPATH_NODESET && !r->nodesetval) r->nodesetval = xmlXPathNodeSetCreate(NULL);
+    if (!r || r->type == XPATH_NODESET) return r;
+    xmlXPathObjectPtr s = xmlXPathNewNodeSet(NULL);
+    add_items(s->nodesetval, r, 0);
+    return s;
+}
+
+/* ---- reading the query text ---- */
+
+/* Trimmed copy of s[a, b). */
+static char *cut(const char *s, int a, int b)
+{
+    while (a < b && isspace((unsigned char)s[a])) a++;
+    while (b > a && isspace((unsigned char)s[b - 1])) b--;
+    char *r = malloc(b - a + 1);
+    memcpy(r, s + a, b - a);
+    r[b - a] = 0;
+    return r;
+}
+
+/* Index of the end of the literal or bracket opening at s[i] (i itself for anything else). */
+static int skip(const char *s, int i)
+{
+    char c = s[i];
+    if (c == '\'' || c == '"') { const char *q = strchr(s + i + 1, c); return q ? (int)(q - s) : (int)strlen(s) - 1; }
+    if (c != '(' && c != '[' && c != '{') return i;
+    for (int j = i + 1; s[j]; j++) {
+        if (s[j] == ')' || s[j] == ']' || s[j] == '}') return j;
+        j = skip(s, j);
+    }
+    return (int)strlen(s) - 1;
+}
+
+/* Positions of ch outside brackets and literals (at most max); returns their count. */
+static int top_level(const char *s, char ch, int *pos, int max)
+{
+    int n = 0;
+    for (int i = 0; s[i] && n < max; i = skip(s, i) + 1)
+        if (s[i] == ch) pos[n++] = i;
+    return n;
+}
+
+static int word_char(char c) { return isalnum((unsigned char)c) || (c & 0x80) || strchr("_-.:$@/", c); }
+
+/* Position of the keyword kw outside brackets and literals from `from`, or -1. */
+static int keyword(const char *s, int from, const char *kw)
+{
+    size_t n = strlen(kw);
+    for (int i = from; s[i]; i = skip(s, i) + 1)
+        if (!strncmp(s + i, kw, n) && (i == 0 || !word_char(s[i - 1])) && !word_char(s[i + n])) return i;
+    return -1;
+}
+
+static const char *const not_calls[] = { "node", "text", "comment", "processing-instruction", "and", "or",
+    "div", "mod", "if", "in", "return", "then", "else", "to", "union", "intersect", "except", NULL };
+
+/* When s starts with a function call "name(", the index of its '(', else -1. */
+static int call_open(const char *s)
+{
+    int i = 0;
+    if (isdigit((unsigned char)s[0])) return -1;
+    while (s[i] && s[i] != '/' && s[i] != '$' && s[i] != '@' && word_char(s[i])) i++;
+    int j = i;
+    while (isspace((unsigned char)s[j])) j++;
+    if (!i || s[j] != '(') return -1;
+    for (int k = 0; k + 1 < i; k++) if (s[k] == ':' && s[k + 1] == ':') return -1;
+    for (int k = 0; not_calls[k]; k++)
+        if ((size_t)i == strlen(not_calls[k]) && !strncmp(s, not_calls[k], i)) return -1;
+    return j;
+}
+
+/* Whether e holds an operator outside brackets (then it is not one path). */
+static int has_operator(const char *e)
+{
+    static const char *const words[] = { "and", "or", "div", "mod", "eq", "ne", "lt", "le", "gt", "ge",
+        "to", "is", "union", "intersect", "except", NULL };
+    for (int i = 0; e[i]; i = skip(e, i) + 1) {
+        if (strchr("=<>+|!", e[i])) return 1;
+        if (i == 0 || !isspace((unsigned char)e[i - 1])) continue;
+        if (e[i] == '-') return 1;
+        for (int k = 0; words[k]; k++) {
+            size_t n = strlen(words[k]);
+            if (!strncmp(e + i, words[k], n) && (isspace((unsigned char)e[i + n]) || e[i + n] == '(')) return 1;
+        }
+    }
+    return 0;
+}
+
+/* Whether e holds an XQuery Update expression (insert, delete, replace, rename), at any depth. */
+static int updates(const char *e)
+{
+    static const char *const kws[] = { "insert node", "delete node", "replace node", "replace value of node",
+        "rename node", NULL };
+    for (int i = 0; e[i]; i++) {
+        if (e[i] == '\'' || e[i] == '"') { i = skip(e, i); continue; }
+        for (int k = 0; kws[k] && (i == 0 || !word_char(e[i - 1])); k++)
+            if (!strncmp(e + i, kws[k], strlen(kws[k]))) return 1;
+    }
+    return 0;
+}
+
+/* ---- evaluating ---- */
+
+/* Evaluates e as XPath 1.0 at n; *compiled tells whether libxml2 could read it. */
+static xmlXPathObjectPtr xpath1(const char *e, xmlNodePtr n, int *compiled)
+{
+    xmlXPathCompExprPtr c = xmlXPathCtxtCompile(qctx, BAD_CAST e);
+    *compiled = c != NULL;
+    if (!c) return NULL;
+    qctx->node = n;
+    xmlXPathObjectPtr r = xmlXPathCompiledEval(c, qctx);
+    xmlXPathFreeCompExpr(c);
+    return r;
+}
+
+/* Keeps the items of s the predicate holds for (a number: the item at that position). */
+static int filter(xmlNodeSetPtr s, const char *pred)
+{
+    int kept = 0, size = s->nodeNr;
+    for (int i = 0; i < size; i++) {
+        qctx->contextSize = size;
+        qctx->proximityPosition = i + 1;
+        xmlXPathObjectPtr r = seq(pred, s->nodeTab[i]);
+        if (!r) return 0;
+        int keep = r->type == XPATH_NUMBER ? r->floatval == i + 1 : xmlXPathCastToBoolean(r);
+        xmlXPathFreeObject(r);
+        if (keep) s->nodeTab[kept++] = s->nodeTab[i];
+    }
+    s->nodeNr = kept;
+    return 1;
+}
+
+/* A path whose step `special` (of k+1 steps, starting at start[]) is a sequence, a function or a
+ * step with such predicates: its prefix gives the context nodes, the step is evaluated at each,
+ * its predicates filter the step's items, the rest of the path continues from each item. */
+static xmlXPathObjectPtr path(const char *e, xmlNodePtr n, int *pos, int k, int special)
+{
+    int a = special ? pos[special - 1] + 1 : 0, end = special < k ? pos[special] : (int)strlen(e);
+    while (isspace((unsigned char)e[a])) a++;
+    int open = e[a] == '(' ? a : call_open(e + a) >= 0 ? a + call_open(e + a) : -1;
+    int close = open >= 0 ? skip(e, open) : a;
+    if (open < 0) while (close < end && e[close] != '[') close++;
+    char *body = open == a ? cut(e, a + 1, close) : open >= 0 ? cut(e, a, close + 1) : cut(e, a, close);
+    if (open < 0 && (strstr(body, "ancestor") || strstr(body, "preceding"))) {
+        free(body);
+        return fail("Predicates on a reverse axis are not supported here", e);
+    }
+    char *preds[16];
+    int np = 0, i = open >= 0 ? close + 1 : close;
+    for (;;) {
+        while (isspace((unsigned char)e[i])) i++;
+        if (e[i] != '[' || np == 16) break;
+        int j = skip(e, i);
+        preds[np++] = cut(e, i + 1, j);
+        i = j + 1;
+    }
+    char *rest = NULL;
+    if (special < k) {
+        char *r = cut(e, pos[special] + 1, (int)strlen(e));
+        rest = malloc(strlen(r) + 32);
+        sprintf(rest, "%s%s", r[0] == '/' ? "descendant-or-self::node()" : "", r);
+        free(r);
+    }
+    xmlXPathObjectPtr ctxs = NULL, out = NULL;
+    if (i < end) fail("Unsupported step", e);
+    else if (!special) ctxs = xmlXPathNewNodeSet(n);
+    else {
+        char *p = cut(e, 0, pos[special - 1]), *pp = malloc(strlen(p) + 32);
+        sprintf(pp, "%s%s", p, !p[0] ? "/" : p[strlen(p) - 1] == '/' ? "descendant-or-self::node()" : "");
+        ctxs = seq(pp, n);
+        free(p);
+        free(pp);
+        if (ctxs && ctxs->type != XPATH_NODESET) { xmlXPathFreeObject(ctxs); ctxs = fail("A path step over a value", e); }
+    }
+    if (ctxs) out = xmlXPathNewNodeSet(NULL);
+    for (int c = 0; out && ctxs->nodesetval && c < ctxs->nodesetval->nodeNr; c++) {
+        xmlXPathObjectPtr s = as_seq(body[0] ? seq(body, ctxs->nodesetval->nodeTab[c]) : xmlXPathNewNodeSet(NULL));
+        for (int p = 0; s && p < np; p++)
+            if (!filter(s->nodesetval, preds[p])) { xmlXPathFreeObject(s); s = NULL; }
+        if (!s) { xmlXPathFreeObject(out); out = NULL; break; }
+        if (!rest) { add_items(out->nodesetval, s, special > 0); continue; }
+        for (int m = 0; out && m < s->nodesetval->nodeNr; m++) {
+            xmlXPathObjectPtr r = seq(rest, s->nodesetval->nodeTab[m]);
+            if (r) add_items(out->nodesetval, r, 1);
+            else { xmlXPathFreeObject(out); out = NULL; }
+        }
+        xmlXPathFreeObject(s);
+    }
+    xmlXPathFreeObject(ctxs);
+    for (int p = 0; p < np; p++) free(preds[p]);
+    free(body);
+    free(rest);
+    return out;
+}
+
+typedef struct { int tuple; int num; double d; xmlChar *s; } sort_key;
+
+/* The one atomic value of r (empty string for the empty sequence); frees r. */
+static xmlChar *single(xmlXPathObjectPtr r, int *num, double *d)
+{
+    *num = r->type == XPATH_NUMBER;
+    *d = r->floatval;
+    xmlChar *s = r->type != XPATH_NODESET ? xmlXPathCastToString(r)
+        : r->nodesetval && r->nodesetval->nodeNr ? xmlXPathCastNodeToString(r->nodesetval->nodeTab[0])
+        : xmlStrdup(BAD_CAST "");
+    if (r->type == XPATH_NODESET && r->nodesetval && r->nodesetval->nodeNr > 1) { xmlFree(s); s = NULL; }
+    xmlXPathFreeObject(r);
+    return s;
+}
+
+/* for $v in S [group by K] [order by K [ascending|descending]] return R */
+static xmlXPathObjectPtr flwor(const char *e, xmlNodePtr n)
+{
+    int in = keyword(e, 3, "in"), g = keyword(e, 3, "group by"), o = keyword(e, 3, "order by"), r = keyword(e, 3, "return");
+    char *var = in > 0 ? cut(e, 3, in) : NULL;
+    if (!var || var[0] != '$' || r < 0 || keyword(e, 3, "let") >= 0 || keyword(e, 3, "where") >= 0 || (g >= 0 && (g > r || (o >= 0 && o < g))) || (o >= 0 && o > r)) {
+        free(var);
+        return fail("Unsupported FLWOR form", e);
+    }
+    for (int i = 1; var[i]; i++) if (!word_char(var[i]) || strchr("$@/", var[i])) { free(var); return fail("Unsupported FLWOR form", e); }
+    const xmlChar *name = BAD_CAST(var + 1);
+    char *S = cut(e, in + 2, g >= 0 ? g : o >= 0 ? o : r), *R = cut(e, r + 6, (int)strlen(e));
+    char *G = g >= 0 ? cut(e, g + 8, o >= 0 ? o : r) : NULL, *O = o >= 0 ? cut(e, o + 8, r) : NULL;
+    int desc = 0;
+    if (O && strlen(O) > 11 && !strcmp(O + strlen(O) - 11, " descending")) { desc = 1; O[strlen(O) - 11] = 0; }
+    else if (O && strlen(O) > 10 && !strcmp(O + strlen(O) - 10, " ascending")) O[strlen(O) - 10] = 0;
+
+    xmlXPathObjectPtr items = as_seq(seq(S, n)), out = NULL;
+    int nt = 0, ok = items != NULL;
+    xmlXPathObjectPtr *tuples = items ? calloc(items->nodesetval->nodeNr + 1, sizeof *tuples) : NULL;
+    xmlChar **keys = items ? calloc(items->nodesetval->nodeNr + 1, sizeof *keys) : NULL;
+    for (int i = 0; ok && i < items->nodesetval->nodeNr; i++) {
+        xmlNodePtr it = items->nodesetval->nodeTab[i];
+        int t = nt, num;
+        double d;
+        if (G) {
+            xmlXPathRegisterVariable(qctx, name, xmlXPathNewNodeSet(it));
+            xmlXPathObjectPtr kv = seq(G, n);
+            xmlChar *key = kv ? single(kv, &num, &d) : NULL;
+            if (!key) { ok = 0; fail("A grouping key is not one value", e); break; }
+            for (t = 0; t < nt && !xmlStrEqual(keys[t], key); t++) ;
+            if (t < nt) xmlFree(key); else keys[t] = key;
+        }
+        if (t == nt) tuples[nt++] = xmlXPathNewNodeSet(NULL);
+        xmlXPathNodeSetAddUnique(tuples[t]->nodesetval, it);
+    }
+    sort_key *sk = calloc(nt + 1, sizeof *sk);
+    for (int t = 0; ok && t < nt; t++) {
+        sk[t].tuple = t;
+        if (!O) continue;
+        xmlXPathRegisterVariable(qctx, name, xmlXPathObjectCopy(tuples[t]));
+        xmlXPathObjectPtr kv = seq(O, n);
+        if (!kv || !(sk[t].s = single(kv, &sk[t].num, &sk[t].d))) { ok = 0; fail("An ordering key is not one value", e); }
+    }
+    for (int t = 1; ok && O && t < nt; t++) {          /* stable insertion sort */
+        sort_key x = sk[t];
+        int j = t;
+        for (; j > 0; j--) {
+            double a = x.d, b = sk[j - 1].d;   /* NaN orders first, as an empty key */
+            double c = !x.num || !sk[j - 1].num ? xmlStrcmp(x.s, sk[j - 1].s)
+                     : a != a || b != b ? (b != b) - (a != a) : a - b;
+            if (desc ? c <= 0 : c >= 0) break;
+            sk[j] = sk[j - 1];
+        }
+        sk[j] = x;
+    }
+    if (ok) out = xmlXPathNewNodeSet(NULL);
+    for (int t = 0; out && t < nt; t++) {
+        xmlXPathRegisterVariable(qctx, name, xmlXPathObjectCopy(tuples[sk[t].tuple]));
+        xmlXPathObjectPtr v = seq(R, n);
+        if (v) add_items(out->nodesetval, v, 0);
+        else { xmlXPathFreeObject(out); out = NULL; }
+    }
+    xmlXPathRegisterVariable(qctx, name, NULL);
+    for (int t = 0; t < nt; t++) { xmlXPathFreeObject(tuples[t]); xmlFree(keys ? keys[t] : NULL); xmlFree(sk[t].s); }
+    free(tuples); free(keys); free(sk);
+    xmlXPathFreeObject(items);
+    free(var); free(S); free(R); free(G); free(O);
+    return out;
+}
+
+/* The call w[i, close] (its '(' at open) evaluated here, each argument by seq: libxml2 would sort
+ * a sequence passed to a function into document order. */
+static xmlXPathObjectPtr call(const char *w, int i, int open, int close, xmlNodePtr n)
+{
+    char *name = cut(w, i, open), *local = strchr(name, ':'), *inner = cut(w, open + 1, close);
+    if (local) *local++ = 0;
+    xmlXPathFunction f = xmlXPathFunctionLookupNS(qctx, BAD_CAST(local ? local : name),
+                                                      local ? xmlXPathNsLookup(qctx, BAD_CAST name) : NULL);
+    int pos[64], na = inner[0] ? top_level(inner, ',', pos, 64) + 1 : 0;
+    xmlXPathParserContextPtr pc = f ? xmlXPathNewParserContext(BAD_CAST w, qctx) : NULL;
+    xmlXPathObjectPtr r = NULL;
+    if (pc) {
+        pc->valueMax = na + 1;
+        pc->valueTab = xmlMalloc(pc->valueMax * sizeof(xmlXPathObjectPtr));
+    }
+    for (int j = 0, a = 0; pc && j < na; j++) {
+        int b = j < na - 1 ? pos[j] : (int)strlen(inner);
+        char *arg = cut(inner, a, b);
+        xmlXPathObjectPtr v = seq(arg, n);
+        free(arg);
+        if (!v) break;
+        valuePush(pc, v);
+        a = b + 1;
+    }
+    if (pc && pc->valueNr == na) {
+        qctx->node = n;
+        f(pc, na);
+        if (pc->error == XPATH_EXPRESSION_OK) r = valuePop(pc);
+    }
+    if (!f && !err_buf[0])
+        snprintf(err_buf, sizeof err_buf, "Unknown function: \"%s%s%s\"", name, local ? ":" : "", local ? local : "");
+    while (pc && pc->valueNr > 0) xmlXPathFreeObject(valuePop(pc));
+    if (pc) xmlXPathFreeParserContext(pc);
+    free(name);
+    free(inner);
+    return r;
+}
+
+/* Function calls outside brackets whose arguments libxml2 cannot read are evaluated by call;
+ * each result is bound to a variable the rest of the query then reads. */
+static xmlXPathObjectPtr calls(const char *e, xmlNodePtr n)
+{
+    char *w = strdup(e);
+    int changed = 0, bad = 0;
+    for (int i = 0; w[i] && !bad; i = skip(w, i) + 1) {
+        int open = (i == 0 || !word_char(w[i - 1])) ? call_open(w + i) : -1;
+        if (open < 0) continue;
+        open += i;
+        int close = skip(w, open), pos[64], na, readable = 1;
+        char *inner = cut(w, open + 1, close);
+        na = inner[0] ? top_level(inner, ',', pos, 64) + 1 : 0;
+        for (int j = 0, a = 0; j < na && readable; j++) {
+            int b = j < na - 1 ? pos[j] : (int)strlen(inner);
+            char *arg = cut(inner, a, b);
+            xmlXPathCompExprPtr c = xmlXPathCtxtCompile(qctx, BAD_CAST arg);
+            readable = c != NULL;
+            xmlXPathFreeCompExpr(c);
+            free(arg);
+            a = b + 1;
+        }
+        free(inner);
+        err_buf[0] = 0;
+        if (readable) { i = close; continue; }
+        xmlXPathObjectPtr v = call(w, i, open, close, n);
+        if (!v) { bad = 1; break; }
+        if (i == 0 && !w[close + 1 + strspn(w + close + 1, " \t\r\n")]) { free(w); return v; }
+        char var[16];
+        snprintf(var, sizeof var, "$__s%d", ++nvars);
+        xmlXPathRegisterVariable(qctx, BAD_CAST(var + 1), v);
+        char *nw = malloc(strlen(w) + sizeof var);
+        sprintf(nw, "%.*s%s%s", i, w, var, w + close + 1);
+        free(w);
+        w = nw;
+        i += (int)strlen(var) - 1;
+        changed = 1;
+    }
+    xmlXPathObjectPtr r = NULL;
+    int compiled = 0;
+    if (!bad && changed) r = xpath1(w, n, &compiled);
+    free(w);
+    return bad || !changed || !compiled ? NULL : r;
+}
+
+/* Evaluates the query e at n: a libxml2 node set in sequence order, another XPath 1.0 value,
+ * or NULL on error (err_buf says why). */
+static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n)
+{
+    int compiled, pos[64], k, br, len = (int)strlen(e);
+    xmlXPathObjectPtr r = xpath1(e, n, &compiled);
+    if (compiled || !e[0]) return compiled ? r : fail("Empty query", e);
+    char why[sizeof err_buf - 64];
+    snprintf(why, sizeof why, "%.900s", err_buf);
+    err_buf[0] = 0;
+
+    if ((k = top_level(e, ',', pos, 64)) > 0) {                    /* a, b */
+        xmlXPathObjectPtr s = xmlXPathNewNodeSet(NULL);
+        for (int i = 0, a = 0; i <= k; i++) {
+            int b = i < k ? pos[i] : len;
+            char *part = cut(e, a, b);
+            xmlXPathObjectPtr p = seq(part, n);
+            free(part);
+            if (!p) { xmlXPathFreeObject(s); return NULL; }
+            add_items(s->nodesetval, p, 0);
+            a = b + 1;
+        }
+        return s;
+    }
+    if (e[0] == '(' && skip(e, 0) == len - 1) {                   /* (e) */
+        char *in = cut(e, 1, len - 1);
+        r = in[0] ? seq(in, n) : xmlXPathNewNodeSet(NULL);
+        free(in);
+        return r;
+    }
+    if (!strncmp(e, "for", 3) && isspace((unsigned char)e[3])) return flwor(e, n);
+
+    k = top_level(e, '/', pos, 63);
+    for (int i = 0; i <= k && !has_operator(e); i++) {           /* paths */
+        int a = i ? pos[i - 1] + 1 : 0, b = i < k ? pos[i] : len;
+        while (isspace((unsigned char)e[a])) a++;
+        int special = e[a] == '(' || (k > 0 && call_open(e + a) >= 0);
+        char *step = special ? NULL : cut(e, a, b);
+        if (step && top_level(step, '[', &br, 1)) {
+            xmlXPathCompExprPtr c = xmlXPathCtxtCompile(qctx, BAD_CAST step);
+            special = c == NULL;
+            xmlXPathFreeCompExpr(c);
+            err_buf[0] = 0;
+        }
+        free(step);
+        if (special) return path(e, n, pos, k, i);
+    }
+    if ((r = calls(e, n)) != NULL || err_buf[0]) return r;        /* f(..., a, ...) */
+    if (why[0]) snprintf(err_buf, sizeof err_buf, "Unsupported query form (%s)", why);
+    return fail("Unsupported query form", e);
+}
+
+/* ---- functions ---- */
+
+#define QUALENIX_NS BAD_CAST "urn:qualenix"
+#define XS_NS BAD_CAST "http://www.w3.org/2001/XMLSchema"
+
+static xmlXPathObjectPtr pop_seq(xmlXPathParserContextPtr ctxt) { return as_seq(valuePop(ctxt)); }
+
+static void f_string_join(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    if (nargs != 1 && nargs != 2) { xmlXPathErr(ctxt, XPATH_INVALID_ARITY); return; }
+    xmlChar *sep = nargs == 2 ? xmlXPathPopString(ctxt) : xmlStrdup(BAD_CAST "");
+    xmlXPathObjectPtr s = pop_seq(ctxt);
+    xmlBufferPtr buf = xmlBufferCreate();
+    for (int i = 0; s && s->nodesetval && i < s->nodesetval->nodeNr; i++) {
+        xmlChar *v = xmlXPathCastNodeToString(s->nodesetval->nodeTab[i]);
+        if (i) xmlBufferCat(buf, sep);
+        xmlBufferCat(buf, v);
+        xmlFree(v);
+    }
+    valuePush(ctxt, xmlXPathNewString(xmlBufferContent(buf)));
+    xmlBufferFree(buf);
+    xmlXPathFreeObject(s);
+    xmlFree(sep);
+}
+
+static void f_exists(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(1);
+    xmlXPathObjectPtr s = pop_seq(ctxt);
+    valuePush(ctxt, xmlXPathNewBoolean(s && s->nodesetval && s->nodesetval->nodeNr > 0));
+    xmlXPathFreeObject(s);
+}
+
+static void f_distinct_values(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(1);
+    xmlXPathObjectPtr s = pop_seq(ctxt), r = xmlXPathNewNodeSet(NULL);
+    for (int i = 0; s && s->nodesetval && i < s->nodesetval->nodeNr; i++) {
+        xmlChar *v = xmlXPathCastNodeToString(s->nodesetval->nodeTab[i]);
+        int seen = 0;
+        for (int j = 0; j < r->nodesetval->nodeNr && !seen; j++) seen = xmlStrEqual(r->nodesetval->nodeTab[j]->content, v);
+        if (!seen) xmlXPathNodeSetAddUnique(r->nodesetval, atom(v));
+        xmlFree(v);
+    }
+    xmlXPathFreeObject(s);
+    valuePush(ctxt, r);
+}
+
+static void f_subsequence(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    if (nargs != 2 && nargs != 3) { xmlXPathErr(ctxt, XPATH_INVALID_ARITY); return; }
+    double len = nargs == 3 ? xmlXPathPopNumber(ctxt) : 1e300, from = xmlXPathPopNumber(ctxt);
+    xmlXPathObjectPtr s = pop_seq(ctxt), r = xmlXPathNewNodeSet(NULL);
+    from = floor(from + 0.5);
+    len = floor(len + 0.5);
+    for (int i = 0; s && s->nodesetval && i < s->nodesetval->nodeNr; i++)
+        if (i + 1 >= from && i + 1 < from + len) xmlXPathNodeSetAddUnique(r->nodesetval, s->nodesetval->nodeTab[i]);
+    xmlXPathFreeObject(s);
+    valuePush(ctxt, r);
+}
+
+static void change_case(xmlXPathParserContextPtr ctxt, int nargs, int upper)
+{
+    CHECK_ARITY(1);
+    xmlChar *s = xmlXPathPopString(ctxt), *out = malloc(xmlStrlen(s) * 2 + 8);
+    int o = 0;
+    for (const xmlChar *p = s; *p;) {
+        int len = 4, c = xmlGetUTF8Char(p, &len);
+        if (c < 0) break;
+        p += len;
+        c = upper ? (int)towupper_l(c, utf8_locale) : (int)towlower_l(c, utf8_locale);
+        o += xmlCopyCharMultiByte(out + o, c);
+    }
+    out[o] = 0;
+    valuePush(ctxt, xmlXPathNewString(out));
+    free(out);
+    xmlFree(s);
+}
+static void f_lower_case(xmlXPathParserContextPtr ctxt, int nargs) { change_case(ctxt, nargs, 0); }
+static void f_upper_case(xmlXPathParserContextPtr ctxt, int nargs) { change_case(ctxt, nargs, 1); }
+
+static void f_ends_with(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(2);
+    xmlChar *t = xmlXPathPopString(ctxt), *s = xmlXPathPopString(ctxt);
+    int ls = xmlStrlen(s), lt = xmlStrlen(t);
+    valuePush(ctxt, xmlXPathNewBoolean(lt <= ls && !memcmp(s + ls - lt, t, lt)));
+    xmlFree(s);
+    xmlFree(t);
+}
+
+static void f_xs_string(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(1);
+    int num;
+    double d;
+    xmlChar *s = single(valuePop(ctxt), &num, &d);
+    if (!s) { fail("xs:string over more than one item", "xs:string"); xmlXPathErr(ctxt, XPATH_INVALID_TYPE); return; }
+    valuePush(ctxt, xmlXPathNewString(s));
+    xmlFree(s);
+}
+
+static void first_or_last(xmlXPathParserContextPtr ctxt, int nargs, int last)
+{
+    CHECK_ARITY(1);
+    xmlXPathObjectPtr s = pop_seq(ctxt), r = xmlXPathNewNodeSet(NULL);
+    int nr = s && s->nodesetval ? s->nodesetval->nodeNr : 0;
+    if (nr) xmlXPathNodeSetAddUnique(r->nodesetval, s->nodesetval->nodeTab[last ? nr - 1 : 0]);
+    xmlXPathFreeObject(s);
+    valuePush(ctxt, r);
+}
+static void f_first(xmlXPathParserContextPtr ctxt, int nargs) { first_or_last(ctxt, nargs, 0); }
+static void f_last(xmlXPathParserContextPtr ctxt, int nargs) { first_or_last(ctxt, nargs, 1); }
+
+static void f_left(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(2);
+    double n = xmlXPathPopNumber(ctxt);
+    xmlChar *s = xmlXPathPopString(ctxt);
+    int len = xmlUTF8Strlen(s), cnt = n != n || n < 0 ? 0 : n > len ? len : (int)n;
+    xmlChar *r = xmlUTF8Strsub(s, 0, cnt);
+    valuePush(ctxt, xmlXPathNewString(r ? r : BAD_CAST ""));
+    xmlFree(r);
+    xmlFree(s);
+}
+
+static void f_num(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(1);
+    valuePush(ctxt, xmlXPathNewFloat(xmlXPathPopNumber(ctxt)));
+}
+
+static void f_select(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    if (nargs != 3 && nargs != 4) { fail("qualenix:select takes 3 or 4 arguments", "qualenix:select"); xmlXPathErr(ctxt, XPATH_INVALID_ARITY); return; }
+    xmlChar *sep = nargs == 4 ? xmlXPathPopString(ctxt) : xmlStrdup(BAD_CAST "");
+    xmlXPathObjectPtr vals = pop_seq(ctxt);
+    xmlChar *attr = xmlXPathPopString(ctxt);
+    xmlXPathObjectPtr s = pop_seq(ctxt), r = xmlXPathNewNodeSet(NULL);
+    if (xmlStrEqual(attr, BAD_CAST "*")) {
+        fail("qualenix:select over every attribute is not supported", "qualenix:select");
+        xmlXPathErr(ctxt, XPATH_EXPR_ERROR);
+        xmlXPathFreeObject(r);
+        r = NULL;
+    }
+    for (int i = 0; r && s && s->nodesetval && i < s->nodesetval->nodeNr; i++) {
+        xmlNodePtr el = s->nodesetval->nodeTab[i];
+        xmlChar *v = el->type == XML_ELEMENT_NODE ? xmlGetProp(el, attr) : NULL;
+        int hit = 0;
+        for (int j = 0; v && vals && vals->nodesetval && j < vals->nodesetval->nodeNr && !hit; j++) {
+            xmlChar *list = xmlXPathCastNodeToString(vals->nodesetval->nodeTab[j]);
+            int ls = xmlStrlen(sep), lv = xmlStrlen(v);
+            for (const xmlChar *p = list; p && !hit;) {
+                const xmlChar *q = ls ? xmlStrstr(p, sep) : NULL;
+                int lp = q ? (int)(q - p) : xmlStrlen(p);
+                hit = lp == lv && !memcmp(p, v, lv);
+                p = q ? q + ls : NULL;
+            }
+            xmlFree(list);
+        }
+        if (hit) xmlXPathNodeSetAddUnique(r->nodesetval, el);
+        xmlFree(v);
+    }
+    if (r) valuePush(ctxt, r);
+    xmlXPathFreeObject(s);
+    xmlXPathFreeObject(vals);
+    xmlFree(attr);
+    xmlFree(sep);
+}
+
+static xmlXPathContextPtr new_context(xmlDocPtr doc)
+{
+    static const struct { const char *ns, *name; xmlXPathFunction f; } fns[] = {
+        { NULL, "string-join", f_string_join }, { NULL, "exists", f_exists },
+        { NULL, "distinct-values", f_distinct_values }, { NULL, "subsequence", f_subsequence },
+        { NULL, "lower-case", f_lower_case }, { NULL, "upper-case", f_upper_case },
+        { NULL, "ends-with", f_ends_with }, { "xs", "string", f_xs_string },
+        { "qualenix", "first", f_first }, { "qualenix", "last", f_last }, { "qualenix", "left", f_left },
+        { "qualenix", "num", f_num }, { "qualenix", "select", f_select } };
+    xmlXPathContextPtr c = xmlXPathNewContext(doc);
+    xmlXPathRegisterNs(c, BAD_CAST "qualenix", QUALENIX_NS);
+    xmlXPathRegisterNs(c, BAD_CAST "xs", XS_NS);
+    for (size_t i = 0; i < sizeof fns / sizeof fns[0]; i++)
+        xmlXPathRegisterFuncNS(c, BAD_CAST fns[i].name, !fns[i].ns ? NULL : fns[i].ns[0] == 'x' ? XS_NS : QUALENIX_NS, fns[i].f);
+    return c;
+}
+
+/* Evaluates a compiled query or a query text with n as the context node; NULL on error, with
+ * err_buf saying why. The result's atomic values live until the next query. */
+static xmlXPathObjectPtr evaluate(xmlNodePtr n, xmlXPathCompExprPtr comp, const char *text)
+{
+    if (atoms) xmlFreeDoc(atoms);
+    atoms = xmlNewDoc(BAD_CAST "1.0");
+    xmlDocSetRootElement(atoms, xmlNewDocNode(atoms, NULL, BAD_CAST "atoms", NULL));
+    qctx = new_context(n->doc);
+    nvars = 0;
+    begin_errors();
+    xmlXPathObjectPtr r;
+    if (comp) { qctx->node = n; r = xmlXPathCompiledEval(comp, qctx); }
+    else if (updates(text)) r = fail("XQuery Update is not supported", text);
+    else { char *e = cut(text, 0, (int)strlen(text)); r = seq(e, n); free(e); }
     end_errors();
-    xmlXPathFreeContext(ctx);
-    if (!r) set_error(d, err_buf[0] ? err_buf : "XPath 1.0: the expression cannot be evaluated");
+    xmlXPathFreeContext(qctx);
+    qctx = NULL;
+    return r;
+}
+
+/* Evaluates a compiled query or a query text with n as the context node; NULL on error (error set). */
+static xmlXPathObjectPtr eval(xd *d, xmlNodePtr n, xq *q, const uint16_t *text)
+{
+    if (!q && !text) { set_error(d, "No query"); return NULL; }
+    char *s = text ? to_utf8(text) : NULL;
+    xmlXPathObjectPtr r = evaluate(n, q ? q->comp : NULL, q ? q->text : s);
+    free(s);
+    if (!r) set_error(d, err_buf[0] ? err_buf : "The query cannot be evaluated");
     else set_error(d, NULL);
     return r;
 }
 
 static xmlNodeSetPtr nodes_of(xd *d, xmlXPathObjectPtr r)
 {
-    if (r && r->type != XPATH_NODESET) {
-        set_error(d, "XPath 1.0: the expression does not select nodes");
+    int values = r && r->type == XPATH_NODESET && r->nodesetval;
+    for (int i = 0; values && i < r->nodesetval->nodeNr; i++) if (is_atom(r->nodesetval->nodeTab[i])) values = 2;
+    if (r && (r->type != XPATH_NODESET || values == 2)) {
+        set_error(d, "The query gives values, not nodes");
         return NULL;
     }
     return r ? r->nodesetval : NULL;
@@ -472,7 +1150,7 @@ static xn *first_node(xd *d, xmlXPathObjectPtr r, int elements_only)
 static nl *all_nodes(xd *d, xmlXPathObjectPtr r)
 {
     xmlNodeSetPtr s = nodes_of(d, r);
-    if (!s && (!r || r->type != XPATH_NODESET)) { xmlXPathFreeObject(r); return NULL; }
+    if (!s && (!r || r->type != XPATH_NODESET || r->nodesetval)) { xmlXPathFreeObject(r); return NULL; }
     nl *l = new_list(d, s ? s->nodeNr : 0);
     for (int i = 0; s && i < s->nodeNr; i++)
         if (selectable(s->nodeTab[i])) l->items[l->count++] = s->nodeTab[i];
@@ -485,12 +1163,16 @@ static xb *result_text(xmlXPathObjectPtr r)
     if (!r) return NULL;
     xb *b;
     if (r->type == XPATH_NODESET) {
+        /* nodes are serialised, atomic values written with a space between neighbours */
         xmlBufferPtr buf = xmlBufferCreate();
-        for (int i = 0; r->nodesetval && i < r->nodesetval->nodeNr; i++)
-            if (selectable(r->nodesetval->nodeTab[i])) {
-                xmlNodePtr n = r->nodesetval->nodeTab[i];
-                dump(buf, n->doc, n, 0);
-            }
+        for (int i = 0, value = 0; r->nodesetval && i < r->nodesetval->nodeNr; i++) {
+            xmlNodePtr n = r->nodesetval->nodeTab[i];
+            if (is_atom(n)) {
+                if (value) xmlBufferCCat(buf, " ");
+                xmlBufferCat(buf, n->content);
+            } else if (selectable(n)) dump(buf, n->doc, n, 0);
+            value = is_atom(n);
+        }
         b = new_buffer((const char *)xmlBufferContent(buf));
         xmlBufferFree(buf);
     } else {
@@ -637,6 +1319,7 @@ EXPORT void *XMLDocument_create_2(int32_t allocator)
     LOCK;
     xd *d = calloc(1, sizeof *d);
     d->doc = xmlNewDoc(BAD_CAST "1.0");
+    d->doc->encoding = xmlStrdup(BAD_CAST "UTF-8");   /* else attribute values are written as &#x..; */
     d->doc->_private = d;
     xn *h = new_handle(d, (xmlNodePtr)d->doc);
     UNLOCK;
@@ -804,7 +1487,7 @@ EXPORT void *XMLNode_xquery_compiled(void *d, xn *h, xq *q)
     (void)d;
     if (!h || !q || !q->valid) return NULL;
     LOCK;
-    xb *b = result_text(eval(h->d, h->n, q->comp, NULL));
+    xb *b = result_text(eval(h->d, h->n, q, NULL));
     UNLOCK;
     return b;
 }
@@ -842,7 +1525,7 @@ EXPORT void *XMLNode_selectSingleNode_compiled(void *d, xn *h, xq *q)
     (void)d;
     if (!h || !q || !q->valid) return NULL;
     LOCK;
-    xn *r = first_node(h->d, eval(h->d, h->n, q->comp, NULL), 0);
+    xn *r = first_node(h->d, eval(h->d, h->n, q, NULL), 0);
     UNLOCK;
     return r;
 }
@@ -872,7 +1555,7 @@ EXPORT void *XMLNode_selectNodes_compiled(void *d, xn *h, xq *q)
     (void)d;
     if (!h || !q || !q->valid) return NULL;
     LOCK;
-    nl *r = all_nodes(h->d, eval(h->d, h->n, q->comp, NULL));
+    nl *r = all_nodes(h->d, eval(h->d, h->n, q, NULL));
     UNLOCK;
     return r;
 }
@@ -1348,25 +2031,24 @@ EXPORT void *XMLNodesList_item(nl *l, int32_t i)
 
 /* ================= exports: XQuery_ ================= */
 
-/* Compiles the query as XPath 1.0 and tries it once on an empty document, so a function,
- * prefix or variable libxml2 does not know is an error here, not a wrong result later. */
+/* Compiles the query (as XPath 1.0 when libxml2 reads it, else keeps its text for the forms
+ * above) and tries it once on an empty document, so a form, function, prefix or variable that
+ * is not known is an error here, not a wrong result later. */
 EXPORT void *XQuery_create(const uint16_t *text, int32_t flags)
 {
     (void)flags;
     LOCK;
     xq *q = calloc(1, sizeof *q);
-    char *s = to_utf8(text);
-    xmlXPathContextPtr ctx = xmlXPathNewContext(probe_doc);
-    ctx->node = xmlDocGetRootElement(probe_doc);
+    q->text = to_utf8(text);
+    xmlXPathContextPtr ctx = new_context(probe_doc);
     begin_errors();
-    q->comp = s ? xmlXPathCtxtCompile(ctx, BAD_CAST s) : NULL;
-    xmlXPathObjectPtr r = q->comp ? xmlXPathCompiledEval(q->comp, ctx) : NULL;
+    q->comp = q->text ? xmlXPathCtxtCompile(ctx, BAD_CAST q->text) : NULL;
     end_errors();
-    q->valid = r != NULL;
-    if (!q->valid) keep(&q->error, err_buf[0] ? err_buf : "XPath 1.0: the expression cannot be evaluated");
-    xmlXPathFreeObject(r);
     xmlXPathFreeContext(ctx);
-    free(s);
+    xmlXPathObjectPtr r = q->text ? evaluate(xmlDocGetRootElement(probe_doc), q->comp, q->text) : NULL;
+    q->valid = r != NULL;
+    if (!q->valid) keep(&q->error, err_buf[0] ? err_buf : "The query cannot be evaluated");
+    xmlXPathFreeObject(r);
     UNLOCK;
     return q;
 }
@@ -1376,6 +2058,7 @@ EXPORT void XQuery_release(xq *q)
     if (!q) return;
     LOCK;
     if (q->comp) xmlXPathFreeCompExpr(q->comp);
+    free(q->text);
     free(q->error);
     free(q);
     UNLOCK;

@@ -81,20 +81,42 @@ namespace qualenix.Tests.Xml
         }
 
         [Fact]
-        public void QueriesOutsideXPath10ReportTheirError()
+        public void XPath2FormsTheClientSendsAreEvaluatedOthersAreErrors()
         {
-            XQueryCompiled bad = XQueryCompiled.CreateForXquery("string-join(@*,'|')");
-            Assert.False(bad.IsValidate());
-            Assert.Contains("function", bad.Error);
-            Assert.True(XQueryCompiled.CreateForSelect("string(@Name)").IsValidate());
-
             using (var doc = new xmlDocument(Sample))
             {
-                Assert.Empty(doc.Root.SelectNodes("(ITEM, NOTE)"));
-                Assert.NotEqual(string.Empty, doc.Root.Error);
-                Assert.Equal(string.Empty, doc.Root.XQuery("qualenix:first(ITEM)"));
-                Assert.Contains("prefix", doc.Root.Error);
-                Assert.Equal(string.Empty, doc.Root.XQuery(bad));
+                xmlElement root = doc.Root;
+                // a sequence keeps its order; the predicates after it apply to each member
+                xmlNodeList items = root.SelectNodes("(ITEM[@Name='b'], ITEM[@Name='a'], NOTE)[string(@Name) != '']");
+                Assert.Equal(new[] { "b", "a" }, new[] { ((xmlElement)items[0]).GetAttribute("Name"), ((xmlElement)items[1]).GetAttribute("Name") });
+                Assert.Equal(2, items.Count);
+                Assert.Equal("a b", root.XQuery("for $a in ITEM order by $a/@Name return string($a/@Name)"));
+
+                // string-join keys XmlNodeList.AddUnique; qualenix:first names an element
+                var list = new xmlNodeList();
+                list.AddUnique(root.SelectElement("ITEM[@Name='a']"));
+                list.AddUnique(root.SelectElement("ITEM[@Name='a']"));
+                list.AddUnique(root.SelectElement("ITEM[@Name='b']"));
+                Assert.Equal(2, list.Count);
+                Assert.Equal("1", root.ToString());
+                Assert.Equal("2|b", root.XQuery("string-join(ITEM[2]/(@size, @Name), '|')"));
+
+                // qualenix:select finds the named element instead of adding a second one
+                root.ForceNamedElement("GROUP", "g1");
+                Assert.Equal("g1", root.ForceNamedElement("GROUP", "g1").GetAttribute("Name"));
+                Assert.Equal(1, root.SelectNodes("GROUP").Count);
+
+                Assert.True(root.RemoveNodes("//NOTE, //GROUP"));
+                Assert.Equal(0, root.SelectNodes("NOTE | GROUP").Count);
+
+                // forms the stand-in does not evaluate stay errors, never a made-up result
+                Assert.Equal(string.Empty, root.XQuery("element X { ITEM }"));
+                Assert.NotEqual(string.Empty, root.Error);
+                XQueryCompiled update = XQueryCompiled.CreateForXquery("for $a in ITEM return replace value of node $a/@size with '0'");
+                Assert.False(update.IsValidate());
+                Assert.NotEqual(string.Empty, update.Error);
+                Assert.Equal(string.Empty, root.XQuery("qualenix:unknown(ITEM)"));
+                Assert.Contains("unknown", root.Error);
             }
         }
     }
