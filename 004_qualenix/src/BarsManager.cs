@@ -12,25 +12,25 @@ namespace qualenix
         /// <summary>Чек-бокс</summary>
         Check,
         /// <summary>Меню</summary>
-        Menu,
+        SubItem,
         /// <summary>Метка</summary>
-        StaticText,
+        Static,
         /// <summary>Ссылка</summary>
-        LinkContainer,
+        ButtonContainer,
         /// <summary>Список</summary>
-        StringList,
+        ListButton,
         /// <summary>Список-с-картинками</summary>
-        RibbonGalleryBarItem,
+        InRibbonGalleryButton,
         /// <summary>Группа-кнопок</summary>
         ButtonGroup,
         /// <summary>ProgressBar</summary>
-        ProgressBarControl,
+        ProgressBar,
         /// <summary>Редактор даты</summary>
         DateEdit,
         /// <summary>Редактор времени</summary>
         TimeEdit,
         /// <summary>GridLookupEdit</summary>
-        GridLookupEdit,
+        GridLookUpEdit,
         /// <summary>Текстовый редактор</summary>
         TextEdit,
         /// <summary>Комбо-бокс</summary>
@@ -58,7 +58,7 @@ namespace qualenix
         /// <summary>MemoExEdit</summary>
         MemoExEdit,
         /// <summary>MarqueeProgressBarControl</summary>
-        MarqueeProgressBarControl,
+        MarqueeProgressBar,
         /// <summary>CalcEdit</summary>
         CalcEdit,
         /// <summary>ColorEdit</summary>
@@ -66,13 +66,13 @@ namespace qualenix
         /// <summary>LookUpEdit</summary>
         LookUpEdit,
         /// <summary>TrackBarControl</summary>
-        TrackBarControl,
+        TrackBar,
         /// <summary>RangeTrackBar</summary>
-        RangeTrackBarControl,
+        RangeTrackBar,
         /// <summary>FontEdit</summary>
         FontEdit,
         /// <summary>ZoomTrackBar</summary>
-        ZoomTrackBarControl,
+        ZoomTrackBar,
         /// <summary>CheckedComboBoxEdit</summary>
         CheckedComboBoxEdit
     }
@@ -83,10 +83,12 @@ namespace qualenix
         /// <summary>Выпадающее меню</summary>
         Menu,
         /// <summary>Главное меню</summary>
-        Top,
+        Toolbar,
         /// <summary>Вертикальная панель</summary>
-        Right,
+        PageHeader,
         /// <summary>Статусная строка</summary>
-        Status,
+        StatusBar,
+        /// <summary>Нигде</summary>
+        None,
     }
 }

@@ -329,12 +329,18 @@ namespace qualenix
             return getUserSettingsPath(Path.Combine(Path.Combine("settings", org == null ? string.Empty : org.Id, cls.Id), name));
         }
 
+        private static bool IsLocal(SettingsPlace place)
+        {
+            return place == SettingsPlace.Local || place == SettingsPlace.User;
+        }
+
         /// <summary>
         /// The settings file of the class, or else of its nearest parent class that has one; null
         /// when none has. Remote files are those in the class folder on the server.
         /// </summary>
         public static FileInfo loadSettings(Class cls, string name, SettingsPlace place)
         {
+            place = IsLocal(place) ? SettingsPlace.Local : SettingsPlace.Remote;
             for (Class c = cls; c != null; c = c.Class == c ? null : c.Class)
             {
                 if (place == SettingsPlace.Local)
@@ -356,7 +362,7 @@ namespace qualenix
         /// </summary>
         public static void saveSettings(Class cls, string file_name, string name, SettingsPlace place)
         {
-            if (place == SettingsPlace.Local)
+            if (IsLocal(place))
             {
                 FileInfo fi = new FileInfo(LocalSettingsFile(cls, name));
                 fi.Directory.Create();

@@ -11,15 +11,29 @@ namespace qualenix
         /// <summary>
         /// Вывод полей на экран.
         /// </summary>
-        View,
+        Default,
         /// <summary>
         /// Выделение одного объекта.
         /// </summary>
-        SingleSelection,
+        Selection,
         /// <summary>
         /// Выделение нескольких процессов.
         /// </summary>
-        MultiSelection
+        MultiSelect,
+        /// <summary>Модальное окно.</summary>
+        Modal,
+        /// <summary>Отдельное окно.</summary>
+        Window,
+        /// <summary>Просмотр.</summary>
+        Browse,
+        /// <summary>Список.</summary>
+        List,
+        /// <summary>Результат.</summary>
+        Result,
+        /// <summary>Результат по пакетам.</summary>
+        ResultPack,
+        /// <summary>Расширенный выбор из каталога.</summary>
+        CatalogExtended
     }
     /// <summary>
     /// Интерфейс формы - закладки вывода результирующей информации 
@@ -227,15 +241,13 @@ namespace qualenix
         EmptyView
     }
     /// <summary>
-    /// Local is 0 and Remote is 1; a default-initialized field of this type reads as Local.
+    /// Local is 0 and Remote is 1; a default-initialized field of this type reads as Local. User is
+    /// read as Local (the user's own file), Class and Server as Remote (the class folder on the
+    /// server).
     /// </summary>
     public enum SettingsPlace
     {
-        /// <summary>
-        /// Only two places are defined, so code switching on this enum covers every case with these
-        /// two members.
-        /// </summary>
-        Local, Remote
+        Local, Remote, User, Class, Server
     }
     /// <summary>
     /// None is -1 so that Normal starts at 0; the type is internal and is not part of the public
