@@ -243,7 +243,7 @@ namespace qualenix {
         [DisplayName("Объединить объекты")]
         [ShortNameAttribute("Объединить")]
         [IconAttribute(Icons.Linking)]
-        [AccessLevelAttribute(AccessLevel.Update)]
+        [AccessLevelAttribute(AccessLevel.RW)]
         [ViewContextAttribute(ItemType.Class)]
         [ViewMode(ViewModes.Search)]
         [IgnoreAbstract(true)]
@@ -412,7 +412,7 @@ namespace qualenix {
 
         protected void state_JoinObjects()
         {
-            State.Visible = ObjectList != null && ObjectList.Count > 1 && ObjectList.AccessLevel > AccessLevel.Show;
+            State.Visible = ObjectList != null && ObjectList.Count > 1 && ObjectList.AccessLevel > AccessLevel.R;
         }
 
         /// <summary>
@@ -435,11 +435,11 @@ namespace qualenix {
             {
                 // This keeps asking while the chosen class still has more than one creatable
                 // child. A pick with no subclasses ends the loop, and cancelling returns null.
-                while (target.ChildsByAccess(AccessLevel.Create).Count > 1)
+                while (target.ChildsByAccess(AccessLevel.RWC).Count > 1)
                 {
                     // The list offered is always the children of the starting class, not of the
                     // class chosen on the previous pass.
-                    target = (Class)Dialog.ShowSelectBox(fieldClass.ChildsByAccess(AccessLevel.Create), "Выберите конечный класс для создания объекта");
+                    target = (Class)Dialog.ShowSelectBox(fieldClass.ChildsByAccess(AccessLevel.RWC), "Выберите конечный класс для создания объекта");
                     if (target == null)
                     {
                         return null;
@@ -514,7 +514,7 @@ namespace qualenix {
         [ViewContextAttribute(ItemType.Class)]
         [IgnoreAbstractAttribute(true)]
         [IconAttribute(Icons.NewObject, Icons.Plus)]
-        [AccessLevelAttribute(AccessLevel.Create)]
+        [AccessLevelAttribute(AccessLevel.RWC)]
         [ViewMode(ViewModes.Search)]
         [Category("Main")]
         [MethodTypeAttribute(MethodType.Input)]
@@ -531,7 +531,7 @@ namespace qualenix {
             {
                 mixedClasses.Add(target);
             }
-            foreach (Class o in target.ChildsByAccess(AccessLevel.Create))
+            foreach (Class o in target.ChildsByAccess(AccessLevel.RWC))
             {
                 if (!o.HasChildClasses)
                 {
@@ -573,7 +573,7 @@ namespace qualenix {
                         return null;
                     if (target.Classes.Count == 0)
                         break;
-                    mixedClasses = target.ChildsByAccess(AccessLevel.Create);
+                    mixedClasses = target.ChildsByAccess(AccessLevel.RWC);
                 }
 
                 if (target.IsAbstract)
@@ -620,7 +620,7 @@ namespace qualenix {
 
         protected void state_CreateObject()
         {
-            State.Visible = Class != null && (Class.AccessLevel >= AccessLevel.Create || (Class.Parent != null && Class.Parent.Host == Host && Class.Parent.AccessLevel >= AccessLevel.Create));
+            State.Visible = Class != null && (Class.AccessLevel >= AccessLevel.RWC || (Class.Parent != null && Class.Parent.Host == Host && Class.Parent.AccessLevel >= AccessLevel.RWC));
         }
 
         [DisplayName("Создать объект (копия)")]
@@ -633,7 +633,7 @@ namespace qualenix {
         [RunContext(ItemType.ObjectList | ItemType.Object)]
         [ViewContextAttribute(ItemType.ObjectList)]
         [IgnoreAbstract(true)]
-        [AccessLevelAttribute(AccessLevel.Create)]
+        [AccessLevelAttribute(AccessLevel.RWC)]
         [ViewMode(ViewModes.Search)]
         [SortIndex(-500)]
         public virtual Object CreateObjectCopy()
@@ -703,7 +703,7 @@ namespace qualenix {
             // The command is shown in search mode or on a single object, but enabled only for a
             // single object.
             State.Visible = State.Source == ViewModes.Search || RunItem is Object;
-            State.Enabled = RunItem is Object && RunItem.AccessLevel >= AccessLevel.Show;
+            State.Enabled = RunItem is Object && RunItem.AccessLevel >= AccessLevel.R;
         }
         
         [DisplayName("Перейти к родителю")]
@@ -1170,7 +1170,7 @@ namespace qualenix {
         /// <returns></returns>
         [DisplayName("Найти объект")]
         [Description("Находит объект в списке")]
-        [AccessLevelAttribute(AccessLevel.Show)]
+        [AccessLevelAttribute(AccessLevel.R)]
         [IconAttribute(Icons.ObjectSearch)]
         [RunContext(ItemType.DataField | ItemType.Field)]
         [MethodTypeAttribute(MethodType.Input | MethodType.Runable)]
@@ -1381,7 +1381,7 @@ namespace qualenix {
         [DisplayName("Удалить")]
         [ShortName("Удалить")]
         [Description("Удаляет выбранный элемент")]
-        [AccessLevelAttribute(AccessLevel.Delete)]
+        [AccessLevelAttribute(AccessLevel.RWCD)]
         [IconAttribute(Icons.Delete)]
         [ActiveAttribute(true)]
         [UseList(true)]
@@ -1467,10 +1467,10 @@ namespace qualenix {
         public void SetViewAccess()
         {
             List<AccessLevel> accessLevel = new List<AccessLevel>();
-            accessLevel.Add(AccessLevel.Show);
-            accessLevel.Add(AccessLevel.Update);
-            accessLevel.Add(AccessLevel.Create);
-            accessLevel.Add(AccessLevel.Delete);
+            accessLevel.Add(AccessLevel.R);
+            accessLevel.Add(AccessLevel.RW);
+            accessLevel.Add(AccessLevel.RWC);
+            accessLevel.Add(AccessLevel.RWCD);
             accessLevel.Add(AccessLevel.Admin);
             accessLevel.Add(AccessLevel.None);
 
@@ -1586,7 +1586,7 @@ namespace qualenix {
         [ViewMode(ViewModes.Search)]
         [ActiveAttribute(true)]
         [Category("Main")]
-        [AccessLevelAttribute(AccessLevel.Delete)]
+        [AccessLevelAttribute(AccessLevel.RWCD)]
         [UseList(true)]
         public void MoveObject()
         {

@@ -165,7 +165,7 @@ namespace qualenix
 							{
 								if (child.ToString().Trim().Length == 0)
 									continue;
-								items.Add(new qualenix.Object(child, (qualenix.Item)cls), false);
+								items.Add(new qualenix.Object(child, cls), false);
 								if (items.Count > 100)
 									break;
 							}

@@ -85,7 +85,7 @@ namespace qualenix {
         {
             get
             {
-                return ViewContext is Object && this.Object != null && this.Object.AccessLevel > AccessLevel.review;
+                return ViewContext is Object && this.Object != null && this.Object.AccessLevel > AccessLevel.R;
             }
         }
 
@@ -317,7 +317,7 @@ namespace qualenix {
 
                 this.tbDesign.Visible = this.tSep2.Visible =
                     this.ViewForm != null && this.ViewForm.ActiveQualenixControl == this
-                    && this.Class != null && this.Class.AccessLevel == AccessLevel.development;
+                    && this.Class != null && this.Class.AccessLevel == AccessLevel.Admin;
                 UpdateFields();
                 _lock_set_controls = false;
             }));
@@ -332,7 +332,7 @@ namespace qualenix {
                 // layout over the restored one.
                 if (lock_settings) return;
                 if (ActiveLayoutControl == null || ActiveLayoutControl.CustomizationForm == null) return;
-                if (this.Object == null || this.Class == null || this.Class.AccessLevel != AccessLevel.development)
+                if (this.Object == null || this.Class == null || this.Class.AccessLevel != AccessLevel.Admin)
                     return;
                 Class cls = this.Class;
 
@@ -354,7 +354,7 @@ namespace qualenix {
                     // Walks up the parent classes while they are in development and have fields.
                     // It ends at the topmost such class. The first settings file found on the way
                     // becomes the reference for pre-checking classes.
-                    while (c.Class != null && c.Class.AccessLevel == AccessLevel.development && c.Class.Fields.Count > 0)
+                    while (c.Class != null && c.Class.AccessLevel == AccessLevel.Admin && c.Class.Fields.Count > 0)
                     {
                         if (file == null) file = c.Dir.GetFile(SettingsFileName);
                         c = c.Class;
@@ -1167,7 +1167,7 @@ namespace qualenix {
                 l.CustomizationForm.Text = this._settings_file_name;
                 l.AllowCustomization = true;
                 l.ContextMenuStrip = new ContextMenuStrip(components);
-                toolStripDropDownButton1.Visible = this.Class.AccessLevel == AccessLevel.development;
+                toolStripDropDownButton1.Visible = this.Class.AccessLevel == AccessLevel.Admin;
                 l.CustomizationForm.Controls.Add(toolStrip2);
                 toolStrip2.Visible = true;
             }
@@ -1256,7 +1256,7 @@ namespace qualenix {
 
         private void miSettingForm_Click(object sender, EventArgs e)
         {
-            if (this.Class == null || this.Class.AccessLevel != AccessLevel.development) return;
+            if (this.Class == null || this.Class.AccessLevel != AccessLevel.Admin) return;
             if (layoutControl1.CustomizationForm != null && layoutControl1.CustomizationForm.Visible)
                 layoutControl1.CustomizationForm.Close();
             else
@@ -1276,7 +1276,7 @@ namespace qualenix {
             UpdateServicePanel(lbStatus, DockStyle.Fill);
             this.tbDesign.Visible = this.tSep2.Visible =
                 this.ViewForm != null && this.ViewForm.ActiveQualenixControl == this
-                && this.Class != null && this.Class.AccessLevel == AccessLevel.development;
+                && this.Class != null && this.Class.AccessLevel == AccessLevel.Admin;
         }
 
         SizeMode SizeMode

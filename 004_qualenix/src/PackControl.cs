@@ -360,7 +360,7 @@ namespace qualenix
                 this._rootClass = item as Class ?? item.Class;
                 foreach (Pack pack in this._rootClass.Packets)
                 {
-                    if (pack.PackMode != PackMode.NonUse)
+                    if (pack.PackMode != PackMode.NotUse)
                     {
                         PackToolStrip strip = new PackToolStrip(this, pack, this.FirstRun);
                         // A hidden pack still gets a strip, but its changes are not forwarded.

@@ -117,7 +117,7 @@ namespace qualenix
                     int width = 0;
                     foreach (Pack pack in theClass.Packets)
                     {
-                        if (!pack.Hide && pack.PackMode != PackMode.None)
+                        if (!pack.Hide && pack.PackMode != PackMode.NotUse)
                         {
                             // The panel constructor receives this as parent, so it ends up in
                             // Controls without an explicit Add.

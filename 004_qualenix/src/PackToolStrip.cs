@@ -135,7 +135,7 @@ namespace qualenix
                 var result = PackName.TrimEnd(new[] { '*' });
                 switch (PackMode)
                 {
-                    case PackMode.ToDay:
+                    case PackMode.Day:
                     case PackMode.Month:
                     case PackMode.Quart:
                     case PackMode.Year:
@@ -157,7 +157,7 @@ namespace qualenix
                 var s = DateTime.Now.ToString("s");
                 switch (this.PackMode)
                 {
-                    case PackMode.ToDay:
+                    case PackMode.Day:
                         return s.Substring(0, 10);
                     case PackMode.Month:
                         return PackToolStrip.GetYearMonthStringFromDateString(s);
@@ -347,7 +347,7 @@ namespace qualenix
         }
         internal bool IsDateMode
         {
-            get { return (this.PackMode > PackMode.None) && (this.PackMode <= PackMode.Year); }
+            get { return (this.PackMode > PackMode.NotUse) && (this.PackMode <= PackMode.Year); }
         }
         internal virtual bool IsHide
         {
@@ -461,7 +461,7 @@ namespace qualenix
                 var month = DateTime.Now.Month;
                 switch (this.PackMode)
                 {
-                    case PackMode.ToDay:
+                    case PackMode.Day:
                         return PackToolStrip.GetUTCDateString(DateTime.Now - TimeSpan.FromDays(1));
                     case PackMode.Month:
                         // January steps back to December of the previous year.
@@ -527,7 +527,7 @@ namespace qualenix
             this.Parent = parent;
             this.SendToBack();
             this.UseQuater = true;
-            this.Init(PackMode.ToDay);
+            this.Init(PackMode.Day);
         }
         public PackToolStrip(Control parent, Pack pd)
             : this()
@@ -581,7 +581,7 @@ namespace qualenix
             i.Checked = i.Text == this.PackName;
             // Day sub-menus only exist in day mode; the two header items mark the menu as built so
             // handlers are attached once.
-            if (this.PackMode != PackMode.ToDay)
+            if (this.PackMode != PackMode.Day)
                 return;
             if (i.DropDown.Items.Count > 0)
                 return;
@@ -612,7 +612,7 @@ namespace qualenix
                 item.Click += this.item_Click;
             }
             item.Checked = item.Text == this.PackName;
-            if (this.PackMode != PackMode.ToDay && this.PackMode != PackMode.Month)
+            if (this.PackMode != PackMode.Day && this.PackMode != PackMode.Month)
                 return;
             if (item.DropDown.Items.Count > 0)
                 return;
@@ -641,7 +641,7 @@ namespace qualenix
                 // of that year's quarters or months instead of selecting the year at once.
                 if (val2.Length == 4)
                 {
-                    if (this.PackMode == PackMode.ToDay || this.PackMode == PackMode.Month
+                    if (this.PackMode == PackMode.Day || this.PackMode == PackMode.Month
                                  || this.PackMode == PackMode.Quart)
                     {
                         // "?" and "pack" tags have length four too but are not years and fall
@@ -867,9 +867,9 @@ namespace qualenix
 
             switch (this.PackMode)
             {
-                case PackMode.None:
+                case PackMode.NotUse:
                     break;
-                case PackMode.ToDay:
+                case PackMode.Day:
                 case PackMode.Month:
                 case PackMode.Quart:
                 case PackMode.Year:
@@ -1070,7 +1070,7 @@ namespace qualenix
                     this.CreateItem(v, -1);
                 switch (this.PackMode)
                 {
-                    case PackMode.ToDay:
+                    case PackMode.Day:
                         if (list.Contains(this.PriorPeriod))
                             this.CreateItem("Вчера", this.PriorPeriod);
                         this.CreateItem("День", this.CurrentPeriod);
@@ -1293,7 +1293,7 @@ namespace qualenix
         public virtual void SetControls()
         {
             // Restarting the timer coalesces many calls into one redraw on its next tick.
-            this.IsVisible = this.PackMode != PackMode.None && this._packs_list.Count > 0;
+            this.IsVisible = this.PackMode != PackMode.NotUse && this._packs_list.Count > 0;
             this.SetControlsTimer.Stop();
             this.SetControlsTimer.Start();
         }

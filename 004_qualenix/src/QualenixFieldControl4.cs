@@ -295,10 +295,10 @@ namespace qualenix
                     return;
                 switch (Field.SetValueMode)
                 {
-                    case Field.SetValMode.Direct:
+                    case Field.SetValMode.Default:
                         RealSetValue(value, DataField, Class, Root);
                         break;
-                    case Field.SetValMode.LostFocus:
+                    case Field.SetValMode.FocusLost:
                         if (DataControl != null)
                         {
                             if (_lostFocusEventHandler != null)

@@ -150,9 +150,9 @@ namespace qualenix
 							ProjectMap.Add(cls, new Project(moduleDir));
 					}
 				} else {
-					// Only LIB-level classes without an open project are opened. Their modules
+					// Only library classes (Admin level) without an open project are opened. Their modules
 					// folder is created if absent.
-					if (root is Class && ((Item)root).AccessLevel == AccessLevel._.LIB 
+					if (root is Class && ((Item)root).AccessLevel == AccessLevel.Admin 
 					    && !ProjectMap.ContainsKey((Class)root)) {
 						Project p = new Project(((Class)root).Dir.OpenOrCreateFolder("modules"));
 						ProjectMap.Add((Class)root, p);
@@ -275,7 +275,7 @@ namespace qualenix
 			Class cls = item as Class;
 			// Classes that already have a project are skipped, so the later ProjectMap.Add sees no
 			// duplicate key. A failure is reported for that class and the walk goes on.
-			if (cls != null && cls.AccessLevel == AccessLevel._.LIB && !ProjectMap.ContainsKey(cls) && cls.HasModule) {
+			if (cls != null && cls.AccessLevel == AccessLevel.Admin && !ProjectMap.ContainsKey(cls) && cls.HasModule) {
 				try {
 					if (cls.Dir.GetDir("modules") != null)
 						list.Add(cls);
@@ -363,7 +363,7 @@ namespace qualenix
 
 
 					if (Common.CheckParam("Модули/Сравнивать исходники при загрузке", false) 
-					    && cls.Parent != null && cls.Parent.Domain.AccessLevel == AccessLevel._.LIB) {
+					    && cls.Parent != null && cls.Parent.Domain.AccessLevel == AccessLevel.Admin) {
 						Class parent = cls.Parent as Class;
 						if (parent != null) {
 							Dir templ = parent.Dir["modules"] as Dir;

@@ -40,7 +40,7 @@ namespace qualenix {
       get {
         if (this.Object == null || this.DataField == null)
           return true;
-        if (DataSet != null && (this.Class.IsAbstract || this.Class.AccessLevel >= AccessLevel.Write) && !this.Object.ReadOnly)
+        if (DataSet != null && (this.Class.IsAbstract || this.Class.AccessLevel >= AccessLevel.RW) && !this.Object.ReadOnly)
           return this.DataField.GetReadOnly(DataSet.DataRoot);
         return true;
       }

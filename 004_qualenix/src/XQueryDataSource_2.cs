@@ -94,7 +94,7 @@ namespace qualenix {
                     // no Field elements the DataSet is built from the data root alone.
                     foreach (string key in Fields.Cast<xmlElement>().Select(el => el.GetAttribute("key")))
                         columns.Add(new VirtualField(key, GetFieldLabel(key), GetFieldType(key), GetFieldFormat(key)));
-                    ds = columns.Count>0? new DataSet(dataDoc.Root, columns): new DataSet(dataDoc.Root);
+                    ds = columns.Count>0? new DataSet(dataDoc.Root, columns, null): new DataSet(dataDoc.Root);
                 }
                 return ds;
             }

@@ -246,7 +246,7 @@ namespace qualenix
 
 			// Разрешение для кнопок
 			
-			this.toolStrip1.Visible = this.miAddRow.Visible = this.tbAddRow.Visible = this.tbDelRow.Visible = this.Object != null && !this.Object.ReadOnly && this.Class.AccessLevel > Item.User.AccessLevels.Read && !this.ReadOnly && this.Field.XNode.Length == 0;
+			this.toolStrip1.Visible = this.miAddRow.Visible = this.tbAddRow.Visible = this.tbDelRow.Visible = this.Object != null && !this.Object.ReadOnly && this.Class.AccessLevel > AccessLevel.R && !this.ReadOnly && this.Field.XNode.Length == 0;
 			
 
 			// The lock flags can only hide buttons that the rule above already allows.
