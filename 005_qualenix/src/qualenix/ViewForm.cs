@@ -2,10 +2,6 @@ using System;
 using System.Windows.Forms;
 using qualenix.Services;
 using System.ComponentModel;
-using qualenix.Items.Class;
-using qualenix.Items.Common;
-using qualenix.Items.Structure;
-using qualenix.Items.Visual;
 using DevExpress.XtraEditors;
 using Wintellect.PowerCollections;
 using System.Collections.Generic;
@@ -18,7 +14,7 @@ using DevExpress.Utils;
 namespace qualenix
 {
 
-    public class ViewForm : QualenixForm, IViewForm
+    public partial class ViewForm : QualenixForm, IViewForm
     {
 
         #region Fields and Properties
@@ -534,7 +530,7 @@ namespace qualenix
             else if (qualenixControls.Count > 1)
             {
                 // найдено больше одного сохраняемого окна, выводим диалог
-                Set<Object> resultQualenixControls = new Set<object>();
+                Set<object> resultQualenixControls = new Set<object>();
                 foreach (QualenixControl control in qualenixControls.Keys) resultQualenixControls.Add(control);
                 object[] qualenixControlsToSave = (object[])Dialog.ShowCheckBox(resultQualenixControls, "Сохранить изменения?",
                                                                             resultQualenixControls);

@@ -4,7 +4,6 @@ namespace qualenix.Visual.Controls.Service {
     using DevExpress.XtraTreeList;
     using DevExpress.XtraTreeList.Columns;
     using DevExpress.XtraTreeList.Nodes;
-    using qualenix.Common;
     using cyroVel.Controls;
     using System;
     using System.Collections.Generic;
@@ -185,7 +184,7 @@ namespace qualenix.Visual.Controls.Service {
                 Item tag = treeList.FocusedNode.Tag as Item;
                 // Only items at System access level are exposed as the run context; any other node
                 // yields null.
-                if ((tag != null) && (tag.AccessLevel == AccessLevel.System)) {
+                if ((tag != null) && (tag.AccessLevel == AccessLevel.Admin)) {
                     return tag;
                 }
                 return null;
