@@ -272,7 +272,8 @@ namespace DevExpress.XtraEditors
             Form form = popupForm;
             if (form == null) return;
             popupForm = null;
-            var e = new CloseUpEventArgs(GetPopupValue(form));
+            var popup = form as PopupBaseForm;
+            var e = new CloseUpEventArgs(GetPopupValue(form), popup == null || !popup.Cancelled);
             Properties.RaiseCloseUp(this, e);
             if (e.AcceptValue) EditValue = e.Value;
             form.Hide();
@@ -887,8 +888,16 @@ namespace DevExpress.XtraEditors.Popup
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            if (e.KeyCode == Keys.Escape || e.KeyCode == Keys.Enter) { Hide(); OnDeactivate(EventArgs.Empty); }
+            if (e.KeyCode == Keys.Escape || e.KeyCode == Keys.Enter)
+            {
+                Cancelled = e.KeyCode == Keys.Escape;
+                Hide();
+                OnDeactivate(EventArgs.Empty);
+            }
         }
+
+        /// <summary>True when the drop-down was closed with Escape: its value is not taken.</summary>
+        public bool Cancelled { get; private set; }
     }
 
     public class PopupContainerForm : PopupBaseForm
