@@ -706,9 +706,10 @@ namespace qualenix
             Item item = SelectedItem;
             if (item == null || SelMode) return;
             // In a dialog a double click chooses the item; elsewhere it opens it.
-            if (HostForm != null && HostForm.Modal)
+            Form form = FindForm();
+            if (form != null && form.Modal)
             {
-                if (Ok_Enabled) OK();
+                if (Ok_Enabled) form.DialogResult = DialogResult.OK;
                 return;
             }
             try

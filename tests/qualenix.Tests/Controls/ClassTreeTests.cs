@@ -86,5 +86,19 @@ namespace qualenix.Tests.Controls
                 Assert.True(tree.Ok_Enabled);
             }
         }
+
+        [Fact]
+        public void LogFolderTreeListsItsFiles()
+        {
+            Dir logs = core.Host.AppDir.GetDir("logs");
+            using (var form = new Form())
+            using (var tree = new ClassTree(logs))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                Assert.Equal(new[] { "server.log" }, Items(tree.treeList1.Nodes).Select(i => i.Name));
+                Assert.Empty(tree.treeList1.Nodes[0].Nodes);
+            }
+        }
     }
 }
