@@ -4,7 +4,6 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 
 using ixreTra;
-using qualenixXML;
 
 namespace qualenix
 {
@@ -26,6 +25,8 @@ namespace qualenix
         /// <summary>Используется для построения дерева объектов метаданных конфигурации всех баз</summary>
         ClassConfig,
         /// <summary>Используется для построения дерева наследования объектов</summary>
-        Inherit
+        Inherit,
+        /// <summary>Флаг к любому режиму: корневой элемент показывается в дереве</summary>
+        UseRoot = 0x100
     }
 }
