@@ -7,9 +7,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
-using qualenix.Structs;
-using qualenix.Plugins;
-using qualenix.Plugins.Interfaces;
 
 namespace qualenix
 {
@@ -43,12 +40,12 @@ namespace qualenix
 		}
 
 		// Position описание подписи к полю
-		public override Item.TextPos TextPosition
+		public override TextPos TextPosition
 		{
 			get
 			{
 
-				return Item.TextPos.Top;
+				return TextPos.Top;
 			}
 		}
 
@@ -249,7 +246,7 @@ namespace qualenix
 
 			// Разрешение для кнопок
 			
-			this.toolStrip1.Visible = this.miAddRow.Visible = this.tbAddRow.Visible = this.tbDelRow.Visible = this.Object != null && !this.Object.ReadOnly && this.Class.AccessLevel > Item.User.AccessLevels.Read && !this.ReadOnly && this.Field.XNode.Length == 0;
+			this.toolStrip1.Visible = this.miAddRow.Visible = this.tbAddRow.Visible = this.tbDelRow.Visible = this.Object != null && !this.Object.ReadOnly && this.Class.AccessLevel > AccessLevel.R && !this.ReadOnly && this.Field.XNode.Length == 0;
 			
 
 			// The lock flags can only hide buttons that the rule above already allows.

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using DevExpress.LookAndFeel;
+using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList.Columns;
@@ -22,6 +23,7 @@ namespace DevExpress.XtraTreeList
     public class TreeList : Control, ISupportInitialize, ISupportLookAndFeel
     {
         internal readonly TreeView View;
+        private readonly Panel header;
         private readonly Dictionary<TreeListColumn, string> autoFilters = new Dictionary<TreeListColumn, string>();
         private readonly HashSet<TreeListNode> hiddenByFilter = new HashSet<TreeListNode>();
         private object dataSource;
@@ -44,6 +46,9 @@ namespace DevExpress.XtraTreeList
         {
             View = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
             Controls.Add(View);
+            header = new Panel { Dock = DockStyle.Top, Visible = false };
+            header.Paint += OnHeaderPaint;
+            Controls.Add(header);
             Nodes = new TreeListNodes(this, null);
             Columns = new TreeListColumnCollection(this);
             Selection = new TreeListMultiSelection(this);
@@ -136,7 +141,11 @@ namespace DevExpress.XtraTreeList
             View.Click += (s, e) => OnClick(e);
             View.DoubleClick += (s, e) => OnDoubleClick(e);
             View.MouseClick += (s, e) => OnMouseClick(ToTreeList(e));
-            View.MouseDown += (s, e) => OnMouseDown(ToTreeList(e));
+            View.MouseDown += (s, e) =>
+            {
+                OnCellMouseDown(e);
+                OnMouseDown(ToTreeList(e));
+            };
             View.MouseUp += (s, e) => OnMouseUp(ToTreeList(e));
             View.MouseMove += (s, e) => OnMouseMove(ToTreeList(e));
             View.KeyDown += (s, e) => OnKeyDown(e);
@@ -146,6 +155,8 @@ namespace DevExpress.XtraTreeList
             View.DragOver += (s, e) => OnDragOver(e);
             View.DragDrop += (s, e) => OnDragDrop(e);
             View.DragLeave += (s, e) => OnDragLeave(e);
+            View.DrawNode += OnViewDrawNode;
+            View.Resize += (s, e) => OnColumnLayoutChanged();
             // The TreeView tells nothing of scrolling: the top row is checked after what can scroll it.
             View.MouseWheel += (s, e) => CheckTopNode();
             View.KeyUp += (s, e) => CheckTopNode();
@@ -162,10 +173,23 @@ namespace DevExpress.XtraTreeList
             return new MouseEventArgs(e.Button, e.Clicks, e.X + View.Left, e.Y + View.Top, e.Delta);
         }
 
-        /// <summary>The TreeView's node at a point of the tree list.</summary>
+        /// <summary>The TreeView's node in the row at a point of the tree list (anywhere in the row, as a tree list's rows span it).</summary>
         internal TreeNode ViewNodeAt(Point pt)
         {
-            return View.GetNodeAt(pt.X - View.Left, pt.Y - View.Top);
+            return RowNodeAt(pt.Y - View.Top);
+        }
+
+        private TreeNode RowNodeAt(int y)
+        {
+            for (TreeNode n = View.TopNode; n != null; n = n.NextVisibleNode)
+            {
+                Rectangle bounds = n.Bounds;
+                if (y < bounds.Top)
+                    return null;
+                if (y < bounds.Bottom)
+                    return n;
+            }
+            return null;
         }
 
         private void CheckTopNode()
@@ -185,6 +209,8 @@ namespace DevExpress.XtraTreeList
             View.ShowRootLines = OptionsView.ShowRoot;
             View.ShowLines = treeLineStyle != LineStyle.None;
             View.LabelEdit = OptionsBehavior.Editable;
+            if (Columns != null)
+                UpdateDrawMode();
         }
 
         public override bool AllowDrop
@@ -223,7 +249,7 @@ namespace DevExpress.XtraTreeList
         public string PreviewFieldName { get; set; }
         public ShowButtonModeEnum ShowButtonMode { get; set; }
         public ScrollVisibility VertScrollVisibility { get; set; }
-        public object ColumnsImageList { get; set; }
+        public ImageList ColumnsImageList { get; set; }
 
         public BorderStyles BorderStyle
         {
@@ -324,10 +350,165 @@ namespace DevExpress.XtraTreeList
         public event CustomRowFilterEventHandler CustomRowFilter;
         public event EventHandler SelectionChanged;
         public event EventHandler TopVisibleNodeIndexChanged;
-        public event CustomDrawNodeCellEventHandler CustomDrawNodeCell;
-        public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
-        public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
-        public event CustomDrawNodeIndicatorEventHandler CustomDrawNodeIndicator;
+        private CustomDrawNodeCellEventHandler customDrawNodeCell;
+
+        /// <summary>Raised as the TreeView paints a node's cells (the first visible column is the node's text, the others
+        /// follow in their columns): handlers set the appearance or the text, or paint the cell themselves and set Handled.</summary>
+        public event CustomDrawNodeCellEventHandler CustomDrawNodeCell
+        {
+            add
+            {
+                customDrawNodeCell += value;
+                UpdateDrawMode();
+            }
+            remove
+            {
+                customDrawNodeCell -= value;
+                UpdateDrawMode();
+            }
+        }
+
+        /// <summary>The visible columns with their left edge and width; with AutoWidth they share the client width.</summary>
+        private List<KeyValuePair<TreeListColumn, Rectangle>> ColumnLayout()
+        {
+            List<TreeListColumn> visible = Columns.Where(c => c.Visible).OrderBy(c => c.RawVisibleIndex).ToList();
+            int total = visible.Sum(c => Math.Max(c.Width, c.MinWidth));
+            int client = View.ClientSize.Width;
+            var result = new List<KeyValuePair<TreeListColumn, Rectangle>>();
+            int x = 0;
+            foreach (TreeListColumn column in visible)
+            {
+                int width = Math.Max(column.Width, column.MinWidth);
+                if (OptionsView.AutoWidth && total > 0 && client > 0)
+                    width = column == visible[visible.Count - 1] ? client - x : width * client / total;
+                result.Add(new KeyValuePair<TreeListColumn, Rectangle>(column, new Rectangle(x, 0, width, 0)));
+                x += width;
+            }
+            return result;
+        }
+
+        /// <summary>The TreeView paints the nodes itself, unless there are more columns to show or handlers to ask.</summary>
+        private void UpdateDrawMode()
+        {
+            int visible = Columns.Count(c => c.Visible);
+            View.DrawMode = customDrawNodeCell != null || visible > 1 ? TreeViewDrawMode.OwnerDrawText : TreeViewDrawMode.Normal;
+            header.Visible = OptionsView.ShowColumns && visible > 1;
+            header.Height = Math.Max(ColumnPanelRowHeight, Font.Height + 6);
+            header.Invalidate();
+            View.Invalidate();
+        }
+
+        /// <summary>A click focuses the cell's column; a click in an editable check column's cell toggles its value.</summary>
+        private void OnCellMouseDown(MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left)
+                return;
+            List<KeyValuePair<TreeListColumn, Rectangle>> layout = ColumnLayout();
+            int index = layout.FindLastIndex(c => c.Value.X <= e.X);
+            TreeNode viewNode = RowNodeAt(e.Y);
+            bool wasFocused = viewNode != null && View.SelectedNode == viewNode;
+            // A click anywhere in a row focuses its node (the TreeView itself selects on the text only).
+            if (viewNode != null && !wasFocused && e.X > viewNode.Bounds.Right)
+                View.SelectedNode = viewNode;
+            if (index <= 0 || viewNode == null)
+            {
+                if (index == 0 && viewNode != null)
+                    FocusedColumn = layout[0].Key;
+                return;
+            }
+            TreeListColumn column = layout[index].Key;
+            FocusedColumn = column;
+            var node = viewNode.Tag as TreeListNode;
+            var check = column.ColumnEdit as RepositoryItemCheckEdit;
+            // As an in-place check editor: the click that focuses the row only focuses it.
+            if (node == null || check == null || !wasFocused || !OptionsBehavior.Editable || column.ReadOnly)
+                return;
+            CheckState state = check.GetCheckState(node.GetValue(column));
+            object value = check.GetValue(state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked);
+            var args = new CellValueChangedEventArgs(node, column, value);
+            CellValueChanging?.Invoke(this, args);
+            node.SetValue(column, value);
+            View.Invalidate(viewNode.Bounds.IsEmpty ? View.ClientRectangle : new Rectangle(0, viewNode.Bounds.Top, View.ClientSize.Width, viewNode.Bounds.Height));
+            CellValueChanged?.Invoke(this, args);
+        }
+
+        private void OnHeaderPaint(object sender, PaintEventArgs e)
+        {
+            foreach (var cell in ColumnLayout())
+            {
+                var bounds = new Rectangle(cell.Value.X, 0, cell.Value.Width, header.Height);
+                ControlPaint.DrawButton(e.Graphics, bounds, ButtonState.Flat);
+                TextRenderer.DrawText(e.Graphics, cell.Key.Caption, Font, bounds, SystemColors.ControlText,
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.EndEllipsis);
+            }
+        }
+
+        private void OnViewDrawNode(object sender, DrawTreeNodeEventArgs e)
+        {
+            var node = e.Node.Tag as TreeListNode;
+            if (node == null || e.Bounds.Width <= 0 || e.Bounds.Height <= 0)
+            {
+                e.DrawDefault = true;
+                return;
+            }
+            bool focused = (e.State & TreeNodeStates.Selected) != 0;
+            List<KeyValuePair<TreeListColumn, Rectangle>> layout = ColumnLayout();
+            if (layout.Count == 0)
+            {
+                e.DrawDefault = true;
+                return;
+            }
+            for (int i = 0; i < layout.Count; i++)
+            {
+                TreeListColumn column = layout[i].Key;
+                // The first column's cell starts at the node's text; the others stand in their columns.
+                int left = i == 0 ? e.Bounds.Left : layout[i].Value.X;
+                int right = i + 1 < layout.Count ? layout[i + 1].Value.X : Math.Max(View.ClientSize.Width, e.Bounds.Right);
+                // A single column's text may run past the node's bounds; with more columns each text stays in its column.
+                int width = layout.Count == 1 ? Math.Max(right - left, e.Bounds.Width) : right - left;
+                if (width <= 0)
+                    continue;
+                var bounds = new Rectangle(left, e.Bounds.Top, width, e.Bounds.Height);
+                DrawCell(e.Graphics, bounds, node, column, i == 0 ? e.Node.Text : node.GetDisplayText(column), focused, layout.Count == 1);
+            }
+        }
+
+        private void DrawCell(Graphics graphics, Rectangle bounds, TreeListNode node, TreeListColumn column, string text, bool focused, bool overflow)
+        {
+            var appearance = new AppearanceObject
+            {
+                BackColor = focused ? SystemColors.Highlight : View.BackColor,
+                ForeColor = focused ? SystemColors.HighlightText : View.ForeColor,
+                Font = node.ViewNode != null && node.ViewNode.NodeFont != null ? node.ViewNode.NodeFont : View.Font,
+            };
+            if (!focused && column.AppearanceCell.Options.UseBackColor)
+                appearance.BackColor = column.AppearanceCell.BackColor;
+            if (!focused && column.AppearanceCell.Options.UseForeColor)
+                appearance.ForeColor = column.AppearanceCell.ForeColor;
+            if (column.AppearanceCell.Options.UseFont)
+                appearance.Font = column.AppearanceCell.Font;
+            object value = node.GetValue(column);
+            var args = new CustomDrawNodeCellEventArgs(graphics, bounds, appearance, node, column, value, text, focused);
+            if (customDrawNodeCell != null)
+                customDrawNodeCell(this, args);
+            if (args.Handled)
+                return;
+            using (var brush = new SolidBrush(appearance.BackColor))
+                graphics.FillRectangle(brush, bounds);
+            var check = column.ColumnEdit as RepositoryItemCheckEdit;
+            if (check != null)
+            {
+                int size = Math.Min(13, bounds.Height - 2);
+                var box = new Rectangle(bounds.Left + (bounds.Width - size) / 2, bounds.Top + (bounds.Height - size) / 2, size, size);
+                CheckState state = check.GetCheckState(value);
+                ControlPaint.DrawCheckBox(graphics, box, state == CheckState.Checked ? ButtonState.Checked | ButtonState.Flat
+                    : state == CheckState.Indeterminate ? ButtonState.Checked | ButtonState.Inactive | ButtonState.Flat : ButtonState.Flat);
+                return;
+            }
+            TextRenderer.DrawText(graphics, args.CellText, appearance.Font, bounds, appearance.ForeColor,
+                TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix
+                | (overflow ? TextFormatFlags.NoClipping : TextFormatFlags.EndEllipsis));
+        }
 
         internal bool RaiseBeforeExpand(TreeListNode node)
         {
@@ -550,13 +731,44 @@ namespace DevExpress.XtraTreeList
                 if (Selection.Contains(n))
                     Selection.Remove(n);
             }
-            if (focusedNode != null && gone.Contains(focusedNode))
+            if (focusedNode != null && gone.Contains(focusedNode) && clearing > 0)
+                focusLost = true;
+            else if (focusedNode != null && gone.Contains(focusedNode))
             {
                 TreeListNode next = node.NextNode ?? node.PrevNode ?? node.ParentNode;
                 if (next == null && Nodes.Count > 0 && Nodes[0] != node)
                     next = Nodes[0];
                 SetFocusedNode(next);
             }
+        }
+
+        private int clearing;
+        private bool focusLost;
+        private bool clearingLocksView;
+
+        /// <summary>Nodes cleared together: the focus moves once, at the end.</summary>
+        internal void BeginClear()
+        {
+            if (clearing++ == 0 && updateCount == 0)
+            {
+                clearingLocksView = true;
+                View.BeginUpdate();
+            }
+        }
+
+        internal void EndClear(TreeListNode parent)
+        {
+            if (--clearing > 0)
+                return;
+            if (clearingLocksView)
+            {
+                clearingLocksView = false;
+                View.EndUpdate();
+            }
+            if (!focusLost)
+                return;
+            focusLost = false;
+            SetFocusedNode(parent ?? Nodes.FirstNode);
         }
 
         private TreeNode CreateViewNode(TreeListNode node)
@@ -603,8 +815,15 @@ namespace DevExpress.XtraTreeList
                 node.ViewNode.Text = NodeText(node);
         }
 
+        internal void OnColumnLayoutChanged()
+        {
+            header.Invalidate();
+            View.Invalidate();
+        }
+
         internal void OnColumnsChanged()
         {
+            UpdateDrawMode();
             if (updateCount > 0)
                 textsDirty = true;
             else
@@ -831,6 +1050,7 @@ namespace DevExpress.XtraTreeList
 
             building = true;
             TreeListNode newFocus = null;
+            focusedNode = null;
             try
             {
                 Nodes.Clear();

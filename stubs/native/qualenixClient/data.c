@@ -8,7 +8,6 @@
  */
 #define _GNU_SOURCE
 #include "qc.h"
-#include <ctype.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -101,11 +100,10 @@ static xmlNodePtr obj_create(xmlNodePtr cls, const char *xml, int listed, char *
 	return o;
 }
 
-xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml, int history)
+xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml)
 {
 	char *err = NULL;
 	xmlNodePtr o = obj_create(cls, xml, 1, &err);
-	(void)history;
 	if (!o) set_err(h, "%s", err ? err : "");
 	free(err);
 	return o;
@@ -562,6 +560,11 @@ static void sync_class(xmlNodePtr c)
 	xmlSetProp(x, BAD_CAST "ClassId", BAD_CAST attr(c, "i"));
 	if (*attr(x, "Name")) set_attr(c, "n", attr(x, "Name"));
 	set_attr(c, "l", *attr(x, "Label") ? attr(x, "Label") : NULL);
+	/* A domain's root class names the domain (renaming a domain saves its root class). */
+	if (is_el(c->parent, "D") && strcmp(attr(c->parent, "t"), "PART")) {
+		set_attr(c->parent, "n", attr(c, "n"));
+		set_attr(c->parent, "l", *attr(c, "l") ? attr(c, "l") : NULL);
+	}
 }
 
 static int put_class_xml(item *h, xmlNodePtr c, const char *xml)

@@ -75,6 +75,7 @@ void fire_update(xmlNodePtr node, int type, const char *params);
 void fire_server_event(xmlNodePtr node, const char *event);
 item *hcheck(void *p);
 void qc_unlink(item *h);
+void queue_event(update_cb cb, server_event_cb scb, int type, uint16_t *a, uint16_t *b);
 int access_of(xmlNodePtr n);
 void QUALENIXVariantsList_release(vlist *l);
 xmlNodePtr resolve_path(xmlNodePtr from, const char *path);                   /* NULL if p is not a live handle */
@@ -109,7 +110,7 @@ xmlNodePtr obj_xml(xmlNodePtr o);       /* the OBJECT element of an object */
 int obj_listed(xmlNodePtr o);
 xmlNodePtr new_class(xmlNodePtr parent, const char *id, const char *name);
 xmlNodePtr new_domain(xmlNodePtr parent, const char *name, const char *type);
-xmlNodePtr obj_save(item *h, xmlNodePtr o, const char *xml, int history);
+xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml);  /* a new saved object in cls */
 xmlNodePtr find_object(xmlNodePtr cls, const char *oid);
 xmlNodePtr root_folder(xmlNodePtr owner);
 char *config_xml(xmlNodePtr n);

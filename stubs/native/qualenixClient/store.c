@@ -2,13 +2,14 @@
  * Stand-in for the application server's client library (qualenixClient.dll); there is no real
  * server behind it. This file holds the in-memory store: one libxml2 tree seeded at start from
  * qualenixClient.xml (found beside the library), guarded by one recursive mutex; the handles,
- * string buffers and lists handed to the client; and the QUALENIXItem_, QUALENIXStringBuffer_ and
- * QUALENIXVariantsList_ entry points.
+ * string buffers and lists handed to the client with their entry points (QUALENIXStringBuffer_,
+ * QUALENIXVariantsList_); the update callbacks.
  */
 #define _GNU_SOURCE
 #include "qc.h"
 #include <dlfcn.h>
 #include <fnmatch.h>
+#include <ftw.h>
 #include <pthread.h>
 #include <stdarg.h>
 #include <stdio.h>
@@ -36,8 +37,36 @@ static void make_mutex(void)
 	pthread_mutex_init(&g_mutex, &a);
 }
 
-void qc_lock(void) { pthread_once(&g_once, make_mutex); pthread_mutex_lock(&g_mutex); }
-void qc_unlock(void) { pthread_mutex_unlock(&g_mutex); }
+/* Events wait until the outermost call of this thread has let the lock go: a callback may call
+ * back in, and an exception out of it then leaves no lock held. */
+typedef struct event { update_cb cb; server_event_cb scb; int type; uint16_t *a, *b; struct event *next; } event;
+static __thread int t_depth;
+static __thread event *t_events, *t_last;
+
+void qc_lock(void) { pthread_once(&g_once, make_mutex); pthread_mutex_lock(&g_mutex); t_depth++; }
+
+void qc_unlock(void)
+{
+	pthread_mutex_unlock(&g_mutex);
+	if (--t_depth > 0) return;
+	while (t_events) {
+		event e = *t_events;
+		free(t_events);
+		t_events = e.next;
+		if (!t_events) t_last = NULL;
+		if (e.cb) e.cb(e.type, e.a); else e.scb(e.a, e.b);
+		free(e.a);
+		free(e.b);
+	}
+}
+
+void queue_event(update_cb cb, server_event_cb scb, int type, uint16_t *a, uint16_t *b)
+{
+	event *e = calloc(1, sizeof *e);
+	e->cb = cb; e->scb = scb; e->type = type; e->a = a; e->b = b;
+	if (t_last) t_last->next = e; else t_events = e;
+	t_last = e;
+}
 
 /* ---------- strings ---------- */
 
@@ -138,15 +167,26 @@ char *now_stamp(int part)
 
 /* ---------- store ---------- */
 
+static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
+{
+	(void)st; (void)flag; (void)ftw;
+	return remove(path);
+}
+
+static char g_cache[512];
+
+/* The local copies of loaded files go when the process ends. */
+static void remove_cache(void) { nftw(g_cache, remove_entry, 16, FTW_DEPTH | FTW_PHYS); }
+
 const char *qc_cache_dir(void)
 {
-	static char dir[512];
-	if (!dir[0]) {
+	if (!g_cache[0]) {
 		const char *t = getenv("TMPDIR");
-		snprintf(dir, sizeof dir, "%s/qualenixClient-%d", t && *t ? t : "/tmp", (int)getpid());
-		mkdir(dir, 0700);
+		snprintf(g_cache, sizeof g_cache, "%s/qualenixClient-%d", t && *t ? t : "/tmp", (int)getpid());
+		mkdir(g_cache, 0700);
+		atexit(remove_cache);
 	}
-	return dir;
+	return g_cache;
 }
 
 static void scan_ids(xmlNodePtr n)
@@ -470,8 +510,7 @@ void clear_err(item *h)
 
 /* Calls the update callback of the item's oldest handle that has one: the client keeps one item
  * per FullId, and that item holds the first handle it got; later handles of the same item are
- * short-lived wrappers (a finalizable wrapper's callback must not be called). The callback runs
- * after the search, so one that releases handles does no harm. */
+ * short-lived wrappers (a finalizable wrapper's callback must not be called). */
 void fire_update(xmlNodePtr node, int type, const char *params)
 {
 	item *h;
@@ -482,8 +521,7 @@ void fire_update(xmlNodePtr node, int type, const char *params)
 			cb = h->on_update;
 	if (!cb) return;
 	w = u16(params ? params : "");
-	cb(type, w);
-	free(w);
+	queue_event(cb, NULL, type, w, NULL);
 }
 
 /* ---------- lists ---------- */

@@ -149,6 +149,7 @@ namespace DevExpress.XtraGrid.Views.Base
             grid.MouseWheel += (s, e) => MouseWheel?.Invoke(this, e);
             grid.DataBindingComplete += (s, e) => { if (!syncing) RestoreFocus(); };
             grid.CellValueChanged += (s, e) => OnGridCellValueChanged(e);
+            grid.CellFormatting += OnGridCellFormatting;
             ApplyOptions();
             if (DataSource != null)
                 Bind();
@@ -160,6 +161,36 @@ namespace DevExpress.XtraGrid.Views.Base
         }
 
         protected virtual void OnGridCellValueChanged(DataGridViewCellEventArgs e) { }
+
+        /// <summary>A cell shows its column editor's display text (CustomDisplayText handlers included), in the colours
+        /// the view's handlers give it.</summary>
+        private void OnGridCellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            var column = e.ColumnIndex >= 0 ? Grid.Columns[e.ColumnIndex].Tag as GridColumn : null;
+            if (column == null || e.RowIndex < 0)
+                return;
+            object cellValue = e.Value;
+            if (column.ColumnEdit != null && !(column.ColumnEdit is RepositoryItemCheckEdit))
+            {
+                try
+                {
+                    e.Value = column.ColumnEdit.GetDisplayText(e.Value);
+                    e.FormattingApplied = true;
+                }
+                catch (Exception)
+                {
+                }
+            }
+            bool wasFormatting = formatting;
+            formatting = true;
+            try { OnCellFormatting(column, HandleOfGridRow(e.RowIndex), cellValue, e); }
+            finally { formatting = wasFormatting; }
+        }
+
+        private bool formatting;
+        private bool syncPosted;
+
+        protected virtual void OnCellFormatting(GridColumn column, int rowHandle, object cellValue, DataGridViewCellFormattingEventArgs e) { }
 
         internal override void OnDataSourceChanged()
         {
@@ -244,6 +275,22 @@ namespace DevExpress.XtraGrid.Views.Base
             if (updateCount > 0 || (GridControl != null && GridControl.IsUpdateLocked))
             {
                 columnsDirty = true;
+                return;
+            }
+            if (formatting)
+            {
+                // A handler changed a column while a cell was being formatted: the columns are rebuilt afterwards.
+                columnsDirty = true;
+                if (!syncPosted && Grid.IsHandleCreated)
+                {
+                    syncPosted = true;
+                    Grid.BeginInvoke(new Action(() =>
+                    {
+                        syncPosted = false;
+                        if (columnsDirty && updateCount == 0)
+                            SyncGridColumns();
+                    }));
+                }
                 return;
             }
             SyncGridColumns();
