@@ -4,7 +4,7 @@
  * in-memory store (QUALENIXClass_, QUALENIXObject_, QUALENIXPack_, QUALENIXIndex_, QUALENIXUser_,
  * QUALENIXRole_). Saved objects keep their earlier versions as history (backup) entries. Queries
  * are evaluated as XPath 1.0 by libxml2; a form it does not evaluate is an error (get_error), except
- * the "Names" index, which is computed here.
+ * the "Names" index, which is computed here, and the "Grid" and "Tree" indexes (see index_xml).
  */
 #define _GNU_SOURCE
 #include "qc.h"
@@ -1173,7 +1173,10 @@ static char *index_xml(item *h)
 	char *r;
 	if (!strcmp(base_name(h->s1), "Names") && !h->s2[0]) return names_index(h->node, h->s3, h->s4, NULL);
 	if (!strcmp(base_name(h->s1), "Names") && strstr(h->s2, "//PACK/OBJECT")) return names_index(h->node, h->s3, h->s4, h->s2);
-	if (!h->s2[0] || !strcmp(h->s2, "*")) {
+	/* The Grid and Tree queries (element x { for $a in //PACK/OBJECT group by $a/@oid return
+	 * element O {...} }) get the objects with their stored values: computed fields are not evaluated. */
+	if (!h->s2[0] || !strcmp(h->s2, "*") || ((!strcmp(base_name(h->s1), "Grid") || !strcmp(base_name(h->s1), "Tree"))
+	                                          && strstr(h->s2, "for $a in //PACK/OBJECT group by $a/@oid"))) {
 		d = pack_doc(h->node, h->s3, h->s4);
 		r = node_xml(xmlDocGetRootElement(d));
 		xmlFreeDoc(d);
