@@ -448,7 +448,8 @@ static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strle
  * distinct-values, subsequence, lower-case, upper-case, ends-with, xs:string, and qualenix:first,
  * last (an item of a sequence), left (the first n characters), num (a number) and select (the
  * elements whose attribute named by the second argument has one of the values of the third,
- * split at the fourth). Any other form (let, where, if, constructors, updates) is an error. */
+ * split at the fourth). @p:n with a prefix of no known namespace is the attribute named "p:n".
+ * Any other form (let, where, if, constructors, updates) is an error. */
 
 static xmlXPathContextPtr qctx;   /* context of the query being evaluated */
 static xmlDocPtr atoms;           /* atomic values of its sequences */
@@ -574,6 +575,26 @@ static int has_operator(const char *e)
         }
     }
     return 0;
+}
+
+/* An attribute test @p:n whose prefix names no known namespace is written as the attribute
+ * literally named "p:n": the client's documents hold such attributes (sys:id, sys:link). */
+static char *literal_prefixes(const char *e)
+{
+    char *r = malloc(strlen(e) * 4 + 1), *o = r;
+    for (int i = 0; e[i];) {
+        if (e[i] == '\'' || e[i] == '"') { int j = skip(e, i); memcpy(o, e + i, j - i + 1); o += j - i + 1; i = j + 1; continue; }
+        int p = i + 1, c, m;
+        while (e[i] == '@' && e[p] && word_char(e[p]) && !strchr("$@/:", e[p])) p++;
+        for (m = p + 1; e[i] == '@' && p > i + 1 && e[p] == ':' && e[m] && word_char(e[m]) && !strchr("$@/:", e[m]); m++) ;
+        c = m > p + 1 && strncmp(e + i + 1, "xml:", 4);
+        for (int k = 0; c && k < 2; k++) c = strncmp(e + i + 1, k ? "xs:" : "qualenix:", k ? 3 : 9) != 0;
+        if (!c) { *o++ = e[i++]; continue; }
+        o += sprintf(o, "@*[name()='%.*s']", m - i - 1, e + i + 1);
+        i = m;
+    }
+    *o = 0;
+    return r;
 }
 
 /* Whether e holds an XQuery Update expression (insert, delete, replace, rename), at any depth. */
@@ -1104,7 +1125,7 @@ static xmlXPathObjectPtr evaluate(xmlNodePtr n, xmlXPathCompExprPtr comp, const 
     xmlXPathObjectPtr r;
     if (comp) { qctx->node = n; r = xmlXPathCompiledEval(comp, qctx); }
     else if (updates(text)) r = fail("XQuery Update is not supported", text);
-    else { char *e = cut(text, 0, (int)strlen(text)); r = seq(e, n); free(e); }
+    else { char *e = literal_prefixes(text), *t = cut(e, 0, (int)strlen(e)); r = seq(t, n); free(t); free(e); }
     end_errors();
     xmlXPathFreeContext(qctx);
     qctx = NULL;
@@ -2039,7 +2060,9 @@ EXPORT void *XQuery_create(const uint16_t *text, int32_t flags)
     (void)flags;
     LOCK;
     xq *q = calloc(1, sizeof *q);
-    q->text = to_utf8(text);
+    char *s = to_utf8(text);
+    q->text = s ? literal_prefixes(s) : NULL;
+    free(s);
     xmlXPathContextPtr ctx = new_context(probe_doc);
     begin_errors();
     q->comp = q->text ? xmlXPathCtxtCompile(ctx, BAD_CAST q->text) : NULL;

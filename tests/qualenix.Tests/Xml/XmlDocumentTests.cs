@@ -100,6 +100,8 @@ namespace qualenix.Tests.Xml
                 Assert.Equal(2, list.Count);
                 Assert.Equal("1", root.ToString());
                 Assert.Equal("2|b", root.XQuery("string-join(ITEM[2]/(@size, @Name), '|')"));
+                using (var sys = new xmlDocument("<X sys:id='7'/>"))
+                    Assert.Equal("7", sys.Root.XQuery("string(@sys:id)"));
 
                 // qualenix:select finds the named element instead of adding a second one
                 root.ForceNamedElement("GROUP", "g1");
