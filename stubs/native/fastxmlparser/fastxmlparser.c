@@ -443,13 +443,14 @@ static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strle
  *   P/s[p]                        a step whose predicates hold one of these forms
  *   f(..., a, ...)                a sequence (or another of these forms) passed to a function
  *   for $v in S [group by K] [order by K [ascending|descending]] return R
+ *   element N { E }, element { N } { E }, attribute N { E }   (new nodes, in the atoms document)
  * Atomic values in a sequence are text nodes of a scratch document (`atoms`), so every sequence
  * is a libxml2 node set, kept in sequence order. Functions added: string-join, exists,
  * distinct-values, subsequence, lower-case, upper-case, ends-with, xs:string, and qualenix:first,
  * last (an item of a sequence), left (the first n characters), num (a number) and select (the
  * elements whose attribute named by the second argument has one of the values of the third,
  * split at the fourth). @p:n with a prefix of no known namespace is the attribute named "p:n".
- * Any other form (let, where, if, constructors, updates) is an error. */
+ * Any other form (let, where, if, direct constructors, updates) is an error. */
 
 static xmlXPathContextPtr qctx;   /* context of the query being evaluated */
 static xmlDocPtr atoms;           /* atomic values of its sequences */
@@ -463,7 +464,7 @@ static void *fail(const char *msg, const char *e)
     return NULL;
 }
 
-static int is_atom(xmlNodePtr n) { return n->doc == atoms; }
+static int is_atom(xmlNodePtr n) { return n->doc == atoms && n->type == XML_TEXT_NODE; }
 
 static xmlNodePtr atom(const xmlChar *s)
 {
@@ -828,6 +829,60 @@ static xmlXPathObjectPtr call(const char *w, int i, int open, int close, xmlNode
     return r;
 }
 
+/* element N { E }, element { N } { E }, attribute N { E }: a new node in the atoms document. */
+static xmlXPathObjectPtr construct(const char *e, xmlNodePtr n, int attr)
+{
+    int i = attr ? 9 : 7, len = (int)strlen(e), num;
+    double d;
+    xmlChar *name = NULL;
+    while (isspace((unsigned char)e[i])) i++;
+    if (e[i] == '{') {
+        int j = skip(e, i);
+        char *ne = cut(e, i + 1, j);
+        xmlXPathObjectPtr v = seq(ne, n);
+        free(ne);
+        name = v ? single(v, &num, &d) : NULL;
+        i = j + 1;
+    } else {
+        int j = i;
+        while (e[j] && !isspace((unsigned char)e[j]) && e[j] != '{') j++;
+        name = xmlStrndup(BAD_CAST(e + i), j - i);
+        i = j;
+    }
+    while (isspace((unsigned char)e[i])) i++;
+    char *body = e[i] == '{' && skip(e, i) == len - 1 ? cut(e, i + 1, len - 1) : NULL;
+    xmlXPathObjectPtr c = body && name && name[0] ? as_seq(body[0] ? seq(body, n) : xmlXPathNewNodeSet(NULL)) : NULL, r = NULL;
+    if (!c && !err_buf[0]) fail("Unsupported constructor", e);
+    if (c) {
+        xmlNodePtr el = xmlNewDocNode(atoms, NULL, attr ? BAD_CAST "a" : name, NULL), prev = NULL;
+        xmlAddChild(xmlDocGetRootElement(atoms), el);
+        xmlBufferPtr buf = xmlBufferCreate();
+        for (int k = 0; k < c->nodesetval->nodeNr; k++) {
+            xmlNodePtr it = c->nodesetval->nodeTab[k];
+            xmlChar *v = xmlXPathCastNodeToString(it);
+            if (attr || is_atom(it)) {
+                if (attr ? k > 0 : prev && is_atom(prev)) xmlBufferCCat(buf, " ");
+                xmlBufferCat(buf, v);
+            }
+            if (!attr && (!is_atom(it) || k + 1 == c->nodesetval->nodeNr || !is_atom(c->nodesetval->nodeTab[k + 1]))) {
+                if (xmlBufferLength(buf)) xmlAddChild(el, xmlNewDocText(atoms, xmlBufferContent(buf)));
+                xmlBufferEmpty(buf);
+                if (it->type == XML_ATTRIBUTE_NODE) xmlSetProp(el, it->name, v);
+                else if (it->type == XML_DOCUMENT_NODE) xmlAddChildList(el, xmlDocCopyNodeList(atoms, it->children));
+                else if (!is_atom(it)) xmlAddChild(el, xmlDocCopyNode(it, atoms, 1));
+            }
+            prev = it;
+            xmlFree(v);
+        }
+        r = xmlXPathNewNodeSet(attr ? (xmlNodePtr)xmlNewProp(el, name, xmlBufferContent(buf)) : el);
+        xmlBufferFree(buf);
+        xmlXPathFreeObject(c);
+    }
+    xmlFree(name);
+    free(body);
+    return r;
+}
+
 /* Function calls outside brackets whose arguments libxml2 cannot read are evaluated by call;
  * each result is bound to a variable the rest of the query then reads. */
 static xmlXPathObjectPtr calls(const char *e, xmlNodePtr n)
@@ -904,6 +959,8 @@ static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n)
         return r;
     }
     if (!strncmp(e, "for", 3) && isspace((unsigned char)e[3])) return flwor(e, n);
+    if (!strncmp(e, "element", 7) && (isspace((unsigned char)e[7]) || e[7] == '{')) return construct(e, n, 0);
+    if (!strncmp(e, "attribute", 9) && (isspace((unsigned char)e[9]) || e[9] == '{')) return construct(e, n, 1);
 
     k = top_level(e, '/', pos, 63);
     for (int i = 0; i <= k && !has_operator(e); i++) {           /* paths */
@@ -1118,6 +1175,7 @@ static xmlXPathObjectPtr evaluate(xmlNodePtr n, xmlXPathCompExprPtr comp, const 
 {
     if (atoms) xmlFreeDoc(atoms);
     atoms = xmlNewDoc(BAD_CAST "1.0");
+    atoms->encoding = xmlStrdup(BAD_CAST "UTF-8");
     xmlDocSetRootElement(atoms, xmlNewDocNode(atoms, NULL, BAD_CAST "atoms", NULL));
     qctx = new_context(n->doc);
     nvars = 0;
@@ -1147,9 +1205,9 @@ static xmlXPathObjectPtr eval(xd *d, xmlNodePtr n, xq *q, const uint16_t *text)
 static xmlNodeSetPtr nodes_of(xd *d, xmlXPathObjectPtr r)
 {
     int values = r && r->type == XPATH_NODESET && r->nodesetval;
-    for (int i = 0; values && i < r->nodesetval->nodeNr; i++) if (is_atom(r->nodesetval->nodeTab[i])) values = 2;
+    for (int i = 0; values && i < r->nodesetval->nodeNr; i++) if (r->nodesetval->nodeTab[i]->doc == atoms) values = 2;
     if (r && (r->type != XPATH_NODESET || values == 2)) {
-        set_error(d, "The query gives values, not nodes");
+        set_error(d, "The query gives values or new nodes, not nodes of the document");
         return NULL;
     }
     return r ? r->nodesetval : NULL;

@@ -112,7 +112,8 @@ namespace qualenix.Tests.Xml
                 Assert.Equal(0, root.SelectNodes("NOTE | GROUP").Count);
 
                 // forms the stand-in does not evaluate stay errors, never a made-up result
-                Assert.Equal(string.Empty, root.XQuery("element X { ITEM }"));
+                Assert.Equal("<OBJECT oid=\"1\"><ITEM Name=\"b\" size=\"2\"/></OBJECT>", root.XQuery("element { name() } { @oid, ITEM[2] }"));
+                Assert.Equal(string.Empty, root.XQuery("let $a := ITEM return $a"));
                 Assert.NotEqual(string.Empty, root.Error);
                 XQueryCompiled update = XQueryCompiled.CreateForXquery("for $a in ITEM return replace value of node $a/@size with '0'");
                 Assert.False(update.IsValidate());
