@@ -453,7 +453,7 @@ static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strle
  * Any other form (let, where, if, direct constructors, updates) is an error. */
 
 static xmlXPathContextPtr qctx;   /* context of the query being evaluated */
-static xmlDocPtr atoms;           /* atomic values of its sequences */
+static xmlDocPtr atoms;           /* atomic values and new nodes of its sequences */
 static int nvars;                 /* variables bound to sequences passed to functions */
 
 static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n);
