@@ -36,6 +36,16 @@ namespace main
         #endregion
  
         #region SelectObject
+
+        /// <summary>
+        /// Команда вызвана для поля класса (в том числе поля данных объекта).
+        /// </summary>
+        private bool IsField { get { return Field != null; } }
+
+        /// <summary>
+        /// Команда вызвана для поля данных объекта.
+        /// </summary>
+        private bool IsDataField { get { return DataField != null; } }
  
         [DisplayName("Выбрать объект")]
         [Description("Выбирает объект из таблицы")]
