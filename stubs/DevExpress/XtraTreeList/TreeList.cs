@@ -350,6 +350,30 @@ namespace DevExpress.XtraTreeList
         public event CustomRowFilterEventHandler CustomRowFilter;
         public event EventHandler SelectionChanged;
         public event EventHandler TopVisibleNodeIndexChanged;
+
+        /// <summary>The TreeView draws the check boxes itself, and the tree list has no indicator column: these two are not raised.</summary>
+        public event CustomDrawNodeCheckBoxEventHandler CustomDrawNodeCheckBox;
+        public event CustomDrawNodeIndicatorEventHandler CustomDrawNodeIndicator;
+
+        /// <summary>Raised when a node is shown or its images change: a handler may choose the image (SelectImageIndex).</summary>
+        public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
+
+        /// <summary>The node's image index in SelectImageList, as CustomDrawNodeImages handlers choose it.</summary>
+        private void ApplyImages(TreeNode viewNode, TreeListNode node)
+        {
+            int image = node.ImageIndex;
+            int selectImage = node.SelectImageIndex >= 0 ? node.SelectImageIndex : node.ImageIndex;
+            if (CustomDrawNodeImages != null)
+            {
+                var args = new CustomDrawNodeImagesEventArgs(node, selectImage) { StateImageIndex = node.StateImageIndex };
+                CustomDrawNodeImages(this, args);
+                if (args.SelectImageIndex != selectImage)
+                    image = selectImage = args.SelectImageIndex;
+            }
+            viewNode.ImageIndex = image;
+            viewNode.SelectedImageIndex = selectImage;
+            viewNode.StateImageIndex = node.StateImageIndex;
+        }
         private CustomDrawNodeCellEventHandler customDrawNodeCell;
 
         /// <summary>Raised as the TreeView paints a node's cells (the first visible column is the node's text, the others
@@ -776,11 +800,9 @@ namespace DevExpress.XtraTreeList
             var viewNode = new TreeNode(NodeText(node))
             {
                 Tag = node,
-                ImageIndex = node.ImageIndex,
-                SelectedImageIndex = node.SelectImageIndex >= 0 ? node.SelectImageIndex : node.ImageIndex,
-                StateImageIndex = node.StateImageIndex,
                 Checked = node.CheckState != CheckState.Unchecked,
             };
+            ApplyImages(viewNode, node);
             node.ViewNode = viewNode;
             foreach (TreeListNode child in node.Nodes)
                 if (!hiddenByFilter.Contains(child))
@@ -863,11 +885,8 @@ namespace DevExpress.XtraTreeList
 
         internal void SyncImages(TreeListNode node)
         {
-            if (node.ViewNode == null)
-                return;
-            node.ViewNode.ImageIndex = node.ImageIndex;
-            node.ViewNode.SelectedImageIndex = node.SelectImageIndex >= 0 ? node.SelectImageIndex : node.ImageIndex;
-            node.ViewNode.StateImageIndex = node.StateImageIndex;
+            if (node.ViewNode != null)
+                ApplyImages(node.ViewNode, node);
         }
 
         internal void SyncSelected(TreeListNode node)

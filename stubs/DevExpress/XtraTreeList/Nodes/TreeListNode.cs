@@ -16,8 +16,8 @@ namespace DevExpress.XtraTreeList.Nodes
         private readonly List<object> values = new List<object>();
         private CheckState checkState;
         private bool expanded;
-        private int imageIndex = -1;
-        private int selectImageIndex = -1;
+        private int imageIndex;
+        private int selectImageIndex;
         private int stateImageIndex = -1;
         internal TreeNode ViewNode;
 
