@@ -342,10 +342,10 @@ namespace qualenix {
                     + SettingsFileName + "</color></u>";
                 if (!Dialog.Confirm(msg)) return;
 
-                if (Object.IsDetails || Object.IsStatic)
+                if (Object.IsStatic)
                 {
-                    cls = Object.RealClass;
-                    classes.Add(Object.RealClass);
+                    cls = Object.Class;
+                    classes.Add(Object.Class);
                 }
                 else
                 {
@@ -671,7 +671,7 @@ namespace qualenix {
 
             if (Object == null) return;
 
-            LoadSettings(Object.IsDetails || Object.IsStatic ? Object.RealClass : Object.Class);
+            LoadSettings(Object.Class);
         }
 
         public void LoadData(bool restoreSettings)

@@ -108,6 +108,18 @@ namespace qualenix
             get { return Root != null && (Root.Name == "STATIC" || Root.Name == "DETAILS"); }
         }
 
+        /// <summary>
+        /// The object's state for its editor's status line: the necessary fields left empty, or an
+        /// empty string when there are none.
+        /// </summary>
+        public string CheckState()
+        {
+            System.Collections.Generic.List<string> empty = new System.Collections.Generic.List<string>();
+            foreach (DataField fld in DataFields)
+                if (fld.GetNecessary(Root) && string.IsNullOrEmpty(fld.getValue(Root))) empty.Add(fld.Label);
+            return empty.Count == 0 ? string.Empty : "Не заполнены обязательные поля: " + string.Join(", ", empty.ToArray());
+        }
+
         [Browsable(false)]
         public bool InBase
         {

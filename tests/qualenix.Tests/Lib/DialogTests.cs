@@ -6,30 +6,55 @@ namespace qualenix.Tests.Lib
 {
     public class DialogTests
     {
-        private static void ClickOnShown(Form form, string text)
+        /// <summary>
+        /// Presses the button with the text in the next button dialog that opens.
+        /// </summary>
+        private static void ClickWhenShown(string text)
         {
-            form.Shown += (s, e) => form.Controls.OfType<FlowLayoutPanel>().Single().Controls
-                .OfType<System.Windows.Forms.Button>().Single(b => b.Text == text).PerformClick();
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                DialogForm form = Application.OpenForms.OfType<DialogForm>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Dispose();
+                form.Controls.OfType<FlowLayoutPanel>().Single().Controls
+                    .OfType<System.Windows.Forms.Button>().Single(b => b.Text == text).PerformClick();
+            };
+            timer.Start();
         }
 
         [Fact]
-        public void ButtonChoiceReportsTheChosenButtonAndCancelReportsNone()
+        public void ButtonChoiceGivesTheChosenNumberAndCancelGivesNone()
         {
-            DialogButton oldest = new DialogButton("Самый старый", "Все объекты будут присоединены к первому созданному");
-            using (DialogForm form = new DialogForm("Как выбрать основной объект?", -1, "Любой", oldest))
+            ClickWhenShown("Самый старый");
+            Assert.Equal(2, Dialog.ShowDialog("Как выбрать основной объект?",
+                new DialogButton("Любой", "Все объекты будут присоединены к первому попавшемуся"),
+                new DialogButton("Самый старый", "Все объекты будут присоединены к первому созданному")));
+
+            ClickWhenShown("OK");
+            Assert.True(Dialog.Confirm("Удалить?"));
+            ClickWhenShown("Отмена");
+            Assert.False(Dialog.Confirm("Удалить?"));
+        }
+
+        [Fact]
+        public void OpenFormHostsTheControlInOneQualenixForm()
+        {
+            using (QualenixControl ctrl = new QualenixControl { Text = "Проба" })
             {
-                ClickOnShown(form, "Самый старый");
-                Assert.Equal(DialogResult.OK, form.ShowDialog());
-                Assert.Equal(2, form.Result);
-                Assert.Same(oldest, form.ButtonResult);
-            }
-            // A confirmation is one empty-captioned choice; cancelling it chooses nothing.
-            using (DialogForm form = new DialogForm("Удалить?", -1, string.Empty))
-            {
-                ClickOnShown(form, "Отмена");
-                Assert.Equal(DialogResult.Cancel, form.ShowDialog());
-                Assert.Equal(0, form.Result);
-                Assert.Null(form.ButtonResult);
+                Form form = Common.OpenForm(ctrl);
+                try
+                {
+                    Assert.IsType<QualenixForm>(form);
+                    Assert.True(form.Visible);
+                    Assert.Same(form, ctrl.HostForm);
+                    Assert.Equal("Проба", form.Text);
+                    Assert.Same(form, Common.OpenForm(ctrl));
+                }
+                finally
+                {
+                    form.Dispose();
+                }
             }
         }
     }
