@@ -4,6 +4,8 @@ using Xunit;
 
 namespace qualenix.Tests.Lib
 {
+    // In the Core collection, so no other dialog test's window is open at the same time.
+    [Collection("Core")]
     public class DialogTests
     {
         /// <summary>

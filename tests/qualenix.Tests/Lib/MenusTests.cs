@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using qualenix.Attributes;
+using qualenix.Tests.Core;
 using Xunit;
 
 namespace qualenix
@@ -36,6 +37,7 @@ namespace qualenix
 
 namespace qualenix.Tests.Lib
 {
+    [Collection("Core")]
     public class MenusTests
     {
         private class MenuItem : Item
@@ -49,7 +51,6 @@ namespace qualenix.Tests.Lib
         [Fact]
         public void ContextMenuShowsActiveMethodsAsTheirStateSays()
         {
-            if (ItemFactory.Connection == null) new Connection();
             Item item = new MenuItem(new Init().Commands());
             using (ContextMenuStrip menu = new ContextMenuStrip())
             {
