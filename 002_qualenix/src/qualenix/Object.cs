@@ -108,6 +108,30 @@ namespace qualenix
             get { return Root != null && (Root.Name == "STATIC" || Root.Name == "DETAILS"); }
         }
 
+        /// <summary>
+        /// Record of a table field (root DETAILS), not a stand-alone object.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsDetails
+        {
+            get { return Root != null && Root.Name == "DETAILS"; }
+        }
+
+        /// <summary>
+        /// The class the data of a record really belongs to: the class the object was opened in.
+        /// </summary>
+        [Browsable(false)]
+        public Class RealClass
+        {
+            get { return Class; }
+        }
+
+        /// <summary>
+        /// The pack the object was taken from in a list of objects.
+        /// </summary>
+        [Browsable(false)]
+        public string Pack { get; set; }
+
         [Browsable(false)]
         public bool InBase
         {
@@ -252,6 +276,33 @@ namespace qualenix
             return Root != null ? Root.GetAttribute(name) : string.Empty;
         }
 
+        /// <summary>
+        /// The state shown with the object: the necessary fields that have no value yet, or an
+        /// empty string.
+        /// </summary>
+        public string CheckState()
+        {
+            var empty = new System.Collections.Generic.List<string>();
+            foreach (Item item in DataFields)
+            {
+                DataField field = item as DataField;
+                if (field != null && field.GetNecessary(Root) && string.IsNullOrEmpty(field.getValue(Root)))
+                    empty.Add(field.Label);
+            }
+            return empty.Count == 0 ? string.Empty : "Не заполнены обязательные поля: " + string.Join(", ", empty);
+        }
+
+        /// <summary>
+        /// True when every necessary field has a value; otherwise the user is told which are empty.
+        /// </summary>
+        public bool CheckNecessary()
+        {
+            string state = CheckState();
+            if (state.Length == 0) return true;
+            Messages.showMessage(MessageType.Warning, state);
+            return false;
+        }
+
         public void setParent(Object parent)
         {
             if (Root == null) return;
@@ -312,10 +363,23 @@ namespace qualenix
         }
 
         /// <summary>
+        /// Saves the current document, with or without a version kept on the server.
+        /// </summary>
+        public bool Save(bool isVersionControl)
+        {
+            return Root != null && Save(Root.XML, isVersionControl);
+        }
+
+        public bool Save(string xml)
+        {
+            return Save(xml, null);
+        }
+
+        /// <summary>
         /// Saves the object XML on the server (a new object is created there first); BeforeSave
         /// runs before.
         /// </summary>
-        public bool Save(string xml)
+        private bool Save(string xml, bool? isVersionControl)
         {
             try
             {
@@ -330,7 +394,7 @@ namespace qualenix
                 }
                 if (RemoteObject == null)
                     throw new QualenixException("Объект не связан с сервером", this);
-                if (!RemoteObject.Save(xml))
+                if (!(isVersionControl.HasValue ? RemoteObject.Save(xml, isVersionControl.Value) : RemoteObject.Save(xml)))
                     throw new QualenixException(RemoteObject.error, "Сохранение объекта", this);
                 _in_base = true;
                 if (Root == null || Root.XML != xml)

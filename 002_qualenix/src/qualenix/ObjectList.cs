@@ -16,6 +16,8 @@ namespace qualenix
 
         private readonly Dictionary<string, Class> _classes = new Dictionary<string, Class>();
 
+        private readonly Dictionary<string, string> _packs = new Dictionary<string, string>();
+
         public ObjectList()
         {
         }
@@ -136,6 +138,59 @@ namespace qualenix
             return _classes.TryGetValue(oid, out cls) && cls != null ? cls : Class;
         }
 
+        /// <summary>
+        /// The pack of a list got by getList.
+        /// </summary>
+        public string Pack { get; private set; }
+
+        /// <summary>
+        /// The packs the objects were added from, each once, in the order of addition.
+        /// </summary>
+        public string[] Keys
+        {
+            get
+            {
+                var keys = new List<string>();
+                foreach (string oid in _oids)
+                {
+                    string pack = PackOf(oid);
+                    if (!keys.Contains(pack)) keys.Add(pack);
+                }
+                return keys.ToArray();
+            }
+        }
+
+        private string PackOf(string oid)
+        {
+            string pack;
+            return _packs.TryGetValue(oid, out pack) ? pack : string.Empty;
+        }
+
+        /// <summary>
+        /// The objects of one pack.
+        /// </summary>
+        public ObjectList getList(string key)
+        {
+            var list = new ObjectList(Class) { Pack = key };
+            foreach (string oid in _oids)
+                if (PackOf(oid) == key)
+                    list.Add(_classes[oid], key, oid);
+            return list;
+        }
+
+        /// <summary>
+        /// The XML of the objects of the list (OBJECTS/OBJECT), read from the server.
+        /// </summary>
+        public string LoadObjectsXml()
+        {
+            return Class != null ? Class.LoadObjectsXml(this) : string.Empty;
+        }
+
+        public void SaveObjects(xmlDocument doc)
+        {
+            if (Class != null) Class.SaveObjects(doc);
+        }
+
         public bool Contains(string oid)
         {
             return _classes.ContainsKey(oid);
@@ -156,6 +211,12 @@ namespace qualenix
             _classes.Add(oid, cls);
         }
 
+        public void Add(Class cls, string pack, string oid)
+        {
+            Add(cls, oid);
+            if (!string.IsNullOrEmpty(oid)) _packs[oid] = pack ?? string.Empty;
+        }
+
         public void AddRange(IEnumerable<string> oids)
         {
             if (oids == null) return;
@@ -167,12 +228,14 @@ namespace qualenix
         {
             if (_classes.Remove(oid))
                 _oids.Remove(oid);
+            _packs.Remove(oid);
         }
 
         public void Clear()
         {
             _oids.Clear();
             _classes.Clear();
+            _packs.Clear();
         }
 
         /// <summary>

@@ -48,5 +48,21 @@ namespace qualenix.Tests.Core
             obj.RollBack();
             Assert.Equal("АО Василёк", obj.Root.GetAttribute("name"));
         }
+    
+        [Fact]
+        public void ObjectListSplitsIntoPacksAndLoadsEachPacksObjects()
+        {
+            var list = new ObjectList(core.Clients);
+            list.Add(core.Clients, "p1", "000000000000112");
+            list.Add(core.Clients, "p2", "000000000000111");
+            list.Add(core.Clients, "p1", "000000000000113");
+
+            Assert.Equal(new[] { "p1", "p2" }, list.Keys);
+            ObjectList p1 = list.getList("p1");
+            Assert.Equal("p1", p1.Pack);
+            Assert.Equal(new[] { "000000000000112", "000000000000113" }, p1.ToArray());
+            using (var objects = new xmlDocument(p1.LoadObjectsXml()))
+                Assert.Equal(2, objects.Root.SelectNodes("OBJECT").Count);
+        }
     }
 }
