@@ -109,28 +109,22 @@ namespace qualenix
         }
 
         /// <summary>
-        /// Record of a table field (root DETAILS), not a stand-alone object.
-        /// </summary>
-        [Browsable(false)]
-        public bool IsDetails
-        {
-            get { return Root != null && Root.Name == "DETAILS"; }
-        }
-
-        /// <summary>
-        /// The class the data of a record really belongs to: the class the object was opened in.
-        /// </summary>
-        [Browsable(false)]
-        public Class RealClass
-        {
-            get { return Class; }
-        }
-
-        /// <summary>
         /// The pack the object was taken from in a list of objects.
         /// </summary>
         [Browsable(false)]
         public string Pack { get; set; }
+
+        /// <summary>
+        /// The object's state for its editor's status line: the necessary fields left empty, or an
+        /// empty string when there are none.
+        /// </summary>
+        public string CheckState()
+        {
+            System.Collections.Generic.List<string> empty = new System.Collections.Generic.List<string>();
+            foreach (DataField fld in DataFields)
+                if (fld.GetNecessary(Root) && string.IsNullOrEmpty(fld.getValue(Root))) empty.Add(fld.Label);
+            return empty.Count == 0 ? string.Empty : "Не заполнены обязательные поля: " + string.Join(", ", empty.ToArray());
+        }
 
         [Browsable(false)]
         public bool InBase
@@ -274,22 +268,6 @@ namespace qualenix
         public string GetValue(string name)
         {
             return Root != null ? Root.GetAttribute(name) : string.Empty;
-        }
-
-        /// <summary>
-        /// The state shown with the object: the necessary fields that have no value yet, or an
-        /// empty string.
-        /// </summary>
-        public string CheckState()
-        {
-            var empty = new System.Collections.Generic.List<string>();
-            foreach (Item item in DataFields)
-            {
-                DataField field = item as DataField;
-                if (field != null && field.GetNecessary(Root) && string.IsNullOrEmpty(field.getValue(Root)))
-                    empty.Add(field.Label);
-            }
-            return empty.Count == 0 ? string.Empty : "Не заполнены обязательные поля: " + string.Join(", ", empty);
         }
 
         /// <summary>
