@@ -25,7 +25,7 @@ namespace qualenix.Tests.DevExpress
                     FieldList = new PropertyDescriptorCollection(new PropertyDescriptor[] { new StringFieldDescriptor("name"), new StringFieldDescriptor("qty") })
                 };
 
-                GridControl grid = view.Controls.OfType<GridControl>().Single();
+                global::DevExpress.XtraGrid.GridControl grid = view.Controls.OfType<global::DevExpress.XtraGrid.GridControl>().Single();
                 Assert.Equal(2, grid.MainView.DataRowCount);
                 var table = (DataGridView)grid.Controls[0];
                 table.CurrentCell = table.Rows[1].Cells["qty"];
