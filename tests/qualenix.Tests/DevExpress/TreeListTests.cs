@@ -1,58 +1,63 @@
+using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
-using DevExpress.XtraTreeList.Columns;
 using DevExpress.XtraTreeList.Nodes;
+using qualenix.Tests.Core;
+using qualenix.Visual.Controls.Service;
 using Xunit;
 
 namespace qualenix.Tests.DevExpress
 {
-    /// <summary>The tree list's rule the info and class trees rest on: a node is loaded lazily, its placeholder child
-    /// replaced in BeforeExpand, whether the code or the user opens it; a handler can refuse the expansion.</summary>
+    /// <summary>The tree list's rule the info panel rests on: a node is filled lazily, its placeholder child replaced in
+    /// BeforeExpand, each time it is opened (by code or by the user), and the tree shows what the handler added.</summary>
+    [Collection("Core")]
     public class TreeListTests
     {
+        private readonly CoreFixture core;
+
+        public TreeListTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
         [Fact]
-        public void BeforeExpandFillsTheNodeAndTheTreeShowsWhatItAdded()
+        public void InfoPanelFillsADomainNodeWhenItOpens()
         {
             using (var form = new Form())
             {
-                var tree = new TreeList { Dock = DockStyle.Fill };
-                tree.Columns.AddRange(new[] { new TreeListColumn { FieldName = "text", Visible = true, VisibleIndex = 0 } });
-                form.Controls.Add(tree);
+                var info = new InfoControl(core.Demo) { Dock = DockStyle.Fill };
+                form.Controls.Add(info);
                 form.Show();
-                int loads = 0;
-                tree.BeforeExpand += (s, e) =>
-                {
-                    if (e.Node.Tag as string == "locked")
-                    {
-                        e.CanExpand = false;
-                        return;
-                    }
-                    loads++;
-                    e.Node.Nodes.Clear();
-                    tree.AppendNode(new object[] { "child of " + e.Node.GetDisplayText(0) }, e.Node);
-                };
-                TreeListNode host = tree.AppendNode(new object[] { "host" }, null);
-                tree.AppendNode(null, host);
-                TreeListNode locked = tree.AppendNode(new object[] { "locked" }, null, "locked");
-                tree.AppendNode(null, locked);
-                TreeView view = (TreeView)tree.Controls[0];
+                TreeList tree = Descendants(info).OfType<TreeList>().Single();
+                TreeListNode domain = tree.Nodes[0];
+                Assert.Same(core.Demo, domain.Tag);
+                Assert.Null(domain.Nodes.Single().Tag);
 
-                host.Expanded = true;
-                Assert.Equal(1, loads);
-                Assert.Equal("child of host", host.Nodes[0].GetDisplayText(0));
+                int opened = 0;
+                tree.BeforeExpand += (s, e) => opened++;
+                domain.Expanded = true;
+                Assert.Contains(domain.Nodes, n => n.GetDisplayText(0).Trim() == "Name");
+                Assert.Contains(domain.Nodes, n => n.GetDisplayText(1) == core.Demo.Name);
+                TreeView view = Descendants(tree).OfType<TreeView>().Single();
                 Assert.True(view.Nodes[0].IsExpanded);
-                Assert.Equal("child of host", view.Nodes[0].Nodes[0].Text);
+                Assert.Equal(domain.Nodes.Count, view.Nodes[0].Nodes.Count);
 
+                int rows = domain.Nodes.Count;
                 view.Nodes[0].Collapse();
                 view.Nodes[0].Expand();
-                Assert.Equal(2, loads);
-                Assert.Equal(1, view.Nodes[0].Nodes.Count);
+                Assert.Equal(rows, domain.Nodes.Count);
+                Assert.Equal(rows, view.Nodes[0].Nodes.Count);
+                Assert.Equal(2, opened);
+            }
+        }
 
-                locked.Expanded = true;
-                view.Nodes[1].Expand();
-                Assert.False(locked.Expanded);
-                Assert.False(view.Nodes[1].IsExpanded);
-                Assert.Equal(2, loads);
+        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in Descendants(child))
+                    yield return grandChild;
             }
         }
     }
