@@ -818,13 +818,23 @@ static void add_info(xmlNodePtr o, xmlNodePtr hst, void *p)
 	xmlSetProp(r, BAD_CAST "u", BAD_CAST attr(hst, "u"));
 }
 
-/* <DATASET><DATA><R k o i d t u/></DATA></DATASET>: k is the kind (1, an object's version). */
+/* <DATASET><METADATA>ATTR per column</METADATA><DATA><R k o i d t u/></DATA></DATASET>: k is the kind
+ * (1, an object's version); the client reads a data set's columns from METADATA. */
 EXPORT void *QUALENIXClass_get_backup_info(item *h, const uint16_t *wmask, int types)
 {
+	static const char *const cols[][2] = { { "d", "Дата" }, { "t", "Время" }, { "u", "Пользователь" },
+		{ "o", "Объект" }, { "i", "Изменение" }, { "k", "Вид" } };
 	char *mask = u8(wmask), *r = NULL;
+	size_t n;
 	qc_lock();
 	if (cls(h)) {
-		xmlNodePtr x = xmlNewNode(NULL, BAD_CAST "DATASET");
+		xmlNodePtr x = xmlNewNode(NULL, BAD_CAST "DATASET"), m = xmlNewChild(x, NULL, BAD_CAST "METADATA", NULL);
+		for (n = 0; n < sizeof cols / sizeof cols[0]; n++) {
+			xmlNodePtr a = xmlNewChild(m, NULL, BAD_CAST "ATTR", NULL);
+			xmlSetProp(a, BAD_CAST "Name", BAD_CAST cols[n][0]);
+			xmlSetProp(a, BAD_CAST "Label", BAD_CAST cols[n][1]);
+			xmlSetProp(a, BAD_CAST "Type", BAD_CAST "string");
+		}
 		struct info_ctx c = { xmlNewChild(x, NULL, BAD_CAST "DATA", NULL), mask, types };
 		each_hist(h->node, add_info, &c);
 		r = node_xml(x);

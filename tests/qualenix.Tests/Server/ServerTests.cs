@@ -113,7 +113,15 @@ namespace qualenix.Tests.Server
             o.Save();
 
             Assert.Equal(new[] { 6, 6 }, events);
-            Assert.Contains("o=\"" + o.oid + "\"", cls.GetBackupInfo("*", QUALENIXClass.BackupItems.Item));
+            string info = cls.GetBackupInfo("*", QUALENIXClass.BackupItems.Item);
+            Assert.Contains("o=\"" + o.oid + "\"", info);
+            using (var x = new xmlDocument(info))
+            using (var history = new HistoryDataSet(x.Root))
+            {
+                history.DataReload();
+                Assert.Single(history);
+                Assert.NotNull(history.Fields["d"]);
+            }
             string entry;
             using (var updates = new xmlDocument(o.RemoteObject.Updates))
                 entry = updates.Root.SelectElement("U").GetAttribute("i");
