@@ -130,7 +130,7 @@ namespace qualenix
         /// Открывает панель группы навигатора; контрол группы (главный контрол класса) ложится
         /// на панель под ярлыками. Без группы открывается панель по умолчанию.
         /// </summary>
-        internal void SetActiveControl(Control control, NavBarGroup group)
+        public void SetActiveControl(Control control, NavBarGroup group)
         {
             string name = group != null && !string.IsNullOrEmpty(group.Caption) ? group.Caption : DEFAULT_PANEL;
             Panel panel = SelectPanel(name);
@@ -187,7 +187,7 @@ namespace qualenix
         /// <summary>
         /// Создаёт ярлыки и виджеты всех открытых панелей из файла ярлыков.
         /// </summary>
-        internal void CreateIcons()
+        public void CreateIcons()
         {
             iconsCreated = true;
             Panel active = activePanel;
@@ -240,7 +240,7 @@ namespace qualenix
         /// <summary>
         /// Перерисовка ярлыков всех панелей (смена хоста, шрифта, вида).
         /// </summary>
-        internal void ResetIcons()
+        public void ResetIcons()
         {
             foreach (Panel panel in panels.Values)
                 foreach (Control c in panel.Controls)
@@ -250,7 +250,7 @@ namespace qualenix
                 }
         }
 
-        internal void ClearSelection()
+        public void ClearSelection()
         {
             foreach (IconControl icon in Icons) icon.Selected = false;
         }
@@ -258,12 +258,12 @@ namespace qualenix
         /// <summary>
         /// Сдвигает все выделенные ярлыки; каждый сохраняет свою позицию.
         /// </summary>
-        internal void MoveSelected(IconControl ico, int x, int y)
+        public void MoveSelected(IconControl ico, int x, int y)
         {
             foreach (IconControl icon in Selection) icon.Move(icon, x, y);
         }
 
-        internal void RemoveSelected()
+        public void RemoveSelected()
         {
             foreach (IconControl icon in Selection) icon.Remove();
         }
