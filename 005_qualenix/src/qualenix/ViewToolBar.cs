@@ -347,13 +347,14 @@ namespace qualenix
         {
             if (toolBar == null) return;
             toolStrip.Invalidate();
-            // Moving an item to toolStrip removes it from toolBar, so index 0 always holds the
-            // next item until the source is empty.
+            // Each item is moved out of toolBar (Mono's Add does not take it from its old owner),
+            // so index 0 always holds the next item until the source is empty.
             while (toolBar.Items.Count > 0)
             {
                 var item = toolBar.Items[0];
                 item.TextImageRelation = item.Alignment == ToolStripItemAlignment.Right ? TextImageRelation.ImageBeforeText : TextImageRelation.ImageAboveText;
-                toolStrip.Items.Add(toolBar.Items[0]);
+                toolBar.Items.Remove(item);
+                toolStrip.Items.Add(item);
                 _toolUpdateList.Add(item, toolBar);
             }
             toolBar.Visible = false;
@@ -374,6 +375,7 @@ namespace qualenix
             {
                 var item = queue.Dequeue();
                 _toolUpdateList.Remove(item);
+                toolStrip.Items.Remove(item);
                 toolBar.Items.Add((item));
             }
         }

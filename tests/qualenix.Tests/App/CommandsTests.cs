@@ -3,7 +3,7 @@ using Xunit;
 
 namespace qualenix.Tests.App
 {
-    [Collection("Core")]
+    [Collection("App")]
     public class CommandsTests
     {
         [Fact]

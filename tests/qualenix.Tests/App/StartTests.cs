@@ -11,11 +11,19 @@ using Xunit;
 namespace qualenix.Tests.App
 {
     /// <summary>
-    /// The start as Program.Main takes it: a visible connection that signs in, the main window, its
-    /// Load (PrepareForm: the active host, the desktop); closing it logs out. The client library
-    /// holds one session per process, so the shared test session signs in again afterwards.
+    /// The main window's tests run alone, after the others: it sets the program-wide state (main
+    /// form, current connection, skins) that the other tests' forms and editors read.
     /// </summary>
-    [Collection("Core")]
+    [CollectionDefinition("App", DisableParallelization = true)]
+    public class AppCollection : ICollectionFixture<CoreFixture>
+    {
+    }
+
+    /// <summary>
+    /// The start as Program.Main takes it: the main window over the signed-in connection and its Load
+    /// (PrepareForm: the active host, the desktop).
+    /// </summary>
+    [Collection("App")]
     public class StartTests
     {
         private readonly CoreFixture core;
@@ -25,10 +33,14 @@ namespace qualenix.Tests.App
             this.core = core;
         }
 
+        /// <summary>
+        /// Main's path on the shared session (the client library holds one session per process, so
+        /// a second one would leave the other tests' items behind): the signed-in connection, the
+        /// main window and its Load. The window is disposed, not closed: closing logs out.
+        /// </summary>
         private void WithMainForm(Action<MainForm> test)
         {
-            Connection shared = ItemFactory.Connection;
-            Common.Connection = new Connection(true, true);
+            Common.Connection = core.Connection;
             MainForm form = null;
             try
             {
@@ -44,14 +56,8 @@ namespace qualenix.Tests.App
             }
             finally
             {
-                if (form != null && !form.IsDisposed)
-                {
-                    Common.ShutDown = true;
-                    form.Close();
-                    Common.ShutDown = false;
-                }
-                Common.Connection = shared;
-                Assert.True(core.Connection.ServerItem.Login("admin"));
+                if (form != null) form.Dispose();
+                Common.MainForm = null;
             }
         }
 
