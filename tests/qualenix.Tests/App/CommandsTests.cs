@@ -3,7 +3,7 @@ using Xunit;
 
 namespace qualenix.Tests.App
 {
-    [Collection("App")]
+    [Collection("Core")]
     public class CommandsTests
     {
         [Fact]
