@@ -41,7 +41,7 @@
 /* Native event codes (xmlNode.NodeEventType, xmlDocument.DocumentEventType). */
 enum { EV_CREATE = 0, EV_DELETE = 1, EV_CHANGE_NAME = 2, EV_CHANGE_VALUE = 3, EV_UPDATE = 4 };
 enum { DOC_LOAD = 0, DOC_LOADXML = 2, DOC_APPEND = 4, DOC_APPENDXML = 6, DOC_JOIN = 8,
-       DOC_JOINXML = 10, DOC_DISPOSE = 13 };
+       DOC_JOINXML = 10, DOC_XQUERY_UPDATE = 12, DOC_DISPOSE = 13 };
 
 typedef void (*attr_cb)(int32_t, void *, void *);
 typedef void (*node_cb)(int32_t, void *);
@@ -442,21 +442,27 @@ static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strle
  *   P/f(...)                      a function as a step: one value per node of P
  *   P/s[p]                        a step whose predicates hold one of these forms
  *   f(..., a, ...)                a sequence (or another of these forms) passed to a function
- *   for $v in S [group by K] [order by K [ascending|descending]] return R
+ *   for $v in S [let $k := K group by $k | group by K] [order by K [ascending|descending]] return R
+ *   for $v [at $i] in S, let $v := E, where C ... return R    (without group by / order by)
+ *   if (C) then A else B, and /$v[p] (the items of $v that p holds for)
  *   element N { E }, element { N } { E }, attribute N { E }   (new nodes, in the atoms document)
+ *   delete node(s) T, replace value of node T with E, insert node(s) S into T   (updates of the
+ *                                 queried document, applied once all of the query is evaluated)
  * Atomic values in a sequence are text nodes of a scratch document (`atoms`), so every sequence
  * is a libxml2 node set, kept in sequence order. Functions added: string-join, exists,
- * distinct-values, subsequence, lower-case, upper-case, ends-with, xs:string, and qualenix:first,
+ * distinct-values, subsequence, max, lower-case, upper-case, ends-with, xs:string, and qualenix:first,
  * last (an item of a sequence), left (the first n characters), num (a number) and select (the
  * elements whose attribute named by the second argument has one of the values of the third,
  * split at the fourth). @p:n with a prefix of no known namespace is the attribute named "p:n".
- * Any other form (let, where, if, direct constructors, updates) is an error. */
+ * A literal may hold its quote twice ('it''s'). Any other form (direct constructors, the other
+ * updates and insert positions) is an error. */
 
 static xmlXPathContextPtr qctx;   /* context of the query being evaluated */
 static xmlDocPtr atoms;           /* atomic values and new nodes of its sequences */
 static int nvars;                 /* variables bound to sequences passed to functions */
 
 static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n);
+static int put_text(xd *d, xmlNodePtr n, const char *v, int cdata);
 
 static void *fail(const char *msg, const char *e)
 {
@@ -582,9 +588,20 @@ static int has_operator(const char *e)
  * literally named "p:n": the client's documents hold such attributes (sys:id, sys:link). */
 static char *literal_prefixes(const char *e)
 {
-    char *r = malloc(strlen(e) * 4 + 1), *o = r;
+    char *r = malloc(strlen(e) * 8 + 16), *o = r;
     for (int i = 0; e[i];) {
-        if (e[i] == '\'' || e[i] == '"') { int j = skip(e, i); memcpy(o, e + i, j - i + 1); o += j - i + 1; i = j + 1; continue; }
+        if (e[i] == '\'' || e[i] == '"') {
+            int j = skip(e, i);
+            if (e[j + 1] != e[i]) { memcpy(o, e + i, j - i + 1); o += j - i + 1; i = j + 1; continue; }
+            /* XQuery writes a quote inside a literal twice: 'it''s' is read as concat('it', "'", 's') */
+            int a = i;
+            o += sprintf(o, "concat(");
+            for (; e[j + 1] == e[i]; a = j + 1, j = skip(e, a))
+                o += sprintf(o, "%.*s, %s, ", j - a + 1, e + a, e[i] == '\'' ? "\"'\"" : "'\"'");
+            o += sprintf(o, "%.*s)", j - a + 1, e + a);
+            i = j + 1;
+            continue;
+        }
         int p = i + 1, c, m;
         while (e[i] == '@' && e[p] && word_char(e[p]) && !strchr("$@/:", e[p])) p++;
         for (m = p + 1; e[i] == '@' && p > i + 1 && e[p] == ':' && e[m] && word_char(e[m]) && !strchr("$@/:", e[m]); m++) ;
@@ -720,19 +737,38 @@ static xmlChar *single(xmlXPathObjectPtr r, int *num, double *d)
     return s;
 }
 
-/* for $v in S [group by K] [order by K [ascending|descending]] return R */
+/* The variable name ($name) at e[*i]; *i moves past it. */
+static char *var_name(const char *e, int *i)
+{
+    while (isspace((unsigned char)e[*i])) (*i)++;
+    if (e[*i] != '$') return NULL;
+    int a = ++(*i);
+    while (e[*i] && word_char(e[*i]) && !strchr("$@/:", e[*i])) (*i)++;
+    return *i > a ? cut(e, a, *i) : NULL;
+}
+
+/* for $v in S [let $k := K group by $k | group by K] [order by K [ascending|descending]] return R */
 static xmlXPathObjectPtr flwor(const char *e, xmlNodePtr n)
 {
     int in = keyword(e, 3, "in"), g = keyword(e, 3, "group by"), o = keyword(e, 3, "order by"), r = keyword(e, 3, "return");
-    char *var = in > 0 ? cut(e, 3, in) : NULL;
-    if (!var || var[0] != '$' || r < 0 || keyword(e, 3, "let") >= 0 || keyword(e, 3, "where") >= 0 || (g >= 0 && (g > r || (o >= 0 && o < g))) || (o >= 0 && o > r)) {
-        free(var);
+    int l = keyword(e, 3, "let"), li = l + 3;
+    char *var = in > 0 ? cut(e, 3, in) : NULL, *lv = l > in && l < g ? var_name(e, &li) : NULL, *G = NULL;
+    /* for $v in S let $k := K group by $k: the groups of the key K, $k the key in the return */
+    if (lv) {
+        while (isspace((unsigned char)e[li])) li++;
+        char *key = cut(e, g + 8, o >= 0 ? o : r);
+        if (!strncmp(e + li, ":=", 2) && key[0] == '$' && !strcmp(key + 1, lv)) G = cut(e, li + 2, g);
+        free(key);
+    }
+    if (!var || var[0] != '$' || r < 0 || (l >= 0 && !G) || keyword(e, 3, "where") >= 0 || (g >= 0 && (g > r || (o >= 0 && o < g))) || (o >= 0 && o > r)) {
+        free(var); free(lv); free(G);
         return fail("Unsupported FLWOR form", e);
     }
     for (int i = 1; var[i]; i++) if (!word_char(var[i]) || strchr("$@/", var[i])) { free(var); return fail("Unsupported FLWOR form", e); }
     const xmlChar *name = BAD_CAST(var + 1);
-    char *S = cut(e, in + 2, g >= 0 ? g : o >= 0 ? o : r), *R = cut(e, r + 6, (int)strlen(e));
-    char *G = g >= 0 ? cut(e, g + 8, o >= 0 ? o : r) : NULL, *O = o >= 0 ? cut(e, o + 8, r) : NULL;
+    char *S = cut(e, in + 2, l >= 0 ? l : g >= 0 ? g : o >= 0 ? o : r), *R = cut(e, r + 6, (int)strlen(e));
+    char *O = o >= 0 ? cut(e, o + 8, r) : NULL;
+    if (!G && g >= 0) G = cut(e, g + 8, o >= 0 ? o : r);
     int desc = 0;
     if (O && strlen(O) > 11 && !strcmp(O + strlen(O) - 11, " descending")) { desc = 1; O[strlen(O) - 11] = 0; }
     else if (O && strlen(O) > 10 && !strcmp(O + strlen(O) - 10, " ascending")) O[strlen(O) - 10] = 0;
@@ -779,6 +815,7 @@ static xmlXPathObjectPtr flwor(const char *e, xmlNodePtr n)
     if (ok) out = xmlXPathNewNodeSet(NULL);
     for (int t = 0; out && t < nt; t++) {
         xmlXPathRegisterVariable(qctx, name, xmlXPathObjectCopy(tuples[sk[t].tuple]));
+        if (lv) xmlXPathRegisterVariable(qctx, BAD_CAST lv, xmlXPathNewNodeSet(atom(keys[sk[t].tuple])));
         xmlXPathObjectPtr v = seq(R, n);
         if (v) add_items(out->nodesetval, v, 0);
         else { xmlXPathFreeObject(out); out = NULL; }
@@ -787,7 +824,7 @@ static xmlXPathObjectPtr flwor(const char *e, xmlNodePtr n)
     for (int t = 0; t < nt; t++) { xmlXPathFreeObject(tuples[t]); xmlFree(keys ? keys[t] : NULL); xmlFree(sk[t].s); }
     free(tuples); free(keys); free(sk);
     xmlXPathFreeObject(items);
-    free(var); free(S); free(R); free(G); free(O);
+    free(var); free(lv); free(S); free(R); free(G); free(O);
     return out;
 }
 
@@ -883,6 +920,219 @@ static xmlXPathObjectPtr construct(const char *e, xmlNodePtr n, int attr)
     return r;
 }
 
+/* ---- let, where, if and updates ---- */
+
+/* Where the expression starting at `from` ends: at the next for, let, where, order by, group by
+ * or return of the FLWOR around it (those of a FLWOR nested in it are skipped), or the end. */
+static int clause_end(const char *e, int from)
+{
+    static const char *const ends[] = { "let", "for", "where", "order by", "group by", NULL };
+    int depth = 0, start = 1;
+    for (int i = from; e[i]; i = skip(e, i) + 1) {
+        if (isspace((unsigned char)e[i])) continue;
+        if (i > 0 && word_char(e[i - 1])) { start = 0; continue; }
+        if (keyword(e + i, 0, "return") == 0) {
+            if (!depth) return i;
+            depth--;
+            start = 1;
+            i += 5;
+            continue;
+        }
+        if (keyword(e + i, 0, "then") == 0 || keyword(e + i, 0, "else") == 0) { start = 1; i += 3; continue; }
+        for (int k = 0; ends[k]; k++)
+            if (keyword(e + i, 0, ends[k]) == 0) {
+                if (start && k < 2) { depth++; break; }
+                if (!depth) return i;
+            }
+        start = 0;
+    }
+    return (int)strlen(e);
+}
+
+/* The clauses for $v [at $i] in S, let $v := E, where C, then return R, evaluated in turn. */
+static xmlXPathObjectPtr clauses(const char *e, xmlNodePtr n)
+{
+    int i, len = (int)strlen(e), end;
+    xmlXPathObjectPtr r = NULL;
+    if (keyword(e, 0, "return") == 0) {
+        char *R = cut(e, 6, len);
+        r = seq(R, n);
+        free(R);
+        return r;
+    }
+    if (keyword(e, 0, "where") == 0) {
+        end = clause_end(e, 5);
+        char *C = cut(e, 5, end);
+        xmlXPathObjectPtr c = seq(C, n);
+        free(C);
+        if (!c) return NULL;
+        int hold = xmlXPathCastToBoolean(c);
+        xmlXPathFreeObject(c);
+        return hold ? clauses(e + end, n) : xmlXPathNewNodeSet(NULL);
+    }
+    int let = keyword(e, 0, "let") == 0;
+    if (!let && keyword(e, 0, "for") != 0) return fail("Unsupported FLWOR form", e);
+    i = 3;
+    char *v = var_name(e, &i), *at = NULL;
+    while (isspace((unsigned char)e[i])) i++;
+    if (!let && keyword(e + i, 0, "at") == 0) { i += 2; at = var_name(e, &i); while (isspace((unsigned char)e[i])) i++; }
+    if (!v || (let ? strncmp(e + i, ":=", 2) : keyword(e + i, 0, "in")) || (!let && keyword(e + i, 0, "at") == 0)) {
+        free(v); free(at);
+        return fail("Unsupported FLWOR form", e);
+    }
+    i += 2;
+    end = clause_end(e, i);
+    char *S = cut(e, i, end);
+    xmlXPathObjectPtr items = seq(S, n);
+    free(S);
+    if (let && items) {
+        xmlXPathRegisterVariable(qctx, BAD_CAST v, items);
+        r = clauses(e + end, n);
+    } else if ((items = as_seq(items)) != NULL) {
+        r = xmlXPathNewNodeSet(NULL);
+        for (int k = 0; r && k < items->nodesetval->nodeNr; k++) {
+            xmlXPathRegisterVariable(qctx, BAD_CAST v, xmlXPathNewNodeSet(items->nodesetval->nodeTab[k]));
+            if (at) xmlXPathRegisterVariable(qctx, BAD_CAST at, xmlXPathNewFloat(k + 1));
+            xmlXPathObjectPtr x = clauses(e + end, n);
+            if (x) add_items(r->nodesetval, x, 0);
+            else { xmlXPathFreeObject(r); r = NULL; }
+        }
+        xmlXPathFreeObject(items);
+    }
+    free(v); free(at);
+    return r;
+}
+
+/* if (C) then A else B */
+static xmlXPathObjectPtr conditional(const char *e, xmlNodePtr n)
+{
+    int i = 2, len = (int)strlen(e), depth = 0, t = -1, el = -1;
+    while (isspace((unsigned char)e[i])) i++;
+    int close = e[i] == '(' ? skip(e, i) : -1;
+    if (close > 0) t = keyword(e, close + 1, "then");
+    for (int j = t + 4; t > 0 && e[j] && el < 0; j = skip(e, j) + 1)
+        if (keyword(e + j, 0, "if") == 0 && !word_char(e[j - 1])) depth++;
+        else if (keyword(e + j, 0, "else") == 0 && !word_char(e[j - 1]) && depth-- == 0) el = j;
+    if (el < 0) return fail("Unsupported conditional", e);
+    char *C = cut(e, i + 1, close);
+    xmlXPathObjectPtr c = seq(C, n), r = NULL;
+    free(C);
+    if (c) {
+        int hold = xmlXPathCastToBoolean(c);
+        xmlXPathFreeObject(c);
+        char *X = hold ? cut(e, t + 4, el) : cut(e, el + 4, len);
+        r = seq(X, n);
+        free(X);
+    }
+    return r;
+}
+
+/* Pending updates of the query being evaluated, applied when all of it has been evaluated
+ * (inserts first, then new values, deletes last), as XQuery Update does. */
+enum { UP_INSERT, UP_VALUE, UP_DELETE };
+typedef struct { int kind; xmlNodePtr target, content; xmlChar *name, *value; } upd;
+static upd *pend;
+static int npend, cappend;
+
+static void pending(int kind, xmlNodePtr target, xmlNodePtr content, const xmlChar *name, xmlChar *value)
+{
+    if (npend == cappend) pend = realloc(pend, (cappend = cappend ? cappend * 2 : 16) * sizeof *pend);
+    upd u = { kind, target, content, name ? xmlStrdup(name) : NULL, value };
+    pend[npend++] = u;
+}
+
+/* The length of the words p (one space in p stands for any white space) at the start of e, or 0. */
+static int phrase(const char *e, const char *p)
+{
+    int i = 0;
+    for (; *p; p++) {
+        if (*p != ' ') { if (e[i++] != *p) return 0; continue; }
+        if (!isspace((unsigned char)e[i])) return 0;
+        while (isspace((unsigned char)e[i])) i++;
+    }
+    return word_char(e[i]) ? 0 : i;
+}
+
+static int in_document(xmlNodePtr t) { return t->doc != atoms; }
+
+/* delete node(s) T, replace value of node T with E, insert node(s) S into T */
+static xmlXPathObjectPtr update(const char *e, xmlNodePtr n)
+{
+    int m, w = -1, len = (int)strlen(e), kind;
+    char *T = NULL, *S = NULL;
+    if ((m = phrase(e, "delete nodes")) || (m = phrase(e, "delete node"))) { kind = UP_DELETE; T = cut(e, m, len); }
+    else if ((m = phrase(e, "replace value of node")) && (w = keyword(e, m, "with")) > 0) {
+        kind = UP_VALUE; T = cut(e, m, w); S = cut(e, w + 4, len);
+    } else if (((m = phrase(e, "insert nodes")) || (m = phrase(e, "insert node"))) && (w = keyword(e, m, "into")) > 0
+               && keyword(e, m, "as") < 0) {
+        kind = UP_INSERT; S = cut(e, m, w); T = cut(e, w + 4, len);
+    }
+    if (!T) return fail("Unsupported update form", e);
+    xmlXPathObjectPtr t = seq(T, n), s = S ? as_seq(seq(S, n)) : NULL, r = NULL;
+    xmlNodeSetPtr ts = t && t->type == XPATH_NODESET ? t->nodesetval : NULL;
+    int nt = ts ? ts->nodeNr : 0, ok = t && (!S || s) && (kind == UP_DELETE || nt == 1);
+    for (int k = 0; ok && k < nt; k++) ok = in_document(ts->nodeTab[k]) && ts->nodeTab[k]->type != XML_NAMESPACE_DECL;
+    if (ok && kind == UP_INSERT) ok = ts->nodeTab[0]->type == XML_ELEMENT_NODE;
+    if (!ok && t && (!S || s)) fail(kind == UP_DELETE ? "The nodes to delete are not nodes of the document"
+                                                      : "The target is not one node of the document", e);
+    if (ok) {
+        r = xmlXPathNewNodeSet(NULL);
+        xmlNodePtr target = nt ? ts->nodeTab[0] : NULL;
+        if (kind == UP_DELETE) for (int k = 0; k < nt; k++) pending(UP_DELETE, ts->nodeTab[k], NULL, NULL, NULL);
+        if (kind == UP_VALUE) {
+            xmlBufferPtr buf = xmlBufferCreate();
+            for (int k = 0; k < s->nodesetval->nodeNr; k++) {
+                xmlChar *v = xmlXPathCastNodeToString(s->nodesetval->nodeTab[k]);
+                if (k) xmlBufferCCat(buf, " ");
+                xmlBufferCat(buf, v);
+                xmlFree(v);
+            }
+            pending(UP_VALUE, target, NULL, NULL, xmlStrdup(xmlBufferContent(buf)));
+            xmlBufferFree(buf);
+        }
+        for (int k = 0; kind == UP_INSERT && k < s->nodesetval->nodeNr; k++) {
+            xmlNodePtr it = s->nodesetval->nodeTab[k];
+            if (it->type == XML_ATTRIBUTE_NODE) pending(UP_INSERT, target, NULL, it->name, xmlXPathCastNodeToString(it));
+            else if (it->type == XML_DOCUMENT_NODE)
+                for (xmlNodePtr c = it->children; c; c = c->next) pending(UP_INSERT, target, xmlDocCopyNode(c, target->doc, 1), NULL, NULL);
+            else pending(UP_INSERT, target, xmlDocCopyNode(it, target->doc, 1), NULL, NULL);
+        }
+    }
+    xmlXPathFreeObject(t);
+    xmlXPathFreeObject(s);
+    free(T);
+    free(S);
+    return r;
+}
+
+static int attached(xmlNodePtr t)
+{
+    while (t->parent) t = t->parent;
+    return t->type == XML_DOCUMENT_NODE;
+}
+
+/* Applies the updates u to d (firing its callbacks) when apply is set; frees u. */
+static void apply_updates(xd *d, upd *u, int nu, int apply)
+{
+    for (int kind = UP_INSERT; apply && kind <= UP_DELETE; kind++)
+        for (int i = 0; i < nu; i++) {
+            xmlNodePtr t = u[i].target;
+            if (u[i].kind != kind || !attached(t)) continue;
+            if (kind == UP_DELETE) detach(d, t);
+            else if (kind == UP_VALUE) put_text(d, t, (const char *)u[i].value, 0);
+            else if (u[i].name) set_attribute(d, t, (const char *)u[i].name, (const char *)u[i].value);
+            else {
+                clear_marks(u[i].content);
+                link_node(t, u[i].content, NULL);
+                fire_node(d, EV_CREATE, u[i].content);
+                u[i].content = NULL;
+            }
+        }
+    if (apply && nu) fire_doc(d, DOC_XQUERY_UPDATE);
+    for (int i = 0; i < nu; i++) { if (u[i].content) xmlFreeNode(u[i].content); xmlFree(u[i].name); xmlFree(u[i].value); }
+    free(u);
+}
+
 /* Function calls outside brackets whose arguments libxml2 cannot read are evaluated by call;
  * each result is bound to a variable the rest of the query then reads. */
 static xmlXPathObjectPtr calls(const char *e, xmlNodePtr n)
@@ -958,7 +1208,10 @@ static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n)
         free(in);
         return r;
     }
-    if (!strncmp(e, "for", 3) && isspace((unsigned char)e[3])) return flwor(e, n);
+    if (keyword(e, 0, "for") == 0 && (keyword(e, 3, "group by") >= 0 || keyword(e, 3, "order by") >= 0)) return flwor(e, n);
+    if (keyword(e, 0, "for") == 0 || keyword(e, 0, "let") == 0) return clauses(e, n);
+    if (keyword(e, 0, "if") == 0 || !strncmp(e, "if(", 3)) return conditional(e, n);
+    if (updates(e) && (!strncmp(e, "delete", 6) || !strncmp(e, "replace", 7) || !strncmp(e, "insert", 6))) return update(e, n);
     if (!strncmp(e, "element", 7) && (isspace((unsigned char)e[7]) || e[7] == '{')) return construct(e, n, 0);
     if (!strncmp(e, "attribute", 9) && (isspace((unsigned char)e[9]) || e[9] == '{')) return construct(e, n, 1);
 
@@ -966,7 +1219,7 @@ static xmlXPathObjectPtr seq(const char *e, xmlNodePtr n)
     for (int i = 0; i <= k && !has_operator(e); i++) {           /* paths */
         int a = i ? pos[i - 1] + 1 : 0, b = i < k ? pos[i] : len;
         while (isspace((unsigned char)e[a])) a++;
-        int special = e[a] == '(' || (k > 0 && call_open(e + a) >= 0);
+        int special = e[a] == '(' || (k > 0 && call_open(e + a) >= 0) || (i > 0 && e[a] == '$');
         char *step = special ? NULL : cut(e, a, b);
         if (step && top_level(step, '[', &br, 1)) {
             xmlXPathCompExprPtr c = xmlXPathCtxtCompile(qctx, BAD_CAST step);
@@ -1013,6 +1266,28 @@ static void f_exists(xmlXPathParserContextPtr ctxt, int nargs)
     xmlXPathObjectPtr s = pop_seq(ctxt);
     valuePush(ctxt, xmlXPathNewBoolean(s && s->nodesetval && s->nodesetval->nodeNr > 0));
     xmlXPathFreeObject(s);
+}
+
+/* max(S): of strings (values such as string(@t)) the last in code point order, else of numbers. */
+static void f_max(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(1);
+    xmlXPathObjectPtr s = pop_seq(ctxt), r = NULL;
+    int strings = 1;
+    for (int i = 0; s && s->nodesetval && i < s->nodesetval->nodeNr; i++) strings &= is_atom(s->nodesetval->nodeTab[i]);
+    for (int i = 0; s && s->nodesetval && i < s->nodesetval->nodeNr; i++) {
+        xmlNodePtr it = s->nodesetval->nodeTab[i];
+        if (strings && (!r || xmlStrcmp(it->content, BAD_CAST r->stringval) > 0)) {
+            xmlXPathFreeObject(r);
+            r = xmlXPathNewString(it->content);
+        } else if (!strings) {
+            double d = xmlXPathCastNodeToNumber(it);
+            if (!r || d != d || d > r->floatval) { xmlXPathFreeObject(r); r = xmlXPathNewFloat(d); }
+            if (d != d) break;
+        }
+    }
+    xmlXPathFreeObject(s);
+    valuePush(ctxt, r ? r : xmlXPathNewNodeSet(NULL));
 }
 
 static void f_distinct_values(xmlXPathParserContextPtr ctxt, int nargs)
@@ -1155,7 +1430,7 @@ static void f_select(xmlXPathParserContextPtr ctxt, int nargs)
 static xmlXPathContextPtr new_context(xmlDocPtr doc)
 {
     static const struct { const char *ns, *name; xmlXPathFunction f; } fns[] = {
-        { NULL, "string-join", f_string_join }, { NULL, "exists", f_exists },
+        { NULL, "string-join", f_string_join }, { NULL, "exists", f_exists }, { NULL, "max", f_max },
         { NULL, "distinct-values", f_distinct_values }, { NULL, "subsequence", f_subsequence },
         { NULL, "lower-case", f_lower_case }, { NULL, "upper-case", f_upper_case },
         { NULL, "ends-with", f_ends_with }, { "xs", "string", f_xs_string },
@@ -1182,11 +1457,20 @@ static xmlXPathObjectPtr evaluate(xmlNodePtr n, xmlXPathCompExprPtr comp, const 
     begin_errors();
     xmlXPathObjectPtr r;
     if (comp) { qctx->node = n; r = xmlXPathCompiledEval(comp, qctx); }
-    else if (updates(text)) r = fail("XQuery Update is not supported", text);
     else { char *e = literal_prefixes(text), *t = cut(e, 0, (int)strlen(e)); r = seq(t, n); free(t); free(e); }
+    if (r && npend && (r->type != XPATH_NODESET || (r->nodesetval && r->nodesetval->nodeNr))) {
+        xmlXPathFreeObject(r);
+        r = fail("A query that updates the document gives no values", text);
+    }
     end_errors();
     xmlXPathFreeContext(qctx);
     qctx = NULL;
+    /* the updates go to the queried document (a compiled query is only tried on probe_doc) */
+    upd *u = pend;
+    int nu = npend;
+    pend = NULL;
+    npend = cappend = 0;
+    apply_updates(doc_of(n), u, nu, r && n->doc != probe_doc);
     return r;
 }
 
@@ -1863,31 +2147,36 @@ static char *own_text(xmlNodePtr n, int cdata_only)
     return s;
 }
 
-static int set_text(xn *h, const uint16_t *wvalue, int cdata)
+/* Sets the text of n (of an element: its text or CDATA children give way to one new node). */
+static int put_text(xd *d, xmlNodePtr n, const char *v, int cdata)
 {
-    xmlNodePtr n = h->n;
-    char *value = to_utf8(wvalue);
-    const char *v = value ? value : "";
     int r = 1;
     if (n->type == XML_ELEMENT_NODE) {
         xmlNodePtr c = n->children, next;
         for (; c; c = next) {
             next = c->next;
-            if (cdata ? c->type == XML_CDATA_SECTION_NODE : is_text(c)) { xmlUnlinkNode(c); garbage_add(h->d, c); }
+            if (cdata ? c->type == XML_CDATA_SECTION_NODE : is_text(c)) { xmlUnlinkNode(c); garbage_add(d, c); }
         }
         xmlNodePtr t = cdata ? xmlNewCDataBlock(n->doc, BAD_CAST v, (int)strlen(v)) : xmlNewDocText(n->doc, BAD_CAST v);
         link_node(n, t, n->children);
-        fire_node(h->d, EV_CHANGE_VALUE, n);
+        fire_node(d, EV_CHANGE_VALUE, n);
     } else if (n->type == XML_ATTRIBUTE_NODE) {
         xmlNodeSetContent(n, BAD_CAST v);
-        fire_attr(h->d, EV_CHANGE_VALUE, (xmlAttrPtr)n);
+        fire_attr(d, EV_CHANGE_VALUE, (xmlAttrPtr)n);
     } else if (n->type != XML_DOCUMENT_NODE) {
         xmlNodeSetContent(n, BAD_CAST v);
-        fire_node(h->d, EV_CHANGE_VALUE, n);
+        fire_node(d, EV_CHANGE_VALUE, n);
     } else {
-        set_error(h->d, "The document has no value");
+        set_error(d, "The document has no value");
         r = 0;
     }
+    return r;
+}
+
+static int set_text(xn *h, const uint16_t *wvalue, int cdata)
+{
+    char *value = to_utf8(wvalue);
+    int r = put_text(h->d, h->n, value ? value : "", cdata);
     free(value);
     return r;
 }
@@ -2147,5 +2436,4 @@ EXPORT void XQuery_release(xq *q)
 
 EXPORT const uint16_t *XQuery_error(xq *q) { return q ? q->error : NULL; }
 EXPORT int32_t XQuery_is_validate(xq *q) { return q && q->valid ? 1 : 0; }
-/* XPath 1.0 has no update expressions. */
-EXPORT int32_t XQuery_is_use_xquery_update(xq *q) { (void)q; return 0; }
+EXPORT int32_t XQuery_is_use_xquery_update(xq *q) { return q && q->text && updates(q->text) ? 1 : 0; }

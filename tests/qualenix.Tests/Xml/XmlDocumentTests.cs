@@ -113,13 +113,55 @@ namespace qualenix.Tests.Xml
 
                 // forms the stand-in does not evaluate stay errors, never a made-up result
                 Assert.Equal("<OBJECT oid=\"1\"><ITEM Name=\"b\" size=\"2\"/></OBJECT>", root.XQuery("element { name() } { @oid, ITEM[2] }"));
-                Assert.Equal(string.Empty, root.XQuery("let $a := ITEM return $a"));
+                Assert.Equal(string.Empty, root.XQuery("<X>{ITEM}</X>"));
                 Assert.NotEqual(string.Empty, root.Error);
-                XQueryCompiled update = XQueryCompiled.CreateForXquery("for $a in ITEM return replace value of node $a/@size with '0'");
+                XQueryCompiled update = XQueryCompiled.CreateForXquery("rename node . as 'X'");
                 Assert.False(update.IsValidate());
                 Assert.NotEqual(string.Empty, update.Error);
                 Assert.Equal(string.Empty, root.XQuery("qualenix:unknown(ITEM)"));
                 Assert.Contains("unknown", root.Error);
+            }
+        }
+
+        [Fact]
+        public void UpdatesTheClientSendsChangeTheQueriedDocument()
+        {
+            // ObjectHistoryControl keeps one object's rows: nodes chosen by let/for/where, then deleted
+            using (var doc = new xmlDocument("<DATASET><DATA><R o=\"1\" i=\"a\"/><R o=\"2\" i=\"b\"/><R o=\"1\" i=\"c\"/></DATA></DATASET>"))
+            {
+                // BackupControl's latest earlier change: let, if, max over strings
+                Assert.Equal("<R o=\"1\" i=\"c\"/>", doc.XQuery("let $d := DATASET/DATA/R[@o='1']\r\n return\r\n if (count($d) <= 1)\r\n then $d\r\n else (\r\n let $max := max($d/string(@i))\r\n return $d[@i = $max]\r\n )"));
+                xmlElement old = doc.Root;
+                var before = old.Hash128;
+                Assert.Equal(string.Empty, doc.XQuery("let $nodes := for $R in ./DATASET/DATA/R\nwhere /$R[@o != '1']\nreturn $R \nreturn delete nodes $nodes"));
+                Assert.Equal(string.Empty, doc.Root.Error);
+                Assert.Equal("<DATASET><DATA><R o=\"1\" i=\"a\"/><R o=\"1\" i=\"c\"/></DATA></DATASET>", doc.Root.XML);
+                Assert.NotEqual(before, doc.Root.Hash128);
+                Assert.NotSame(old, doc.Root);
+                GC.KeepAlive(old);
+            }
+
+            // Class.ReplaceBidToRoot; the grid's mass edit (an attribute the object holds takes the new value);
+            // the recalculation's ids (for at, let, if)
+            using (var doc = new xmlDocument("<OBJECTS><OBJECT oid=\"5\" bid=\"B\" name=\"x\"><T id=\"9\"/><T/></OBJECT><OBJECT bid=\"C\"/></OBJECTS>"))
+            {
+                doc.XQuery("for $o in OBJECTS/OBJECT \r\nreturn replace value of node $o/@bid with 'ROOT'");
+                var edit = XQueryCompiled.Create("for $a in OBJECTS/OBJECT\nreturn\n(\n    insert nodes\n    (\n        attribute name {'it''s'}\n    )\n    into $a\n)", XQueryCompiled.XQType.UPDATE);
+                Assert.True(edit.IsValidate());
+                doc.XQuery(edit);
+                Assert.Equal("<OBJECTS><OBJECT oid=\"5\" bid=\"ROOT\" name=\"it's\"><T id=\"9\"/><T/></OBJECT><OBJECT bid=\"ROOT\" name=\"it's\"/></OBJECTS>", doc.Root.XML);
+                var ids = XQueryCompiled.CreateForXquery("for $e at $i in //*\r\n let $id := string($e/(@id,@oid,$i)[1])\r\n return if ($e/@__id) then replace value of node $e/@__id with $id\r\n else insert node attribute __id { $id } into $e");
+                Assert.True(ids.IsValidate());
+                doc.Root.SelectElement("OBJECT/T[2]").SetAttribute("__id", "old");
+                doc.XQuery(ids);
+                Assert.Equal(string.Empty, doc.Root.Error);
+                Assert.Equal("1 5 9 4 5", doc.XQuery("string-join(//*/@__id, ' ')"));
+
+                // a target that is not one node of the document is an error and nothing changes
+                string xml = doc.Root.XML;
+                Assert.Equal(string.Empty, doc.XQuery("for $o in OBJECTS/OBJECT return replace value of node $o/@missing with 'x'"));
+                Assert.NotEqual(string.Empty, doc.Root.Error);
+                Assert.Equal(xml, doc.Root.XML);
             }
         }
     }
