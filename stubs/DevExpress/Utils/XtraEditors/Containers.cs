@@ -123,9 +123,23 @@ namespace DevExpress.XtraEditors
     {
         public SplitGroupPanel()
         {
+            Shown = true;
             Dock = DockStyle.Fill;
             BorderStyle = BorderStyles.NoBorder;
         }
+
+        /// <summary>Raised when code sets Visible: the split container hides or shows the panel's side.</summary>
+        internal event EventHandler VisibleSet;
+
+        protected override void SetVisibleCore(bool value)
+        {
+            base.SetVisibleCore(value);
+            Shown = value;
+            if (VisibleSet != null) VisibleSet(this, EventArgs.Empty);
+        }
+
+        /// <summary>Whether code last set the panel visible.</summary>
+        internal bool Shown { get; private set; }
     }
 
     public class SplitGroupPanelCollapsedEventArgs : EventArgs
@@ -156,6 +170,9 @@ namespace DevExpress.XtraEditors
             appearance.Attach(this);
             base.Panel1.Controls.Add(panel1);
             base.Panel2.Controls.Add(panel2);
+            EventHandler visibleSet = delegate { UpdatePanels(); };
+            panel1.VisibleSet += visibleSet;
+            panel2.VisibleSet += visibleSet;
         }
 
         public new SplitGroupPanel Panel1 { get { return panel1; } }
@@ -236,8 +253,9 @@ namespace DevExpress.XtraEditors
 
         private void UpdatePanels()
         {
-            bool hide1 = panelVisibility == SplitPanelVisibility.Panel2 || (collapsed && collapsePanel == SplitCollapsePanel.Panel1);
-            bool hide2 = panelVisibility == SplitPanelVisibility.Panel1 || (collapsed && collapsePanel == SplitCollapsePanel.Panel2);
+            // A panel set invisible gives its side up to the other panel.
+            bool hide1 = panelVisibility == SplitPanelVisibility.Panel2 || (collapsed && collapsePanel == SplitCollapsePanel.Panel1) || !panel1.Shown;
+            bool hide2 = panelVisibility == SplitPanelVisibility.Panel1 || (collapsed && collapsePanel == SplitCollapsePanel.Panel2) || !panel2.Shown;
             // One panel always stays: the split container cannot hide both.
             if (hide1 && hide2) hide2 = false;
             if (!hide1) Panel1Collapsed = false;
