@@ -120,7 +120,7 @@ namespace DevExpress.XtraSplashScreen
 
     /// <summary>
     /// Shows a splash form (of the given type) when created for a form, and closes it once that form
-    /// is shown.
+    /// is shown (or disposed without being shown).
     /// </summary>
     public class SplashScreenManager : Component
     {
@@ -137,7 +137,11 @@ namespace DevExpress.XtraSplashScreen
             if (splashFormType != null && typeof(Form).IsAssignableFrom(splashFormType))
             {
                 ShowSplash();
-                if (parentForm != null) parentForm.Shown += delegate { CloseSplash(); };
+                if (parentForm != null)
+                {
+                    parentForm.Shown += delegate { CloseSplash(); };
+                    parentForm.Disposed += delegate { CloseSplash(); };
+                }
             }
         }
 
