@@ -1119,7 +1119,10 @@ static void apply_updates(xd *d, upd *u, int nu, int apply)
             xmlNodePtr t = u[i].target;
             if (u[i].kind != kind || !attached(t)) continue;
             if (kind == UP_DELETE) detach(d, t);
-            else if (kind == UP_VALUE) put_text(d, t, (const char *)u[i].value, 0);
+            else if (kind == UP_VALUE) {
+                while (t->type == XML_ELEMENT_NODE && t->children) detach(d, t->children);   /* all its children give way */
+                put_text(d, t, (const char *)u[i].value, 0);
+            }
             else if (u[i].name) set_attribute(d, t, (const char *)u[i].name, (const char *)u[i].value);
             else {
                 clear_marks(u[i].content);
