@@ -1,0 +1,104 @@
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraTreeList.Nodes;
+using qualenix.Tests.Core;
+using Xunit;
+
+namespace qualenix.Tests.Controls
+{
+    /// <summary>
+    /// The class tree of the navigation bar, the host windows and the selection dialogs, over the server stand-in's
+    /// host: children are read when a node is opened, a deep item is found by opening its owners' nodes.
+    /// </summary>
+    [Collection("Core")]
+    public class ClassTreeTests
+    {
+        private readonly CoreFixture core;
+
+        public ClassTreeTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        private static Item[] Items(TreeListNodes nodes)
+        {
+            return nodes.Select(n => n.Tag as Item).ToArray();
+        }
+
+        [Fact]
+        public void HostTreeListsThePartsAndReadsADomainsChildrenWhenOpened()
+        {
+            using (var form = new Form())
+            using (var tree = new ClassTree { Dock = DockStyle.Fill, IgnoreChildHosts = true })
+            {
+                tree.CreateTree(core.Host);
+                form.Controls.Add(tree);
+                form.Show();
+                Assert.Equal(core.Host.Parts.Cast<Item>(), Items(tree.treeList1.Nodes));
+
+                TreeListNode work = tree.treeList1.Nodes.First(n => n.Tag == core.Host.Parts["WORK"]);
+                Assert.Equal(new Item[] { null }, Items(work.Nodes));
+                work.Expanded = true;
+                Assert.Equal(new Item[] { core.Demo }, Items(work.Nodes));
+
+                Item selected = null;
+                tree.OnSelect += sender => selected = sender as Item;
+                tree.treeList1.FocusedNode = work.Nodes[0];
+                Assert.Same(core.Demo, selected);
+                Assert.Same(core.Demo.Class, tree.SelectedClass);
+            }
+        }
+
+        [Fact]
+        public void ItemDeepInTheTreeIsFoundByOpeningItsOwners()
+        {
+            using (var form = new Form())
+            using (var tree = new ClassTree(core.Host) { Dock = DockStyle.Fill })
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                // The domain's root class owns the class but is no node: it is passed over.
+                TreeListNode node = tree.ExpandByItem(core.Clients, true);
+
+                Assert.Same(core.Clients, node.Tag);
+                Assert.Same(core.Demo, node.ParentNode.Tag);
+                Assert.True(node.ParentNode.Expanded);
+                Assert.Same(core.Clients, tree.SelectedItem);
+                Assert.Null(tree.FindNode(core.Clients.Fields["inn"]));
+            }
+        }
+
+        [Fact]
+        public void SelectionDialogTreeShowsItsRootAndGivesTheCheckedClasses()
+        {
+            using (var form = new Form())
+            using (var tree = new ClassTree(core.Demo, ClassTreeMode.Selection | ClassTreeMode.UseRoot) { UseCheckBox = true })
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                TreeListNode root = tree.treeList1.Nodes.Single();
+                Assert.Same(core.Demo, root.Tag);
+                Assert.True(root.Expanded);
+                Assert.False(tree.Ok_Enabled);
+
+                root.Nodes.First(n => n.Tag == core.Clients).Checked = true;
+                Assert.Equal(new Item[] { core.Clients }, tree.CheckedItems.Cast<Item>());
+                Assert.True(tree.Ok_Enabled);
+            }
+        }
+
+        [Fact]
+        public void LogFolderTreeListsItsFiles()
+        {
+            Dir logs = core.Host.AppDir.GetDir("logs");
+            using (var form = new Form())
+            using (var tree = new ClassTree(logs))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                Assert.Equal(new[] { "server.log" }, Items(tree.treeList1.Nodes).Select(i => i.Name));
+                Assert.Empty(tree.treeList1.Nodes[0].Nodes);
+            }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Windows.Forms;
+using qualenix.Tests.Core;
+using Xunit;
+
+namespace qualenix.Tests.Controls
+{
+    /// <summary>
+    /// The XQuery editor of the expression editors and of XQuery items: the query runs on the source item's XML, and
+    /// a query that does not compile shows the error instead of a result.
+    /// </summary>
+    [Collection("Core")]
+    public class XQExplorerTests
+    {
+        private readonly CoreFixture core;
+
+        public XQExplorerTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        [Fact]
+        public void QueryRunsOnTheSourceObject()
+        {
+            Object obj = core.Clients.GetObject("000000000000112");
+            using (var form = new Form())
+            using (var explorer = new XQExplorer(core.Clients) { Parent = form })
+            {
+                form.Show();
+                explorer.SourcePath = "qualenix://" + obj.FullId;
+                explorer.XQText = "string(@city)";
+                explorer.Run();
+                Assert.Equal("Санкт-Петербург", explorer.Result);
+
+                explorer.XQText = "string(@city";
+                explorer.Run();
+                Assert.NotEqual(string.Empty, explorer.Result);
+                Assert.NotEqual("Санкт-Петербург", explorer.Result);
+            }
+        }
+    }
+}

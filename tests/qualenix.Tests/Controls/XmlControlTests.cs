@@ -1,0 +1,66 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using qualenix.Tests.Core;
+using Xunit;
+
+namespace qualenix.Tests.Controls
+{
+    /// <summary>
+    /// The XML viewer of the "XML" command and of the files it opens: it shows an item's XML, and an edited file
+    /// is written back by Save.
+    /// </summary>
+    [Collection("Core")]
+    public class XmlControlTests
+    {
+        private readonly CoreFixture core;
+
+        public XmlControlTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        [Fact]
+        public void ShowsTheItemsXml()
+        {
+            Object obj = core.Clients.GetObject("000000000000111");
+            using (var form = new Form())
+            using (var control = new XmlControl(form, obj))
+            {
+                form.Show();
+                Assert.Equal(obj.XML, control.XML);
+                Assert.StartsWith("<OBJECT oid=\"000000000000111\"", control.XML);
+                Assert.False(control.Save_Visible);
+            }
+        }
+
+        [Fact]
+        public void EditedFileIsSavedBack()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ctl-xmlcontrol.xml");
+            System.IO.File.WriteAllText(file, "<a b=\"1\"/>");
+            try
+            {
+                using (var form = new Form())
+                using (var control = new XmlControl { Parent = form })
+                {
+                    form.Show();
+                    control.LoadFile(file);
+                    Assert.Equal("<a b=\"1\"/>", control.XML);
+                    Assert.True(control.Save_Visible);
+                    Assert.False(control.Save_Enabled);
+
+                    control.Controls.OfType<XMLEdit>().Single().Text = "<a b=\"2\"/>";
+                    Assert.True(control.Save_Enabled);
+                    control.Save();
+                    Assert.Equal("<a b=\"2\"/>", System.IO.File.ReadAllText(file));
+                    Assert.False(control.Save_Enabled);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+    }
+}
