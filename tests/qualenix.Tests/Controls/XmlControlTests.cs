@@ -21,6 +21,22 @@ namespace qualenix.Tests.Controls
         }
 
         [Fact]
+        public void ShowXmlOpensAViewerOfTheText()
+        {
+            Form form = Dialog.ShowXml("<a b=\"1\"/>", "Заказ");
+            try
+            {
+                XmlControl control = (XmlControl)((QualenixForm)form).ActiveQualenixControl;
+                Assert.Equal("<a b=\"1\"/>", control.XML);
+                Assert.Equal("XML (Заказ)", form.Text);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void ShowsTheItemsXml()
         {
             Object obj = core.Clients.GetObject("000000000000111");
