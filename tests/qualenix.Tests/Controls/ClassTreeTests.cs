@@ -100,5 +100,20 @@ namespace qualenix.Tests.Controls
                 Assert.Empty(tree.treeList1.Nodes[0].Nodes);
             }
         }
+
+        [Fact]
+        public void FieldTreeOfAClassShowsItsFieldsAndGivesTheFieldPath()
+        {
+            using (var form = new Form())
+            using (var tree = new ClassFieldTree(core.Clients))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                Assert.Equal(new[] { "name", "inn", "city" }, Items(tree.treeList1.Nodes).Select(i => i.Name));
+
+                tree.treeList1.FocusedNode = tree.treeList1.Nodes[1];
+                Assert.Equal("@inn", tree.SelectedFullPath);
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using qualenix.Tests.Core;
 using Xunit;
@@ -35,6 +36,23 @@ namespace qualenix.Tests.Controls
                 explorer.Run();
                 Assert.NotEqual(string.Empty, explorer.Result);
                 Assert.NotEqual("Санкт-Петербург", explorer.Result);
+            }
+        }
+
+        [Fact]
+        public void ExpressionOfASubFieldRunsOnTheFieldsElement()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            Field product = ((Field)contracts.Fields["items"]).Fields["product"] as Field;
+            using (var form = new Form())
+            using (var explorer = new XQExplorer(contracts) { Parent = form })
+            {
+                form.Show();
+                explorer.SourcePath = "qualenix://" + contracts.GetObject("000000000000121").FullId;
+                explorer.TreeContextItem = product;
+                explorer.XQText = "string(@product)";
+                explorer.Run();
+                Assert.Equal("Бумага", explorer.Result);
             }
         }
     }
