@@ -108,6 +108,24 @@ namespace qualenix
             get { return Root != null && (Root.Name == "STATIC" || Root.Name == "DETAILS"); }
         }
 
+        /// <summary>
+        /// The pack the object was taken from in a list of objects.
+        /// </summary>
+        [Browsable(false)]
+        public string Pack { get; set; }
+
+        /// <summary>
+        /// The object's state for its editor's status line: the necessary fields left empty, or an
+        /// empty string when there are none.
+        /// </summary>
+        public string CheckState()
+        {
+            System.Collections.Generic.List<string> empty = new System.Collections.Generic.List<string>();
+            foreach (DataField fld in DataFields)
+                if (fld.GetNecessary(Root) && string.IsNullOrEmpty(fld.getValue(Root))) empty.Add(fld.Label);
+            return empty.Count == 0 ? string.Empty : "Не заполнены обязательные поля: " + string.Join(", ", empty.ToArray());
+        }
+
         [Browsable(false)]
         public bool InBase
         {
@@ -252,6 +270,17 @@ namespace qualenix
             return Root != null ? Root.GetAttribute(name) : string.Empty;
         }
 
+        /// <summary>
+        /// True when every necessary field has a value; otherwise the user is told which are empty.
+        /// </summary>
+        public bool CheckNecessary()
+        {
+            string state = CheckState();
+            if (state.Length == 0) return true;
+            Messages.showMessage(MessageType.Warning, state);
+            return false;
+        }
+
         public void setParent(Object parent)
         {
             if (Root == null) return;
@@ -312,10 +341,23 @@ namespace qualenix
         }
 
         /// <summary>
+        /// Saves the current document, with or without a version kept on the server.
+        /// </summary>
+        public bool Save(bool isVersionControl)
+        {
+            return Root != null && Save(Root.XML, isVersionControl);
+        }
+
+        public bool Save(string xml)
+        {
+            return Save(xml, null);
+        }
+
+        /// <summary>
         /// Saves the object XML on the server (a new object is created there first); BeforeSave
         /// runs before.
         /// </summary>
-        public bool Save(string xml)
+        private bool Save(string xml, bool? isVersionControl)
         {
             try
             {
@@ -330,7 +372,7 @@ namespace qualenix
                 }
                 if (RemoteObject == null)
                     throw new QualenixException("Объект не связан с сервером", this);
-                if (!RemoteObject.Save(xml))
+                if (!(isVersionControl.HasValue ? RemoteObject.Save(xml, isVersionControl.Value) : RemoteObject.Save(xml)))
                     throw new QualenixException(RemoteObject.error, "Сохранение объекта", this);
                 _in_base = true;
                 if (Root == null || Root.XML != xml)
