@@ -123,7 +123,9 @@ namespace qualenix
                     _source_doc = Common.GetXML(path);
                 else
                 {
-                    Item item = Common.Connection == null ? null : Common.Connection.FindExtendedItem(path);
+                    // Looked up in the connection of the explorer's item, else the current one.
+                    Connection connection = (ViewContext != null ? ViewContext.Connection : null) ?? Common.Connection;
+                    Item item = connection == null ? null : connection.FindExtendedItem(path);
                     if (item == null)
                         throw new QualenixException("Не найден источник '" + _source_path + "'");
                     _source_doc = new xmlDocument(item.XML);
