@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraGrid.Columns;
@@ -13,8 +14,8 @@ namespace qualenix.Tests.Controls
     [Collection("Core")]
     public class DataViewControlTests
     {
-        private const string Data = "<DATASET><METADATA><ATTR Name=\"name\"/><ATTR Name=\"qty\"/></METADATA>"
-                                    + "<DATA><R name=\"a\" qty=\"1\"/><R name=\"b\" qty=\"2\"/></DATA></DATASET>";
+        // No field definitions: their columns' descriptors come from the connection's command set (main.Init).
+        private const string Data = "<DATASET><METADATA/><DATA><R name=\"a\" qty=\"1\"/><R name=\"b\" qty=\"2\"/></DATA></DATASET>";
 
         [Fact]
         public void FileIsShownAsItsDataSetAndARowDoubleClickGivesItsElement()
@@ -56,7 +57,10 @@ namespace qualenix.Tests.Controls
             using (var control = new DataViewControl { Parent = form, Dock = DockStyle.Fill })
             {
                 form.Show();
-                control.DataSet = new DataSet(doc.Root);
+                control.DataSet = new DataSet(doc.Root)
+                {
+                    FieldList = new PropertyDescriptorCollection(new PropertyDescriptor[] { new StringFieldDescriptor("name"), new StringFieldDescriptor("qty") })
+                };
                 GridToolBar bar = control.gridToolBar1;
                 GridView view = bar.CurrentView;
                 bar.SettingsName = "ctl-test-" + System.Guid.NewGuid().ToString("N");
