@@ -4,7 +4,8 @@ using Xunit;
 
 namespace qualenix.Tests.App2
 {
-    /// <summary>The class's object history screen: each save of an object is a row of the change list it shows.</summary>
+    /// <summary>The object history screens: each save of an object is a row of the class's change list; an object's own
+    /// list keeps only its rows.</summary>
     [Collection("Core")]
     public class HistoryTests
     {
@@ -15,11 +16,11 @@ namespace qualenix.Tests.App2
             this.core = core;
         }
 
-        private int ShownChangesOf(string oid)
+        private int ShownChangesOf(string oid, Item item = null)
         {
             using (var form = new Form())
             {
-                var history = new ObjectHistoryControl(null, core.Clients, false) { Dock = DockStyle.Fill };
+                var history = new ObjectHistoryControl(null, item ?? core.Clients, item != null) { Dock = DockStyle.Fill };
                 form.Controls.Add(history);
                 form.Show();
                 Application.DoEvents();
@@ -39,6 +40,20 @@ namespace qualenix.Tests.App2
             Assert.True(obj.Save());
 
             Assert.Equal(before + 2, ShownChangesOf(obj.oid));
+        }
+
+        [Fact]
+        public void AnObjectsHistoryShowsOnlyItsOwnChanges()
+        {
+            Object mine = core.Clients.GetObject("000000000000111");
+            Object other = core.Clients.GetObject("000000000000112");
+            mine.Root.SetAttribute("inn", "7701000009");
+            Assert.True(mine.Save());
+            other.Root.SetAttribute("inn", "7802000009");
+            Assert.True(other.Save());
+
+            Assert.NotEqual(0, ShownChangesOf(mine.oid, mine));
+            Assert.Equal(0, ShownChangesOf(other.oid, mine));
         }
     }
 }
