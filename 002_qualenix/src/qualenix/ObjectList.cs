@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Text;
 
 namespace qualenix
 {
@@ -98,16 +97,7 @@ namespace qualenix
         [Browsable(false)]
         public string Text
         {
-            get
-            {
-                var sb = new StringBuilder();
-                foreach (string oid in _oids)
-                {
-                    if (sb.Length > 0) sb.Append(' ');
-                    sb.Append(oid);
-                }
-                return sb.ToString();
-            }
+            get { return string.Join(" ", _oids); }
         }
 
         /// <summary>
