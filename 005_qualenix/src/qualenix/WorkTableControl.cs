@@ -50,6 +50,7 @@ namespace qualenix
         public WorkTableControl(Control parent, Item item) : this()
         {
             Init(parent, item);
+            CreateIcons();
         }
 
         #region Properties

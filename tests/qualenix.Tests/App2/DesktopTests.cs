@@ -1,0 +1,318 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraNavBar;
+using qualenix.forms;
+using qualenix.Tests.Core;
+using Xunit;
+
+namespace qualenix.Tests.App2
+{
+    /// <summary>
+    /// The main window as Program.Main starts it, on its own UI thread over the shared session;
+    /// the tests run their steps on that thread. Disposed, not closed: the close path disposes
+    /// the connection the other tests share.
+    /// </summary>
+    public sealed class MainWindowFixture : IDisposable
+    {
+        private readonly FieldInfo mainContext = typeof(Utils).GetField("_cnt", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object priorContext;
+        private readonly Thread ui;
+
+        public MainWindowFixture()
+        {
+            priorContext = mainContext.GetValue(null);
+            MainForm form = null;
+            Exception failure = null;
+            ui = new Thread(() =>
+            {
+                try
+                {
+                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                    form = new MainForm(null, new string[0]);
+                    if (!form.IsDisposed)
+                    {
+                        form.Show();
+                        Application.Run();
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            // PrepareForm, posted after Load, shows the desktop.
+            for (int i = 0; i < 1200 && ui.IsAlive && !(form != null && form.IconForm != null && form.IconForm.Visible); i++)
+                Thread.Sleep(50);
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
+            Form = form;
+        }
+
+        public MainForm Form { get; private set; }
+
+        /// <summary>
+        /// Runs a step on the window's thread; its failure is the test's.
+        /// </summary>
+        public void Run(Action<MainForm> step)
+        {
+            Assert.NotNull(Form);
+            Assert.NotNull(Form.IconForm);
+            Exception failure = null;
+            Form.Invoke(new Action(() =>
+            {
+                try
+                {
+                    step(Form);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            }));
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+
+        public void Dispose()
+        {
+            if (Form != null && ui.IsAlive)
+            {
+                Form.BeginInvoke(new Action(() =>
+                {
+                    Form.Dispose();
+                    Application.ExitThread();
+                }));
+            }
+            ui.Join(30000);
+            Common.MainForm = null;
+            mainContext.SetValue(null, priorContext);
+        }
+    }
+
+    /// <summary>
+    /// The desktop (WorkTableControl): an item dropped on it becomes a shortcut, kept in the
+    /// desktop's file of shortcuts (a section per navigator group's panel) and made again with the
+    /// desktop; the selected shortcuts move and go together. The main window's desktop is the
+    /// IconForm (file INI\Icons); Init's command "Рабочий стол" gives an item a desktop of its own.
+    /// </summary>
+    [Collection("Core")]
+    public class DesktopTests : IClassFixture<MainWindowFixture>
+    {
+        private readonly CoreFixture core;
+        private readonly MainWindowFixture window;
+
+        public DesktopTests(CoreFixture core, MainWindowFixture window)
+        {
+            this.core = core;
+            this.window = window;
+        }
+
+        private static WorkTableControl DeskOf(Control form)
+        {
+            foreach (Control c in form.Controls)
+            {
+                WorkTableControl found = c as WorkTableControl ?? DeskOf(c);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        private static IconControl[] Shortcuts(WorkTableControl desk)
+        {
+            return desk.ActiveIconPanel.Controls.OfType<IconControl>().Where(i => !i.IsDisposed).ToArray();
+        }
+
+        /// <summary>
+        /// A drag over the desktop's panel as the system hands it on: it enters at one screen point
+        /// and drops at another.
+        /// </summary>
+        private static void Drop(WorkTableControl desk, object data, Point enter, Point drop)
+        {
+            Control panel = desk.ActiveIconPanel;
+            var obj = new DataObject(data);
+            enter = panel.PointToScreen(enter);
+            drop = panel.PointToScreen(drop);
+            Raise(panel, "OnDragEnter", new DragEventArgs(obj, 0, enter.X, enter.Y, DragDropEffects.All, DragDropEffects.None));
+            Raise(panel, "OnDragDrop", new DragEventArgs(obj, 0, drop.X, drop.Y, DragDropEffects.All, DragDropEffects.Move));
+        }
+
+        private static void Drop(WorkTableControl desk, object data, Point at)
+        {
+            Drop(desk, data, at, at);
+        }
+
+        private static void Raise(Control c, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        private static Point SavedAt(WorkTableControl desk, string key)
+        {
+            string at = desk.iconIni.ReadArrayValue(desk.ActiveIconPanel.AccessibleName, key, 0);
+            return (Point)new PointConverter().ConvertFromString(at);
+        }
+
+        /// <summary>
+        /// A desktop of the main window made again, as MainForm.InitIconForm makes it.
+        /// </summary>
+        private static IconForm NewIconForm()
+        {
+            var form = new IconForm();
+            DeskOf(form).CreateIcons();
+            return form;
+        }
+
+        private static void OpenPanel(WorkTableControl desk, string group)
+        {
+            desk.SetActiveControl(null, new NavBarGroup(group)); // IconForm.SetActiveControl, MainForm.SelectGroup
+        }
+
+        [Fact]
+        public void AShortcutPutOnTheDesktopIsKeptAndComesBackWhereItWasPut()
+        {
+            window.Run(main =>
+            {
+                WorkTableControl desk = DeskOf(main.IconForm);
+                string tab = desk.ActiveIconPanel.AccessibleName;
+                Item clients = core.Clients;
+                try
+                {
+                    main.CreateIcon(clients, desk.ActiveIconPanel.PointToScreen(new Point(96, 64)));
+                    Assert.Equal(new Point(96, 64), SavedAt(desk, clients.FullId));
+
+                    using (IconForm again = NewIconForm())
+                    {
+                        WorkTableControl other = DeskOf(again);
+                        Assert.Equal(tab, other.ActiveIconPanel.AccessibleName);
+                        Assert.Contains(new Point(96, 64), Shortcuts(other).Select(i => i.Location));
+                    }
+                }
+                finally
+                {
+                    desk.iconIni.Remove(tab, clients.FullId);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnItemsDesktopKeepsItsOwnShortcutsAndFindsTheirItems()
+        {
+            window.Run(main =>
+            {
+                string file = null;
+                try
+                {
+                    using (var form = new ViewForm(core.Demo, "WorkTableControl"))
+                    {
+                        form.Show();
+                        WorkTableControl desk = DeskOf(form);
+                        file = desk.iconIni.FileName;
+                        Assert.NotEqual(DeskOf(main.IconForm).iconIni.FileName, file);
+                        Drop(desk, core.Clients, new Point(64, 32));
+                        // kept under its id relative to the desktop's item
+                        Assert.Equal(new Point(64, 32), SavedAt(desk, "C:000000000000101"));
+
+                        // an item of another storage domain gets no shortcut here
+                        Class users = ((Domain)core.Host.Parts["USERS"]).Class.Classes.OfType<Class>().First(c => c.Name == "Пользователи");
+                        Assert.NotEqual(core.Demo.FullId, users.Base.FullId);
+                        Drop(desk, users, new Point(160, 32));
+                        Assert.Single(desk.iconIni.ReadSection(desk.ActiveIconPanel.AccessibleName));
+                        Assert.Single(Shortcuts(desk));
+                    }
+
+                    using (var form = new ViewForm(core.Demo, "WorkTableControl"))
+                    {
+                        form.Show();
+                        IconControl icon = Shortcuts(DeskOf(form)).Single();
+                        Assert.Equal(new Point(64, 32), icon.Location);
+                        Assert.Equal(core.Clients.FullId, icon.Item.FullId);
+                    }
+                }
+                finally
+                {
+                    if (file != null) System.IO.File.Delete(file);
+                }
+            });
+        }
+
+        [Fact]
+        public void DroppedObjectsBecomeTheSelectionWhichMovesAndGoesTogether()
+        {
+            window.Run(main =>
+            {
+                WorkTableControl desk = DeskOf(main.IconForm);
+                OpenPanel(desk, "DesktopTests.Selection");
+                string tab = desk.ActiveIconPanel.AccessibleName;
+                try
+                {
+                    Drop(desk, core.Clients, new Point(32, 32));
+                    IconControl first = Shortcuts(desk).Single();
+                    Assert.Equal(1, desk.Selected);
+
+                    var list = new ObjectList(core.Clients, new[] { "000000000000111", "000000000000112" });
+                    Drop(desk, list, new Point(32, 128));
+                    // the dropped objects are the selection now; the earlier shortcut is left out
+                    Assert.Equal(3, Shortcuts(desk).Length);
+                    Assert.Equal(2, desk.Selected);
+                    Assert.DoesNotContain(first, desk.Selection);
+                    Point[] before = desk.Selection.Select(i => i.Location).ToArray();
+
+                    // dragging the selection moves every selected shortcut by the drag's way
+                    Drop(desk, desk.Selection, new Point(40, 140), new Point(104, 172));
+                    Assert.Equal(before.Select(p => new Point(p.X + 64, p.Y + 32)), desk.Selection.Select(i => i.Location));
+                    foreach (IconControl icon in desk.Selection)
+                        Assert.Contains(icon.Location, desk.iconIni.ReadSection(tab).Select(k => SavedAt(desk, k)));
+                    Assert.Equal(new Point(32, 32), first.Location);
+
+                    desk.RemoveSelected();
+                    Assert.Equal(new[] { first }, Shortcuts(desk));
+                    Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
+                }
+                finally
+                {
+                    foreach (string key in desk.iconIni.ReadSection(tab)) desk.iconIni.Remove(tab, key);
+                    OpenPanel(desk, null);
+                }
+            });
+        }
+
+        [Fact]
+        public void EachNavigatorGroupsPanelHoldsItsOwnShortcuts()
+        {
+            window.Run(main =>
+            {
+                WorkTableControl desk = DeskOf(main.IconForm);
+                string home = desk.ActiveIconPanel.AccessibleName;
+                const string tab = "DesktopTests.Group";
+                try
+                {
+                    OpenPanel(desk, tab);
+                    Drop(desk, core.Clients, new Point(32, 64));
+                    Assert.Contains(core.Clients.FullId, desk.iconIni.ReadSection(tab));
+                    Assert.DoesNotContain(core.Clients.FullId, desk.iconIni.ReadSection(home));
+
+                    // a desktop made again shows the group's shortcut when the group's panel opens
+                    using (IconForm again = NewIconForm())
+                    {
+                        WorkTableControl other = DeskOf(again);
+                        Assert.Equal(home, other.ActiveIconPanel.AccessibleName);
+                        Assert.DoesNotContain(new Point(32, 64), Shortcuts(other).Select(i => i.Location));
+                        OpenPanel(other, tab);
+                        Assert.Equal(new Point(32, 64), Shortcuts(other).Single().Location);
+                    }
+                }
+                finally
+                {
+                    desk.iconIni.Remove(tab, core.Clients.FullId);
+                    OpenPanel(desk, null);
+                }
+            });
+        }
+    }
+}
