@@ -322,8 +322,8 @@ namespace cyroVel.Controls
         }
 
         /// <summary>
-        /// Переносит узел в target (или в узел, который назначит обработчик Drop), сохраняя его
-        /// место на диаграмме. Возвращает false, если перенос не принят.
+        /// Переносит узел в target (или в узел, который назначит обработчик Drop), по возможности
+        /// сохраняя его место на диаграмме. Возвращает false, если перенос не принят.
         /// </summary>
         public bool dropNodeTo(GraphNode target)
         {
@@ -335,8 +335,10 @@ namespace cyroVel.Controls
             Rectangle abs = AbsoluteBounds;
             Rectangle to = container.AbsoluteBounds;
             Point origin = container.ClientOrigin;
-            container.addNode(this);
+            // место задаётся до добавления: контейнер, который сам расставляет узлы
+            // (AutoArragedGraphNode), отодвинет узел от тех, что он накрыл бы
             Location = new Point(Math.Max(0, abs.X - to.X - origin.X), Math.Max(0, abs.Y - to.Y - origin.Y));
+            container.addNode(this);
             container.hierarchyBoundsChanged();
             return true;
         }
