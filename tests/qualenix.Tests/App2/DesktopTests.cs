@@ -36,8 +36,8 @@ namespace qualenix.Tests.App2
                     form = new MainForm(null, new string[0]);
                     if (!form.IsDisposed)
                     {
-                        form.Show();
-                        Application.Run();
+                        Utils.MainSynchronizationContext = new ControlContext(form);
+                        Application.Run(form);
                     }
                 }
                 catch (Exception e)
@@ -56,6 +56,40 @@ namespace qualenix.Tests.App2
         }
 
         public MainForm Form { get; private set; }
+
+        /// <summary>
+        /// The window thread's context (the one MainForm's constructor takes as the program's), as
+        /// WindowsFormsSynchronizationContext is on the program's only UI thread. Mono's
+        /// WindowsFormsSynchronizationContext sends through one control of the process, made on the
+        /// thread that used the type first (here another test's); a send from this thread (the
+        /// task monitor's, when PrepareForm's auto start ends) would wait for that thread for ever.
+        /// </summary>
+        private sealed class ControlContext : SynchronizationContext
+        {
+            private readonly Control control;
+            private readonly Thread thread = Thread.CurrentThread;
+
+            public ControlContext(Control control)
+            {
+                this.control = control;
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (Thread.CurrentThread == thread) d(state);
+                else control.Invoke(d, state);
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                control.BeginInvoke(d, state);
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+        }
 
         /// <summary>
         /// Runs a step on the window's thread; its failure is the test's.
@@ -85,8 +119,14 @@ namespace qualenix.Tests.App2
             {
                 Form.BeginInvoke(new Action(() =>
                 {
-                    Form.Dispose();
-                    Application.ExitThread();
+                    try
+                    {
+                        Form.Dispose();
+                    }
+                    finally
+                    {
+                        Application.ExitThread();
+                    }
                 }));
             }
             ui.Join(30000);
