@@ -26,7 +26,8 @@ namespace qualenix
 
         protected override void Init(DataField field)
         {
-            objectControl = new ObjectControl(this, field) { Dock = DockStyle.Fill };
+            // An object editor starts hidden until its host shows it, as a view form does.
+            objectControl = new ObjectControl(this, field) { Dock = DockStyle.Fill, Visible = true };
             base.Init(field);
         }
 
