@@ -21,7 +21,11 @@ namespace main
             MainForm form = new MainForm(link, args);
             // вход не удался: окно уже освободило себя
             if (form.IsDisposed) return;
-            Application.Run(form);
+            // Не Application.Run(form): под Mono окно, переданное циклу как главное, не передаёт смену
+            // Enabled оконной системе, и после SetAllControlsEnable(false) оно не принимает ввод.
+            form.FormClosed += delegate { Application.ExitThread(); };
+            form.Show();
+            Application.Run();
         }
     }
 }

@@ -145,8 +145,9 @@ namespace DevExpress.XtraNavBar
         public void BeginInit() { BeginUpdate(); }
         public void EndInit() { EndUpdate(); }
 
-        /// <summary>Shows the active group's container and a button per group. Showing a container can make the
-        /// project's controls change their group (VisibleChanged handlers); such changes are applied after.</summary>
+        /// <summary>Shows the active group's container and a button per group; with no active group the first visible
+        /// one becomes active (ActiveGroupChanged is raised for it). Showing a container can make the project's
+        /// controls change their group (VisibleChanged handlers); such changes are applied after.</summary>
         internal void UpdateView()
         {
             if (updating > 0) return;
@@ -161,10 +162,11 @@ namespace DevExpress.XtraNavBar
 
         private void Arrange()
         {
+            NavBarGroup taken = null;
             if (activeGroup == null || !activeGroup.Visible || activeGroup.NavBar != this)
             {
                 activeGroup = null;
-                foreach (NavBarGroup g in Groups) if (g.Visible) { activeGroup = g; break; }
+                foreach (NavBarGroup g in Groups) if (g.Visible) { activeGroup = taken = g; break; }
             }
             SuspendLayout();
             header.Text = activeGroup == null ? string.Empty : activeGroup.Caption;
@@ -194,6 +196,7 @@ namespace DevExpress.XtraNavBar
             buttons.SendToBack();
             if (activeGroup != null) activeGroup.ControlContainer.BringToFront();
             ResumeLayout();
+            if (taken != null && ActiveGroupChanged != null) ActiveGroupChanged(this, new NavBarGroupEventArgs(taken));
         }
 
         protected override void OnResize(EventArgs eventargs)
