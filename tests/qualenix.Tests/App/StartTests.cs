@@ -1,88 +1,168 @@
 using System;
-using System.Reflection;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
-using System.Windows.Forms;
-using qualenix.forms;
-using qualenix.Tests.Core;
 using Xunit;
 
 namespace qualenix.Tests.App
 {
     /// <summary>
-    /// The start as Program.Main takes it, on the shared session (the client library keeps one
-    /// session per process): the signed-in connection, the main window on its own UI thread with
-    /// a message loop, and its Load (PrepareForm: the active host, the desktop).
+    /// The start as a user takes it: cyroVel.exe in a process of its own (the client library keeps one
+    /// session per process, and under Mono one process has one working WinForms UI thread), with a new
+    /// user's home, on the display the tests run on. The window is found and closed through X11, as a
+    /// window manager would close it.
     /// </summary>
-    [Collection("Core")]
     public class StartTests
     {
-        private readonly CoreFixture core;
-
-        public StartTests(CoreFixture core)
-        {
-            this.core = core;
-        }
-
         [Fact]
-        public void TheStartOpensTheMainWindowOnTheServersHostWithItsDesktop()
+        public void TheProgramOpensOnTheServersHostAndClosingItSavesTheWindowAndExits()
         {
-            FieldInfo mainContext = typeof(Utils).GetField("_cnt", BindingFlags.NonPublic | BindingFlags.Static);
-            object priorContext = mainContext.GetValue(null);
-            Connection priorConnection = Common.Connection;
-            Common.Connection = core.Connection;
-            MainForm form = null;
-            Exception failure = null;
-            var ui = new Thread(() =>
+            string home = Path.Combine(Path.GetTempPath(), "qualenix-start-" + Guid.NewGuid().ToString("N"));
+            string ini = Path.Combine(home, ".config", "qualenix", "INI");
+            Directory.CreateDirectory(ini);
+            // The user has turned off the question on closing (an option of the program's own).
+            System.IO.File.WriteAllText(Path.Combine(ini, "Settings.xml"),
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><INI><SECTION name=\"PARAMS\">" +
+                "<VAL name=\"При закрытии/Показывать диалог при закрытии\" value=\"False\"/></SECTION></INI>");
+            var start = new ProcessStartInfo("mono", "cyroVel.exe")
             {
-                try
-                {
-                    // Program.Main's thread: the WinForms context is current when the window is made.
-                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                    form = new MainForm(null, new string[0]);
-                    if (!form.IsDisposed)
-                    {
-                        form.Show();
-                        Application.Run();
-                    }
-                }
-                catch (Exception e)
-                {
-                    failure = e;
-                }
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false
+            };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             try
             {
-                // PrepareForm runs after Load, posted to the loop: it shows the desktop, then
-                // takes the active host.
-                PropertyInfo currentHost = typeof(MainForm).GetProperty("CurrentHost", BindingFlags.NonPublic | BindingFlags.Instance);
-                Func<bool> ready = () => form != null && form.IconForm != null && form.IconForm.Visible && currentHost.GetValue(form) != null;
-                for (int i = 0; i < 1200 && ui.IsAlive && !ready(); i++) Thread.Sleep(50);
-                Assert.Null(failure);
-                Assert.False(form.IsDisposed);
-                Assert.True(ready());
-                Assert.Same(form, Common.MainForm);
-                Assert.Same(core.Host, currentHost.GetValue(form));
-                Assert.Same(core.Host, core.Connection.CurrentHost);
-                Assert.Same(form, form.IconForm.MdiParent);
+                using (Process app = Process.Start(start))
+                {
+                    try
+                    {
+                        // The title ends with the label of the host the window has taken.
+                        IntPtr window = X11.WaitForWindow(": Локальный сервер", app, TimeSpan.FromMinutes(2));
+                        Assert.NotEqual(IntPtr.Zero, window);
+                        X11.Close(window);
+                        Assert.True(app.WaitForExit(60000));
+                        Assert.Equal(0, app.ExitCode);
+                    }
+                    finally
+                    {
+                        if (!app.HasExited) app.Kill();
+                    }
+                }
+                string main = System.IO.File.ReadAllText(Path.Combine(ini, "form", "Main.xml"));
+                Assert.Contains("<VAL name=\"ActiveHost\" value=\"localhost\"/>", main);
+                Assert.Contains("<VAL name=\"MainNavBar.NavControl\" value=\"Проводник\"/>", main);
+                Assert.Contains("<SECTION name=\"MainForm\">", main);
             }
             finally
             {
-                // Disposed, not closed: the close path disposes the connection the other tests share.
-                if (form != null && ui.IsAlive)
+                Directory.Delete(home, true);
+            }
+        }
+
+        /// <summary>The few Xlib calls that find a top-level window by its title and ask it to close.</summary>
+        private static class X11
+        {
+            private const string Lib = "libX11.so.6";
+
+            [DllImport(Lib)] private static extern IntPtr XOpenDisplay(IntPtr name);
+            [DllImport(Lib)] private static extern int XCloseDisplay(IntPtr display);
+            [DllImport(Lib)] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+            [DllImport(Lib)] private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+            [DllImport(Lib)] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+            [DllImport(Lib)] private static extern int XGetWindowProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr offset, IntPtr length, bool delete, IntPtr type,
+                out IntPtr actualType, out int actualFormat, out IntPtr items, out IntPtr bytesAfter, out IntPtr data);
+            [DllImport(Lib)] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref ClientMessage e);
+            [DllImport(Lib)] private static extern int XFlush(IntPtr display);
+            [DllImport(Lib)] private static extern int XFree(IntPtr data);
+
+            [StructLayout(LayoutKind.Sequential, Size = 192)]
+            private struct ClientMessage
+            {
+                public int type;
+                public IntPtr serial;
+                public bool sendEvent;
+                public IntPtr display;
+                public IntPtr window;
+                public IntPtr messageType;
+                public int format;
+                public IntPtr l0, l1, l2, l3, l4;
+            }
+
+            public static IntPtr WaitForWindow(string titleEnd, Process app, TimeSpan timeout)
+            {
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                try
                 {
-                    form.BeginInvoke(new Action(() =>
+                    IntPtr name = XInternAtom(display, "_NET_WM_NAME", false);
+                    for (var watch = Stopwatch.StartNew(); watch.Elapsed < timeout && !app.HasExited; Thread.Sleep(500))
                     {
-                        form.Dispose();
-                        Application.ExitThread();
-                    }));
+                        IntPtr root, parent, children;
+                        int count;
+                        XQueryTree(display, XDefaultRootWindow(display), out root, out parent, out children, out count);
+                        try
+                        {
+                            for (int i = 0; i < count; i++)
+                            {
+                                IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+                                string title = Text(display, window, name);
+                                if (title != null && title.EndsWith(titleEnd)) return window;
+                            }
+                        }
+                        finally
+                        {
+                            if (children != IntPtr.Zero) XFree(children);
+                        }
+                    }
+                    return IntPtr.Zero;
                 }
-                ui.Join(30000);
-                Common.MainForm = null;
-                Common.Connection = priorConnection;
-                mainContext.SetValue(null, priorContext);
+                finally
+                {
+                    XCloseDisplay(display);
+                }
+            }
+
+            private static string Text(IntPtr display, IntPtr window, IntPtr property)
+            {
+                IntPtr type, items, after, data;
+                int format;
+                if (XGetWindowProperty(display, window, property, IntPtr.Zero, (IntPtr)1024, false, IntPtr.Zero,
+                        out type, out format, out items, out after, out data) != 0 || data == IntPtr.Zero) return null;
+                try
+                {
+                    var bytes = new byte[(int)items];
+                    Marshal.Copy(data, bytes, 0, bytes.Length);
+                    return format == 8 ? Encoding.UTF8.GetString(bytes) : null;
+                }
+                finally
+                {
+                    XFree(data);
+                }
+            }
+
+            /// <summary>WM_DELETE_WINDOW, the request a window manager sends when the user closes a window.</summary>
+            public static void Close(IntPtr window)
+            {
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                try
+                {
+                    var e = new ClientMessage
+                    {
+                        type = 33,
+                        window = window,
+                        messageType = XInternAtom(display, "WM_PROTOCOLS", false),
+                        format = 32,
+                        l0 = XInternAtom(display, "WM_DELETE_WINDOW", false)
+                    };
+                    XSendEvent(display, window, false, IntPtr.Zero, ref e);
+                    XFlush(display);
+                }
+                finally
+                {
+                    XCloseDisplay(display);
+                }
             }
         }
     }
