@@ -472,7 +472,7 @@ namespace qualenix
         }
 
         /// <summary>
-        /// Finds an item by its id and opens it, or hands it to onItemRunAction (on the UI thread).
+        /// Finds an item by its id and opens it, or hands it (null when none is found) to onItemRunAction (on the UI thread).
         /// </summary>
         public static void Find(string text)
         {
@@ -482,21 +482,18 @@ namespace qualenix
         public static void Find(string text, Action<Item> onItemRunAction, bool show_not_found)
         {
             if (string.IsNullOrEmpty(text) || Connection == null) return;
-            Item item;
+            Item item = null;
             try
             {
                 item = Connection.FindExtendedItem(text);
+                if (item == null && show_not_found) Messages.ShowPopupMessage("Не найдено: " + text);
             }
             catch (Exception ex)
             {
                 Messages.showException(ex);
-                return;
             }
-            if (item == null)
-            {
-                if (show_not_found) Messages.ShowPopupMessage("Не найдено: " + text);
-                return;
-            }
+            // onItemRunAction hears of a miss too (with null): the main window's search box waits for it.
+            if (item == null && onItemRunAction == null) return;
             System.Action run = () =>
             {
                 if (onItemRunAction != null) onItemRunAction(item);

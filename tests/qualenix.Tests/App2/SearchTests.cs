@@ -34,5 +34,19 @@ namespace qualenix.Tests.App2
             Assert.IsAssignableFrom<Class>(hit.Item);
             Assert.Equal(core.Clients.Id, hit.Item.Id);
         }
+
+        /// <summary>The search box's direct lookup (MainForm.Find) hands over what it found, and a miss as well: the box
+        /// waits for that answer to come back.</summary>
+        [Fact]
+        public void LookupByIdAnswersItsCallerWithTheItemOrWithNothing()
+        {
+            Common.Connection = core.Connection;
+            var answers = new System.Collections.Generic.List<Item>();
+            Common.Find(core.Clients.FullId, answers.Add, false);
+            Common.Find("000000000000999", answers.Add, false);
+            Assert.Equal(2, answers.Count);
+            Assert.Same(core.Clients, answers[0]);
+            Assert.Null(answers[1]);
+        }
     }
 }
