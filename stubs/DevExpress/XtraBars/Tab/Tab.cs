@@ -49,6 +49,15 @@ namespace DevExpress.XtraTab
         private bool pageVisible = true;
 
         public XtraTabPage() { Appearance = new PageAppearance(); UseVisualStyleBackColor = true; }
+        /// <summary>The parents' windows are made first, as .NET does: Mono puts the window of a control whose parent has
+        /// none yet under a hidden placeholder and keeps it there (ViewForm measures its tabs before they are shown).</summary>
+        protected override void CreateHandle()
+        {
+            var parents = new Stack<Control>();
+            for (Control p = Parent; p != null && !p.IsHandleCreated; p = p.Parent) parents.Push(p);
+            while (parents.Count > 0) parents.Pop().Handle.ToInt64();
+            base.CreateHandle();
+        }
 
         public PageAppearance Appearance { get; private set; }
         public DefaultBoolean ShowCloseButton { get; set; }
