@@ -662,6 +662,16 @@ namespace DevExpress.XtraLayout
 
         protected override void OnResize(EventArgs e) { base.OnResize(e); DoLayout(); }
 
+        /// <summary>The items place their controls (DoLayout), so no control is docked: under Mono the docking reads a
+        /// control's overridden Dock (a field control gives its editor's Top) and stacked the fields over their captions.</summary>
+        public override System.Windows.Forms.Layout.LayoutEngine LayoutEngine { get { return ItemsPlaceControls.Instance; } }
+
+        private class ItemsPlaceControls : System.Windows.Forms.Layout.LayoutEngine
+        {
+            internal static readonly ItemsPlaceControls Instance = new ItemsPlaceControls();
+            public override bool Layout(object container, LayoutEventArgs e) { return false; }
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);

@@ -273,9 +273,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal GridOptionsBehavior(Action changed) { this.changed = changed; }
 
-        public bool Editable { get { return editable; } set { editable = value; changed(); } }
-        public bool ReadOnly { get { return readOnly; } set { readOnly = value; changed(); } }
-        public EditorShowMode EditorShowMode { get { return editorShowMode; } set { editorShowMode = value; changed(); } }
+        public bool Editable { get { return editable; } set { if (editable == value) return; editable = value; changed(); } }
+        public bool ReadOnly { get { return readOnly; } set { if (readOnly == value) return; readOnly = value; changed(); } }
+        public EditorShowMode EditorShowMode { get { return editorShowMode; } set { if (editorShowMode == value) return; editorShowMode = value; changed(); } }
         public bool AllowIncrementalSearch { get; set; }
         public bool FocusLeaveOnTab { get; set; }
         public bool KeepGroupExpandedOnSorting { get; set; }
@@ -288,7 +288,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal GridOptionsSelection(Action changed) { this.changed = changed; }
 
-        public bool MultiSelect { get { return multiSelect; } set { multiSelect = value; changed(); } }
+        public bool MultiSelect { get { return multiSelect; } set { if (multiSelect == value) return; multiSelect = value; changed(); } }
         public bool EnableAppearanceFocusedCell { get; set; } = true;
         public bool EnableAppearanceFocusedRow { get; set; } = true;
         public bool EnableAppearanceHideSelection { get; set; } = true;
@@ -302,8 +302,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal GridOptionsView(Action changed) { this.changed = changed; }
 
-        public bool ShowIndicator { get { return showIndicator; } set { showIndicator = value; changed(); } }
-        public bool ColumnAutoWidth { get { return columnAutoWidth; } set { columnAutoWidth = value; changed(); } }
+        public bool ShowIndicator { get { return showIndicator; } set { if (showIndicator == value) return; showIndicator = value; changed(); } }
+        public bool ColumnAutoWidth { get { return columnAutoWidth; } set { if (columnAutoWidth == value) return; columnAutoWidth = value; changed(); } }
         public GridAnimationType AnimationType { get; set; }
         public int BestFitMaxRowCount { get; set; }
         public FilterButtonShowMode HeaderFilterButtonShowMode { get; set; }
