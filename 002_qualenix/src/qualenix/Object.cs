@@ -198,11 +198,20 @@ namespace qualenix
                 {
                     xmlDocument doc = XmlDoc;
                     _root = doc != null ? doc.Root : null;
+                    _read_hash = _root != null ? _root.Hash128 : Int128.Zero;
                 }
                 return _root;
             }
             set { _root = value; }
         }
+
+        /// <summary>
+        /// Hash of the root as read (from the server or a list) or last saved; IsChanged compares against it.
+        /// </summary>
+        private Int128 _read_hash;
+
+        [Browsable(false)]
+        public override bool IsChanged => !IsDisposed && (Root == null || Root.Hash128 != _read_hash);
 
         /// <summary>
         /// The data fields of the object: the class fields, or its static fields for the static
@@ -385,6 +394,7 @@ namespace qualenix
                     }
                     ResetFields();
                 }
+                _read_hash = Root != null ? Root.Hash128 : Int128.Zero;
                 FireOnChange();
                 return true;
             }

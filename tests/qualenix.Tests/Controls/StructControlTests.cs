@@ -23,7 +23,7 @@ namespace qualenix.Tests.Controls
         }
 
         /// <summary>The main window as the object editor sees it: only its bar controller (the editor takes its skin).</summary>
-        private class MainWindow : Form, IMainForm
+        internal class MainWindow : Form, IMainForm
         {
             private readonly BarAndDockingController bars = new BarAndDockingController();
             public BarAndDockingController getBarAndDockingController() { return bars; }
