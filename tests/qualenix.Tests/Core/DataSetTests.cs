@@ -36,5 +36,16 @@ namespace qualenix.Tests.Core
             Assert.Equal(clients.ObjectList.Count, ds.Count);
             Assert.Contains("000000000000111", ds.Select(el => el.GetAttribute("oid")));
         }
+
+        /// <summary>A link field's column: its descriptor is looked up on the linked class, then the system link
+        /// class, then the client's commands (Field.Run).</summary>
+        [Fact]
+        public void ClassWithALinkFieldGetsAColumnForIt()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            DataSet ds = contracts.GetDataSet();
+            var columns = ((System.ComponentModel.ITypedList)ds).GetItemProperties(null).Cast<System.ComponentModel.PropertyDescriptor>();
+            Assert.Contains("client", columns.Select(p => p.Name));
+        }
     }
 }
