@@ -422,18 +422,19 @@ namespace DevExpress.XtraTreeList
             View.Invalidate();
         }
 
-        /// <summary>A click focuses the cell's column; a click in an editable check column's cell toggles its value.</summary>
+        /// <summary>A press of any button on a row focuses its node (the menu and a drag take the focused node); a click
+        /// focuses the cell's column; a click in an editable check column's cell toggles its value.</summary>
         private void OnCellMouseDown(MouseEventArgs e)
         {
+            TreeNode viewNode = RowNodeAt(e.Y);
+            bool wasFocused = viewNode != null && View.SelectedNode == viewNode;
+            // The TreeView itself selects only on a left click on the text, and not before a drag under Mono.
+            if (viewNode != null && !wasFocused && e.X >= viewNode.Bounds.Left)
+                View.SelectedNode = viewNode;
             if (e.Button != MouseButtons.Left)
                 return;
             List<KeyValuePair<TreeListColumn, Rectangle>> layout = ColumnLayout();
             int index = layout.FindLastIndex(c => c.Value.X <= e.X);
-            TreeNode viewNode = RowNodeAt(e.Y);
-            bool wasFocused = viewNode != null && View.SelectedNode == viewNode;
-            // A click anywhere in a row focuses its node (the TreeView itself selects on the text only).
-            if (viewNode != null && !wasFocused && e.X > viewNode.Bounds.Right)
-                View.SelectedNode = viewNode;
             if (index <= 0 || viewNode == null)
             {
                 if (index == 0 && viewNode != null)
