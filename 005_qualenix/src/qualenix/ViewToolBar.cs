@@ -507,7 +507,8 @@ namespace qualenix
             tbLabel.Width = toolStrip.Width - width;
         }
 
-        private void runContextMenuStrip_Closed(object sender, ToolStripDropDownClosedEventArgs e) => tbRun.DropDown = null;
+        // Detached by an empty menu of its own: Mono's DropDown setter takes no null (it threw, and the clicked action never ran).
+        private void runContextMenuStrip_Closed(object sender, ToolStripDropDownClosedEventArgs e) => tbRun.DropDown = new ToolStripDropDownMenu();
 
         protected override void Dispose(bool disposing)
         {
