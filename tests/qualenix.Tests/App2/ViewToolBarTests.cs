@@ -1,0 +1,40 @@
+using System.Linq;
+using System.Windows.Forms;
+using qualenix.Tests.Core;
+using Xunit;
+
+namespace qualenix.Tests.App2
+{
+    /// <summary>The view's actions menu ("Действие"): it is lent to the button while open and taken back on close.</summary>
+    [Collection("Core")]
+    public class ViewToolBarTests
+    {
+        private readonly CoreFixture core;
+
+        public ViewToolBarTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        [Fact]
+        public void TheActionsMenuClosesAndOpensAgain()
+        {
+            using (var form = new Form())
+            {
+                var bar = new ViewToolBar();
+                form.Controls.Add(bar);
+                bar.ViewContext = core.Clients;
+                form.Show();
+                Application.DoEvents();
+                var run = bar.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripDropDownButton>().Single(b => b.Name == "tbRun");
+                for (int i = 0; i < 2; i++)
+                {
+                    run.ShowDropDown();
+                    Assert.Equal("ItemContextMenuStrip", run.DropDown.Name);
+                    run.DropDown.Close(ToolStripDropDownCloseReason.ItemClicked);
+                    Assert.NotEqual("ItemContextMenuStrip", run.DropDown.Name);
+                }
+            }
+        }
+    }
+}
