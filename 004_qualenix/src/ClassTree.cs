@@ -121,7 +121,10 @@ namespace qualenix
             get { return _tree_mode & ~ClassTreeMode.UseRoot; }
         }
 
-        public DragMode DragMode { get; set; }
+        /// <summary>
+        /// What a dragged node carries; by default its item (the main window and its desktop take items).
+        /// </summary>
+        public DragMode DragMode { get; set; } = DragMode.Object;
 
         /// <summary>
         /// Класс, поля которого показывает дерево полей (UpdateFIELDS)
@@ -819,6 +822,7 @@ namespace qualenix
             this.treeList1.OptionsBehavior.Editable = false;
             this.treeList1.OptionsView.ShowColumns = false;
             this.treeList1.OptionsView.ShowIndicator = false;
+            this.treeList1.OptionsDragAndDrop.DragNodesMode = DevExpress.XtraTreeList.DragNodesMode.Single;
             this.treeList1.TabIndex = 1;
             this.treeList1.BeforeExpand += new DevExpress.XtraTreeList.BeforeExpandEventHandler(this.treeList1_BeforeExpand);
             this.treeList1.FocusedNodeChanged += new DevExpress.XtraTreeList.FocusedNodeChangedEventHandler(this.treeList1_FocusedNodeChanged);

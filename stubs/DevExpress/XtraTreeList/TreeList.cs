@@ -112,7 +112,8 @@ namespace DevExpress.XtraTreeList
             };
             View.ItemDrag += (s, e) =>
             {
-                var node = ((TreeNode)e.Item).Tag as TreeListNode;
+                // The pressed node (focused on the press); Mono gives the node under the pointer once it has moved.
+                var node = (View.SelectedNode ?? (TreeNode)e.Item).Tag as TreeListNode;
                 if (node == null || OptionsDragAndDrop.DragNodesMode == DragNodesMode.None)
                     return;
                 var args = new BeforeDragNodeEventArgs(node);

@@ -324,7 +324,7 @@ int type_of(xmlNodePtr n)
 
 char *new_oid(void) { return xprintf("%015llu", g_oid++); }
 
-/* H:<host>/D:<domain>/C:<class>/O:<oid>; the local host itself is "localhost". */
+/* H:<host>/D:<domain>/C:<class>/O:<oid>; the local host itself is its bare id. */
 char *full_id(xmlNodePtr n)
 {
 	xmlNodePtr h = host_of(n), d, c;

@@ -52,7 +52,7 @@ namespace qualenix.Tests.App
                     }
                 }
                 string main = System.IO.File.ReadAllText(Path.Combine(ini, "form", "Main.xml"));
-                Assert.Contains("<VAL name=\"ActiveHost\" value=\"localhost\"/>", main);
+                Assert.Contains("<VAL name=\"ActiveHost\" value=\"000000000000001\"/>", main);
                 Assert.Contains("<VAL name=\"MainNavBar.NavControl\" value=\"Проводник\"/>", main);
                 Assert.Contains("<SECTION name=\"MainForm\">", main);
             }

@@ -17,16 +17,16 @@ namespace qualenix.Tests.Core
         public void LoginGivesTheHostTreeWithOneItemPerServerElement()
         {
             Host host = core.Host;
-            Assert.Equal("localhost", host.FullId);
+            Assert.Equal("000000000000001", host.FullId);
             Assert.Equal(ItemType.WorkPart, ((Part)host.Parts["WORK"]).ItemType);
             Assert.Equal(ItemType.SysPart, ((Part)host.Parts["SYSTEM"]).ItemType);
             Assert.Equal(ItemType.RootPart, ((Part)host.Parts["ROOT"]).ItemType);
 
             Domain demo = core.Demo;
             Assert.IsType<DomainOrganization>(demo);
-            Assert.Equal("H:localhost/D:000000000000100", demo.FullId);
+            Assert.Equal("H:000000000000001/D:000000000000100", demo.FullId);
             Class clients = core.Clients;
-            Assert.Equal("H:localhost/D:000000000000100/C:000000000000101", clients.FullId);
+            Assert.Equal("H:000000000000001/D:000000000000100/C:000000000000101", clients.FullId);
             Assert.Same(clients, core.Connection.FindItem(clients.FullId));
             Assert.Same(demo, clients.Domain);
         }

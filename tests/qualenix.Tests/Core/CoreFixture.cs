@@ -5,7 +5,7 @@ using Xunit;
 namespace qualenix.Tests.Core
 {
     /// <summary>
-    /// One session as admin with the client library stand-in (its seed data: host localhost, the
+    /// One session as admin with the client library stand-in (its seed data: host localhost (id 000000000000001), the
     /// demo organisation with the classes Контрагенты and Договоры).
     /// </summary>
     public sealed class CoreFixture : IDisposable

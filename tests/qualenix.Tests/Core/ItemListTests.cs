@@ -21,10 +21,10 @@ namespace qualenix.Tests.Core
             list.Add(core.Demo.Class.Classes);
 
             Assert.Same(clients, list["Контрагенты"]);
-            Assert.Same(clients, list["H:localhost/D:000000000000100/C:000000000000101"]);
+            Assert.Same(clients, list["H:000000000000001/D:000000000000100/C:000000000000101"]);
             Assert.Same(clients, list["000000000000101"]);
             Assert.Same(clients, list["@Контрагенты"]);
-            Assert.Null(list["H:localhost/D:000000000000100/O:000000000000101"]);
+            Assert.Null(list["H:000000000000001/D:000000000000100/O:000000000000101"]);
             Assert.Null(list["Поставщики"]);
         }
 

@@ -49,7 +49,7 @@ namespace qualenix.Tests.Server
             Host host = f.Connection.CurrentHost;
             Assert.True(host.IsLocal);
             Assert.Same(host, f.Connection.LocalHost);
-            Assert.Same(host, f.Connection.Hosts["localhost"]);
+            Assert.Same(host, f.Connection.Hosts["000000000000001"]);
         }
 
         [Fact]
