@@ -109,7 +109,14 @@ namespace qualenix
             // An entry with sub-entries only opens them.
             if (item == null || item.DropDownItems.Count > 0 || !(item.Tag is RunableStruct)) return;
             RunableStruct rs = (RunableStruct)item.Tag;
-            (rs.ViewContext ?? rs.Runable).RunMethod(null, rs.Runable, rs.Method);
+            // A view (a method giving a control) opens in the program's view form on the item, as the view
+            // toolbar opens a parent's view; the form is the main assembly's, looked up by name.
+            Type viewForm = rs.Method.MethodType == MethodType.ViewControl && Utils.MainAssembly != null
+                ? Utils.MainAssembly.GetType("qualenix.ViewForm") : null;
+            if (viewForm != null)
+                Common.OpenForm((Form)Activator.CreateInstance(viewForm, rs.Runable, rs.Method.Name));
+            else
+                (rs.ViewContext ?? rs.Runable).RunMethod(null, rs.Runable, rs.Method);
         }
 
         private static void OnDescriptionClick(object sender, EventArgs e)

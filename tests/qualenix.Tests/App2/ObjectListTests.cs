@@ -67,6 +67,29 @@ namespace qualenix.Tests.App2
             Assert.Contains("ИП Лютиков", cells);
         }
 
+        /// <summary>A view command in a class's menu (the navigation tree's) opens the class in a view form with that
+        /// view; run bare, the view control would have no form.</summary>
+        [Fact]
+        public void ViewCommandFromTheClassMenuOpensAViewFormWithThatView()
+        {
+            using (var menu = new ContextMenuStrip())
+            {
+                Menus.CreateMenuItems(menu.Items, core.Clients, core.Clients);
+                ToolStripItem entry = menu.Items.Cast<ToolStripItem>().First(i => ((RunableStruct)i.Tag).Method.Name == "TreeControl");
+                entry.PerformClick();
+            }
+            ViewForm form = Application.OpenForms.OfType<ViewForm>().Single();
+            try
+            {
+                Assert.Same(core.Clients, form.RootContext);
+                Assert.NotNull(Find<TreeControl>(form));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
         [Fact]
         public void TreeListsTheClassObjects()
         {
