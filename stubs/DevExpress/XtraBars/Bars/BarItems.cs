@@ -246,7 +246,9 @@ namespace DevExpress.XtraBars
             if (!(view is ToolStripControlHost)) view.Text = caption;
             view.ToolTipText = string.IsNullOrEmpty(hint) ? caption : hint;
             view.Enabled = enabled;
-            view.Available = visibility != BarItemVisibility.Never && (link == null || link.Visible);
+            bool available = visibility != BarItemVisibility.Never && (link == null || link.Visible);
+            // Mono's tool strip does not lay out an item again when it becomes available.
+            if (view.Available != available && (view.Available = available) && view.Owner != null) view.Owner.PerformLayout();
             view.Alignment = alignment == BarItemLinkAlignment.Right ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left;
             if (appearance != null)
             {
