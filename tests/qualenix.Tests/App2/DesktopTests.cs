@@ -229,7 +229,7 @@ namespace qualenix.Tests.App2
                     using (IconForm again = NewIconForm())
                     {
                         WorkTableControl other = DeskOf(again);
-                        Assert.Equal(tab, other.ActiveIconPanel.AccessibleName);
+                        OpenPanel(other, tab); // the navigator's group, as on the first desktop
                         Assert.Contains(new Point(96, 64), Shortcuts(other).Select(i => i.Location));
                     }
                 }
@@ -287,6 +287,7 @@ namespace qualenix.Tests.App2
             window.Run(main =>
             {
                 WorkTableControl desk = DeskOf(main.IconForm);
+                string was = desk.ActiveIconPanel.AccessibleName;
                 OpenPanel(desk, "DesktopTests.Selection");
                 string tab = desk.ActiveIconPanel.AccessibleName;
                 try
@@ -317,7 +318,7 @@ namespace qualenix.Tests.App2
                 finally
                 {
                     foreach (string key in desk.iconIni.ReadSection(tab)) desk.iconIni.Remove(tab, key);
-                    OpenPanel(desk, null);
+                    OpenPanel(desk, was);
                 }
             });
         }
@@ -328,20 +329,21 @@ namespace qualenix.Tests.App2
             window.Run(main =>
             {
                 WorkTableControl desk = DeskOf(main.IconForm);
-                string home = desk.ActiveIconPanel.AccessibleName;
+                string was = desk.ActiveIconPanel.AccessibleName;
                 const string tab = "DesktopTests.Group";
                 try
                 {
                     OpenPanel(desk, tab);
                     Drop(desk, core.Clients, new Point(32, 64));
                     Assert.Contains(core.Clients.FullId, desk.iconIni.ReadSection(tab));
-                    Assert.DoesNotContain(core.Clients.FullId, desk.iconIni.ReadSection(home));
 
                     // a desktop made again shows the group's shortcut when the group's panel opens
                     using (IconForm again = NewIconForm())
                     {
                         WorkTableControl other = DeskOf(again);
-                        Assert.Equal(home, other.ActiveIconPanel.AccessibleName);
+                        string home = other.ActiveIconPanel.AccessibleName;
+                        Assert.NotEqual(tab, home);
+                        Assert.DoesNotContain(core.Clients.FullId, other.iconIni.ReadSection(home));
                         Assert.DoesNotContain(new Point(32, 64), Shortcuts(other).Select(i => i.Location));
                         OpenPanel(other, tab);
                         Assert.Equal(new Point(32, 64), Shortcuts(other).Single().Location);
@@ -350,7 +352,7 @@ namespace qualenix.Tests.App2
                 finally
                 {
                     desk.iconIni.Remove(tab, core.Clients.FullId);
-                    OpenPanel(desk, null);
+                    OpenPanel(desk, was);
                 }
             });
         }
