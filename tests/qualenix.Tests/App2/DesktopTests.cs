@@ -139,7 +139,8 @@ namespace qualenix.Tests.App2
     /// The desktop (WorkTableControl): an item dropped on it becomes a shortcut, kept in the
     /// desktop's file of shortcuts (a section per navigator group's panel) and made again with the
     /// desktop; the selected shortcuts move and go together. The main window's desktop is the
-    /// IconForm (file INI\Icons); Init's command "Рабочий стол" gives an item a desktop of its own.
+    /// IconForm (file INI\Icons); Init's command "Рабочий стол" gives an item a desktop of its own,
+    /// which also holds widgets (a view of an item in a tile), kept in the same file.
     /// </summary>
     [Collection("Core")]
     public class DesktopTests : IClassFixture<MainWindowFixture>
@@ -272,6 +273,61 @@ namespace qualenix.Tests.App2
                         IconControl icon = Shortcuts(DeskOf(form)).Single();
                         Assert.Equal(new Point(64, 32), icon.Location);
                         Assert.Equal(core.Clients.FullId, icon.Item.FullId);
+                    }
+                }
+                finally
+                {
+                    if (file != null) System.IO.File.Delete(file);
+                }
+            });
+        }
+
+        [Fact]
+        public void AWidgetOnAnItemsDesktopShowsItsItemsViewAndKeepsTheSizeItWasGiven()
+        {
+            window.Run(main =>
+            {
+                string file = null;
+                Func<ViewForm, WidgetControl> widgetOf = f => DeskOf(f).ActiveIconPanel.Controls.OfType<WidgetControl>().Single();
+                try
+                {
+                    using (var form = new ViewForm(core.Demo, "WorkTableControl"))
+                    {
+                        form.Show();
+                        WorkTableControl desk = DeskOf(form);
+                        file = desk.iconIni.FileName;
+                        xmlElement widget = desk.iconIni.Root.CreateChildElement("WIDGET");
+                        widget.SetAttribute("tab", desk.ActiveIconPanel.AccessibleName);
+                        widget.SetAttribute("Label", "Контрагенты");
+                        widget.SetAttribute("name", "C:000000000000101");
+                        widget.SetAttribute("Method", "GridControl");
+                        widget.SetAttribute("left", "320");
+                        widget.SetAttribute("top", "32");
+                        widget.SetAttribute("width", "400");
+                        widget.SetAttribute("height", "200");
+                        desk.iconIni.Save();
+                    }
+
+                    using (var form = new ViewForm(core.Demo, "WorkTableControl") { Size = new Size(1000, 700) })
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        WidgetControl widget = widgetOf(form);
+                        Assert.Equal(new Rectangle(320, 32, 400, 200), widget.Bounds);
+                        Assert.IsType<GridControl>(widget.ViewControl);
+                        Assert.Same(core.Clients, widget.ViewControl.ViewContext);
+
+                        // the administrator pulls its lower right corner 80 to the right
+                        Raise(widget, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 397, 197, 0));
+                        Raise(widget, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 477, 197, 0));
+                        Raise(widget, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 477, 197, 0));
+                        Assert.Equal(480, widget.Width);
+                    }
+
+                    using (var form = new ViewForm(core.Demo, "WorkTableControl"))
+                    {
+                        form.Show();
+                        Assert.Equal(new Size(480, 200), widgetOf(form).Size);
                     }
                 }
                 finally
