@@ -13,9 +13,10 @@ using Xunit;
 namespace qualenix.Tests.App2
 {
     /// <summary>
-    /// The main window as Program.Main starts it, on its own UI thread over the shared session;
-    /// the tests run their steps on that thread. Disposed, not closed: the close path disposes
-    /// the connection the other tests share.
+    /// The main window made as Program.Main makes it, on its own UI thread over the shared session
+    /// (its loop is Application.Run(form), which ends when the fixture disposes it); the tests run
+    /// their steps on that thread. Disposed, not closed: the close path disposes the connection
+    /// the other tests share.
     /// </summary>
     public sealed class MainWindowFixture : IDisposable
     {
