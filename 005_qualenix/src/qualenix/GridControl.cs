@@ -1974,6 +1974,7 @@ return
             // 
             // tbSearchText
             // 
+            tbSearchText.AutoSize = false;
             tbSearchText.BorderStyle = BorderStyle.FixedSingle;
             tbSearchText.Font = new Font("Segoe UI", 10F);
             tbSearchText.Name = "tbSearchText";
