@@ -76,7 +76,6 @@ namespace qualenix
             // 
             // tsTextBoxFind
             // 
-            this.tsTextBoxFind.AutoSize = false;
             this.tsTextBoxFind.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.tsTextBoxFind.Font = new System.Drawing.Font("Segoe UI", 10F);
             this.tsTextBoxFind.ForeColor = System.Drawing.Color.Gray;

@@ -1974,7 +1974,6 @@ return
             // 
             // tbSearchText
             // 
-            tbSearchText.AutoSize = false;
             tbSearchText.BorderStyle = BorderStyle.FixedSingle;
             tbSearchText.Font = new Font("Segoe UI", 10F);
             tbSearchText.Name = "tbSearchText";

@@ -460,7 +460,7 @@ namespace qualenix
 
             // Renaming is offered only for an editable Object with at least Edit access.
             if (!(RunContext is Object obj) || obj.ReadOnly || obj.AccessLevel < AccessLevel.RW) return;
-            var tb = new ToolStripTextBox(RunContext.Name) { ReadOnly = true, AutoSize = false };
+            var tb = new ToolStripTextBox(RunContext.Name) { ReadOnly = true };
             tbLabel.Visible = false;
             if (tbLabel.Text != @"?" && tbLabel.Text != @"New")
                 tb.Text = tbLabel.Text;

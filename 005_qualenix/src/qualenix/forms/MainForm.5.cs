@@ -673,7 +673,6 @@ namespace qualenix.forms
             this.ttbCmd.KeyPress += new KeyPressEventHandler(this.ttbCmd_KeyPress);
             this.toolStripSeparator2.Name = "toolStripSeparator2";
             this.toolStripSeparator2.Size = new Size(6, 0x19);
-            this.ttbContent.AutoSize = false;
             this.ttbContent.BackColor = Color.FromArgb(0xff, 0xff, 0xc0);
             this.ttbContent.Name = "ttbContent";
             this.ttbContent.Size = new Size(200, 0x19);
