@@ -1471,6 +1471,7 @@ namespace qualenix {
       this.textBoxScanner.Font = new System.Drawing.Font("Tahoma", 10F);
       this.textBoxScanner.Name = "textBoxScanner";
       this.textBoxScanner.Size = new System.Drawing.Size(200, 24);
+      this.textBoxScanner.TextBox.MinimumSize = this.textBoxScanner.Size; // Mono sizes a tool strip text box to its text
       this.textBoxScanner.ToolTipText = "Введите штрих-код или образец для поиска. Разделители: пробел - И, | - ИЛИ";
       this.textBoxScanner.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OnTextBoxScannerKeyPress);
       // 

@@ -737,6 +737,7 @@ namespace qualenix
 			this.toolStripTextBox1.Font = new System.Drawing.Font("Tahoma", 10F);
 			this.toolStripTextBox1.Name = "toolStripTextBox1";
 			this.toolStripTextBox1.Size = new System.Drawing.Size(200, 24);
+			this.toolStripTextBox1.TextBox.MinimumSize = this.toolStripTextBox1.Size; // Mono sizes a tool strip text box to its text
 			this.toolStripTextBox1.ToolTipText = "Введите штрих-код или образец для поиска. Разделители: пробел - И, | - ИЛИ";
 			this.toolStripTextBox1.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.toolStripTextBox1_KeyPress);
 			// 

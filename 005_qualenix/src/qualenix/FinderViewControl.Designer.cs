@@ -81,6 +81,7 @@ namespace qualenix
             this.tsTextBoxFind.ForeColor = System.Drawing.Color.Gray;
             this.tsTextBoxFind.Name = "tsTextBoxFind";
             this.tsTextBoxFind.Size = new System.Drawing.Size(200, 25);
+            this.tsTextBoxFind.TextBox.MinimumSize = this.tsTextBoxFind.Size; // Mono sizes a tool strip text box to its text
             this.tsTextBoxFind.Text = EMPTY_TEXT;
             this.tsTextBoxFind.ToolTipText = "Введите критерий поиска";
             this.tsTextBoxFind.Leave += new System.EventHandler(this.tsTextBoxFind_Leave);

@@ -1978,6 +1978,7 @@ return
             tbSearchText.Font = new Font("Segoe UI", 10F);
             tbSearchText.Name = "tbSearchText";
             tbSearchText.Size = new Size(200, 25);
+            tbSearchText.TextBox.MinimumSize = tbSearchText.Size; // Mono sizes a tool strip text box to its text
             tbSearchText.ToolTipText = "Введите критерий поиска";
             tbSearchText.KeyPress += tbSearchText_KeyPress;
             // 

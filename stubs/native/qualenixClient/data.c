@@ -351,7 +351,8 @@ static char *search(xmlNodePtr c, const char *phrase, const char *pack, int all)
 	xmlNodePtr o;
 	xmlBufferPtr b = xmlBufferCreate();
 	char *r;
-	for (tok = strtok_r(p, " \t", &save); tok && nw < 64; tok = strtok_r(NULL, " \t", &save)) words[nw++] = tok;
+	/* words are parted by blanks; the brackets the client puts round a search group part them too */
+	for (tok = strtok_r(p, " \t()", &save); tok && nw < 64; tok = strtok_r(NULL, " \t()", &save)) words[nw++] = tok;
 	if (nw)
 		for (o = c->children; o; o = o->next)
 			if (obj_listed(o) && mask_match(pack, attr(o, "p")) && obj_matches(obj_xml(o), words, nw, all)) {
@@ -1265,11 +1266,29 @@ EXPORT item *QUALENIXIndex_get_index(item *h, const uint16_t *wname, const uint1
 
 EXPORT vlist *QUALENIXIndex_get_indexes(item *h) { (void)h; return vl_new(); }
 
+/* The index's rows (its root's children) whose oid is among ids: the found rows the client loads. */
+static char *index_rows(item *h, char *ids)
+{
+	char *src = index_xml(h), *r;
+	xmlDocPtr d = src ? xmlReadMemory(src, (int)strlen(src), NULL, "UTF-8", XML_PARSE_NOBLANKS) : NULL;
+	xmlBufferPtr b = xmlBufferCreate();
+	xmlNodePtr n;
+	if (d && xmlDocGetRootElement(d))
+		for (n = xmlDocGetRootElement(d)->children; n; n = n->next)
+			if (n->type == XML_ELEMENT_NODE && *attr(n, "oid") && strstr(ids, attr(n, "oid"))) xmlNodeDump(b, d, n, 0, 0);
+	r = strdup((const char *)xmlBufferContent(b));
+	xmlBufferFree(b);
+	if (d) xmlFreeDoc(d);
+	free(src);
+	free(ids);
+	return r;
+}
+
 EXPORT void *QUALENIXIndex_search_2(item *h, const uint16_t *wphrase, int all)
 {
 	char *phrase = u8(wphrase), *r = NULL;
 	qc_lock();
-	if (index_of(h)) r = search(h->node, phrase, h->s3, all);
+	if (index_of(h)) r = index_rows(h, search(h->node, phrase, h->s3, all));
 	qc_unlock();
 	free(phrase);
 	return sb_own(r);

@@ -19,7 +19,7 @@ namespace qualenix.Tests.App2
             this.core = core;
         }
 
-        private string[] Shown<T>(string command, Func<T, string[]> read) where T : Control
+        private string[] Shown<T>(string command, Func<T, string[]> read, string search = null) where T : Control
         {
             // The grid loads on a worker task and binds on the UI thread's context; the thread's own context comes back
             // after, so later tests' server events are not posted to a loop nobody runs.
@@ -30,21 +30,44 @@ namespace qualenix.Tests.App2
                 using (var form = new ViewForm(core.Clients, command))
                 {
                     form.Show();
-                    string[] shown = new string[0];
-                    for (int i = 0; i < 100 && shown.Length == 0; i++)
-                    {
-                        Application.DoEvents();
-                        Thread.Sleep(20);
-                        T shownIn = Find<T>(form);
-                        if (shownIn != null)
-                            shown = read(shownIn);
-                    }
-                    return shown;
+                    string[] shown = Read(form, read, new string[0]);
+                    if (search == null) return shown;
+                    // The list's search box and its button, as the user types and runs a search.
+                    ToolStripItem[] items = Items(form).ToArray();
+                    items.First(i => i.Name == "tbSearchText").Text = search;
+                    items.First(i => i.Name == "tbSearch").PerformClick();
+                    return Read(form, read, shown);
                 }
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>What the view shows once it is loaded and differs from before.</summary>
+        private static string[] Read<T>(Control form, Func<T, string[]> read, string[] before) where T : Control
+        {
+            string[] shown = before;
+            for (int i = 0; i < 100 && (shown.Length == 0 || shown.SequenceEqual(before)); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+                T shownIn = Find<T>(form);
+                if (shownIn != null)
+                    shown = read(shownIn);
+            }
+            return shown;
+        }
+
+        private static System.Collections.Generic.IEnumerable<ToolStripItem> Items(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                var strip = c as ToolStrip;
+                if (strip != null)
+                    foreach (ToolStripItem item in strip.Items) yield return item;
+                foreach (ToolStripItem item in Items(c)) yield return item;
             }
         }
 
@@ -88,6 +111,17 @@ namespace qualenix.Tests.App2
             {
                 form.Dispose();
             }
+        }
+
+        /// <summary>The list's own search: the server's search of the class's index gives the rows that match.</summary>
+        [Fact]
+        public void SearchInTheGridKeepsOnlyTheMatchingObjects()
+        {
+            string[] cells = Shown<DataGridView>("GridControl",
+                g => g.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)).ToArray(),
+                "7802");
+            Assert.Contains("АО Василёк", cells);
+            Assert.DoesNotContain("ООО Ромашка", cells);
         }
 
         [Fact]

@@ -676,6 +676,7 @@ namespace qualenix.forms
             this.ttbContent.BackColor = Color.FromArgb(0xff, 0xff, 0xc0);
             this.ttbContent.Name = "ttbContent";
             this.ttbContent.Size = new Size(200, 0x19);
+            this.ttbContent.TextBox.MinimumSize = this.ttbContent.Size; // Mono sizes a tool strip text box to its text
             this.ttbContent.ToolTipText = "Введите в это поле передаваемый контент";
             this.menuBtnContentServerCall.DisplayStyle = ToolStripItemDisplayStyle.Image;
             this.menuBtnContentServerCall.Image = (Image) resources.GetObject("menuBtnContentServerCall.Image");
