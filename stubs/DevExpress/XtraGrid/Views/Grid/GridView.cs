@@ -137,15 +137,16 @@ namespace DevExpress.XtraGrid.Views.Grid
             var args = new RowCellCustomDrawEventArgs(null, grid.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false), appearance,
                 rowHandle, column, cellValue, new GridCellInfo(column, rowHandle, state));
             CustomDrawCell(this, args);
+            // An empty colour (a handler copied one nobody set) leaves the cell's own.
             if (selected)
             {
-                style.SelectionBackColor = appearance.BackColor;
-                style.SelectionForeColor = appearance.ForeColor;
+                if (!appearance.BackColor.IsEmpty) style.SelectionBackColor = appearance.BackColor;
+                if (!appearance.ForeColor.IsEmpty) style.SelectionForeColor = appearance.ForeColor;
             }
             else
             {
-                style.BackColor = appearance.BackColor;
-                style.ForeColor = appearance.ForeColor;
+                if (!appearance.BackColor.IsEmpty) style.BackColor = appearance.BackColor;
+                if (!appearance.ForeColor.IsEmpty) style.ForeColor = appearance.ForeColor;
             }
             style.Font = appearance.Font;
         }
