@@ -1217,16 +1217,21 @@ EXPORT void *QUALENIXIndex_get_xml(item *h)
 
 EXPORT void *QUALENIXIndex_get_xml_files(item *h) { return QUALENIXIndex_get_xml(h); }
 
+/* The index's XML as a document; NULL when there is none, with the error set when it does not parse. */
+static xmlDocPtr index_doc(item *h)
+{
+	char *src = index_xml(h);
+	xmlDocPtr d = src ? xmlReadMemory(src, (int)strlen(src), NULL, "UTF-8", XML_PARSE_NOBLANKS) : NULL;
+	if (src && !d) set_err(h, "Индекс не является XML");
+	free(src);
+	return d;
+}
+
 static char *index_query(item *h, const char *xq)
 {
-	char *xml = index_xml(h), *r = NULL, *err = NULL;
-	xmlDocPtr d;
-	if (!xml) return NULL;
-	d = xmlReadMemory(xml, (int)strlen(xml), NULL, "UTF-8", XML_PARSE_NOBLANKS);
+	char *r = NULL;
+	xmlDocPtr d = index_doc(h);
 	if (d) { r = query_doc(h, d, xq); xmlFreeDoc(d); }
-	else set_err(h, "Индекс не является XML");
-	free(xml);
-	free(err);
 	return r;
 }
 
@@ -1269,8 +1274,8 @@ EXPORT vlist *QUALENIXIndex_get_indexes(item *h) { (void)h; return vl_new(); }
 /* The index's rows (its root's children) whose oid is among ids: the found rows the client loads. */
 static char *index_rows(item *h, char *ids)
 {
-	char *src = index_xml(h), *r;
-	xmlDocPtr d = src ? xmlReadMemory(src, (int)strlen(src), NULL, "UTF-8", XML_PARSE_NOBLANKS) : NULL;
+	char *r;
+	xmlDocPtr d = index_doc(h);
 	xmlBufferPtr b = xmlBufferCreate();
 	xmlNodePtr n;
 	if (d && xmlDocGetRootElement(d))
@@ -1279,7 +1284,6 @@ static char *index_rows(item *h, char *ids)
 	r = strdup((const char *)xmlBufferContent(b));
 	xmlBufferFree(b);
 	if (d) xmlFreeDoc(d);
-	free(src);
 	free(ids);
 	return r;
 }
@@ -1298,12 +1302,9 @@ EXPORT void *QUALENIXIndex_search_2(item *h, const uint16_t *wphrase, int all)
 static item *derived_index(item *h, const char *name, const char *xq, const char *mask)
 {
 	item *r;
-	char *src = index_xml(h), *res = NULL;
-	xmlDocPtr d;
-	if (!src) return NULL;
-	d = xmlReadMemory(src, (int)strlen(src), NULL, "UTF-8", XML_PARSE_NOBLANKS);
-	free(src);
-	if (!d) { set_err(h, "Индекс не является XML"); return NULL; }
+	char *res;
+	xmlDocPtr d = index_doc(h);
+	if (!d) return NULL;
 	res = query_doc(h, d, xq);
 	xmlFreeDoc(d);
 	if (!res) return NULL;
