@@ -20,9 +20,18 @@ namespace DevExpress.Mvvm {
 		object ParentViewModel { get; set; }
 	}
 	/// <summary>
+	/// What a view sees of a view model's services: it registers the services the view model asks for.
+	/// </summary>
+	public interface IServiceContainer {
+		void RegisterService(object service, bool yieldToParent = false);
+	}
+	public interface ISupportServices {
+		IServiceContainer ServiceContainer { get; }
+	}
+	/// <summary>
 	/// Services registered here; a service not found is looked for in the parent's container.
 	/// </summary>
-	public class ServiceContainer {
+	public class ServiceContainer : IServiceContainer {
 		readonly List<object> services = new List<object>();
 		readonly ISupportParentViewModel owner;
 		public ServiceContainer(ISupportParentViewModel owner) {
@@ -37,9 +46,10 @@ namespace DevExpress.Mvvm {
 			return service ?? (parent != null ? parent.ServiceContainer.GetService<T>() : null);
 		}
 	}
-	public abstract class ViewModelBase : BindableBase, ISupportParentViewModel {
+	public abstract class ViewModelBase : BindableBase, ISupportParentViewModel, ISupportServices {
 		ServiceContainer serviceContainer;
 		protected internal ServiceContainer ServiceContainer { get { return serviceContainer ?? (serviceContainer = new ServiceContainer(this)); } }
+		IServiceContainer ISupportServices.ServiceContainer { get { return ServiceContainer; } }
 		object ISupportParentViewModel.ParentViewModel { get; set; }
 		protected T GetService<T>() where T : class {
 			return ServiceContainer.GetService<T>();

@@ -48,7 +48,23 @@ namespace DevExpress.DashboardWpf.Internal {
 			return PdfPropertiesContainer.ExportToPdfGridOptions;
 		}
 		protected override InteractivityControllerBase CreateInteractivityController(DataDashboardItem dataDashboardItem) {
-			return new GridInteractivityController(TargetAxis, this, dataDashboardItem);
+			return new RowsController(this, dataDashboardItem);
+		}
+		/// <summary>
+		/// Rows follow the data the controller is handed: its behaviour maps rows and kept values
+		/// against them from then on, also in BeginUpdate and EndUpdate when OnDataLoaded runs later.
+		/// </summary>
+		class RowsController : GridInteractivityController {
+			readonly GridItemViewModelXpf owner;
+			public RowsController(GridItemViewModelXpf owner, DataDashboardItem dataDashboardItem) : base(owner.TargetAxis, owner, dataDashboardItem) {
+				this.owner = owner;
+			}
+			public override void OnDataLoaded(MultiDimensionalData mDData) {
+				owner.rows = new List<AxisPoint>();
+				if(mDData != null && !mDData.IsEmpty)
+					owner.CollectRows(mDData.GetAxisRoot(owner.TargetAxis[0]));
+				base.OnDataLoaded(mDData);
+			}
 		}
 		public void OnRowClick(int rowHandle) {
 			if(GridController != null)
@@ -65,9 +81,6 @@ namespace DevExpress.DashboardWpf.Internal {
 		protected override void OnDataLoaded(DashboardItemDataInfo result) {
 			if(GridController != null)
 				GridController.BeginUpdate();
-			rows = new List<AxisPoint>();
-			if(result.MDData != null && !result.MDData.IsEmpty)
-				CollectRows(result.MDData.GetAxisRoot(TargetAxis[0]));
 			if(GridController != null)
 				GridController.EndUpdate();
 			RaisePropertyChanged("Rows");
