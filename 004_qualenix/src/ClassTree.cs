@@ -311,8 +311,12 @@ namespace qualenix
                     if ((_tree_mode & ClassTreeMode.UseRoot) == ClassTreeMode.UseRoot)
                         AddNode(root, null, true).Expanded = true;
                     else
+                    {
+                        // The root is no node, yet its children are the top nodes: it is watched as well.
+                        Watch(root);
                         foreach (Item item in GetChildren(root))
                             AddNode(item, null, true);
+                    }
                     ExpandLevels(treeList1.Nodes, Deep);
                 }
             }
@@ -389,12 +393,15 @@ namespace qualenix
             // An empty node stands for the children until the node is first opened.
             if (with_children && MayHaveChildren(item))
                 treeList1.AppendNode(null, node);
-            if (!_watched.Contains(item))
-            {
-                item.Changed += Item_Changed;
-                _watched.Add(item);
-            }
+            Watch(item);
             return node;
+        }
+
+        private void Watch(Item item)
+        {
+            if (_watched.Contains(item)) return;
+            item.Changed += Item_Changed;
+            _watched.Add(item);
         }
 
         private void ClearNodes()
@@ -753,6 +760,18 @@ namespace qualenix
             {
                 BeginInvoke(new ItemEvent(Item_Changed), sender);
                 return;
+            }
+            // The root's children are the top nodes: the tree is built again and the opened nodes opened again.
+            if (sender == _root_item && _root_list == null && (_tree_mode & ClassTreeMode.UseRoot) != ClassTreeMode.UseRoot)
+            {
+                List<string> opened = new List<string>();
+                foreach (TreeListNode node in AllNodes(treeList1.Nodes))
+                    if (node.Expanded && node.Tag is Item)
+                        opened.Add(((Item)node.Tag).FullPath);
+                Reload();
+                foreach (TreeListNode node in AllNodes(treeList1.Nodes))
+                    if (node.Tag is Item && opened.Contains(((Item)node.Tag).FullPath))
+                        node.Expanded = true;
             }
             // Nodes already opened are read again; closed ones read the new children when opened.
             foreach (TreeListNode node in new List<TreeListNode>(AllNodes(treeList1.Nodes)))

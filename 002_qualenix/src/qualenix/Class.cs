@@ -5762,6 +5762,8 @@ namespace qualenix
                     fld.SetAttribute("Type", descr.Type);
 
                     Field nfld = new Field(fld, this);
+                    // The owner reads its fields again, as DeleteField has it.
+                    ((Item)owner).Reset();
                     NewSubItem = nfld;
                     return NewSubItem as Field;
                 }

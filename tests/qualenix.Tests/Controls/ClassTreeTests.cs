@@ -102,6 +102,46 @@ namespace qualenix.Tests.Controls
         }
 
         [Fact]
+        public void ConfiguratorTreeShowsAMovedFieldAndANewSubFieldAtOnce()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            using (var form = new Form())
+            using (var tree = new ClassTree(contracts, ClassTreeMode.ClassConfig))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                try
+                {
+                    // The class's fields are the top nodes; a change is told after a short delay.
+                    ((Field)contracts.Fields["sum"]).moveUp();
+                    for (int i = 0; i < 100 && Items(tree.treeList1.Nodes)[0].Name != "sum"; i++)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(20);
+                    }
+                    Assert.Equal(new[] { "sum", "name", "date", "client", "items" }, Items(tree.treeList1.Nodes).Select(i => i.Name));
+
+                    tree.treeList1.Nodes.First(n => ((Item)n.Tag).Name == "items").Expanded = true;
+                    contracts.CreateField((Field)contracts.Fields["items"], new FieldDescription("price", "Цена", "Integer"), false);
+                    TreeListNode items = null;
+                    for (int i = 0; i < 100 && (items == null || items.Nodes.Count < 3); i++)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(20);
+                        items = tree.treeList1.Nodes.First(n => ((Item)n.Tag).Name == "items");
+                    }
+                    Assert.True(items.Expanded);
+                    Assert.Equal(new[] { "product", "qty", "price" }, Items(items.Nodes).Select(i => i.Name));
+                }
+                finally
+                {
+                    contracts.ReloadClassFromServer();
+                    contracts.Reset();
+                }
+            }
+        }
+
+        [Fact]
         public void FieldTreeOfAClassShowsItsFieldsAndGivesTheFieldPath()
         {
             using (var form = new Form())
