@@ -188,7 +188,7 @@ namespace qualenix
                         // CheckMethodByViewContext.
                         if (CheckMethodByViewContext(score, ViewContext)) continue;
 
-                        var item = new ToolStripMenuItem(score.Label) { Tag = score, ImageIndex = score.ImageIndex, ToolTipText = score.DisplayName };
+                        var item = new ToolStripMenuItem(score.Label) { Tag = new RunableStruct(score, ViewContext, ViewContext), ImageIndex = score.ImageIndex, ToolTipText = score.DisplayName };
                         item.Click += view_Click;
                         tbView.DropDownItems.Add(item);
                         // The owner exists only after the item is added, so the 32-pixel image
@@ -396,8 +396,8 @@ namespace qualenix
 
         private void view_Click(object sender, EventArgs e)
         {
-            if (((ToolStripItem)sender).Tag is Method method)
-                OnViewClick?.Invoke(method.Name);
+            if (((ToolStripItem)sender).Tag is RunableStruct rs)
+                OnViewClick?.Invoke(rs.Method.Name);
         }
 
         private void item_Click(object sender, EventArgs e)

@@ -36,5 +36,25 @@ namespace qualenix.Tests.App2
                 }
             }
         }
+
+        [Fact]
+        public void TheViewMenuHidesTheCommandsTheirStateHides()
+        {
+            using (var form = new Form())
+            {
+                var bar = new ViewToolBar();
+                form.Controls.Add(bar);
+                bar.ViewContext = core.Clients;
+                form.Show();
+                Application.DoEvents();
+                var view = bar.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripDropDownButton>().Single(b => b.Name == "tbView");
+                view.ShowDropDown();
+                ToolStripItem[] items = view.DropDownItems.Cast<ToolStripItem>().ToArray();
+                view.HideDropDown();
+                // The class has no static fields: its static data is not offered; its settings are.
+                Assert.False(items.Single(i => i.Text == "Общие данные").Available);
+                Assert.True(items.Single(i => i.Text == "Настройка").Available);
+            }
+        }
     }
 }
