@@ -1067,8 +1067,24 @@ EXPORT int QUALENIXObject_is_inbase(item *h)
 
 /* ---------- packs and indexes ---------- */
 
-/* The objects of the class in the packs the mask admits, as one <PACK Name=mask> document. */
-static xmlDocPtr pack_doc(xmlNodePtr c, const char *mask, const char *user)
+/* Whether the object passes the class's filter (an XPath predicate on its OBJECT; none: all pass). */
+static int passes(xmlNodePtr o, const char *f)
+{
+	char *err = NULL, *e;
+	xmlXPathObjectPtr r;
+	int ok;
+	if (!f) return 1;
+	e = xprintf("self::*[%s]", f);
+	r = eval_xpath(g_store, obj_xml(o), e, &err);
+	ok = r && r->type == XPATH_NODESET && r->nodesetval && r->nodesetval->nodeNr > 0;
+	if (r) xmlXPathFreeObject(r);
+	free(err);
+	free(e);
+	return ok;
+}
+
+/* The objects of the class in the packs the mask admits that pass the filter f, as one <PACK Name=mask> document. */
+static xmlDocPtr pack_doc(xmlNodePtr c, const char *mask, const char *user, const char *f)
 {
 	xmlDocPtr d = xmlNewDoc(BAD_CAST "1.0");
 	xmlNodePtr p = xmlNewNode(NULL, BAD_CAST "PACK"), o;
@@ -1077,7 +1093,7 @@ static xmlDocPtr pack_doc(xmlNodePtr c, const char *mask, const char *user)
 	xmlSetProp(p, BAD_CAST "Name", BAD_CAST (mask ? mask : "*"));
 	xmlSetProp(p, BAD_CAST "cid", BAD_CAST attr(c, "i"));
 	for (o = c->children; o; o = o->next)
-		if (obj_listed(o) && mask_match(mask, attr(o, "p")) && user_mask_ok(o, user))
+		if (obj_listed(o) && mask_match(mask, attr(o, "p")) && user_mask_ok(o, user) && passes(o, f))
 			xmlAddChild(p, xmlDocCopyNode(obj_xml(o), d, 1));
 	return d;
 }
@@ -1097,7 +1113,7 @@ EXPORT void *QUALENIXPack_xquery(item *h, const uint16_t *wxq)
 	char *xq = u8(wxq), *r = NULL;
 	qc_lock();
 	if (hcheck(h) && h->type == T_PACK && alive(h->node)) {
-		xmlDocPtr d = pack_doc(h->node, h->s1, NULL);
+		xmlDocPtr d = pack_doc(h->node, h->s1, NULL, NULL);
 		r = query_doc(h, d, xq);
 		xmlFreeDoc(d);
 	}
@@ -1111,7 +1127,7 @@ EXPORT void *QUALENIXPack_get_xml(item *h)
 	char *r = NULL;
 	qc_lock();
 	if (hcheck(h) && h->type == T_PACK && alive(h->node)) {
-		xmlDocPtr d = pack_doc(h->node, h->s1, NULL);
+		xmlDocPtr d = pack_doc(h->node, h->s1, NULL, NULL);
 		r = node_xml(xmlDocGetRootElement(d));
 		xmlFreeDoc(d);
 	}
@@ -1129,7 +1145,7 @@ static int by_name(const void *a, const void *b)
 
 /* The "Names" index: <X cid><V name oid/>...</X>, sorted by name; a name is @name, else the
  * class's name expression (the query's "else (...)") when libxml2 can evaluate it. */
-static char *names_index(xmlNodePtr c, const char *mask, const char *user, const char *xq)
+static char *names_index(xmlNodePtr c, const char *mask, const char *user, const char *xq, const char *f)
 {
 	xmlNodePtr x = xmlNewNode(NULL, BAD_CAST "X"), o, *vs = NULL;
 	char *xname = NULL, *r;
@@ -1144,7 +1160,7 @@ static char *names_index(xmlNodePtr c, const char *mask, const char *user, const
 		xmlNodePtr v, ox;
 		const char *nm;
 		char *calc = NULL;
-		if (!obj_listed(o) || !mask_match(mask, attr(o, "p")) || !user_mask_ok(o, user)) continue;
+		if (!obj_listed(o) || !mask_match(mask, attr(o, "p")) || !user_mask_ok(o, user) || !passes(o, f)) continue;
 		ox = obj_xml(o);
 		nm = attr(ox, "name");
 		if (!*nm && xname) {
@@ -1176,31 +1192,68 @@ static const char *base_name(const char *name)
 	return s ? s + 1 : (name ? name : "");
 }
 
+/* The class's filter, which the client puts on every PACK/OBJECT of an index's query (Class.GetIndex): the query
+ * without it, the filter in *f; a query with no such filter (or one libxml2 can't compile) stays, *f NULL. */
+static char *unfilter(const char *xq, char **f)
+{
+	const char *s = strstr(xq, "PACK/OBJECT["), *e, *p;
+	char *pat, *r, *w, q = 0;
+	int depth = 0, all = 0, with = 0;
+	xmlXPathCompExprPtr c;
+	*f = NULL;
+	if (!s) return xstrdup(xq);
+	for (e = s += 11; *e; e++)
+		if (q) { if (*e == q) q = 0; }
+		else if (*e == '\'' || *e == '"') q = *e;
+		else if (*e == '[') depth++;
+		else if (*e == ']' && !--depth) break;
+	if (!*e) return xstrdup(xq);
+	pat = xprintf("PACK/OBJECT%.*s", (int)(e + 1 - s), s);
+	for (p = xq; (p = strstr(p, "PACK/OBJECT")); p += 11) all++;
+	for (p = xq; (p = strstr(p, pat)); p += strlen(pat)) with++;
+	r = xprintf("self::*%.*s", (int)(e + 1 - s), s);
+	c = all == with ? xmlXPathCompile(BAD_CAST r) : NULL;
+	free(r);
+	if (!c) { free(pat); return xstrdup(xq); }
+	xmlXPathFreeCompExpr(c);
+	*f = strndup(s + 1, e - s - 1);
+	w = r = malloc(strlen(xq) + 1);
+	for (p = xq; *p; )
+		if (!strncmp(p, pat, strlen(pat))) { memcpy(w, "PACK/OBJECT", 11); w += 11; p += strlen(pat); }
+		else *w++ = *p++;
+	*w = 0;
+	free(pat);
+	return r;
+}
+
 /* An index's XML: its query over its pack document (a union or cascade index: over its source
- * index's XML, kept in s4 of the handle that made it). */
+ * index's XML, kept in s4 of the handle that made it); the objects are those that pass the class's filter. */
 static char *index_xml(item *h)
 {
 	xmlDocPtr d;
-	char *r;
-	if (!strcmp(base_name(h->s1), "Names") && !h->s2[0]) return names_index(h->node, h->s3, h->s4, NULL);
-	if (!strcmp(base_name(h->s1), "Names") && strstr(h->s2, "//PACK/OBJECT")) return names_index(h->node, h->s3, h->s4, h->s2);
+	char *f, *xq = unfilter(h->s2, &f), *r;
+	if (!strcmp(base_name(h->s1), "Names") && (!xq[0] || strstr(xq, "//PACK/OBJECT")))
+		r = names_index(h->node, h->s3, h->s4, xq[0] ? xq : NULL, f);
 	/* The Grid and Tree queries (element x { for $a in //PACK/OBJECT group by $a/@oid return
 	 * element O {...} }) get the objects with their stored values: computed fields are not evaluated. */
-	if (!h->s2[0] || !strcmp(h->s2, "*") || ((!strcmp(base_name(h->s1), "Grid") || !strcmp(base_name(h->s1), "Tree"))
-	                                          && strstr(h->s2, "for $a in //PACK/OBJECT group by $a/@oid"))) {
-		d = pack_doc(h->node, h->s3, h->s4);
+	else if (!xq[0] || !strcmp(xq, "*") || ((!strcmp(base_name(h->s1), "Grid") || !strcmp(base_name(h->s1), "Tree"))
+	                                          && strstr(xq, "for $a in //PACK/OBJECT group by $a/@oid"))) {
+		d = pack_doc(h->node, h->s3, h->s4, f);
 		r = node_xml(xmlDocGetRootElement(d));
 		xmlFreeDoc(d);
-		return r;
 	}
-	d = pack_doc(h->node, h->s3, h->s4);
-	r = query_doc(h, d, h->s2);
-	xmlFreeDoc(d);
-	if (r && *r != '<') {
-		char *w = xprintf("<X>%s</X>", r);
-		free(r);
-		r = w;
+	else {
+		d = pack_doc(h->node, h->s3, h->s4, f);
+		r = query_doc(h, d, xq);
+		xmlFreeDoc(d);
+		if (r && *r != '<') {
+			char *w = xprintf("<X>%s</X>", r);
+			free(r);
+			r = w;
+		}
 	}
+	free(xq);
+	free(f);
 	return r;
 }
 

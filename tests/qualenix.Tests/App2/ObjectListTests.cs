@@ -19,7 +19,7 @@ namespace qualenix.Tests.App2
             this.core = core;
         }
 
-        private string[] Shown<T>(string command, Func<T, string[]> read, string search = null) where T : Control
+        private string[] Shown<T>(string command, Func<T, string[]> read, string search = null, Class cls = null) where T : Control
         {
             // The grid loads on a worker task and binds on the UI thread's context; the thread's own context comes back
             // after, so later tests' server events are not posted to a loop nobody runs.
@@ -27,7 +27,7 @@ namespace qualenix.Tests.App2
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             try
             {
-                using (var form = new ViewForm(core.Clients, command))
+                using (var form = new ViewForm(cls ?? core.Clients, command))
                 {
                     form.Show();
                     string[] shown = Read(form, read, new string[0]);
@@ -122,6 +122,28 @@ namespace qualenix.Tests.App2
                 "7802");
             Assert.Contains("АО Василёк", cells);
             Assert.DoesNotContain("ООО Ромашка", cells);
+        }
+
+        /// <summary>A class's filter ('Фильтр'): its list shows the objects that pass it.</summary>
+        [Fact]
+        public void GridOfAFilteredClassListsTheObjectsThatPassTheFilter()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            contracts.Filter = "@sum > 1500";
+            try
+            {
+                string[] cells = Shown<DataGridView>("GridControl",
+                    g => g.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)).ToArray(),
+                    cls: contracts);
+                Assert.Contains("Д-2", cells);
+                Assert.DoesNotContain("Д-1", cells);
+            }
+            finally
+            {
+                contracts.ReloadClassFromServer();
+                contracts.Reset();
+                contracts.Indexes.Clear();
+            }
         }
 
         [Fact]
