@@ -42,8 +42,8 @@ namespace qualenix {
     {
       // Only this constructor creates the empty-state label. The parameterless one leaves it null.
       EmptyString = new Label(){Text = "Изменений не найдено", Dock = DockStyle.Fill};
-      Parent = parent;
       _item = item;
+      Parent = parent;
     }
 
     void GetBackupInfo(){

@@ -60,8 +60,8 @@ namespace qualenix
 		    _filtered = filtered;
             string msg = _filtered ? "Изменений объекта не найдено" : "Изменений объектов не найдено";
 		    EmptyString = new System.Windows.Forms.Label {Text = msg, Dock = DockStyle.Fill};
-			Parent = parent;
 			_item = item;
+			Parent = parent;
 		}
 
 

@@ -445,6 +445,8 @@ static uint64_t fnv_s(uint64_t h, const xmlChar *s) { return s ? fnv(h, s, strle
  *   for $v in S [let $k := K group by $k | group by K] [order by K [ascending|descending]] return R
  *   for $v [at $i] in S, let $v := E, where C ... return R    (without group by / order by)
  *   if (C) then A else B, and /$v[p] (the items of $v that p holds for)
+ *   A < B, A <= B, A > B, A >= B  as strings where neither side is a number (a numeric literal or a
+ *                                 numeric function's result), as XQuery compares untyped values
  *   element N { E }, element { N } { E }, attribute N { E }   (new nodes, in the atoms document)
  *   delete node(s) T, replace value of node T with E, insert node(s) S into T   (updates of the
  *                                 queried document, applied once all of the query is evaluated)
@@ -613,6 +615,45 @@ static char *literal_prefixes(const char *e)
     }
     *o = 0;
     return r;
+}
+
+/* The length of the token at s[j] that ends an operand of a comparison: a comma, = != := < >, or
+ * a keyword that ends an expression (0 for anything else). */
+static int operand_end(const char *s, int j)
+{
+    static const char *const words[] = { "and", "or", "return", "then", "else", "where", "in", "order",
+        "group", "let", "for", "satisfies", NULL };
+    if (strchr(",=!<>", s[j])) return 1;
+    if (s[j] == ':' && s[j + 1] == '=') return 2;
+    for (int k = 0; words[k] && (j == 0 || !word_char(s[j - 1])); k++)
+        if (!strncmp(s + j, words[k], strlen(words[k])) && !word_char(s[j + strlen(words[k])])) return (int)strlen(words[k]);
+    return 0;
+}
+
+/* A < B (and <=, >, >=) is written as __compare(A, B, '<'), which compares as XQuery's general
+ * comparison does (f_compare); e is freed. */
+static char *comparisons(char *e)
+{
+    for (;;) {
+        int open[64], d = 0, p, a, b, l, r, n;
+        for (p = 0; e[p] && e[p] != '<' && e[p] != '>'; p++) {
+            if (e[p] == '\'' || e[p] == '"') p = skip(e, p);
+            else if (strchr("([{", e[p]) && d < 64) open[d++] = p;
+            else if (strchr(")]}", e[p]) && d) d--;
+        }
+        if (!e[p]) return e;
+        a = d ? open[d - 1] + 1 : 0;
+        b = d ? skip(e, open[d - 1]) : (int)strlen(e);
+        n = e[p + 1] == '=' ? 2 : 1;
+        for (l = a, r = a; r < p; r = skip(e, r) + 1)
+            if (operand_end(e, r)) l = r + operand_end(e, r);
+        for (r = p + n; r < b && !operand_end(e, r); r = skip(e, r) + 1) ;
+        if (r > b) r = b;
+        char *w = malloc(strlen(e) + 32);
+        sprintf(w, "%.*s__compare(%.*s, %.*s, '%.*s')%s", l, e, p - l, e + l, r - p - n, e + p + n, n, e + p, e + r);
+        free(e);
+        e = w;
+    }
 }
 
 /* Whether e holds an XQuery Update expression (insert, delete, replace, rename), at any depth. */
@@ -1430,6 +1471,37 @@ static void f_select(xmlXPathParserContextPtr ctxt, int nargs)
     xmlFree(sep);
 }
 
+/* __compare(A, B, op): A op B (op < <= > >=) as XQuery's general comparison of untyped values:
+ * as numbers (XPath 1.0) where a side is a number, else as strings in code point order, true when
+ * an item of A and an item of B compare so. */
+static void f_compare(xmlXPathParserContextPtr ctxt, int nargs)
+{
+    CHECK_ARITY(3);
+    xmlChar *op = xmlXPathPopString(ctxt);
+    xmlXPathObjectPtr b = valuePop(ctxt), a = valuePop(ctxt);
+    int less = op[0] == '<', strict = op[1] != '=', hit = 0;
+    if (a->type == XPATH_NUMBER || b->type == XPATH_NUMBER || a->type == XPATH_BOOLEAN || b->type == XPATH_BOOLEAN) {
+        valuePush(ctxt, a);
+        valuePush(ctxt, b);
+        hit = xmlXPathCompareValues(ctxt, less, strict);
+    } else {
+        a = as_seq(a);
+        b = as_seq(b);
+        for (int i = 0; i < a->nodesetval->nodeNr && !hit; i++)
+            for (int j = 0; j < b->nodesetval->nodeNr && !hit; j++) {
+                xmlChar *x = xmlXPathCastNodeToString(a->nodesetval->nodeTab[i]), *y = xmlXPathCastNodeToString(b->nodesetval->nodeTab[j]);
+                int c = xmlStrcmp(x, y);
+                hit = less ? c < 0 || (!strict && !c) : c > 0 || (!strict && !c);
+                xmlFree(x);
+                xmlFree(y);
+            }
+        xmlXPathFreeObject(a);
+        xmlXPathFreeObject(b);
+    }
+    xmlFree(op);
+    valuePush(ctxt, xmlXPathNewBoolean(hit));
+}
+
 static xmlXPathContextPtr new_context(xmlDocPtr doc)
 {
     static const struct { const char *ns, *name; xmlXPathFunction f; } fns[] = {
@@ -1438,7 +1510,7 @@ static xmlXPathContextPtr new_context(xmlDocPtr doc)
         { NULL, "lower-case", f_lower_case }, { NULL, "upper-case", f_upper_case },
         { NULL, "ends-with", f_ends_with }, { "xs", "string", f_xs_string },
         { "qualenix", "first", f_first }, { "qualenix", "last", f_last }, { "qualenix", "left", f_left },
-        { "qualenix", "num", f_num }, { "qualenix", "select", f_select } };
+        { "qualenix", "num", f_num }, { "qualenix", "select", f_select }, { NULL, "__compare", f_compare } };
     xmlXPathContextPtr c = xmlXPathNewContext(doc);
     xmlXPathRegisterNs(c, BAD_CAST "qualenix", QUALENIX_NS);
     xmlXPathRegisterNs(c, BAD_CAST "xs", XS_NS);
@@ -1460,7 +1532,7 @@ static xmlXPathObjectPtr evaluate(xmlNodePtr n, xmlXPathCompExprPtr comp, const 
     begin_errors();
     xmlXPathObjectPtr r;
     if (comp) { qctx->node = n; r = xmlXPathCompiledEval(comp, qctx); }
-    else { char *e = literal_prefixes(text), *t = cut(e, 0, (int)strlen(e)); r = seq(t, n); free(t); free(e); }
+    else { char *e = comparisons(literal_prefixes(text)), *t = cut(e, 0, (int)strlen(e)); r = seq(t, n); free(t); free(e); }
     if (r && npend && (r->type != XPATH_NODESET || (r->nodesetval && r->nodesetval->nodeNr))) {
         xmlXPathFreeObject(r);
         r = fail("A query that updates the document gives no values", text);
@@ -2411,7 +2483,7 @@ EXPORT void *XQuery_create(const uint16_t *text, int32_t flags)
     LOCK;
     xq *q = calloc(1, sizeof *q);
     char *s = to_utf8(text);
-    q->text = s ? literal_prefixes(s) : NULL;
+    q->text = s ? comparisons(literal_prefixes(s)) : NULL;
     free(s);
     xmlXPathContextPtr ctx = new_context(probe_doc);
     begin_errors();

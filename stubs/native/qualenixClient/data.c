@@ -2,7 +2,7 @@
  * Stand-in for the application server's client library (qualenixClient.dll); there is no real
  * server behind it. This file: classes, objects, packs, indexes, users and roles over the
  * in-memory store (QUALENIXClass_, QUALENIXObject_, QUALENIXPack_, QUALENIXIndex_, QUALENIXUser_,
- * QUALENIXRole_). Saved objects keep their earlier versions as history (backup) entries. Queries
+ * QUALENIXRole_). Saved objects and classes keep their earlier versions as history (backup) entries. Queries
  * are evaluated as XPath 1.0 by libxml2; a form it does not evaluate is an error (get_error), except
  * the "Names" index, which is computed here, and the "Grid" and "Tree" indexes (see index_xml).
  */
@@ -57,9 +57,12 @@ xmlNodePtr new_domain(xmlNodePtr parent, const char *name, const char *type)
 	return d;
 }
 
+/* A history entry of an object (O) or a class (C): a copy of its XML before a save or a removal,
+ * with the kind of the change as the client's BackupItems name it (1 a removed object, 2 a saved
+ * class, 4 a saved object). */
 static void add_history(xmlNodePtr o, const char *kind)
 {
-	xmlNodePtr x = obj_xml(o), hst;
+	xmlNodePtr x = is_el(o, "C") ? class_xml(o) : obj_xml(o), hst;
 	char *d = now_stamp(1), *t = now_stamp(2), *i = new_oid();
 	if (!x) return;
 	hst = xmlNewChild(o, NULL, BAD_CAST "HIST", NULL);
@@ -72,14 +75,20 @@ static void add_history(xmlNodePtr o, const char *kind)
 	free(d); free(t); free(i);
 }
 
-/* Replaces the object's XML (its oid kept); with history the version it replaces is kept. */
+/* Replaces the object's XML (its oid kept, its version counted on, update the time); with history
+ * the version it replaces is kept. */
 static int obj_store(xmlNodePtr o, const char *xml, int history, char **err)
 {
 	xmlNodePtr n = parse_el(xml, err), old;
-	if (!n) return 0;
+	char *v, *t = now_stamp(0);
+	if (!n) { free(t); return 0; }
 	xmlSetProp(n, BAD_CAST "oid", BAD_CAST attr(o, "i"));
 	old = obj_xml(o);
-	if (old && history && obj_listed(o)) add_history(o, "1");
+	v = xprintf("%d", (old && obj_listed(o) ? atoi(attr(old, "version")) : 0) + 1);
+	xmlSetProp(n, BAD_CAST "version", BAD_CAST v);
+	xmlSetProp(n, BAD_CAST "update", BAD_CAST t);
+	free(v); free(t);
+	if (old && history && obj_listed(o)) add_history(o, "4");
 	if (old) { xmlUnlinkNode(old); xmlFreeNode(old); }
 	if (o->children) xmlAddPrevSibling(o->children, n); else xmlAddChild(o, n);
 	return 1;
@@ -568,12 +577,16 @@ static void sync_class(xmlNodePtr c)
 	}
 }
 
-static int put_class_xml(item *h, xmlNodePtr c, const char *xml)
+/* With history the definition it replaces is kept; Update is the time of the change. */
+static int put_class_xml(item *h, xmlNodePtr c, const char *xml, int history)
 {
-	char *err = NULL;
+	char *err = NULL, *t;
 	xmlNodePtr n = parse_el(xml, &err), old = class_xml(c);
 	if (!n) { set_err(h, "%s", err); free(err); return 0; }
 	if (!is_el(n, "CLASS")) { set_err(h, "Ожидается элемент CLASS"); xmlFreeNode(n); return 0; }
+	xmlSetProp(n, BAD_CAST "Update", BAD_CAST(t = now_stamp(0)));
+	free(t);
+	if (old && history) add_history(c, "2");
 	if (old) { xmlUnlinkNode(old); xmlFreeNode(old); }
 	if (c->children) xmlAddPrevSibling(c->children, n); else xmlAddChild(c, n);
 	sync_class(c);
@@ -589,7 +602,7 @@ EXPORT item *QUALENIXClass_create_class_by_xml(item *h, const uint16_t *wxml)
 		id = new_oid();
 		xmlNodePtr c = new_class(h->node, id, "");
 		free(id);
-		if (put_class_xml(h, c, xml)) { r = hwrap(c); fire_update(h->node, EV_CREATE, ""); }
+		if (put_class_xml(h, c, xml, 0)) { r = hwrap(c); fire_update(h->node, EV_CREATE, ""); }
 		else { xmlUnlinkNode(c); xmlFreeNode(c); }
 	}
 	qc_unlock();
@@ -602,7 +615,7 @@ EXPORT int QUALENIXClass_save(item *h, const uint16_t *wxml)
 	char *xml = u8(wxml);
 	int r = 0;
 	qc_lock();
-	if (cls(h) && (r = put_class_xml(h, h->node, xml))) fire_update(h->node, EV_UPDATE, "");
+	if (cls(h) && (r = put_class_xml(h, h->node, xml, 1))) fire_update(h->node, EV_UPDATE, "");
 	qc_unlock();
 	free(xml);
 	return r;
@@ -765,12 +778,14 @@ EXPORT int QUALENIXClass_get_access(item *h, const uint16_t *wid)
 	return r;
 }
 
-/* Backup: every saved or removed object keeps its earlier version as a HIST entry (d, t, u, k). */
+/* Backup: every saved or removed object and every saved class keeps its earlier version as a HIST
+ * entry (d, t, u, k). */
 static void each_hist(xmlNodePtr c, void (*fn)(xmlNodePtr o, xmlNodePtr hst, void *ctx), void *ctx)
 {
 	xmlNodePtr o, hst;
 	for (o = c->children; o; o = o->next)
-		if (is_el(o, "O"))
+		if (is_el(o, "HIST")) fn(c, o, ctx);
+		else if (is_el(o, "O"))
 			for (hst = o->children; hst; hst = hst->next)
 				if (is_el(hst, "HIST")) fn(o, hst, ctx);
 	for (hst = server_el("TRASH")->children; hst; hst = hst->next)
@@ -820,7 +835,7 @@ static void add_info(xmlNodePtr o, xmlNodePtr hst, void *p)
 }
 
 /* <DATASET><METADATA>ATTR per column</METADATA><DATA><R k o i d t u/></DATA></DATASET>: k is the kind
- * (1, an object's version); the client reads a data set's columns from METADATA. */
+ * (see add_history), o the object's or the class's id; the client reads a data set's columns from METADATA. */
 EXPORT void *QUALENIXClass_get_backup_info(item *h, const uint16_t *wmask, int types)
 {
 	static const char *const cols[][2] = { { "d", "Дата" }, { "t", "Время" }, { "u", "Пользователь" },
@@ -873,7 +888,8 @@ EXPORT void *QUALENIXClass_get_backup_item_xml(item *h, const uint16_t *wdir, in
 		int n = 0;
 		for (tok = strtok_r(ids, " ;", &save); tok; tok = strtok_r(NULL, " ;", &save)) {
 			xmlNodePtr e = hist(h->node, dir, tok);
-			if (e && obj_xml(e)) { xmlAddChild(x, xmlCopyNode(obj_xml(e), 1)); n++; }
+			xmlNodePtr v = e ? (obj_xml(e) ? obj_xml(e) : class_xml(e)) : NULL;
+			if (v) { xmlAddChild(x, xmlCopyNode(v, 1)); n++; }
 		}
 		if (n == 1) r = node_xml(x->children);
 		else if (n > 1) r = node_xml(x);

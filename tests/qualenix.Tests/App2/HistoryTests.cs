@@ -1,4 +1,7 @@
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
+using DevExpress.XtraGrid.Views.BandedGrid;
 using qualenix.Tests.Core;
 using Xunit;
 
@@ -54,6 +57,50 @@ namespace qualenix.Tests.App2
 
             Assert.NotEqual(0, ShownChangesOf(mine.oid, mine));
             Assert.Equal(0, ShownChangesOf(other.oid, mine));
+        }
+
+        private static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                T found = c as T ?? Find<T>(c);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void CompareWithThePreviousVersionFindsTheEarlierSave()
+        {
+            Object obj = core.Clients.GetObject("000000000000113");
+            // the history's times are whole seconds; an earlier change is one of an earlier time
+            Thread.Sleep(1100);
+            obj.Root.SetAttribute("city", "Томск");
+            Assert.True(obj.Save());
+            Thread.Sleep(1100);
+            obj.Root.SetAttribute("inn", "5403000013");
+            Assert.True(obj.Save());
+
+            using (var form = new Form())
+            {
+                form.Show();
+                // as the object's command makes it: the host exists, so Load runs as the parent is set
+                var history = new ObjectHistoryControl(form, obj, true) { Dock = DockStyle.Fill };
+                Application.DoEvents();
+                var grid = Find<global::DevExpress.XtraGrid.GridControl>(history);
+                var view = (BandedGridView)grid.FocusedView;
+                int last = history.DataSource.Count - 1;
+                view.FocusedRowHandle = last;
+                view.ClearSelection();
+                view.SelectRow(last);
+                grid.ContextMenuStrip.Show(grid, 0, 0);
+                grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Сравнить с предыдущей версией").PerformClick();
+                grid.ContextMenuStrip.Close();
+
+                // the last row holds the object as the first save left it, the one before it as it was before
+                using (Form shown = Application.OpenForms.Cast<Form>().Single(f => Find<ObjectsComparer>(f) != null))
+                    Assert.Equal(new[] { "city" }, Find<ObjectsComparer>(shown).Changes);
+            }
         }
     }
 }

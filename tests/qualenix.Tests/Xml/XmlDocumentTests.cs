@@ -124,6 +124,21 @@ namespace qualenix.Tests.Xml
         }
 
         [Fact]
+        public void UntypedValuesCompareAsStringsWhereNeitherSideIsANumber()
+        {
+            // the history's earlier changes (ObjectHistoryControl, BackupControl): days and times compared as text
+            using (var doc = new xmlDocument("<DATA><R i=\"a\" d=\"2026-12-13\" t=\"23:00:00\"/><R i=\"b\" d=\"2026-12-14\" t=\"09:00:00\"/><R i=\"c\" d=\"2026-12-14\" t=\"10:00:00\"/></DATA>"))
+            {
+                Assert.Equal("a b", doc.XQuery("string-join(DATA/R[(@d='2026-12-14' and @t < '10:00:00') or @d<'2026-12-14']/@i, ' ')"));
+                Assert.Equal("c", doc.XQuery("string-join(DATA/R[@d >= '2026-12-14' and @t>='10:00:00']/@i, ' ')"));
+                Assert.Equal("true", doc.XQuery("string('10' < '9')"));
+                // a number on either side: as numbers
+                Assert.Equal("b", doc.XQuery("string-join(DATA/R[substring(@t, 1, 2) < 10]/@i, ' ')"));
+                Assert.Equal("false", doc.XQuery("string(count(DATA/R) <= 2)"));
+            }
+        }
+
+        [Fact]
         public void UpdatesTheClientSendsChangeTheQueriedDocument()
         {
             // ObjectHistoryControl keeps one object's rows: nodes chosen by let/for/where, then deleted
