@@ -113,7 +113,7 @@ namespace qualenix.Tests.Server
             o.Save();
 
             Assert.Equal(new[] { 6, 6 }, events);
-            string info = cls.GetBackupInfo("*", QUALENIXClass.BackupItems.Item);
+            string info = cls.GetBackupInfo("*", QUALENIXClass.BackupItems.Documents);
             Assert.Contains("o=\"" + o.oid + "\"", info);
             using (var x = new xmlDocument(info))
             using (var history = new HistoryDataSet(x.Root))
@@ -125,7 +125,7 @@ namespace qualenix.Tests.Server
             string entry;
             using (var updates = new xmlDocument(o.RemoteObject.Updates))
                 entry = updates.Root.SelectElement("U").GetAttribute("i");
-            Assert.Contains("А-1", cls.GetBackupItemXML("", QUALENIXClass.BackupItems.Item, entry));
+            Assert.Contains("А-1", cls.GetBackupItemXML("", QUALENIXClass.BackupItems.Documents, entry));
             o.Remove();
         }
 
