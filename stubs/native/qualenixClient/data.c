@@ -14,8 +14,9 @@
 /* ---------- store helpers ---------- */
 
 xmlNodePtr class_xml(xmlNodePtr cls) { return child_el(cls, "CLASS"); }
-xmlNodePtr obj_xml(xmlNodePtr o) { return child_el(o, "OBJECT"); }
-int obj_listed(xmlNodePtr o) { return is_el(o, "O") && strcmp(attr(o, "new"), "1"); }
+/* An object's XML: OBJECT, or STATIC for a class's static data (the object with the class's id), which no list holds. */
+xmlNodePtr obj_xml(xmlNodePtr o) { xmlNodePtr x = child_el(o, "OBJECT"); return x ? x : child_el(o, "STATIC"); }
+int obj_listed(xmlNodePtr o) { return is_el(o, "O") && strcmp(attr(o, "new"), "1") && child_el(o, "OBJECT"); }
 
 xmlNodePtr find_object(xmlNodePtr cls, const char *oid)
 {
@@ -936,7 +937,7 @@ static int save(item *h, const uint16_t *wxml)
 	if (obj(h)) {
 		if (!is_el(h->node, "O")) set_err(h, "Версию из истории сохранить нельзя");
 		else if ((r = obj_store(h->node, xml, 1, &err))) {
-			int was_new = !obj_listed(h->node);
+			int was_new = !strcmp(attr(h->node, "new"), "1");
 			set_attr(h->node, "new", NULL);
 			clear_err(h);
 			changed_object(h->node->parent, h->node, was_new ? EV_CREATE : EV_UPDATE, was_new ? "OnAfterCreate" : "OnAfterSave");
