@@ -312,8 +312,9 @@ namespace qualenix
                         AddNode(root, null, true).Expanded = true;
                     else
                     {
-                        // The root is no node, yet its children are the top nodes: it is watched as well.
-                        Watch(root);
+                        // The configured class is no node, yet its children are the top nodes: the configurator watches it too.
+                        if (BaseMode == ClassTreeMode.ClassConfig)
+                            Watch(root);
                         foreach (Item item in GetChildren(root))
                             AddNode(item, null, true);
                     }
@@ -761,8 +762,8 @@ namespace qualenix
                 BeginInvoke(new ItemEvent(Item_Changed), sender);
                 return;
             }
-            // The root's children are the top nodes: the tree is built again and the opened nodes opened again.
-            if (sender == _root_item && _root_list == null && (_tree_mode & ClassTreeMode.UseRoot) != ClassTreeMode.UseRoot)
+            // The configured class's children are the top nodes: the tree is built again and the opened nodes opened again.
+            if (sender == _root_item && _tree_mode == ClassTreeMode.ClassConfig)
             {
                 List<string> opened = new List<string>();
                 foreach (TreeListNode node in AllNodes(treeList1.Nodes))
