@@ -21,7 +21,7 @@ namespace qualenix
 		{
 			get
 			{
-				return "ItemControl";
+				return "ObjectView";
 			}
 		}
 

@@ -107,8 +107,10 @@ namespace qualenix.Visual.Grid
             Control nc = null;
             if (splitContainerControl1.Panel2.Controls.Count > 0)
                 nc = splitContainerControl1.Panel2.Controls[0];
-            if (RunContext != null)
-                ViewForm.AddItemView(RunContext, (RunContext as QualenixItem).DefaultView);
+            // The view is run into Panel2; an object's editor starts hidden, its host shows it.
+            Control view = RunContext == null ? null : RunContext.Run(splitContainerControl1.Panel2, (RunContext as QualenixItem).DefaultView) as Control;
+            if (view != null)
+                view.Visible = true;
             if (nc != null)
                 nc.Dispose();
         }

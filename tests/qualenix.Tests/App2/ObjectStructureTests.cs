@@ -1,0 +1,57 @@
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraTreeList.Nodes;
+using qualenix.Tests.Core;
+using qualenix.Visual.Grid;
+using Xunit;
+
+namespace qualenix.Tests.App2
+{
+    /// <summary>'Структура объектов' (Init.StructureControl): the class's objects on the left, the clicked one's editor on
+    /// the right.</summary>
+    [Collection("Core")]
+    public class ObjectStructureTests
+    {
+        private readonly CoreFixture core;
+
+        public ObjectStructureTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        private static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                T found = c as T ?? Find<T>(c);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void AClickedObjectsEditorShowsBesideTheList()
+        {
+            using (var form = new ViewForm(core.Clients, "StructureControl"))
+            {
+                form.Show();
+                Application.DoEvents();
+                var structure = Find<ObjectStructureControl>(form);
+                var list = Find<CheckBoxControl>(structure);
+                Object obj = list.Nodes.Cast<TreeListNode>().Select(n => n.Tag).OfType<Object>().First(o => o.oid == "000000000000112");
+                list.FocusItem(obj);
+                for (int i = 0; i < 50; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                SplitContainerControl split = Find<SplitContainerControl>(structure);
+                var editor = split.Panel2.Controls.OfType<ObjectControl>().SingleOrDefault();
+                Assert.NotNull(editor);
+                Assert.True(editor.Visible);
+                Assert.Equal(obj.oid, editor.Object.oid);
+            }
+        }
+    }
+}
