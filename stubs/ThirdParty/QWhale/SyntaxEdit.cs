@@ -132,6 +132,10 @@ namespace QWhale.Editor
         public SyntaxEdit()
         {
             Controls.Add(Box);
+            // The keys typed in the text are the editor's own (its KeyDown/KeyUp handlers and overrides).
+            Box.KeyDown += (s, e) => OnKeyDown(e);
+            Box.KeyUp += (s, e) => OnKeyUp(e);
+            Box.KeyPress += (s, e) => OnKeyPress(e);
             Lines = new Lines(Box);
             Selection = new Selection(Box);
             Source = new Source(Box);

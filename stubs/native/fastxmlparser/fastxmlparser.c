@@ -732,7 +732,14 @@ static xmlXPathObjectPtr path(const char *e, xmlNodePtr n, int *pos, int k, int 
         free(r);
     }
     xmlXPathObjectPtr ctxs = NULL, out = NULL;
-    if (i < end) fail("Unsupported step", e);
+    int bad = 0;    /* a predicate is tried once at n: one that does not parse is an error though no item comes to it */
+    for (int p = 0; !bad && p < np; p++) {
+        xmlXPathObjectPtr t = seq(preds[p], n);
+        bad = !t;
+        xmlXPathFreeObject(t);
+    }
+    if (bad) ;
+    else if (i < end) fail("Unsupported step", e);
     else if (!special) ctxs = xmlXPathNewNodeSet(n);
     else {
         char *p = cut(e, 0, pos[special - 1]), *pp = malloc(strlen(p) + 32);

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using qualenix.Tests.Core;
 using Xunit;
@@ -36,6 +37,31 @@ namespace qualenix.Tests.Controls
                 explorer.Run();
                 Assert.NotEqual(string.Empty, explorer.Result);
                 Assert.NotEqual("Санкт-Петербург", explorer.Result);
+            }
+        }
+
+        /// <summary>
+        /// F5 typed in the query text runs it; a predicate that does not parse is an error though no node reaches it.
+        /// </summary>
+        [Fact]
+        public void F5InTheQueryTextRunsIt()
+        {
+            Object obj = core.Clients.GetObject("000000000000112");
+            using (var form = new Form())
+            using (var explorer = new XQExplorer(core.Clients) { Parent = form })
+            {
+                form.Show();
+                explorer.SourcePath = "qualenix://" + obj.FullId;
+                Control text = explorer.Controls.Find("xqEdit", true)[0].Controls.OfType<RichTextBox>().Single();
+                MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+
+                explorer.XQText = "string(@city)";
+                keyDown.Invoke(text, new object[] { new KeyEventArgs(Keys.F5) });
+                Assert.Equal("Санкт-Петербург", explorer.Result);
+
+                explorer.XQText = "//OBJECT[@city = 'x' and ]/@name";
+                keyDown.Invoke(text, new object[] { new KeyEventArgs(Keys.F5) });
+                Assert.Contains("Invalid expression", explorer.Result);
             }
         }
 
