@@ -18,6 +18,71 @@ xmlNodePtr class_xml(xmlNodePtr cls) { return child_el(cls, "CLASS"); }
 xmlNodePtr obj_xml(xmlNodePtr o) { xmlNodePtr x = child_el(o, "OBJECT"); return x ? x : child_el(o, "STATIC"); }
 int obj_listed(xmlNodePtr o) { return is_el(o, "O") && strcmp(attr(o, "new"), "1") && child_el(o, "OBJECT"); }
 
+/* The object's pack: one key per pack setting of the class as the client keeps them (Class.Packets:
+ * CLASS/Pack with a Field, a Name of 10 characters or more, the first of each Name; its strips skip
+ * PackMode NotUse), joined by '#'. A key is the Field (a field or an expression) over the object;
+ * a date pack's is its date (yyyy-MM-dd, which the client's year, month and day patterns all
+ * match), an alphabetical pack's its first letter. A class with no pack setting keeps the stored
+ * pack (O/@p). */
+static char *obj_pack(xmlNodePtr c, xmlNodePtr o)
+{
+	static const char *modes[] = { "NotUse", "Day", "Month", "Quart", "Year", "Alpha" };
+	xmlNodePtr x = class_xml(c), p, q;
+	xmlBufferPtr b = xmlBufferCreate();
+	char *r;
+	int n = 0;
+	for (p = x ? x->children : NULL; p; p = p->next) {
+		const char *mode = attr(p, "PackMode");
+		char *err = NULL, *v = NULL;
+		int m = atoi(mode), i;
+		xmlXPathObjectPtr res;
+		if (!is_el(p, "Pack")) continue;
+		for (q = x->children; q != p && !(is_el(q, "Pack") && !strcmp(attr(q, "Name"), attr(p, "Name"))); q = q->next);
+		if (q != p || !*attr(p, "Field") || xmlUTF8Strlen(BAD_CAST attr(p, "Name")) < 10) continue;
+		if (*mode > '9') for (m = 6, i = 0; i < 6; i++) if (!strcmp(mode, modes[i])) m = i;
+		if (!m) continue;
+		if ((res = eval_xpath(g_store, obj_xml(o), attr(p, "Field"), &err))) {
+			v = (char *)xmlXPathCastToString(res);
+			xmlXPathFreeObject(res);
+		}
+		free(err);
+		if (v && m <= 4 && strlen(v) > 10) v[10] = 0;
+		if (v && m == 5 && *v) v[xmlUTF8Size(BAD_CAST v)] = 0;
+		if (n++) xmlBufferCCat(b, "#");
+		if (v) xmlBufferCCat(b, v);
+		xmlFree(v);
+	}
+	r = strdup(n ? (const char *)xmlBufferContent(b) : attr(o, "p"));
+	xmlBufferFree(b);
+	return r;
+}
+
+static char *fold(const char *s);
+
+/* Whether the object's pack is one the mask admits, both lower-cased as a search compares them
+ * (the client's strips ask for their packs upper-cased). */
+static int in_pack(xmlNodePtr c, xmlNodePtr o, const char *mask)
+{
+	char *k = obj_pack(c, o), *fk = fold(k), *fm = fold(mask ? mask : "");
+	int r = mask_match(fm, fk);
+	free(k); free(fk); free(fm);
+	return r;
+}
+
+/* Whether a listed object of the class other than skip is in the pack named key. */
+static int pack_used(xmlNodePtr c, xmlNodePtr skip, const char *key)
+{
+	xmlNodePtr o;
+	for (o = c->children; o; o = o->next)
+		if (o != skip && obj_listed(o)) {
+			char *k = obj_pack(c, o);
+			int same = !strcmp(k, key);
+			free(k);
+			if (same) return 1;
+		}
+	return 0;
+}
+
 xmlNodePtr find_object(xmlNodePtr cls, const char *oid)
 {
 	xmlNodePtr o = child_by(cls, "O", "i", oid ? oid : "");
@@ -95,7 +160,8 @@ static int obj_store(xmlNodePtr o, const char *xml, int history, char **err)
 	return 1;
 }
 
-/* A new object in cls from xml (or empty), with a fresh oid, in the current year's pack. */
+/* A new object in cls from xml (or empty), with a fresh oid, stored in the current year's pack
+ * (its pack in a class with no pack setting). */
 static xmlNodePtr obj_create(xmlNodePtr cls, const char *xml, int listed, char **err)
 {
 	char *oid = new_oid(), *year = now_stamp(1);
@@ -119,8 +185,20 @@ xmlNodePtr obj_save(item *h, xmlNodePtr cls, const char *xml)
 	return o;
 }
 
-static void changed_object(xmlNodePtr cls, xmlNodePtr o, int ev, const char *server_event)
+/* was: the object's pack before the change (NULL for a new object). In a class with a pack setting
+ * a pack the change leaves empty is deleted, one it starts is created (the client then reads the
+ * class's packs again). */
+static void changed_object(xmlNodePtr cls, xmlNodePtr o, int ev, const char *server_event, const char *was)
 {
+	char *key = obj_pack(cls, o);
+	if (child_el(class_xml(cls), "Pack")) {
+		if (ev == EV_DELETE) { if (!pack_used(cls, o, key)) fire_update(cls, EV_PACK_DELETE, key); }
+		else if (!was || strcmp(was, key)) {
+			if (!pack_used(cls, o, key)) fire_update(cls, EV_PACK_CREATE, key);
+			if (was && !pack_used(cls, NULL, was)) fire_update(cls, EV_PACK_DELETE, was);
+		}
+	}
+	free(key);
 	fire_update(o, ev, attr(o, "i"));
 	fire_update(cls, EV_CHANGE_DATA, attr(o, "i"));
 	if (server_event) fire_server_event(o, server_event);
@@ -287,7 +365,7 @@ static int count_by_mask(item *h, const uint16_t *wmask, const char *user)
 	qc_lock();
 	if (cls(h))
 		for (o = h->node->children; o; o = o->next)
-			if (obj_listed(o) && mask_match(mask, attr(o, "p")) && user_mask_ok(o, user)) n++;
+			if (obj_listed(o) && in_pack(h->node, o, mask) && user_mask_ok(o, user)) n++;
 	qc_unlock();
 	free(mask);
 	return n;
@@ -365,7 +443,7 @@ static char *search(xmlNodePtr c, const char *phrase, const char *pack, int all)
 	for (tok = strtok_r(p, " \t()", &save); tok && nw < 64; tok = strtok_r(NULL, " \t()", &save)) words[nw++] = tok;
 	if (nw)
 		for (o = c->children; o; o = o->next)
-			if (obj_listed(o) && mask_match(pack, attr(o, "p")) && obj_matches(obj_xml(o), words, nw, all)) {
+			if (obj_listed(o) && in_pack(c, o, pack) && obj_matches(obj_xml(o), words, nw, all)) {
 				if (xmlBufferLength(b)) xmlBufferCCat(b, " ");
 				xmlBufferCCat(b, attr(o, "i"));
 			}
@@ -459,13 +537,19 @@ EXPORT int QUALENIXClass_save_objects_2(item *h, const uint16_t *wxml, int force
 				if (!is_el(n, "OBJECT")) continue;
 				o = *attr(n, "oid") ? find_object(h->node, attr(n, "oid")) : NULL;
 				s = node_xml(n);
-				if (o) { obj_store(o, s, 1, &err); set_attr(o, "new", NULL); changed_object(h->node, o, EV_UPDATE, "OnAfterSave"); }
+				if (o) {
+					char *was = obj_listed(o) ? obj_pack(h->node, o) : NULL;
+					obj_store(o, s, 1, &err);
+					set_attr(o, "new", NULL);
+					changed_object(h->node, o, EV_UPDATE, "OnAfterSave", was);
+					free(was);
+				}
 				else if ((o = obj_create(h->node, s, 1, &err))) {
 					if (*attr(n, "oid") && !find_desc(host_of(h->node), "O", "i", attr(n, "oid"))) {
 						set_attr(o, "i", attr(n, "oid"));
 						set_attr(obj_xml(o), "oid", attr(n, "oid"));
 					}
-					changed_object(h->node, o, EV_CREATE, "OnAfterCreate");
+					changed_object(h->node, o, EV_CREATE, "OnAfterCreate", NULL);
 				}
 				free(s);
 			}
@@ -508,7 +592,7 @@ static int remove_object(item *h, xmlNodePtr c, xmlNodePtr o)
 	add_history(o, "1");
 	set_attr(o, "c", attr(c, "i"));
 	trash(o);
-	changed_object(c, o, EV_DELETE, "OnAfterDelete");
+	changed_object(c, o, EV_DELETE, "OnAfterDelete", NULL);
 	return 1;
 }
 
@@ -694,8 +778,11 @@ EXPORT void *QUALENIXClass_get_packs(item *h, const uint16_t *wuser)
 	if (cls(h)) {
 		xmlNodePtr x = xmlNewNode(NULL, BAD_CAST "PACKS"), o;
 		for (o = h->node->children; o; o = o->next)
-			if (obj_listed(o) && user_mask_ok(o, user) && !child_by(x, "P", "Name", attr(o, "p")))
-				xmlSetProp(xmlNewChild(x, NULL, BAD_CAST "P", NULL), BAD_CAST "Name", BAD_CAST attr(o, "p"));
+			if (obj_listed(o) && user_mask_ok(o, user)) {
+				char *k = obj_pack(h->node, o);
+				if (!child_by(x, "P", "Name", k)) xmlSetProp(xmlNewChild(x, NULL, BAD_CAST "P", NULL), BAD_CAST "Name", BAD_CAST k);
+				free(k);
+			}
 		r = node_xml(x);
 		xmlFreeNode(x);
 	}
@@ -935,14 +1022,16 @@ static int save(item *h, const uint16_t *wxml)
 	int r = 0;
 	qc_lock();
 	if (obj(h)) {
+		char *was = is_el(h->node, "O") && obj_listed(h->node) ? obj_pack(h->node->parent, h->node) : NULL;
 		if (!is_el(h->node, "O")) set_err(h, "Версию из истории сохранить нельзя");
 		else if ((r = obj_store(h->node, xml, 1, &err))) {
 			int was_new = !strcmp(attr(h->node, "new"), "1");
 			set_attr(h->node, "new", NULL);
 			clear_err(h);
-			changed_object(h->node->parent, h->node, was_new ? EV_CREATE : EV_UPDATE, was_new ? "OnAfterCreate" : "OnAfterSave");
+			changed_object(h->node->parent, h->node, was_new ? EV_CREATE : EV_UPDATE, was_new ? "OnAfterCreate" : "OnAfterSave", was);
 		}
 		else set_err(h, "%s", err);
+		free(was);
 	}
 	qc_unlock();
 	free(xml);
@@ -1110,7 +1199,7 @@ static xmlDocPtr pack_doc(xmlNodePtr c, const char *mask, const char *user, cons
 	xmlSetProp(p, BAD_CAST "Name", BAD_CAST (mask ? mask : "*"));
 	xmlSetProp(p, BAD_CAST "cid", BAD_CAST attr(c, "i"));
 	for (o = c->children; o; o = o->next)
-		if (obj_listed(o) && mask_match(mask, attr(o, "p")) && user_mask_ok(o, user) && passes(o, f))
+		if (obj_listed(o) && in_pack(c, o, mask) && user_mask_ok(o, user) && passes(o, f))
 			xmlAddChild(p, xmlDocCopyNode(obj_xml(o), d, 1));
 	return d;
 }
@@ -1177,7 +1266,7 @@ static char *names_index(xmlNodePtr c, const char *mask, const char *user, const
 		xmlNodePtr v, ox;
 		const char *nm;
 		char *calc = NULL;
-		if (!obj_listed(o) || !mask_match(mask, attr(o, "p")) || !user_mask_ok(o, user) || !passes(o, f)) continue;
+		if (!obj_listed(o) || !in_pack(c, o, mask) || !user_mask_ok(o, user) || !passes(o, f)) continue;
 		ox = obj_xml(o);
 		nm = attr(ox, "name");
 		if (!*nm && xname) {

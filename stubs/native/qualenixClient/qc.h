@@ -21,7 +21,7 @@ enum {
 };
 
 /* Class update events (Class.ClassEventMode) sent through the update callback. */
-enum { EV_CREATE = 1, EV_UPDATE = 2, EV_DELETE = 3, EV_CHANGE_DATA = 6 };
+enum { EV_CREATE = 1, EV_UPDATE = 2, EV_DELETE = 3, EV_PACK_CREATE = 4, EV_PACK_DELETE = 5, EV_CHANGE_DATA = 6 };
 
 typedef void (*update_cb)(int32_t type, const uint16_t *params);
 typedef void (*server_event_cb)(const uint16_t *item_id, const uint16_t *event);

@@ -19,7 +19,7 @@ namespace qualenix.Tests.App2
             this.core = core;
         }
 
-        private string[] Shown<T>(string command, Func<T, string[]> read, string search = null, Class cls = null) where T : Control
+        private string[] Shown<T>(string command, Func<T, string[]> read, string search = null, Class cls = null, Action<Control> act = null) where T : Control
         {
             // The grid loads on a worker task and binds on the UI thread's context; the thread's own context comes back
             // after, so later tests' server events are not posted to a loop nobody runs.
@@ -31,6 +31,11 @@ namespace qualenix.Tests.App2
                 {
                     form.Show();
                     string[] shown = Read(form, read, new string[0]);
+                    if (act != null)
+                    {
+                        act(form);
+                        return Read(form, read, shown);
+                    }
                     if (search == null) return shown;
                     // The list's search box and its button, as the user types and runs a search.
                     ToolStripItem[] items = Items(form).ToArray();
@@ -143,6 +148,52 @@ namespace qualenix.Tests.App2
                 contracts.ReloadClassFromServer();
                 contracts.Reset();
                 contracts.Indexes.Clear();
+            }
+        }
+
+        private static string[] Cells(DataGridView g)
+        {
+            return g.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)).ToArray();
+        }
+
+        /// <summary>The class's pack setting, as its editor saves it (ArrayEditor).</summary>
+        private static void SetPack(Class cls, PackMode mode, string field)
+        {
+            var pack = new Pack { ContextItem = cls, PackMode = mode, Field = field };
+            pack.SaveServerXML(pack.XQ);
+            pack.Save();
+            Assert.True(cls.Save());
+        }
+
+        /// <summary>The list's pack strip: the server keys the objects by the class's pack setting, so a pack by a
+        /// field offers the field's values and keeps the objects of the one chosen; a period of some days on a pack by
+        /// months keeps the objects dated in it.</summary>
+        [Fact]
+        public void APackByAFieldAndAPeriodOfDaysKeepTheirObjects()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            SetPack(core.Clients, PackMode.Field, "@city");
+            SetPack(contracts, PackMode.Month, "@date");
+            try
+            {
+                string[] moscow = Shown<DataGridView>("GridControl", Cells, act: form => Items(form).First(i => Convert.ToString(i.Tag) == "МОСКВА").PerformClick());
+                Assert.Contains("ООО Ромашка", moscow);
+                Assert.DoesNotContain("АО Василёк", moscow);
+                Assert.DoesNotContain("ИП Лютиков", moscow);
+
+                // The period dialog's choice (PackToolStrip, 'Период').
+                string[] days = Shown<DataGridView>("GridControl", Cells, cls: contracts,
+                    act: form => Find<PackToolStrip>(form).PackName = Utils.CompressPackMask(new DateTime(2026, 1, 10), new DateTime(2026, 1, 20)));
+                Assert.Contains("Д-1", days);
+                Assert.DoesNotContain("Д-2", days);
+            }
+            finally
+            {
+                foreach (Class cls in new[] { core.Clients, contracts })
+                {
+                    foreach (Pack p in cls.Packets.ToArray()) p.Remove();
+                    cls.Save();
+                }
             }
         }
 
