@@ -289,13 +289,15 @@ namespace qualenix
             {
                 if (_class == null)
                 {
-                    // The nearest Class ancestor is cached on first use. No Reset goal clears
-                    // _class, so moving an item under another class keeps the old value.
+                    // The nearest Class ancestor is cached on first use, or the class of the
+                    // host reached first (its root domain's, e.g. for the host's folders). No
+                    // Reset goal clears _class, so moving an item under another class keeps the
+                    // old value.
                     for (Item t = Owner; t != null; t = t.Owner)
                     {
-                        if (t is Class)
+                        if (t is Class || t is Host)
                         {
-                            _class = t as Class;
+                            _class = t as Class ?? t.Class;
                             break;
                         }
                     }

@@ -89,10 +89,14 @@ xmlNodePtr find_object(xmlNodePtr cls, const char *oid)
 	return o ? o : find_desc(cls, "O", "i", oid ? oid : "");
 }
 
+/* An item's root folder; the host's root domain's root class has the host's (the client saves a
+ * host folder's files through that class, Dir.FolderToServer). */
 xmlNodePtr root_folder(xmlNodePtr owner)
 {
-	xmlNodePtr d;
+	xmlNodePtr d, h = owner && owner->parent ? owner->parent->parent : NULL;
 	if (!owner) return NULL;
+	if (is_el(owner, "C") && is_el(h, "H") && owner->parent == (child_by(h, "D", "i", "ROOT") ?: child_el(h, "D")))
+		owner = h;
 	d = child_by(owner, "DIR", "n", "");
 	if (!d) xmlSetProp(d = xmlNewChild(owner, NULL, BAD_CAST "DIR", NULL), BAD_CAST "n", BAD_CAST "");
 	return d;

@@ -322,23 +322,26 @@ EXPORT int QUALENIXFolder_remove(item *h)
 	return r;
 }
 
+/* The mask may lead with a sub-folder's path ("a\tmp.tmp", as CreateFolder removes its placeholder). */
 static int delete_children(item *h, const uint16_t *wmask, const char *kind)
 {
-	char *mask = u8(wmask);
-	xmlNodePtr c, next;
+	char *mask = u8(wmask), *name = NULL;
+	xmlNodePtr c, next, d;
 	int r = 0;
 	qc_lock();
 	if (folder(h)) {
 		r = 1;
-		for (c = h->node->children; c; c = next) {
+		d = split(h->node, mask, 0, &name);
+		for (c = d ? d->children : NULL; c; c = next) {
 			next = c->next;
-			if (!is_el(c, kind) || !mask_match(mask, attr(c, "n"))) continue;
+			if (!is_el(c, kind) || !mask_match(name, attr(c, "n"))) continue;
 			if (is_el(c, "DIR")) trash(c); /* folder handles may still name it */
 			else { xmlUnlinkNode(c); xmlFreeNode(c); }
 		}
 	}
 	qc_unlock();
 	free(mask);
+	free(name);
 	return r;
 }
 

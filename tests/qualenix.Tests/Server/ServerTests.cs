@@ -168,7 +168,7 @@ namespace qualenix.Tests.Server
             Dir root = f.Host.Dir;
             Assert.Equal(new[] { "bin", "logs", "web" }, Names(root.Files));
             Dir web = root.Files["web"] as Dir;
-            Assert.Equal(new[] { "index.html", "site.xml" }, Names(web.Files));
+            Assert.Equal(new[] { "index.html", "site.xml", "img" }, Names(web.Files));
             Assert.Contains("Local server", global::System.IO.File.ReadAllText(web.LoadFile("index.html")));
 
             string local = Path.Combine(Path.GetTempPath(), "qualenix-server-test.txt");

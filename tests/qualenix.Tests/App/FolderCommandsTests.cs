@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using qualenix.Tests.Core;
+using telveTor.Branding;
+using Xunit;
+
+namespace qualenix.Tests.App
+{
+    /// <summary>
+    /// The host's web window (Init.ShowHostWeb: a ClassTree of the web folder) and the file commands of its folder's menu,
+    /// over the server stand-in.
+    /// </summary>
+    [Collection("Core")]
+    public class FolderCommandsTests
+    {
+        private readonly CoreFixture core;
+
+        public FolderCommandsTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        private static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        }
+
+        /// <summary>
+        /// Answers the next dialog that opens (not the given form).
+        /// </summary>
+        private static void Answer(Form tree_form, Action<Form> answer)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != tree_form && f.Visible);
+                if (form == null) return;
+                timer.Dispose();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        private static void Click(Form form, string text)
+        {
+            All(form).OfType<Button>().First(b => b.Text == text).PerformClick();
+        }
+
+        [Fact]
+        public void FilesAddedToAFolderAndAFolderMadeInItAreListedUnderIt()
+        {
+            if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
+            string local = Path.Combine(Path.GetTempPath(), "folder-commands-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(local);
+            System.IO.File.WriteAllText(Path.Combine(local, "a.txt"), "first");
+            System.IO.File.WriteAllText(Path.Combine(local, "b.txt"), "second one");
+            Dir web = core.Host.AppDir.GetDir("web");
+            using (var form = new Form())
+            using (var tree = new ClassTree(web))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                var img = tree.treeList1.Nodes.Single(n => n.Tag is Dir);
+                tree.treeList1.FocusedNode = img;
+                tree.LoadMenu();
+                var menu = tree.DefaultContextMenu.Items.Cast<ToolStripItem>().ToDictionary(i => i.Text);
+
+                // The file dialog: both names in its name box.
+                Answer(form, dialog =>
+                {
+                    Label label = All(dialog).OfType<Label>().Single(l => l.Text == "File name:");
+                    All(dialog).Where(c => c.GetType() == typeof(ComboBox)).OrderBy(c => Math.Abs(c.Top - label.Top)).First().Text =
+                        "\"" + Path.Combine(local, "a.txt") + "\" \"" + Path.Combine(local, "b.txt") + "\"";
+                    Click(dialog, "Open");
+                });
+                menu["Добавить файл(ы)"].PerformClick();
+                Answer(form, dialog =>
+                {
+                    All(dialog).Single(c => c.GetType().Name == "TextEdit").Text = "pages";
+                    Click(dialog, "OK");
+                });
+                menu["Создать папку"].PerformClick();
+
+                img.Expanded = true;
+                Application.DoEvents();
+                Assert.Equal(new[] { "a.txt", "about.txt", "b.txt", "pages" },
+                    img.Nodes.Select(n => ((Item)n.Tag).Name).OrderBy(n => n));
+                var added = img.Nodes.Select(n => n.Tag).OfType<File>().Single(f => f.Name == "b.txt");
+                Assert.Equal(10, added.Size);
+                // The folder made keeps nothing of the placeholder file it was made through.
+                Assert.Empty(Assert.IsType<Dir>(img.Nodes.Single(n => ((Item)n.Tag).Name == "pages").Tag).Files);
+            }
+            Directory.Delete(local, true);
+        }
+    }
+}
