@@ -4346,7 +4346,8 @@ namespace qualenix
                     NewPackChange(event_data, PackEventEnum.Delete);
                     break;
                 case ClassEventMode.ChangeData:
-                    // Data changes return before base.ServerEvent.
+                    // Data changes reach the class's data listeners and return before base.ServerEvent.
+                    FireOnChangeData();
                     return;
                 case ClassEventMode.GroupOperation:
                     // Group operations are parsed on a worker thread. Change events then run on

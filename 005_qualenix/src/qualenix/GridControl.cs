@@ -861,9 +861,22 @@ namespace qualenix
         {
             base.Init(parent, runable);
             bandedGridView.GroupRowExpanded += GridView_GroupRowExpanded;
+            Class.Changed += Class_Changed;
 
 
             AccessibleName = Name + "." + Class.Name;
+        }
+
+        /// <summary>
+        ///     Класс изменён (его данные, 'Обновить'): строки списка читаются с сервера заново
+        /// </summary>
+        private void Class_Changed(Item sender)
+        {
+            var index = DataSet == null ? null : DataSet.RunContext as Index;
+            if (index == null)
+                return;
+            index.Requery();
+            DataSet.Reload();
         }
 
         /// <summary>
@@ -1777,6 +1790,8 @@ return
                     _menuItemSetValue = null;
                     OnMyDoubleClick = null;
                     OnChangeSelected = null;
+                    if (Class != null)
+                        Class.Changed -= Class_Changed;
                     Services.Visual.ClearBeforeBase(this);
 
                     // DisposeDataSet unbinds the grid and unsubscribes the data set events before

@@ -197,6 +197,50 @@ namespace qualenix.Tests.App2
             }
         }
 
+        /// <summary>An open class list follows the class's objects as the server holds them: a new object appears once
+        /// saved, its saved change shows, and it goes once deleted.</summary>
+        [Fact]
+        public void GridFollowsSaveCreateAndDelete()
+        {
+            // The server's events reach the program through its main context: this thread's, while the test runs.
+            var mainContext = typeof(Utils).GetField("_cnt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object priorMain = mainContext.GetValue(null);
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            Utils.MainSynchronizationContext = SynchronizationContext.Current;
+            try
+            {
+                using (var form = new ViewForm(core.Clients, "GridControl"))
+                {
+                    form.Show();
+                    Func<DataGridView, string[]> cells = g => g.Rows.Cast<DataGridViewRow>()
+                        .SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)).ToArray();
+                    string[] shown = Read(form, cells, new string[0]);
+                    Object created = core.Clients.CreateObject(core.Clients, true);
+                    created.Root.SetAttribute("name", "ООО Новое");
+                    Assert.True(created.Save());
+                    shown = Read(form, cells, shown);
+                    Assert.Contains("ООО Новое", shown);
+
+                    created.Root.SetAttribute("name", "ООО Переименованное");
+                    Assert.True(created.Save());
+                    shown = Read(form, cells, shown);
+                    Assert.Contains("ООО Переименованное", shown);
+                    Assert.DoesNotContain("ООО Новое", shown);
+
+                    Assert.True(created.Remove());
+                    shown = Read(form, cells, shown);
+                    Assert.DoesNotContain("ООО Переименованное", shown);
+                    Assert.Contains("ООО Ромашка", shown);
+                }
+            }
+            finally
+            {
+                mainContext.SetValue(null, priorMain);
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
         [Fact]
         public void TreeListsTheClassObjects()
         {
