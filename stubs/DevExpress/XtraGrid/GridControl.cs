@@ -26,7 +26,7 @@ namespace DevExpress.XtraGrid
 
         public GridControl()
         {
-            Grid = new DataGridView
+            Grid = new SelectionGrid
             {
                 Dock = DockStyle.Fill,
                 AutoGenerateColumns = false,
@@ -143,6 +143,37 @@ namespace DevExpress.XtraGrid
         void ISupportInitialize.BeginInit() { updateCount++; }
 
         void ISupportInitialize.EndInit() { EndUpdate(); }
+    }
+
+    /// <summary>The hosted DataGridView, keeping its selection as the grid does: ctrl+click adds or drops a row,
+    /// shift+click selects the rows from the focused one to it, and a right click on a selected row changes nothing
+    /// (Mono's bound DataGridView selects only the new current row whenever a click moves it).</summary>
+    internal class SelectionGrid : DataGridView
+    {
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            int row = HitTest(e.X, e.Y).RowIndex, anchor = CurrentCellAddress.Y;
+            bool control = (ModifierKeys & Keys.Control) != 0, shift = (ModifierKeys & Keys.Shift) != 0;
+            if (row >= 0 && e.Button == MouseButtons.Right && Rows[row].Selected)
+                return;
+            if (row < 0 || !MultiSelect || !control && !shift)
+            {
+                base.OnMouseDown(e);
+                return;
+            }
+            var chosen = new List<int>();
+            if (control)
+                foreach (DataGridViewRow r in SelectedRows)
+                    chosen.Add(r.Index);
+            if (shift && anchor >= 0)
+                for (int i = Math.Min(anchor, row); i <= Math.Max(anchor, row); i++)
+                    chosen.Add(i);
+            else if (!chosen.Remove(row))
+                chosen.Add(row);
+            base.OnMouseDown(e);
+            foreach (DataGridViewRow r in Rows)
+                r.Selected = chosen.Contains(r.Index);
+        }
     }
 
     /// <summary>The record navigator below the grid; the stand-in keeps its format only.</summary>

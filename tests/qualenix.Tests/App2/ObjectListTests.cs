@@ -241,6 +241,72 @@ namespace qualenix.Tests.App2
             }
         }
 
+        /// <summary>Presses the buttons with these texts, one in each button dialog that opens.</summary>
+        private static void ClickWhenShown(params string[] texts)
+        {
+            int next = 0;
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Button button = Application.OpenForms.OfType<DialogForm>().Where(f => f.Visible)
+                    .SelectMany(f => f.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>())
+                    .FirstOrDefault(b => b.Text == texts[next]);
+                if (button == null) return;
+                if (++next == texts.Length) timer.Dispose();
+                button.PerformClick();
+            };
+            timer.Start();
+        }
+
+        /// <summary>Two rows chosen in the list keep their selection under a right click on one of them, and the
+        /// menu's 'Объединить объекты' gets both: one object is left.</summary>
+        [Fact]
+        public void RightClickKeepsTheChosenRowsAndJoinObjectsJoinsThem()
+        {
+            Object[] made = new[] { "Слияние 1", "Слияние 2" }.Select(name =>
+            {
+                Object o = core.Clients.CreateObject(core.Clients, true);
+                o.Root.SetAttribute("name", name);
+                Assert.True(o.Save());
+                return o;
+            }).ToArray();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                using (var form = new ViewForm(core.Clients, "GridControl"))
+                {
+                    form.Show();
+                    Read<DataGridView>(form, g => g.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[0].Value))
+                        .Where(v => v.StartsWith("Слияние")).ToArray(), new string[0]);
+                    DataGridView grid = Find<DataGridView>(form);
+                    int[] rows = grid.Rows.Cast<DataGridViewRow>().Where(r => Convert.ToString(r.Cells[0].Value).StartsWith("Слияние"))
+                        .Select(r => r.Index).ToArray();
+                    Assert.Equal(2, rows.Length);
+                    grid.ClearSelection();
+                    foreach (int row in rows)
+                        grid.Rows[row].Selected = true;
+                    System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(0, rows[1], false);
+                    typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0) });
+                    Item chosen = Find<GridControl>(form).RunContext;
+                    using (var menu = new ContextMenuStrip())
+                    {
+                        Menus.CreateMenuItems(menu.Items, chosen, core.Clients);
+                        ClickWhenShown("Все в один", "Любой");
+                        menu.Items.Cast<ToolStripItem>().First(i => i.Text == "Объединить объекты").PerformClick();
+                    }
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            string[] left = made.Select(o => o.oid).Where(oid => core.Clients.XQuery("string(//OBJECT[@oid='" + oid + "']/@oid)") != "").ToArray();
+            Assert.Single(left);
+            core.Clients.DeleteObject(left[0], false);
+        }
+
         [Fact]
         public void TreeListsTheClassObjects()
         {
