@@ -289,13 +289,13 @@ namespace qualenix
             {
                 if (_class == null)
                 {
-                    // The nearest Class ancestor is cached on first use, or the class of the
-                    // host reached first (its root domain's, e.g. for the host's folders). No
+                    // The nearest Class ancestor is cached on first use, or, for a file or
+                    // folder, the class of the host reached first (its root domain's). No
                     // Reset goal clears _class, so moving an item under another class keeps the
                     // old value.
                     for (Item t = Owner; t != null; t = t.Owner)
                     {
-                        if (t is Class || t is Host)
+                        if (t is Class || (t is Host && this is File))
                         {
                             _class = t as Class ?? t.Class;
                             break;
