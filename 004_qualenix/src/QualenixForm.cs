@@ -954,7 +954,10 @@ namespace qualenix
           break;
 
         case WM_PARENTNOTIFY: //отреагировать при выборе окна
-          this.Activate();
+          // Mono's Activate of the active child moves the focus back to the form's active control
+          // (as a child window made or clicked in it would lose it); WinForms does nothing then.
+          if (this.MdiParent.ActiveMdiChild != this)
+            this.Activate();
           break;
 
         case WM_NCLBUTTONDBLCLICK:

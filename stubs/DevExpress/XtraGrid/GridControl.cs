@@ -174,6 +174,13 @@ namespace DevExpress.XtraGrid
             foreach (DataGridViewRow r in Rows)
                 r.Selected = chosen.Contains(r.Index);
         }
+
+        /// <summary>A cell is edited only while the grid has the keyboard: Mono begins an edit, which takes the focus,
+        /// whenever the current cell is set, also when the rows are read again.</summary>
+        public override bool BeginEdit(bool selectAll)
+        {
+            return ContainsFocus && base.BeginEdit(selectAll);
+        }
     }
 
     /// <summary>The record navigator below the grid; the stand-in keeps its format only.</summary>
