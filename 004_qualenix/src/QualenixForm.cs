@@ -956,7 +956,7 @@ namespace qualenix
         case WM_PARENTNOTIFY: //отреагировать при выборе окна
           // Mono's Activate of the active child moves the focus back to the form's active control
           // (as a child window made or clicked in it would lose it); WinForms does nothing then.
-          if (this.MdiParent.ActiveMdiChild != this)
+          if ((this.MdiParent != null ? this.MdiParent.ActiveMdiChild : Form.ActiveForm) != this)
             this.Activate();
           break;
 
