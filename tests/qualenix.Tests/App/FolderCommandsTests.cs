@@ -29,9 +29,9 @@ namespace qualenix.Tests.App
         }
 
         /// <summary>
-        /// Answers the next dialog that opens (not the given form).
+        /// Answers the next dialog that opens (not the given form); disposing the timer gives up waiting.
         /// </summary>
-        private static void Answer(Form tree_form, Action<Form> answer)
+        private static Timer Answer(Form tree_form, Action<Form> answer)
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
@@ -42,6 +42,7 @@ namespace qualenix.Tests.App
                 answer(form);
             };
             timer.Start();
+            return timer;
         }
 
         private static void Click(Form form, string text)
@@ -69,20 +70,20 @@ namespace qualenix.Tests.App
                 var menu = tree.DefaultContextMenu.Items.Cast<ToolStripItem>().ToDictionary(i => i.Text);
 
                 // The file dialog: both names in its name box.
-                Answer(form, dialog =>
+                using (Answer(form, dialog =>
                 {
                     Label label = All(dialog).OfType<Label>().Single(l => l.Text == "File name:");
                     All(dialog).Where(c => c.GetType() == typeof(ComboBox)).OrderBy(c => Math.Abs(c.Top - label.Top)).First().Text =
                         "\"" + Path.Combine(local, "a.txt") + "\" \"" + Path.Combine(local, "b.txt") + "\"";
                     Click(dialog, "Open");
-                });
-                menu["Добавить файл(ы)"].PerformClick();
-                Answer(form, dialog =>
+                }))
+                    menu["Добавить файл(ы)"].PerformClick();
+                using (Answer(form, dialog =>
                 {
                     All(dialog).Single(c => c.GetType().Name == "TextEdit").Text = "pages";
                     Click(dialog, "OK");
-                });
-                menu["Создать папку"].PerformClick();
+                }))
+                    menu["Создать папку"].PerformClick();
 
                 img.Expanded = true;
                 Application.DoEvents();
