@@ -94,6 +94,10 @@ namespace qualenix.Tests.App
                 // The folder made keeps nothing of the placeholder file it was made through.
                 Assert.Empty(Assert.IsType<Dir>(img.Nodes.Single(n => ((Item)n.Tag).Name == "pages").Tag).Files);
             }
+            // The seed's folder as it was for the other tests.
+            talriZa.QUALENIXFolder seed = web.GetDir("img").RemoteFolder;
+            seed.DeleteFiles("a.txt;b.txt");
+            seed.DeleteFolders("pages");
             Directory.Delete(local, true);
         }
     }
