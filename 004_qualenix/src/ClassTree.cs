@@ -150,7 +150,7 @@ namespace qualenix
         public int Deep { get; set; }
 
         public bool ShowClasses { get; set; } = true;
-        public bool ShowClassItems { get; set; }
+        public bool ShowClassItems { get; set; } = true;
         public bool ShowFields { get; set; }
         public bool ShowStaticFields { get; set; }
         public bool ShowDetailsFields { get; set; }
