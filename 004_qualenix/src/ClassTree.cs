@@ -315,8 +315,7 @@ namespace qualenix
                         // The configured class is no node, yet its children are the top nodes: the configurator watches it too.
                         if (BaseMode == ClassTreeMode.ClassConfig)
                             Watch(root);
-                        foreach (Item item in GetChildren(root))
-                            AddNode(item, null, true);
+                        AddChildren(root, null);
                     }
                     ExpandLevels(treeList1.Nodes, Deep);
                 }
@@ -389,7 +388,8 @@ namespace qualenix
 
         private TreeListNode AddNode(Item item, TreeListNode parent, bool with_children)
         {
-            TreeListNode node = treeList1.AppendNode(new object[] { item.Label }, parent, item);
+            // A list is the configurator's [METHODS] section (its own label is only its count).
+            TreeListNode node = treeList1.AppendNode(new object[] { item is ItemList ? "[METHODS]" : item.Label }, parent, item);
             node.ImageIndex = node.SelectImageIndex = item.ImageIndex;
             // An empty node stands for the children until the node is first opened.
             if (with_children && MayHaveChildren(item))
@@ -427,8 +427,19 @@ namespace qualenix
             node.Nodes.Clear();
             if (item == null) return;
             using (new WaitCursor())
-                foreach (Item child in GetChildren(item))
-                    AddNode(child, node, true);
+                AddChildren(item, node);
+        }
+
+        /// <summary>
+        /// Adds the item's children under the node; in the configurator a class has its [METHODS] section after them, the
+        /// list of its methods (a list is no element of another list).
+        /// </summary>
+        private void AddChildren(Item item, TreeListNode node)
+        {
+            foreach (Item child in GetChildren(item))
+                AddNode(child, node, true);
+            if (item is Class && BaseMode == ClassTreeMode.ClassConfig)
+                AddNode(((Class)item).Methods, node, true);
         }
 
         private void ExpandLevels(TreeListNodes nodes, int levels)
@@ -449,6 +460,8 @@ namespace qualenix
                 return ShowClasses || ShowFields || ShowClassItems || BaseMode != ClassTreeMode.Navigate;
             if (item is Field)
                 return ((Field)item).Fields.Count > 0;
+            if (item is ItemList)
+                return ((ItemList)item).Count > 0;
             return false;
         }
 
@@ -491,6 +504,8 @@ namespace qualenix
                 }
                 else if (item is Field)
                     res.AddRange(((Field)item).Fields);
+                else if (item is ItemList)
+                    res.AddRange((ItemList)item);
                 else if (item is Dir)
                     res.AddRange(((Dir)item).Files);
             }

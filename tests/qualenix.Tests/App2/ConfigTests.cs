@@ -1,0 +1,77 @@
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraTreeList.Nodes;
+using DevExpress.XtraVerticalGrid;
+using qualenix.Tests.Core;
+using Xunit;
+
+namespace qualenix.Tests.App2
+{
+    /// <summary>The configurator ('Настройка', ConfigControl) of a class: its tree holds the [METHODS] section with the
+    /// class's methods; a method switched on there ('Использовать') and saved is offered on the class's objects.</summary>
+    [Collection("Core")]
+    public class ConfigTests
+    {
+        private readonly CoreFixture core;
+
+        public ConfigTests(CoreFixture core)
+        {
+            this.core = core;
+        }
+
+        private static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                T found = c as T ?? Find<T>(c);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        private bool Offered(string method)
+        {
+            Object obj = core.Clients.GetObject("000000000000111");
+            using (var menu = new ContextMenuStrip())
+            {
+                Menus.CreateMenuItems(menu.Items, obj, obj);
+                return menu.Items.Cast<ToolStripItem>().Any(i => i.Tag is RunableStruct && ((RunableStruct)i.Tag).Method.Name == method);
+            }
+        }
+
+        [Fact]
+        public void AMethodSwitchedOnInTheMethodsSectionIsOfferedOnTheObjects()
+        {
+            Assert.False(Offered("ShowXml"));
+            using (var form = new Form())
+            {
+                var config = new ConfigControl(form, core.Clients);
+                form.Show();
+                ClassTree tree = Find<ClassTree>(config);
+                TreeListNode section = tree.treeList1.Nodes.Single(n => n.Tag is ItemList);
+                Assert.Equal("[METHODS]", section.GetValue(0));
+                section.Expanded = true;
+                TreeListNode xml = section.Nodes.Single(n => n.Tag is Method && ((Method)n.Tag).Name == "ShowXml");
+
+                tree.FocusedNode = xml;
+                PropertyGridControl grid = Find<PropertyGridControl>(config);
+                for (int i = 0; i < 50 && !(grid.SelectedObject is Method); i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Method shown = Assert.IsType<Method>(grid.SelectedObject);
+                Assert.Equal("ShowXml", shown.Name);
+
+                shown.Active = true;
+                config.Save();
+                Assert.True(Offered("ShowXml"));
+
+                shown.Active = false;
+                config.Save();
+                Assert.False(Offered("ShowXml"));
+            }
+        }
+    }
+}
