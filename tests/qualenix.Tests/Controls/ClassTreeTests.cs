@@ -119,7 +119,8 @@ namespace qualenix.Tests.Controls
                         Application.DoEvents();
                         System.Threading.Thread.Sleep(20);
                     }
-                    Assert.Equal(new[] { "sum", "name", "date", "client", "items" }, Items(tree.treeList1.Nodes).Select(i => i.Name));
+                    // (the [METHODS] section, the class's methods, comes after them)
+                    Assert.Equal(new[] { "sum", "name", "date", "client", "items" }, Items(tree.treeList1.Nodes).OfType<Field>().Select(i => i.Name));
 
                     tree.treeList1.Nodes.First(n => ((Item)n.Tag).Name == "items").Expanded = true;
                     contracts.CreateField((Field)contracts.Fields["items"], new FieldDescription("price", "Цена", "Integer"), false);
