@@ -38,6 +38,7 @@ namespace DevExpress.XtraTreeList
         private int nextId;
         private int updateCount;
         private bool syncing;
+        private bool doubleClicked;
         private bool building;
         private bool rebuildPending;
         private bool textsDirty;
@@ -140,14 +141,23 @@ namespace DevExpress.XtraTreeList
             };
             // The tree list's own mouse, key and drag events come from the hosted TreeView.
             View.Click += (s, e) => OnClick(e);
-            View.DoubleClick += (s, e) => OnDoubleClick(e);
+            // A double click is told once the button is up and the view has let the mouse go: a handler that opens a
+            // window and waits for it (ShowWaitForm) would otherwise leave every later click to the tree.
+            View.DoubleClick += (s, e) => doubleClicked = true;
             View.MouseClick += (s, e) => OnMouseClick(ToTreeList(e));
             View.MouseDown += (s, e) =>
             {
                 OnCellMouseDown(e);
                 OnMouseDown(ToTreeList(e));
             };
-            View.MouseUp += (s, e) => OnMouseUp(ToTreeList(e));
+            View.MouseUp += (s, e) =>
+            {
+                OnMouseUp(ToTreeList(e));
+                if (!doubleClicked)
+                    return;
+                doubleClicked = false;
+                BeginInvoke(new Action(() => OnDoubleClick(EventArgs.Empty)));
+            };
             View.MouseMove += (s, e) => OnMouseMove(ToTreeList(e));
             View.KeyDown += (s, e) => OnKeyDown(e);
             View.KeyUp += (s, e) => OnKeyUp(e);
