@@ -462,6 +462,8 @@ namespace qualenix
                 return ((Field)item).Fields.Count > 0;
             if (item is ItemList)
                 return ((ItemList)item).Count > 0;
+            if (item is XQuery)
+                return item.Childs.Count > 0;
             return false;
         }
 
@@ -506,6 +508,8 @@ namespace qualenix
                     res.AddRange(((Field)item).Fields);
                 else if (item is ItemList)
                     res.AddRange((ItemList)item);
+                else if (item is XQuery)
+                    res.AddRange(item.Childs);
                 else if (item is Dir)
                     res.AddRange(((Dir)item).Files);
             }
