@@ -298,8 +298,6 @@ namespace qualenix
                         if (t is Class || (t is Host && this is File))
                         {
                             _class = t as Class ?? t.Class;
-                            // The host's root class itself has no class above it (its Overrible asked it of itself without end).
-                            if (_class == this) _class = null;
                             break;
                         }
                     }
