@@ -1447,7 +1447,7 @@ namespace qualenix {
         [DisplayName("Роль")]
         [IconAttribute(Icons.User)]
         [RunContext(ItemType.DomainSolution)]
-        [UseInPart(ItemType.Service)]
+        [UseInPart(ItemType.RootPart)]
         public void SetSolutionRole()
         {
             DomainSolution ds = RunItem as DomainSolution;
@@ -1456,6 +1456,7 @@ namespace qualenix {
             string res = Dialog.InputBox("Введите название роли", ds.Role);
             if (res == null) return;
             ds.Role = res;
+            ((Item)ds).Save();
         }
 
         [AccessLevel(AccessLevel.Admin)]

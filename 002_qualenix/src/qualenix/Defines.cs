@@ -668,14 +668,11 @@ namespace qualenix
         // above them; the rest are other names of the kinds above.
         StaticField = 1L << 29,
         WorkPlace = 1L << 30,
-        Workbench = 1L << 31,
         Storage = 1L << 32,
         FileStore = 1L << 33,
         Group = 1L << 34,
         Link = 1L << 35,
         Menu = 1L << 36,
-        Workbench2 = 1L << 37,
-        WorkPlace2 = 1L << 38,
         Files = 1L << 39,
         DataSet = 1L << 40,
         List = 1L << 41,
@@ -727,6 +724,12 @@ namespace qualenix
         DomView = DomainView,
         DomainOrganization = Organization,
         DomainSolution = Solution,
+        // The workbenches and workplaces of the commands (user to workplace, class to
+        // organisation): ItemFactory makes ORGANIZATION and BASE domains organisations, SOLUTION
+        // and WORKPLACE domains solutions.
+        Workbench = Organization,
+        Workbench2 = Organization,
+        WorkPlace2 = Solution,
         DomSolution = Solution,
         SOLUTION = Solution,
         CONFIGURATION = Config,

@@ -716,7 +716,7 @@ namespace main
 
         [DisplayName("Назначить пользователей"),
         Active(true), RunContext(ItemType.Domain | ItemType.Workbench | ItemType.Storage | ItemType.DomView | ItemType.Class | ItemType.StaticField),
-        UseInPart(ItemType.Class),
+        UseInPart(ItemType.WorkPart),
         AccessLevel(AccessLevel.Admin),
         Icon(Icons.SecurityRights),
         Category("Security")]

@@ -5,6 +5,7 @@
  */
 #define _GNU_SOURCE
 #include "qc.h"
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -272,10 +273,41 @@ static int config_node(xmlNodePtr n)
 	return 1;
 }
 
+/* The client's sequence step "P/(A, B)R" (XPath 2.0) as the XPath 1.0 union "(P/A | P/B)R";
+ * other forms are left as they are. */
+static char *seq_step(const char *xq)
+{
+	const char *open = xq ? strstr(xq, "/(") : NULL, *p, *start;
+	char *r;
+	int depth = 0;
+	size_t n;
+	if (!open) return xstrdup(xq);
+	n = strlen(xq) * 2 + 8;
+	r = malloc(n);
+	snprintf(r, n, "(");
+	for (p = start = open + 2; *p; p++) {
+		if (*p == '(' || *p == '[') depth++;
+		else if ((*p == ')' || *p == ']') && depth) depth--;
+		else if ((*p == ',' || *p == ')') && !depth) {
+			const char *b = start;
+			while (*b == ' ') b++;
+			snprintf(r + strlen(r), n - strlen(r), "%s%.*s/%.*s", start == open + 2 ? "" : " | ",
+				(int)(open - xq), xq, (int)(p - b), b);
+			start = p + 1;
+			if (*p == ')') break;
+		}
+	}
+	if (!*p) { free(r); return xstrdup(xq); }
+	snprintf(r + strlen(r), n - strlen(r), ")%s", p + 1);
+	return r;
+}
+
 EXPORT vlist *QUALENIXItem_find_config_items(item *h, const uint16_t *wxq)
 {
 	vlist *l = NULL;
-	char *xq = u8(wxq), *err;
+	char *xq = u8(wxq), *err, *q = seq_step(xq);
+	free(xq);
+	xq = q;
 	qc_lock();
 	if (hcheck(h)) {
 		xmlNodePtr ctx = h->type == T_SERVER ? xmlDocGetRootElement(g_store) : h->node;

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using ixreTra.Views;
+using qualenix.Tests.Core;
+using telveTor.Branding;
+using Xunit;
+
+namespace qualenix.Tests.App
+{
+    /// <summary>
+    /// The security commands on the stand-in's seed: the solution Продажи in the ROOT part with views
+    /// of the demo classes, the workplace Офис and the branch Филиал in the demo organisation.
+    /// </summary>
+    [Collection("Core")]
+    public class SecurityTests
+    {
+        private readonly CoreFixture _core;
+        public SecurityTests(CoreFixture core) { _core = core; }
+
+        /// <summary>
+        /// Does the action on the next dialog form shown, then presses its OK.
+        /// </summary>
+        private static void AnswerWhenShown(Action<Form> answer)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && f.Modal);
+                if (form == null) return;
+                timer.Dispose();
+                answer(form);
+                form.AcceptButton.PerformClick();
+            };
+            timer.Start();
+        }
+
+        private static IEnumerable<Control> All(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                yield return child;
+                foreach (Control d in All(child)) yield return d;
+            }
+        }
+
+        private static DomainSolution Solution(Connection conn)
+        {
+            return ((Domain)conn.LocalHost.Parts["ROOT"]).Domains.OfType<DomainSolution>().Single(d => d.Id == "000000000000300");
+        }
+
+        private static string[] Offered(Item item)
+        {
+            using (ContextMenuStrip menu = new ContextMenuStrip())
+            {
+                Menus.CreateMenuItems(menu.Items, item, null);
+                return menu.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => ((RunableStruct)i.Tag).Method.Name).ToArray();
+            }
+        }
+
+        [Fact]
+        public void SolutionRoleAndItsViewsAccessAndHidingAreSetAndKeptOnTheServer()
+        {
+            DomainSolution sol = Solution(_core.Connection);
+            Assert.Contains("SetSecurity", Offered(sol));
+            Assert.Contains("SetSolutionRole", Offered(sol));
+            ClassView clients = sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101");
+            Assert.Equal("H:000000000000001/D:000000000000100/C:000000000000101", clients.Source.FullId);
+            Assert.Equal(AccessLevel.R, clients.Access);
+
+            AnswerWhenShown(f => All(f).OfType<global::DevExpress.XtraEditors.TextEdit>().Single().Text = "Менеджеры");
+            // The input box takes its caption from the program's branding, which the start sets.
+            if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
+            sol.Run("SetSolutionRole");
+            AnswerWhenShown(f => All(f).OfType<CheckBoxControl>().Single().SetFocusItem(AccessLevel.RWC));
+            clients.Run("SetViewAccess");
+            clients.Run("HideLink");
+
+            // Reopened: the solution's definition as the server now holds it.
+            using (xmlDocument held = new xmlDocument(sol.Class.RemoteClass.xml))
+            {
+                Assert.Equal("Менеджеры", held.Root.GetAttribute("Role"));
+                Assert.Equal("4", held.Root.XQuery("string(LINKS/LINK[@id='000000000000101']/@Access)"));
+                Assert.Equal("True", held.Root.XQuery("string(LINKS/LINK[@id='000000000000101']/@Hide)"));
+                Assert.Equal("", held.Root.XQuery("string(LINKS/LINK[@id='000000000000102']/@Hide)"));
+            }
+            sol.Reset();
+            Assert.Equal("Менеджеры", sol.Role);
+            Assert.True(sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101").Hide);
+        }
+    }
+}
