@@ -598,7 +598,7 @@ namespace ixreTra.Views
         }
         void sourceClass_OnServerEvent(object mode)
         {
-            ServerEvent(mode);
+            ServerEvent(mode, true);
         }
 
         #endregion
