@@ -14,10 +14,44 @@ namespace qualenix.Tests.App
     /// of the demo classes, the workplace Офис and the branch Филиал in the demo organisation.
     /// </summary>
     [Collection("Core")]
-    public class SecurityTests
+    public class SecurityTests : IDisposable
     {
         private readonly CoreFixture _core;
-        public SecurityTests(CoreFixture core) { _core = core; }
+        private readonly System.Threading.SynchronizationContext _was = Utils.MainSynchronizationContext;
+        private readonly Loop loop = new Loop();
+
+        public SecurityTests(CoreFixture core)
+        {
+            _core = core;
+            Utils.MainSynchronizationContext = loop;
+            // The input box takes its caption from the program's branding, which the start sets.
+            if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
+        }
+
+        public void Dispose()
+        {
+            Utils.MainSynchronizationContext = _was;
+        }
+
+        /// <summary>
+        /// The program's UI loop as far as the server's events go: they are posted to it and handled
+        /// after the command that caused them, before the user's next one (Pump).
+        /// </summary>
+        private sealed class Loop : System.Threading.SynchronizationContext
+        {
+            private readonly Queue<Tuple<System.Threading.SendOrPostCallback, object>> _posted = new Queue<Tuple<System.Threading.SendOrPostCallback, object>>();
+            public override void Post(System.Threading.SendOrPostCallback d, object state) { lock (_posted) _posted.Enqueue(Tuple.Create(d, state)); }
+            public override void Send(System.Threading.SendOrPostCallback d, object state) { d(state); }
+            public void Pump()
+            {
+                Tuple<System.Threading.SendOrPostCallback, object> next;
+                while (true)
+                {
+                    lock (_posted) { if (_posted.Count == 0) return; next = _posted.Dequeue(); }
+                    next.Item1(next.Item2);
+                }
+            }
+        }
 
         /// <summary>
         /// Does the action on the next dialog form shown, then presses its OK.
@@ -70,12 +104,13 @@ namespace qualenix.Tests.App
             Assert.Equal(AccessLevel.R, clients.Access);
 
             AnswerWhenShown(f => All(f).OfType<global::DevExpress.XtraEditors.TextEdit>().Single().Text = "Менеджеры");
-            // The input box takes its caption from the program's branding, which the start sets.
-            if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
             sol.Run("SetSolutionRole");
+            loop.Pump();
             AnswerWhenShown(f => All(f).OfType<CheckBoxControl>().Single().SetFocusItem(AccessLevel.RWC));
             clients.Run("SetViewAccess");
+            loop.Pump();
             clients.Run("HideLink");
+            loop.Pump();
 
             // Reopened: the solution's definition as the server now holds it.
             using (xmlDocument held = new xmlDocument(sol.Class.RemoteClass.xml))
