@@ -13,7 +13,10 @@ namespace qualenix.Tests.App
     /// session per process, and under Mono one process has one working WinForms UI thread), with a new
     /// user's home, on the display the tests run on. The window is found and closed through X11, as a
     /// window manager would close it.
+    /// In the Core collection: the window is found by its title, which the main window of the desktop
+    /// tests, shown in the tests' own process, has as well.
     /// </summary>
+    [Collection("Core")]
     public class StartTests
     {
         [Fact]
