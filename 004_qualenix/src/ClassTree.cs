@@ -782,16 +782,28 @@ namespace qualenix
                 return;
             }
             // The configured class's children are the top nodes: the tree is built again and the opened nodes opened again.
+            // The class is no node: neither a change of a node nor the rebuild's focus is told, so the
+            // configurator keeps what it shows.
             if (sender == _root_item && _tree_mode == ClassTreeMode.ClassConfig)
             {
                 List<string> opened = new List<string>();
                 foreach (TreeListNode node in AllNodes(treeList1.Nodes))
                     if (node.Expanded && node.Tag is Item)
                         opened.Add(((Item)node.Tag).FullPath);
-                Reload();
-                foreach (TreeListNode node in AllNodes(treeList1.Nodes))
-                    if (node.Tag is Item && opened.Contains(((Item)node.Tag).FullPath))
-                        node.Expanded = true;
+                bool locked = _select_lock;
+                _select_lock = true;
+                try
+                {
+                    Reload();
+                    foreach (TreeListNode node in AllNodes(treeList1.Nodes))
+                        if (node.Tag is Item && opened.Contains(((Item)node.Tag).FullPath))
+                            node.Expanded = true;
+                }
+                finally
+                {
+                    _select_lock = locked;
+                }
+                return;
             }
             // Nodes already opened are read again; closed ones read the new children when opened.
             foreach (TreeListNode node in new List<TreeListNode>(AllNodes(treeList1.Nodes)))
