@@ -73,5 +73,39 @@ namespace qualenix.Tests.App2
                 Assert.False(Offered("ShowXml"));
             }
         }
+
+        private static void Pump()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        [Fact]
+        public void AChangeOfTheClassKeepsItsPropertiesShown()
+        {
+            using (var form = new Form())
+            {
+                var config = new ConfigControl(form, core.Clients);
+                form.Show();
+                PropertyGridControl grid = Find<PropertyGridControl>(config);
+                try
+                {
+                    Pump();
+                    Assert.IsType<Class>(grid.SelectedObject);
+                    // The class's change rebuilds the tree, whose first node is a field.
+                    core.Clients.Filter = "@inn";
+                    Pump();
+                    Assert.IsType<Class>(grid.SelectedObject);
+                }
+                finally
+                {
+                    core.Clients.ReloadClassFromServer();
+                    core.Clients.Reset();
+                }
+            }
+        }
     }
 }
