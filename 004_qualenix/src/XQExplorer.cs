@@ -41,7 +41,7 @@ namespace qualenix
             XQuery xq = item as XQuery;
             if (xq != null)
                 XQText = xq.XQ;
-            if (Class != null && Class.LastObject != null)
+            if (xq == null && Class != null && Class.LastObject != null)
                 SourcePath = ITEM_PREFIX + Class.LastObject.FullId;
         }
 
@@ -156,6 +156,24 @@ namespace qualenix
                     resultEdit.Text = xqc.Error;
                     return;
                 }
+            }
+            // A class's query runs as its index over the class's objects (a sub-query over its query's index) and
+            // gives their rows.
+            XQuery xq = ViewContext as XQuery;
+            if (xq != null && _source_doc == null)
+            {
+                using (new WaitCursor())
+                {
+                    // The class keeps one index a query name: an edited text gets an index of its own.
+                    XQuery owner = xq.Owner as XQuery;
+                    Index parent = owner == null ? null : owner.GetIndex();
+                    Index index = query == xq.XQ ? xq.GetIndex()
+                        : owner == null ? new Index(xq.Class, xq.Name, "*", query, string.Empty)
+                        : parent == null ? null : parent.GetIndex(xq.XQType, xq.Name, "*", query);
+                    xmlElement rows = index == null ? null : index.Root;
+                    resultEdit.Text = rows == null ? string.Empty : rows.OuterXml;
+                }
+                return;
             }
             xmlElement context = ContextElement;
             if (context == null)

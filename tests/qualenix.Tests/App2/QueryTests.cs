@@ -61,6 +61,9 @@ namespace qualenix.Tests.App2
                 Assert.NotNull(shown);
                 Assert.Same(grid, shown.ViewContext);
                 Assert.Equal(grid.XQ, shown.XQText);
+                // It runs over the class's objects and gives their rows.
+                shown.Run();
+                Assert.Contains("ООО Ромашка", shown.Result);
             }
         }
     }
