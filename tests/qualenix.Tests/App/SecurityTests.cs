@@ -79,6 +79,30 @@ namespace qualenix.Tests.App
             }
         }
 
+        /// <summary>
+        /// Ticks the item's node in the list as the user does, by its check box.
+        /// </summary>
+        private static void Tick(CheckBoxControl box, string id)
+        {
+            TreeView view = All(box.Tree).OfType<TreeView>().First();
+            Nodes(view.Nodes).First(n => ((global::DevExpress.XtraTreeList.Nodes.TreeListNode)n.Tag).Tag is Item item && item.Id == id).Checked = true;
+        }
+
+        private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (TreeNode d in Nodes(node.Nodes)) yield return d;
+            }
+        }
+
+        private static bool Assigned(StructureItem item, string userId)
+        {
+            item.ResetUserLists();
+            return item.GetUsers(talriZa.QUALENIXItem.UsersTypes.Assigned).OfType<Item>().Any(u => u.Id == userId);
+        }
+
         private static DomainSolution Solution(Connection conn)
         {
             return ((Domain)conn.LocalHost.Parts["ROOT"]).Domains.OfType<DomainSolution>().Single(d => d.Id == "000000000000300");
@@ -123,6 +147,64 @@ namespace qualenix.Tests.App
             sol.Reset();
             Assert.Equal("Менеджеры", sol.Role);
             Assert.True(sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101").Hide);
+        }
+
+        [Fact]
+        public void UsersAreAssignedToAClassOfAnOrganisation()
+        {
+            Class clients = _core.Clients;
+            Assert.Contains("SetUsers", Offered(clients));
+            Assert.Contains("SetUsers", Offered(_core.Demo));
+            Assert.False(Assigned(clients, "000000000000012"));
+
+            // The organisation's users: operator is not yet assigned; moved to the right, it is given to the class.
+            AnswerWhenShown(f =>
+            {
+                AssignUserControl users = All(f).OfType<AssignUserControl>().Single();
+                Tick(users.AvailableTree, "000000000000012");
+                users.setItem_Click(null, EventArgs.Empty);
+            });
+            clients.Run("SetUsers");
+            loop.Pump();
+
+            Assert.True(Assigned(clients, "000000000000012"));
+            Assert.False(Assigned(_core.Demo, "000000000000012"));
+        }
+
+        [Fact]
+        public void AUserOfTheOrganisationIsPutOnItsWorkplace()
+        {
+            DomainSolution office = _core.Demo.Domains.OfType<DomainSolution>().Single(d => d.Id == "000000000000310");
+            Assert.Contains("SetUserToWorkplace", Offered(office));
+            Assert.Contains("SetClassToDomain", Offered(office));
+            Assert.Contains("SetUserToWorkplace", Offered(_core.Demo));
+            Assert.False(Assigned(office, "000000000000011"));
+
+            office.Run("SetUserToWorkplace");
+            cyroVel.Dialogs.UserToWorkplaceControl control = Application.OpenForms.OfType<Form>()
+                .SelectMany(f => All(f).OfType<cyroVel.Dialogs.UserToWorkplaceControl>()).Single();
+            try
+            {
+                Func<string, CheckBoxControl> list = name => (CheckBoxControl)typeof(cyroVel.Dialogs.UserToWorkplaceControl)
+                    .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(control);
+                CheckBoxControl users = list("usersList"), places = list("wokplacesList");
+                // A click on the organisation's user admin chooses and ticks it; its workplaces are listed (by a
+                // worker), Офис is ticked and saved.
+                users.SetFocusItem(Nodes(All(users.Tree).OfType<TreeView>().First().Nodes)
+                    .Select(n => ((global::DevExpress.XtraTreeList.Nodes.TreeListNode)n.Tag).Tag).OfType<User>().Single(u => u.Id == "000000000000011"));
+                Tick(users, "000000000000011");
+                for (var watch = System.Diagnostics.Stopwatch.StartNew(); places.Tree.Nodes.Count == 0 && watch.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                Tick(places, "000000000000310");
+                control.Save();
+                loop.Pump();
+            }
+            finally
+            {
+                control.HostForm.Close();
+            }
+
+            Assert.True(Assigned(office, "000000000000011"));
         }
     }
 }
