@@ -5,6 +5,7 @@ using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraVerticalGrid;
 using qualenix.Tests.Core;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App2
 {
@@ -18,16 +19,6 @@ namespace qualenix.Tests.App2
         public ConfigTests(CoreFixture core)
         {
             this.core = core;
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control c in parent.Controls)
-            {
-                T found = c as T ?? Find<T>(c);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         private bool Offered(string method)

@@ -8,6 +8,7 @@ using cyroVel.Controls;
 using qualenix.Tests.Core;
 using qualenix.Visual.Controls.Service;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App2
 {
@@ -30,16 +31,6 @@ namespace qualenix.Tests.App2
         private Class Contracts
         {
             get { return core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры"); }
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control c in parent.Controls)
-            {
-                T found = c as T ?? Find<T>(c);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         private static void Raise(Control c, string method, EventArgs e)

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using DevExpress.XtraGrid.Views.BandedGrid;
 using qualenix.Tests.Core;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App2
 {
@@ -57,16 +58,6 @@ namespace qualenix.Tests.App2
 
             Assert.NotEqual(0, ShownChangesOf(mine.oid, mine));
             Assert.Equal(0, ShownChangesOf(other.oid, mine));
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control c in parent.Controls)
-            {
-                T found = c as T ?? Find<T>(c);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using qualenix.Tests.Core;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App2
 {
@@ -74,16 +75,6 @@ namespace qualenix.Tests.App2
                     foreach (ToolStripItem item in strip.Items) yield return item;
                 foreach (ToolStripItem item in Items(c)) yield return item;
             }
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control c in parent.Controls)
-            {
-                T found = c as T ?? Find<T>(c);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         [Fact]
