@@ -684,7 +684,6 @@ namespace qualenix
         Task = 1L << 47,
         TaskList = 1L << 48,
         DomainList = 1L << 49,
-        OrgManager = 1L << 50,
         SYSTEM = 1L << 51,
         Service = 1L << 52,
         Document = (1L << 62) + 1,
@@ -730,6 +729,8 @@ namespace qualenix
         Workbench = Organization,
         Workbench2 = Organization,
         WorkPlace2 = Solution,
+        // The owner of a class put straight into an organisation: the organisation's own class.
+        OrgManager = Class,
         DomSolution = Solution,
         SOLUTION = Solution,
         CONFIGURATION = Config,

@@ -682,13 +682,18 @@ static int put_class_xml(item *h, xmlNodePtr c, const char *xml, int history)
 	return 1;
 }
 
+/* The class keeps the definition's ClassId (a class inherited or cloned into another domain keeps its
+ * source's id); without one it gets a new id. */
 EXPORT item *QUALENIXClass_create_class_by_xml(item *h, const uint16_t *wxml)
 {
-	char *xml = u8(wxml), *id;
+	char *xml = u8(wxml), *id, *err = NULL;
 	item *r = NULL;
 	qc_lock();
 	if (cls(h)) {
-		id = new_oid();
+		xmlNodePtr d = parse_el(xml, &err);
+		id = d && *attr(d, "ClassId") ? strdup(attr(d, "ClassId")) : new_oid();
+		if (d) xmlFreeNode(d);
+		free(err);
 		xmlNodePtr c = new_class(h->node, id, "");
 		free(id);
 		if (put_class_xml(h, c, xml, 0)) { r = hwrap(c); fire_update(h->node, EV_CREATE, ""); }

@@ -126,6 +126,8 @@ namespace qualenix.Tests.App
             ClassView clients = sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101");
             Assert.Equal("H:000000000000001/D:000000000000100/C:000000000000101", clients.Source.FullId);
             Assert.Equal(AccessLevel.R, clients.Access);
+            Assert.Contains("SetViewAccess", Offered(clients));
+            Assert.Contains("HideLink", Offered(clients));
 
             AnswerWhenShown(f => All(f).OfType<global::DevExpress.XtraEditors.TextEdit>().Single().Text = "Менеджеры");
             sol.Run("SetSolutionRole");
@@ -205,6 +207,49 @@ namespace qualenix.Tests.App
             }
 
             Assert.True(Assigned(office, "000000000000011"));
+        }
+
+        [Fact]
+        public void AClassOfTheOrganisationIsInheritedIntoItsBranch()
+        {
+            Domain branch = _core.Demo.Domains.OfType<DomainOrganization>().Single(d => d.Id == "000000000000320");
+            Assert.Contains("SetClassToDomain", Offered(_core.Demo));
+
+            _core.Demo.Run("SetClassToDomain");
+            cyroVel.Dialogs.UserToWorkplaceControl control = Application.OpenForms.OfType<Form>()
+                .SelectMany(f => All(f).OfType<cyroVel.Dialogs.UserToWorkplaceControl>()).Single();
+            try
+            {
+                Func<string, CheckBoxControl> list = name => (CheckBoxControl)typeof(cyroVel.Dialogs.UserToWorkplaceControl)
+                    .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(control);
+                CheckBoxControl classes = list("usersList"), places = list("wokplacesList");
+                // Контрагенты chosen and ticked; the organisations under Демо are listed, Филиал is ticked and saved.
+                classes.SetFocusItem(_core.Clients);
+                Tick(classes, "000000000000101");
+                for (var watch = System.Diagnostics.Stopwatch.StartNew(); places.Tree.Nodes.Count == 0 && watch.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                Tick(places, "000000000000320");
+                control.Save();
+                loop.Pump();
+            }
+            finally
+            {
+                control.HostForm.Close();
+            }
+
+            branch.Reset();
+            Class inherited = branch.Classes.OfType<Class>().SingleOrDefault(c => c.Id == "000000000000101");
+            try
+            {
+                Assert.Equal(branch, inherited?.Domain);
+                Assert.Equal(_core.Demo, _core.Connection.FindItem("H:000000000000001/D:000000000000100/C:000000000000101").Domain);
+            }
+            finally
+            {
+                // The copy goes again, so that the other tests find Контрагенты once.
+                inherited?.Remove();
+                loop.Pump();
+            }
         }
     }
 }
