@@ -1,6 +1,7 @@
 // Stand-in for the DevExpress library (DevExpress.XtraEditors list boxes), written from the callers'
 // usage in 004/005: ListBoxControl over an owner-drawn ListBox whose DrawItem hands the item, its
-// bounds, appearance and graphics to the handler; CheckedListBoxControl over CheckedListBox.
+// bounds, appearance and graphics to the handler (the list keeps the height it is given, in a 1 px border,
+// as its callers size it: the ListBox's IntegralHeight cut it to whole rows); CheckedListBoxControl over CheckedListBox.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -46,6 +47,8 @@ namespace DevExpress.XtraEditors
         public ListBoxControl()
         {
             DrawMode = DrawMode.OwnerDrawFixed;
+            IntegralHeight = false;
+            BorderStyle = BorderStyle.FixedSingle;
             Controls.Add(new HScrollBar { Visible = false });
             Controls.Add(scrollBar);
         }
