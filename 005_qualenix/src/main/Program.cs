@@ -23,9 +23,7 @@ namespace main
             if (form.IsDisposed) return;
             // Не Application.Run(form): под Mono окно, переданное циклу как главное, не передаёт смену
             // Enabled оконной системе, и после SetAllControlsEnable(false) оно не принимает ввод.
-            // Цикл кончается, когда окно освобождено: выход, поставленный уже при FormClosed, под Mono
-            // порой терялся до конца освобождения окна, и программа не завершалась.
-            form.Disposed += delegate { Application.ExitThread(); };
+            form.FormClosed += delegate { Application.ExitThread(); };
             form.Show();
             Application.Run();
         }
