@@ -46,6 +46,13 @@ namespace qualenix.Tests.App
                         IntPtr window = X11.WaitForWindow(": Локальный сервер", app, TimeSpan.FromMinutes(2));
                         Assert.NotEqual(IntPtr.Zero, window);
                         X11.Close(window);
+                        // The window refuses to close while it still loads its host (lockClose): it is closed
+                        // again, as a user would, while it stays.
+                        for (int i = 0; i < 11 && window != IntPtr.Zero && !app.WaitForExit(5000); i++)
+                        {
+                            window = X11.WaitForWindow(": Локальный сервер", app, TimeSpan.FromSeconds(1));
+                            if (window != IntPtr.Zero) X11.Close(window);
+                        }
                         Assert.True(app.WaitForExit(60000));
                         Assert.Equal(0, app.ExitCode);
                     }
