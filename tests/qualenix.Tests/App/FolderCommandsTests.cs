@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using qualenix.Tests.Core;
 using telveTor.Branding;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App
 {
@@ -21,11 +22,6 @@ namespace qualenix.Tests.App
         public FolderCommandsTests(CoreFixture core)
         {
             this.core = core;
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }
 
         /// <summary>

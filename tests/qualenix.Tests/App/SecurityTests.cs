@@ -6,6 +6,7 @@ using ixreTra.Views;
 using qualenix.Tests.Core;
 using telveTor.Branding;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App
 {
@@ -68,15 +69,6 @@ namespace qualenix.Tests.App
                 form.AcceptButton.PerformClick();
             };
             timer.Start();
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                yield return child;
-                foreach (Control d in All(child)) yield return d;
-            }
         }
 
         /// <summary>

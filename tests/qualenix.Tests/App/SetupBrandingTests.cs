@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using qualenix.Tests.Core;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.App
 {
@@ -19,11 +20,6 @@ namespace qualenix.Tests.App
         public SetupBrandingTests(CoreFixture core)
         {
             this.core = core;
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }
 
         private static T Editor<T>(Control setup, string name) where T : BaseEdit

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using qualenix.Tests.Core;
 using telveTor.Branding;
 using Xunit;
+using static qualenix.Tests.App2.ControlSearch;
 
 namespace qualenix.Tests.Lib
 {
@@ -35,11 +36,6 @@ namespace qualenix.Tests.Lib
                 if (queue.Count == 0) timer.Dispose();
             };
             timer.Start();
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }
 
         private static void Click(DialogForm form, string text)
