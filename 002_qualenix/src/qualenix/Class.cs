@@ -6089,8 +6089,9 @@ namespace qualenix
             {
                 // Abstract level merges with the parent, then the owning class, then the type
                 // class. AbstractAttrTrue from either side wins. NoFields holds only when both
-                // sides are NoFields; any other combination gives HasFields. The owning and type
-                // classes are looked at only while the result is still NoFields.
+                // sides are NoFields; two concrete sides (None) stay None, any other combination
+                // gives HasFields. The owning and type classes are looked at only while the
+                // result is still NoFields.
                 if (_abstract_level == talriZa.QUALENIXClass.AbstractLevelType.None && RemoteClass != null)
                 {
                     _abstract_level = RemoteClass.AbstractLevel;
@@ -6099,7 +6100,8 @@ namespace qualenix
                             _abstract_level = talriZa.QUALENIXClass.AbstractLevelType.AbstractAttrTrue;
                         else if (((Class) Parent).AbstractLevel == talriZa.QUALENIXClass.AbstractLevelType.NoFields && _abstract_level == talriZa.QUALENIXClass.AbstractLevelType.NoFields)
                             _abstract_level = talriZa.QUALENIXClass.AbstractLevelType.NoFields;
-                        else _abstract_level = talriZa.QUALENIXClass.AbstractLevelType.HasFields;
+                        else if (((Class) Parent).AbstractLevel != talriZa.QUALENIXClass.AbstractLevelType.None || _abstract_level != talriZa.QUALENIXClass.AbstractLevelType.None)
+                            _abstract_level = talriZa.QUALENIXClass.AbstractLevelType.HasFields;
 
                     if (_abstract_level == talriZa.QUALENIXClass.AbstractLevelType.NoFields && Owner != null && Owner is Class && Class != null)
                         if (Class.AbstractLevel == talriZa.QUALENIXClass.AbstractLevelType.AbstractAttrTrue || _abstract_level == talriZa.QUALENIXClass.AbstractLevelType.AbstractAttrTrue)

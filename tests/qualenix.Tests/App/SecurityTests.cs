@@ -118,6 +118,8 @@ namespace qualenix.Tests.App
             ClassView clients = sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101");
             Assert.Equal("H:000000000000001/D:000000000000100/C:000000000000101", clients.Source.FullId);
             Assert.Equal(AccessLevel.R, clients.Access);
+            Assert.Contains("SetViewAccess", Offered(clients));
+            Assert.Contains("HideLink", Offered(clients));
 
             AnswerWhenShown(f => All(f).OfType<global::DevExpress.XtraEditors.TextEdit>().Single().Text = "Менеджеры");
             sol.Run("SetSolutionRole");
@@ -138,7 +140,9 @@ namespace qualenix.Tests.App
             }
             sol.Reset();
             Assert.Equal("Менеджеры", sol.Role);
-            Assert.True(sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101").Hide);
+            ClassView reopened = sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101");
+            Assert.True(reopened.Hide);
+            Assert.Equal(AccessLevel.RWC, reopened.Access);
         }
 
         [Fact]
