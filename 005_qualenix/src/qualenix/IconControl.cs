@@ -1212,8 +1212,9 @@ namespace qualenix
             if (DateTime.Now - _mouseDownTime > TimeSpan.FromMilliseconds(100))
             {
                 object obj2 = _tableControl.Selected > 1 ? (object)_tableControl.Selection : this;
-                DoDragDrop(obj2, DragDropEffects.Move);
+                // cleared before the drag: a mouse move handled while it ends must not start another
                 isMouseDown = false;
+                DoDragDrop(obj2, DragDropEffects.Move);
             }
             TextLabel.BringToFront();
 

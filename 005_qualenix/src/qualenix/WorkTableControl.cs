@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraNavBar;
+using qualenix.Visual.Forms.SystemForms;
 
 namespace qualenix
 {
@@ -35,6 +36,9 @@ namespace qualenix
 
         // Точка экрана, где перетаскивание вошло в панель
         private Point dragStart;
+
+        // Корзина: ярлыки, брошенные на неё, удаляются; видна, пока ярлык тащат над столом
+        private DeleteIconForm bin;
 
         /// <summary>
         /// Выбрана другая панель.
@@ -323,9 +327,22 @@ namespace qualenix
             foreach (string format in e.Data.GetFormats())
             {
                 object od = e.Data.GetData(format);
+                if (od is IconControl || od is IconControl[])
+                    ShowBin((Control)sender);
                 if (od is IconControl || od is IconControl[] || od is Item || od is ObjectList)
                     e.Effect = e.AllowedEffect;
             }
+        }
+
+        /// <summary>
+        /// Корзина в правом нижнем углу панели; прячется сама через секунду после последнего показа.
+        /// </summary>
+        private void ShowBin(Control panel)
+        {
+            if (bin == null || bin.IsDisposed) bin = new DeleteIconForm { StartPosition = FormStartPosition.Manual };
+            bin.Location = panel.PointToScreen(new Point(panel.ClientSize.Width - bin.Width, panel.ClientSize.Height - bin.Height));
+            if (!bin.Visible) bin.Show();
+            bin.MoreShow();
         }
 
         /// <summary>
@@ -375,6 +392,7 @@ namespace qualenix
         protected override void Dispose(bool disposing)
         {
             if (IsDisposed) return;
+            if (disposing && bin != null) bin.Dispose();
             if (disposing && _iconIni != null)
             {
                 // виджеты меняют свои элементы в файле ярлыков без записи

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraNavBar;
 using qualenix.forms;
+using qualenix.Visual.Forms.SystemForms;
 using qualenix.Tests.Core;
 using Xunit;
 
@@ -371,6 +372,38 @@ namespace qualenix.Tests.App2
                     desk.RemoveSelected();
                     Assert.Equal(new[] { first }, Shortcuts(desk));
                     Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
+                }
+                finally
+                {
+                    foreach (string key in desk.iconIni.ReadSection(tab)) desk.iconIni.Remove(tab, key);
+                    OpenPanel(desk, was);
+                }
+            });
+        }
+
+        [Fact]
+        public void AShortcutDroppedOnTheBinTheDesktopShowsIsRemoved()
+        {
+            window.Run(main =>
+            {
+                WorkTableControl desk = DeskOf(main.IconForm);
+                string was = desk.ActiveIconPanel.AccessibleName;
+                OpenPanel(desk, "DesktopTests.Bin");
+                string tab = desk.ActiveIconPanel.AccessibleName;
+                try
+                {
+                    Drop(desk, core.Clients, new Point(32, 32));
+                    Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
+
+                    // the shortcut dragged over the desktop shows the bin, and is dropped on it
+                    var data = new DataObject(Shortcuts(desk).Single());
+                    Point over = desk.ActiveIconPanel.PointToScreen(new Point(200, 100));
+                    Raise(desk.ActiveIconPanel, "OnDragEnter", new DragEventArgs(data, 0, over.X, over.Y, DragDropEffects.Move, DragDropEffects.None));
+                    Form bin = Application.OpenForms.OfType<DeleteIconForm>().Single(f => f.Visible);
+                    Raise(bin, "OnDragDrop", new DragEventArgs(data, 0, bin.Left + 30, bin.Top + 30, DragDropEffects.Move, DragDropEffects.Move));
+
+                    Assert.Empty(Shortcuts(desk));
+                    Assert.Empty(desk.iconIni.ReadSection(tab));
                 }
                 finally
                 {
