@@ -5,7 +5,12 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using cyroVel;
+using cyroVel.AsyncSearch;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraNavBar;
+using DevExpress.XtraTreeList.Nodes;
 using qualenix.forms;
 using qualenix.Visual.Forms.SystemForms;
 using qualenix.Tests.Core;
@@ -50,8 +55,9 @@ namespace qualenix.Tests.App2
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
-            // PrepareForm, posted after Load, shows the desktop.
-            for (int i = 0; i < 1200 && ui.IsAlive && !(form != null && form.IconForm != null && form.IconForm.Visible); i++)
+            // PrepareForm, posted after Load, shows the desktop, then loads the host into the navigation tree (a step
+            // run before would run inside that load, in its Application.DoEvents).
+            for (int i = 0; i < 1200 && ui.IsAlive && !(form != null && form.IconForm != null && form.IconForm.Visible && form.ClassTree != null); i++)
                 Thread.Sleep(50);
             if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
             Form = form;
@@ -142,7 +148,8 @@ namespace qualenix.Tests.App2
     /// desktop's file of shortcuts (a section per navigator group's panel) and made again with the
     /// desktop; the selected shortcuts move and go together. The main window's desktop is the
     /// IconForm (file INI\Icons); Init's command "Рабочий стол" gives an item a desktop of its own,
-    /// which also holds widgets (a view of an item in a tile), kept in the same file.
+    /// which also holds widgets (a view of an item in a tile), kept in the same file. Here too, as it
+    /// needs the one main window: the search box's popup.
     /// </summary>
     [Collection("Core")]
     public class DesktopTests : IClassFixture<MainWindowFixture>
@@ -379,6 +386,68 @@ namespace qualenix.Tests.App2
                     OpenPanel(desk, was);
                 }
             });
+        }
+
+        /// <summary>
+        /// The main window's search box: Return on a pattern that is no item id searches the hosts and lists what it
+        /// found in its popup; the second row, clicked and opened with Return, is the item opened (its node focused in
+        /// the navigation tree, its view shown), not the first.
+        /// </summary>
+        [Fact]
+        public void TheSearchPopupOpensTheItemChosenInItsList()
+        {
+            Form[] before = null;
+            TreeListNode focused = null;
+            ListBoxControl list = null;
+            try
+            {
+                window.Run(main =>
+                {
+                    before = Application.OpenForms.Cast<Form>().ToArray();
+                    focused = main.ClassTree.FocusedNode;
+                    ComboBoxEdit box = ControlSearch.All(main).OfType<ComboBoxEdit>().Single(b => b.InplaceType == InplaceType.Bars);
+                    // Договоры, Архив договоров (a word of three letters or more is taken for a short id and looked up)
+                    box.EditValue = "до";
+                    Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Return));
+                });
+                for (int i = 0; i < 200 && (list == null || list.Items.Count < 2); i++)
+                {
+                    Thread.Sleep(50);
+                    window.Run(main =>
+                    {
+                        AsyncSearchPopupForm popup = Application.OpenForms.OfType<AsyncSearchPopupForm>().SingleOrDefault();
+                        list = popup == null ? null : ControlSearch.Find<ListBoxControl>(popup);
+                    });
+                }
+                window.Run(main =>
+                {
+                    Assert.NotNull(list);
+                    Item[] found = list.Items.Cast<Source>().Select(s => s.Item).ToArray();
+                    Assert.True(found.Length >= 2);
+                    Assert.NotSame(found[0], found[1]);
+                    Rectangle row = list.GetItemRectangle(1);
+                    var click = new MouseEventArgs(MouseButtons.Left, 1, row.X + 20, row.Y + row.Height / 2, 0);
+                    Assert.True(list.ClientRectangle.Contains(click.Location)); // the row is shown where it is clicked
+                    Raise(list, "OnMouseDown", click);
+                    Raise(list, "OnMouseUp", click);
+                    Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Return));
+
+                    Assert.Same(found[1], main.ClassTree.SelectedItem);
+                    ViewForm view = Application.OpenForms.OfType<ViewForm>().Except(before.OfType<ViewForm>()).Single();
+                    Assert.Same(found[1], view.RootContext);
+                    Assert.Empty(Application.OpenForms.OfType<AsyncSearchPopupForm>());
+                });
+            }
+            finally
+            {
+                if (before != null)
+                    window.Run(main =>
+                    {
+                        // the popup, if it was left open, and the view opened
+                        foreach (Form opened in Application.OpenForms.Cast<Form>().Except(before).ToArray()) opened.Dispose();
+                        main.ClassTree.FocusedNode = focused;
+                    });
+            }
         }
 
         [Fact]
