@@ -167,6 +167,32 @@ namespace qualenix.Tests.App
             Assert.False(Assigned(_core.Demo, "000000000000012"));
         }
 
+        /// <summary>
+        /// In the workplace dialog a command opened: <paramref name="choose"/> chooses and ticks in its first list, then
+        /// the item that list's choice has listed (by a worker) in the second is ticked, saved, and the dialog closed.
+        /// </summary>
+        private void InWorkplaceDialog(Action<CheckBoxControl> choose, string placeId)
+        {
+            cyroVel.Dialogs.UserToWorkplaceControl control = Application.OpenForms.OfType<Form>()
+                .SelectMany(f => All(f).OfType<cyroVel.Dialogs.UserToWorkplaceControl>()).Single();
+            try
+            {
+                Func<string, CheckBoxControl> list = name => (CheckBoxControl)typeof(cyroVel.Dialogs.UserToWorkplaceControl)
+                    .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(control);
+                CheckBoxControl places = list("wokplacesList");
+                choose(list("usersList"));
+                for (var watch = System.Diagnostics.Stopwatch.StartNew(); places.Tree.Nodes.Count == 0 && watch.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                Tick(places, placeId);
+                control.Save();
+                loop.Pump();
+            }
+            finally
+            {
+                control.HostForm.Close();
+            }
+        }
+
         [Fact]
         public void AUserOfTheOrganisationIsPutOnItsWorkplace()
         {
@@ -177,28 +203,14 @@ namespace qualenix.Tests.App
             Assert.False(Assigned(office, "000000000000011"));
 
             office.Run("SetUserToWorkplace");
-            cyroVel.Dialogs.UserToWorkplaceControl control = Application.OpenForms.OfType<Form>()
-                .SelectMany(f => All(f).OfType<cyroVel.Dialogs.UserToWorkplaceControl>()).Single();
-            try
+            // A click on the organisation's user admin chooses and ticks it; its workplaces are listed, Офис is
+            // ticked and saved.
+            InWorkplaceDialog(users =>
             {
-                Func<string, CheckBoxControl> list = name => (CheckBoxControl)typeof(cyroVel.Dialogs.UserToWorkplaceControl)
-                    .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(control);
-                CheckBoxControl users = list("usersList"), places = list("wokplacesList");
-                // A click on the organisation's user admin chooses and ticks it; its workplaces are listed (by a
-                // worker), Офис is ticked and saved.
                 users.SetFocusItem(Nodes(All(users.Tree).OfType<TreeView>().First().Nodes)
                     .Select(n => ((global::DevExpress.XtraTreeList.Nodes.TreeListNode)n.Tag).Tag).OfType<User>().Single(u => u.Id == "000000000000011"));
                 Tick(users, "000000000000011");
-                for (var watch = System.Diagnostics.Stopwatch.StartNew(); places.Tree.Nodes.Count == 0 && watch.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(20))
-                    Application.DoEvents();
-                Tick(places, "000000000000310");
-                control.Save();
-                loop.Pump();
-            }
-            finally
-            {
-                control.HostForm.Close();
-            }
+            }, "000000000000310");
 
             Assert.True(Assigned(office, "000000000000011"));
         }
@@ -210,26 +222,12 @@ namespace qualenix.Tests.App
             Assert.Contains("SetClassToDomain", Offered(_core.Demo));
 
             _core.Demo.Run("SetClassToDomain");
-            cyroVel.Dialogs.UserToWorkplaceControl control = Application.OpenForms.OfType<Form>()
-                .SelectMany(f => All(f).OfType<cyroVel.Dialogs.UserToWorkplaceControl>()).Single();
-            try
+            // Контрагенты chosen and ticked; the organisations under Демо are listed, Филиал is ticked and saved.
+            InWorkplaceDialog(classes =>
             {
-                Func<string, CheckBoxControl> list = name => (CheckBoxControl)typeof(cyroVel.Dialogs.UserToWorkplaceControl)
-                    .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(control);
-                CheckBoxControl classes = list("usersList"), places = list("wokplacesList");
-                // Контрагенты chosen and ticked; the organisations under Демо are listed, Филиал is ticked and saved.
                 classes.SetFocusItem(_core.Clients);
                 Tick(classes, "000000000000101");
-                for (var watch = System.Diagnostics.Stopwatch.StartNew(); places.Tree.Nodes.Count == 0 && watch.Elapsed.TotalSeconds < 20; System.Threading.Thread.Sleep(20))
-                    Application.DoEvents();
-                Tick(places, "000000000000320");
-                control.Save();
-                loop.Pump();
-            }
-            finally
-            {
-                control.HostForm.Close();
-            }
+            }, "000000000000320");
 
             branch.Reset();
             Class inherited = branch.Classes.OfType<Class>().SingleOrDefault(c => c.Id == "000000000000101");

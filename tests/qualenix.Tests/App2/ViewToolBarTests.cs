@@ -16,17 +16,23 @@ namespace qualenix.Tests.App2
             this.core = core;
         }
 
+        /// <summary>The toolbar of Контрагенты, shown in the form, and its drop-down button of that name.</summary>
+        private ToolStripDropDownButton Button(Form form, string name)
+        {
+            var bar = new ViewToolBar();
+            form.Controls.Add(bar);
+            bar.ViewContext = core.Clients;
+            form.Show();
+            Application.DoEvents();
+            return bar.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripDropDownButton>().Single(b => b.Name == name);
+        }
+
         [Fact]
         public void TheActionsMenuClosesAndOpensAgain()
         {
             using (var form = new Form())
             {
-                var bar = new ViewToolBar();
-                form.Controls.Add(bar);
-                bar.ViewContext = core.Clients;
-                form.Show();
-                Application.DoEvents();
-                var run = bar.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripDropDownButton>().Single(b => b.Name == "tbRun");
+                var run = Button(form, "tbRun");
                 for (int i = 0; i < 2; i++)
                 {
                     run.ShowDropDown();
@@ -42,12 +48,7 @@ namespace qualenix.Tests.App2
         {
             using (var form = new Form())
             {
-                var bar = new ViewToolBar();
-                form.Controls.Add(bar);
-                bar.ViewContext = core.Clients;
-                form.Show();
-                Application.DoEvents();
-                var view = bar.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripDropDownButton>().Single(b => b.Name == "tbView");
+                var view = Button(form, "tbView");
                 view.ShowDropDown();
                 ToolStripItem[] items = view.DropDownItems.Cast<ToolStripItem>().ToArray();
                 view.HideDropDown();
