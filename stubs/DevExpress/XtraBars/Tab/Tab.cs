@@ -71,6 +71,13 @@ namespace DevExpress.XtraTab
             get { return pageVisible; }
             set { pageVisible = value; if (TabControl != null) TabControl.SyncPages(); }
         }
+
+        /// <summary>A disposed page leaves its tab control's TabPages (as when its window is disposed).</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && TabControl != null) TabControl.TabPages.Remove(this);
+            base.Dispose(disposing);
+        }
     }
 
     /// <summary>All pages of a tab control, shown or not; the indexer gives XtraTabPages.</summary>
