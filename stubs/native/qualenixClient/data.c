@@ -22,9 +22,10 @@ int obj_listed(xmlNodePtr o) { return is_el(o, "O") && strcmp(attr(o, "new"), "1
  * CLASS/Pack with a Field, a Name of 10 characters or more, the first of each Name; its strips skip
  * PackMode NotUse), joined by '#'. A key is the Field (a field or an expression) over the object;
  * a date pack's is its date (yyyy-MM-dd, which the client's year, month and day patterns all
- * match), an alphabetical pack's its first letter. A class with no pack setting keeps the stored
- * pack (O/@p). */
-static char *obj_pack(xmlNodePtr c, xmlNodePtr o)
+ * match; with cut 7 or 4 only its month or year), an alphabetical pack's its first letter; with no
+ * value it is "pack", the pack the client shows as '?'. A class with no pack setting keeps the
+ * stored pack (O/@p). */
+static char *obj_pack_cut(xmlNodePtr c, xmlNodePtr o, size_t cut)
 {
 	static const char *modes[] = { "NotUse", "Day", "Month", "Quart", "Year", "Alpha" };
 	xmlNodePtr x = class_xml(c), p, q;
@@ -46,10 +47,10 @@ static char *obj_pack(xmlNodePtr c, xmlNodePtr o)
 			xmlXPathFreeObject(res);
 		}
 		free(err);
-		if (v && m <= 4 && strlen(v) > 10) v[10] = 0;
+		if (v && m <= 4 && strlen(v) > cut) v[cut] = 0;
 		if (v && m == 5 && *v) v[xmlUTF8Size(BAD_CAST v)] = 0;
 		if (n++) xmlBufferCCat(b, "#");
-		if (v) xmlBufferCCat(b, v);
+		xmlBufferCCat(b, v && *v ? v : "pack");
 		xmlFree(v);
 	}
 	r = strdup(n ? (const char *)xmlBufferContent(b) : attr(o, "p"));
@@ -57,15 +58,24 @@ static char *obj_pack(xmlNodePtr c, xmlNodePtr o)
 	return r;
 }
 
+static char *obj_pack(xmlNodePtr c, xmlNodePtr o) { return obj_pack_cut(c, o, 10); }
+
 static char *fold(const char *s);
 
 /* Whether the object's pack is one the mask admits, both lower-cased as a search compares them
- * (the client's strips ask for their packs upper-cased). */
+ * (the client's strips ask for their packs upper-cased); a date pack's key also answers for its
+ * month and its year, which the strips' month and year buttons ask for without '*' ("2026-02"). */
 static int in_pack(xmlNodePtr c, xmlNodePtr o, const char *mask)
 {
-	char *k = obj_pack(c, o), *fk = fold(k), *fm = fold(mask ? mask : "");
-	int r = mask_match(fm, fk);
-	free(k); free(fk); free(fm);
+	char *fm = fold(mask ? mask : "");
+	int r = 0;
+	size_t cut;
+	for (cut = 10; !r && cut >= 4; cut -= 3) {
+		char *k = obj_pack_cut(c, o, cut), *fk = fold(k);
+		r = mask_match(fm, fk);
+		free(k); free(fk);
+	}
+	free(fm);
 	return r;
 }
 
@@ -145,8 +155,9 @@ static void add_history(xmlNodePtr o, const char *kind)
 	free(d); free(t); free(i);
 }
 
-/* Replaces the object's XML (its oid kept, its version counted on, update the time); with history
- * the version it replaces is kept. */
+/* Replaces the object's XML (its oid kept, its version counted on, update the time; a new object's
+ * date, its creation date, the time unless its XML brings one); with history the version it
+ * replaces is kept. */
 static int obj_store(xmlNodePtr o, const char *xml, int history, char **err)
 {
 	xmlNodePtr n = parse_el(xml, err), old;
@@ -157,6 +168,7 @@ static int obj_store(xmlNodePtr o, const char *xml, int history, char **err)
 	v = xprintf("%d", (old && obj_listed(o) ? atoi(attr(old, "version")) : 0) + 1);
 	xmlSetProp(n, BAD_CAST "version", BAD_CAST v);
 	xmlSetProp(n, BAD_CAST "update", BAD_CAST t);
+	if (!old && !xmlHasProp(n, BAD_CAST "date")) xmlSetProp(n, BAD_CAST "date", BAD_CAST t);
 	free(v); free(t);
 	if (old && history && obj_listed(o)) add_history(o, "4");
 	if (old) { xmlUnlinkNode(old); xmlFreeNode(old); }

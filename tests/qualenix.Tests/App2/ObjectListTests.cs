@@ -157,14 +157,18 @@ namespace qualenix.Tests.App2
         }
 
         /// <summary>The list's pack strip: the server keys the objects by the class's pack setting, so a pack by a
-        /// field offers the field's values and keeps the objects of the one chosen; a period of some days on a pack by
-        /// months keeps the objects dated in it.</summary>
+        /// field offers the field's values and keeps the objects of the one chosen, and its '?' those with no value; a
+        /// period of some days and a month's button ("2026-02", no '*') on a pack by months keep the objects dated in
+        /// them.</summary>
         [Fact]
-        public void APackByAFieldAndAPeriodOfDaysKeepTheirObjects()
+        public void APackByAFieldItsUnknownPackAPeriodOfDaysAndAMonthKeepTheirObjects()
         {
             Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
             SetPack(core.Clients, PackMode.Field, "@city");
             SetPack(contracts, PackMode.Month, "@date");
+            Object noCity = core.Clients.CreateObject(core.Clients, true);
+            noCity.Root.SetAttribute("name", "ООО Без города");
+            Assert.True(noCity.Save());
             try
             {
                 string[] moscow = Shown<DataGridView>("GridControl", Cells, act: form => Items(form).First(i => Convert.ToString(i.Tag) == "МОСКВА").PerformClick());
@@ -172,14 +176,24 @@ namespace qualenix.Tests.App2
                 Assert.DoesNotContain("АО Василёк", moscow);
                 Assert.DoesNotContain("ИП Лютиков", moscow);
 
+                string[] unknown = Shown<DataGridView>("GridControl", Cells, act: form => Items(form).First(i => i.AccessibleName == "?").PerformClick());
+                Assert.Contains("ООО Без города", unknown);
+                Assert.DoesNotContain("ООО Ромашка", unknown);
+
                 // The period dialog's choice (PackToolStrip, 'Период').
                 string[] days = Shown<DataGridView>("GridControl", Cells, cls: contracts,
                     act: form => Find<PackToolStrip>(form).PackName = Utils.CompressPackMask(new DateTime(2026, 1, 10), new DateTime(2026, 1, 20)));
                 Assert.Contains("Д-1", days);
                 Assert.DoesNotContain("Д-2", days);
+
+                // The month a month button ('Месяц', 'Пр.мес.', '<', '>') asks for.
+                string[] february = Shown<DataGridView>("GridControl", Cells, cls: contracts, act: form => Find<PackToolStrip>(form).PackName = "2026-02");
+                Assert.Contains("Д-2", february);
+                Assert.DoesNotContain("Д-1", february);
             }
             finally
             {
+                noCity.Remove();
                 foreach (Class cls in new[] { core.Clients, contracts })
                 {
                     foreach (Pack p in cls.Packets.ToArray()) p.Remove();

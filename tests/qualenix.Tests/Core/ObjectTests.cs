@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace qualenix.Tests.Core
@@ -47,6 +49,24 @@ namespace qualenix.Tests.Core
             obj.Root.SetAttribute("name", "changed, not saved");
             obj.RollBack();
             Assert.Equal("АО Василёк", obj.Root.GetAttribute("name"));
+        }
+
+        /// <summary>'Объединить объекты' with 'Самый новый' keeps the object made last: the server gives each object its
+        /// creation date (date, to the second), which JoinObjects compares.</summary>
+        [Fact]
+        public void JoinIntoTheNewestKeepsTheObjectMadeLast()
+        {
+            string[] made = new[] { "Первый", "Второй", "Третий" }.Select((name, i) =>
+            {
+                if (i > 0) Thread.Sleep(1100);
+                Object o = core.Clients.CreateObject();
+                o.Root.SetAttribute("name", name);
+                Assert.True(o.Save());
+                return o.oid;
+            }).ToArray();
+            core.Clients.JoinObjects(new ObjectList(core.Clients, made), JoinMode.LastDate);
+            Assert.Equal(new[] { made[2] }, made.Where(oid => core.Clients.LoadObjectXml(oid) != string.Empty));
+            core.Clients.DeleteObject(made[2], false);
         }
     
         [Fact]
