@@ -64,7 +64,19 @@ namespace qualenix.Tests.Core
                 Assert.True(o.Save());
                 return o.oid;
             }).ToArray();
-            core.Clients.JoinObjects(new ObjectList(core.Clients, made), JoinMode.LastDate);
+            // The join's progress goes to the task monitor through the main window (a main window closed by another
+            // test leaves its monitor listening).
+            using (var main = new Controls.StructControlTests.MainWindow())
+                try
+                {
+                    Common.MainForm = main;
+                    main.Show();
+                    core.Clients.JoinObjects(new ObjectList(core.Clients, made), JoinMode.LastDate);
+                }
+                finally
+                {
+                    Common.MainForm = null;
+                }
             Assert.Equal(new[] { made[2] }, made.Where(oid => core.Clients.LoadObjectXml(oid) != string.Empty));
             core.Clients.DeleteObject(made[2], false);
         }
