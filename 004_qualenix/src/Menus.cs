@@ -109,14 +109,22 @@ namespace qualenix
             // An entry with sub-entries only opens them.
             if (item == null || item.DropDownItems.Count > 0 || !(item.Tag is RunableStruct)) return;
             RunableStruct rs = (RunableStruct)item.Tag;
-            // A view (a method giving a control) opens in the program's view form on the item, as the view
-            // toolbar opens a parent's view; the form is the main assembly's, looked up by name.
-            Type viewForm = rs.Method.MethodType == MethodType.ViewControl && Utils.MainAssembly != null
+            Run(rs.Method, rs.Runable, rs.ViewContext);
+        }
+
+        /// <summary>
+        /// Runs a command chosen in a menu or by its keys. A view (a method giving a control: ViewControl, or View
+        /// as 'XML' and 'Редактор объекта' are marked) opens in the program's view form on the item, as the view
+        /// toolbar opens a parent's view; the form is the main assembly's, looked up by name.
+        /// </summary>
+        public static void Run(Method method, Item runable, Item viewContext)
+        {
+            Type viewForm = (method.MethodType & (MethodType.ViewControl | MethodType.View)) != 0 && Utils.MainAssembly != null
                 ? Utils.MainAssembly.GetType("qualenix.ViewForm") : null;
             if (viewForm != null)
-                Common.OpenForm((Form)Activator.CreateInstance(viewForm, rs.Runable, rs.Method.Name));
+                Common.OpenForm((Form)Activator.CreateInstance(viewForm, runable, method.Name));
             else
-                (rs.ViewContext ?? rs.Runable).RunMethod(null, rs.Runable, rs.Method);
+                (viewContext ?? runable).RunMethod(null, runable, method);
         }
 
         private static void OnDescriptionClick(object sender, EventArgs e)

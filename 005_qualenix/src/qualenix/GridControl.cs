@@ -1276,12 +1276,12 @@ namespace qualenix
                 tbSearchText.Focus();
             }
 
-            // Runs every method of the run context whose shortcut matches the key. It stops if a
-            // method disposed the context.
+            // Runs every method of the run context whose shortcut matches the key, as its menu entry runs it (a view
+            // opens in a view form). It stops if a method disposed the context.
             foreach (Method m in runable.Methods)
                 if (m.ShortCut == e.KeyData)
                 {
-                    runable.Run(m, new object[] { });
+                    Menus.Run(m, runable, runable);
                     if (runable.IsDisposed)
                         return;
                 }

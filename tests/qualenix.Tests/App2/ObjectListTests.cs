@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using qualenix.Tests.Core;
+using telveTor.Branding;
 using Xunit;
 using static qualenix.Tests.App2.ControlSearch;
 
@@ -106,6 +107,34 @@ namespace qualenix.Tests.App2
             finally
             {
                 form.Dispose();
+            }
+        }
+
+        /// <summary>'XML' (a View), switched on, chosen in an object's menu opens the object in a view form showing its
+        /// XML; it ran bare, and the control it made had no form.</summary>
+        [Fact]
+        public void XmlCommandFromTheObjectMenuShowsTheObjectsXml()
+        {
+            if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
+            Object obj = core.Clients.GetObject("000000000000111");
+            Method xml = core.Clients.FindMethod("ShowXml");
+            xml.Active = true;
+            try
+            {
+                using (var menu = new ContextMenuStrip())
+                {
+                    Menus.CreateMenuItems(menu.Items, obj, obj);
+                    menu.Items.Cast<ToolStripItem>().First(i => ((RunableStruct)i.Tag).Method.Name == "ShowXml").PerformClick();
+                }
+                using (ViewForm form = Application.OpenForms.OfType<ViewForm>().Single())
+                {
+                    Assert.Same(obj, form.RootContext);
+                    Assert.Equal(obj.XML, Find<XmlControl>(form).XML);
+                }
+            }
+            finally
+            {
+                xml.Active = false;
             }
         }
 
