@@ -54,6 +54,8 @@ namespace DevExpress.XtraGrid
             {
                 e.Control.KeyDown -= OnEditorKeyDown;
                 e.Control.KeyDown += OnEditorKeyDown;
+                e.Control.LostFocus -= OnEditorLostFocus;
+                e.Control.LostFocus += OnEditorLostFocus;
             };
             Grid.DataError += (s, e) => e.ThrowException = false;
         }
@@ -64,6 +66,14 @@ namespace DevExpress.XtraGrid
         }
 
         public event KeyEventHandler EditorKeyDown;
+
+        /// <summary>An edit ends when the focus leaves the grid, so what takes the focus (a form's Save) finds the cell's
+        /// value in its row (Mono's DataGridView ends it only when its form makes another control the active one).</summary>
+        private void OnEditorLostFocus(object sender, EventArgs e)
+        {
+            if (Grid.IsCurrentCellInEditMode && !Grid.ContainsFocus)
+                Grid.EndEdit();
+        }
 
         public UserLookAndFeel LookAndFeel { get; private set; }
 
@@ -180,6 +190,17 @@ namespace DevExpress.XtraGrid
         public override bool BeginEdit(bool selectAll)
         {
             return ContainsFocus && base.BeginEdit(selectAll);
+        }
+
+        /// <summary>Escape cancels an edit and leaves the grid the keyboard, as Tab and Enter do (Mono's cancel takes the
+        /// editor away with the focus, so the keys and clicks after it began no edit).</summary>
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+        {
+            bool editing = IsCurrentCellInEditMode;
+            bool processed = base.ProcessDataGridViewKey(e);
+            if (editing && e.KeyCode == Keys.Escape)
+                Focus();
+            return processed;
         }
     }
 

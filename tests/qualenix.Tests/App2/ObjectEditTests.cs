@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
@@ -58,6 +60,68 @@ namespace qualenix.Tests.App2
                 }
                 obj.ReloadFromServer();
                 Assert.Equal("7802000077", obj.Root.GetAttribute("inn"));
+            }
+            finally
+            {
+                Common.MainForm = null;
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>A table field's cells (a contract's Позиции, a TableControl over the grid): the text typed in a cell
+        /// after the previous cell's commit stays in it while that commit refreshes the table, and the form's Save takes
+        /// the cell still being edited.</summary>
+        [Fact]
+        public void TableCellKeepsItsTextAcrossACommitAndTheSaveTakesIt()
+        {
+            Assert.Equal("cyroVel", typeof(main.Init).Assembly.GetName().Name);
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            Object contract = contracts.GetObject("000000000000122");
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                using (var main = new Controls.StructControlTests.MainWindow())
+                using (var form = new ViewForm(contract))
+                {
+                    Common.MainForm = main;
+                    form.Show();
+                    Application.DoEvents();
+                    // The object's editor, as the program loads an object into the window that opens it.
+                    form.LoadView(contract);
+                    DataGridView grid = null;
+                    for (int i = 0; i < 150 && (grid == null || grid.Rows.Count == 0); i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                        grid = FindAll<TableControl>(form).SelectMany(t => FindAll<DataGridView>(t)).FirstOrDefault();
+                    }
+                    Assert.NotNull(grid);
+                    grid.Focus();
+                    grid.CurrentCell = grid.Rows[0].Cells["product"];
+                    grid.BeginEdit(true);
+                    grid.EditingControl.Text = "Paper72";
+                    // The next cell, as a click or Tab takes the user there: the first cell's text is committed, and the
+                    // second is typed in while the commit's refresh runs.
+                    grid.CurrentCell = grid.Rows[0].Cells["qty"];
+                    grid.EditingControl.Text = "16";
+                    for (int i = 0; i < 20; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                    Assert.Equal("qty", grid.CurrentCell.OwningColumn.Name);
+                    Assert.Equal("16", grid.EditingControl.Text);
+
+                    // 'Сохранить' (it takes no focus when clicked).
+                    Control save = form.Controls.Find("btnSave", true).Single();
+                    typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(save, new object[] { EventArgs.Empty });
+                    Application.DoEvents();
+                }
+                contract.ReloadFromServer();
+                xmlElement item = contract.Root.SelectElement("items");
+                Assert.Equal("Paper72", item.GetAttribute("product"));
+                Assert.Equal("16", item.GetAttribute("qty"));
             }
             finally
             {

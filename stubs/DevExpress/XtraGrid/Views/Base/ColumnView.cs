@@ -676,7 +676,15 @@ namespace DevExpress.XtraGrid.Views.Base
         public void Refilter(Func<object, bool> filter)
         {
             passes = filter;
-            handles = Enumerable.Range(0, source.Count).Where(i => passes(source[i])).ToList();
+            List<int> shown = Enumerable.Range(0, source.Count).Where(i => passes(source[i])).ToList();
+            if (shown.SequenceEqual(handles))
+            {
+                // The same rows: the grid reads their values again when it paints, and keeps its current cell and the cell
+                // being edited (a reset would rebuild its rows, moving the current cell and taking the edit's text).
+                view.Grid?.Invalidate();
+                return;
+            }
+            handles = shown;
             ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
