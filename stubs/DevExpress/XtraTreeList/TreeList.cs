@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Xml;
 using DevExpress.LookAndFeel;
 using DevExpress.Utils;
+using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList.Columns;
@@ -434,9 +435,11 @@ namespace DevExpress.XtraTreeList
         }
 
         /// <summary>A press of any button on a row focuses its node (the menu and a drag take the focused node); a click
-        /// focuses the cell's column; a click in an editable check column's cell toggles its value.</summary>
+        /// focuses the cell's column; a click in a focused row's editable cell of a column with a ColumnEdit opens that
+        /// item's editor on the cell, and a check editor's value turns over at once.</summary>
         private void OnCellMouseDown(MouseEventArgs e)
         {
+            CloseEditor(false);
             TreeNode viewNode = RowNodeAt(e.Y);
             bool wasFocused = viewNode != null && View.SelectedNode == viewNode;
             // The TreeView itself selects only on a left click on the text, and not before a drag under Mono.
@@ -455,17 +458,69 @@ namespace DevExpress.XtraTreeList
             TreeListColumn column = layout[index].Key;
             FocusedColumn = column;
             var node = viewNode.Tag as TreeListNode;
-            var check = column.ColumnEdit as RepositoryItemCheckEdit;
-            // As an in-place check editor: the click that focuses the row only focuses it.
-            if (node == null || check == null || !wasFocused || !OptionsBehavior.Editable || column.ReadOnly)
+            // As an in-place editor: the click that focuses the row only focuses it.
+            if (node == null || column.ColumnEdit == null || !wasFocused || !OptionsBehavior.Editable || column.ReadOnly)
                 return;
-            CheckState state = check.GetCheckState(node.GetValue(column));
-            object value = check.GetValue(state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked);
-            var args = new CellValueChangedEventArgs(node, column, value);
-            CellValueChanging?.Invoke(this, args);
-            node.SetValue(column, value);
-            View.Invalidate(viewNode.Bounds.IsEmpty ? View.ClientRectangle : new Rectangle(0, viewNode.Bounds.Top, View.ClientSize.Width, viewNode.Bounds.Height));
-            CellValueChanged?.Invoke(this, args);
+            ShowEditor(node, column, new Rectangle(layout[index].Value.X, viewNode.Bounds.Top, layout[index].Value.Width, viewNode.Bounds.Height));
+            var box = editor.InnerControl as CheckBox;
+            if (box == null)
+                return;
+            box.CheckState = box.CheckState == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked;
+            CloseEditor(false);
+        }
+
+        private BaseEdit editor;
+        private TreeListNode editorNode;
+        private TreeListColumn editorColumn;
+        private bool editorModified;
+
+        /// <summary>Puts the editor the column's repository item builds over the cell, with the cell's value. The item's
+        /// events reach its handlers with this editor as sender; the user's changes raise CellValueChanging, and reach the
+        /// node when the editor is posted or closed (Enter, another cell, focus leaving it); Escape drops them.</summary>
+        private void ShowEditor(TreeListNode node, TreeListColumn column, Rectangle bounds)
+        {
+            BaseEdit shown = editor = column.ColumnEdit.CreateEditor();
+            editorNode = node;
+            editorColumn = column;
+            editorModified = false;
+            editor.EditValue = node.GetValue(column);
+            editor.EditValueChanged += OnEditorValueChanged;
+            editor.Bounds = bounds;
+            Control inner = editor.InnerControl ?? editor;
+            inner.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape)
+                    BeginInvoke(new Action(() => { if (editor == shown) CloseEditor(e.KeyCode == Keys.Escape); }));
+            };
+            editor.Leave += (s, e) => BeginInvoke(new Action(() => { if (editor == shown) CloseEditor(false); }));
+            View.Controls.Add(editor);
+            inner.Focus();
+        }
+
+        private void OnEditorValueChanged(object sender, EventArgs e)
+        {
+            if (sender != editor)
+                return;
+            editorModified = true;
+            CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(editorNode, editorColumn, editor.EditValue));
+        }
+
+        /// <summary>Posts the open editor's value (unless cancelled) and takes the editor away.</summary>
+        private void CloseEditor(bool cancel)
+        {
+            BaseEdit closing = editor;
+            if (closing == null)
+                return;
+            if (!cancel)
+                PostEditor();
+            editor = null;
+            closing.EditValueChanged -= OnEditorValueChanged;
+            bool focused = closing.ContainsFocus;
+            View.Controls.Remove(closing);
+            closing.Dispose();
+            if (focused)
+                View.Focus();
+            View.Invalidate();
         }
 
         private void OnHeaderPaint(object sender, PaintEventArgs e)
@@ -986,11 +1041,17 @@ namespace DevExpress.XtraTreeList
             return focusedNode != null ? focusedNode.GetDisplayText(column) : string.Empty;
         }
 
-        /// <summary>Ends an edit of a node's text, so the value reaches the node.</summary>
+        /// <summary>Ends an edit of a node's text, or gives the cell the value changed in its editor, so the value reaches the node.</summary>
         public void PostEditor()
         {
             if (View.SelectedNode != null && View.SelectedNode.IsEditing)
                 View.SelectedNode.EndEdit(false);
+            if (editor == null || !editorModified)
+                return;
+            editorModified = false;
+            editorNode.SetValue(editorColumn, editor.EditValue);
+            View.Invalidate();
+            CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(editorNode, editorColumn, editor.EditValue));
         }
 
         public void EndCurrentEdit() { PostEditor(); }

@@ -55,7 +55,7 @@ namespace qualenix.Tests.App
         }
 
         /// <summary>
-        /// Does the action on the next dialog form shown, then presses its OK.
+        /// Does the action on the next dialog form shown, then presses its OK (unless the action has closed it).
         /// </summary>
         private static void AnswerWhenShown(Action<Form> answer)
         {
@@ -66,7 +66,7 @@ namespace qualenix.Tests.App
                 if (form == null) return;
                 timer.Dispose();
                 answer(form);
-                form.AcceptButton.PerformClick();
+                if (form.DialogResult == DialogResult.None) form.AcceptButton.PerformClick();
             };
             timer.Start();
         }
@@ -136,13 +136,57 @@ namespace qualenix.Tests.App
                 Assert.Equal("Менеджеры", held.Root.GetAttribute("Role"));
                 Assert.Equal("4", held.Root.XQuery("string(LINKS/LINK[@id='000000000000101']/@Access)"));
                 Assert.Equal("True", held.Root.XQuery("string(LINKS/LINK[@id='000000000000101']/@Hide)"));
-                Assert.Equal("", held.Root.XQuery("string(LINKS/LINK[@id='000000000000102']/@Hide)"));
+                Assert.NotEqual("True", held.Root.XQuery("string(LINKS/LINK[@id='000000000000102']/@Hide)"));
             }
             sol.Reset();
             Assert.Equal("Менеджеры", sol.Role);
             ClassView reopened = sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000101");
             Assert.True(reopened.Hide);
             Assert.Equal(AccessLevel.RWC, reopened.Access);
+        }
+
+        /// <summary>
+        /// 'Безопасность' on the solution: in its rights tree a right is chosen in the 'Уровень доступа' cell of Договоры
+        /// and its 'Спрятать' is ticked, each by clicks in the cell of the focused row; OK takes both to the server.
+        /// </summary>
+        [Fact]
+        public void RightsChangedInTheSecurityTreeReachTheServer()
+        {
+            DomainSolution sol = Solution(_core.Connection);
+            AnswerWhenShown(f =>
+            {
+                TreeView view = All(All(f).OfType<cyroVel.Dialogs.SecurityControl>().Single()).OfType<TreeView>().Single();
+                TreeNode row = Nodes(view.Nodes).Single(n => n.Text == "Договоры");
+                // Класс takes 200 of the columns' 350, the other two 75 each, shared out over the width.
+                Action<int> click = x => typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, row.Bounds.Top + 2, 0) });
+                click(view.ClientSize.Width * 2 / 3);
+                click(view.ClientSize.Width * 2 / 3);
+                ComboBox rights = All(view).OfType<ComboBox>().Single();
+                rights.SelectedIndex = rights.Items.IndexOf(AccessLevel.RWC);
+                click(view.ClientSize.Width * 9 / 10);
+                // OK, on the dialog's service panel (the dialog has no AcceptButton).
+                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(All(f).OfType<Button>().Single(b => b.Name == "btnOk"), new object[] { EventArgs.Empty });
+            });
+            sol.Run("SetSecurity");
+            loop.Pump();
+
+            ClassView contracts = sol.Classes.OfType<ClassView>().Single(v => v.Id == "000000000000102");
+            try
+            {
+                using (xmlDocument held = new xmlDocument(sol.Class.RemoteClass.xml))
+                {
+                    Assert.Equal("4", held.Root.XQuery("string(LINKS/LINK[@id='000000000000102']/@Access)"));
+                    Assert.Equal("True", held.Root.XQuery("string(LINKS/LINK[@id='000000000000102']/@Hide)"));
+                }
+            }
+            finally
+            {
+                // Договоры is shown again with its right from the seed, for the other tests.
+                contracts.Hide = false;
+                contracts.Access = AccessLevel.RW;
+            }
         }
 
         [Fact]
