@@ -876,7 +876,11 @@ namespace qualenix
             if (index == null)
                 return;
             index.Requery();
-            DataSet.Reload();
+            // A change of the class itself (its filter) drops its indexes: the list is built again on the class's index
+            if (Class.GetIndex(XQMode.Grid, index.PacketMask, UserMask) != index)
+                Reload();
+            else
+                DataSet.Reload();
         }
 
         /// <summary>

@@ -275,6 +275,35 @@ namespace qualenix.Tests.App2
             }
         }
 
+        /// <summary>A filter set on the class in its configurator ('Настройка') and saved reaches the class's list
+        /// already open: its rows are those that pass the filter.</summary>
+        [Fact]
+        public void AnOpenGridFollowsAFilterSavedInTheConfigurator()
+        {
+            var mainContext = typeof(Utils).GetField("_cnt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object priorMain = mainContext.GetValue(null);
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            try
+            {
+                string[] cells = Shown<DataGridView>("GridControl", Cells, cls: contracts, act: form =>
+                {
+                    Utils.MainSynchronizationContext = SynchronizationContext.Current;
+                    Assert.Contains("Д-1", Cells(Find<DataGridView>(form)));
+                    var config = new ConfigControl(form, contracts);
+                    contracts.Filter = "@sum > 1500";
+                    config.Save();
+                });
+                Assert.Contains("Д-2", cells);
+                Assert.DoesNotContain("Д-1", cells);
+            }
+            finally
+            {
+                mainContext.SetValue(null, priorMain);
+                contracts.Filter = "";
+                contracts.Save();
+            }
+        }
+
         /// <summary>Presses the buttons with these texts, one in each button dialog that opens.</summary>
         private static void ClickWhenShown(params string[] texts)
         {
