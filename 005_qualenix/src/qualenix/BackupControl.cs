@@ -351,7 +351,7 @@ namespace qualenix {
         // This gives the "date time" label of the chosen version for the compare window header.
         resultDate = doc.XQuery("string-join(DATASET/DATA/R[@k='" + ((int)backupType) + "' and @d='" + prevDateString + "'and @i='" + key + "']/concat(@d,' ',@t))");
 
-        if (String.IsNullOrEmpty(resultDate) || doc2.Root == null || doc2 != doc1)
+        if (String.IsNullOrEmpty(resultDate) || doc2.Root == null || doc2 == doc1)
         {
           Messages.ShowPopupMessage("Предыдущих изменений за указанный период не найдено.");
           return;

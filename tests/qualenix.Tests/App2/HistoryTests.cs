@@ -93,5 +93,46 @@ namespace qualenix.Tests.App2
                     Assert.Equal(new[] { "city" }, Find<ObjectsComparer>(shown).Changes);
             }
         }
+
+        /// <summary>The class history ('История класса'): a save's row compared with the previous version opens the
+        /// compare of the class as that save found it with the class before the save ahead of it.</summary>
+        [Fact]
+        public void TheClassHistoryComparesASaveWithThePreviousVersion()
+        {
+            Class cls = core.Clients;
+            string hint = cls.Hint;
+            try
+            {
+                foreach (string text in new[] { "Первое описание", "Второе описание" })
+                {
+                    Thread.Sleep(1100);
+                    cls.Hint = text;
+                    Assert.True(cls.Save());
+                }
+                using (var form = new Form())
+                {
+                    var history = new BackupControl(form, cls) { Dock = DockStyle.Fill };
+                    form.Show();
+                    Application.DoEvents();
+                    var grid = Find<global::DevExpress.XtraGrid.GridControl>(history);
+                    var view = (BandedGridView)grid.FocusedView;
+                    int last = history.DataSource.Count - 1;
+                    view.FocusedRowHandle = last;
+                    view.ClearSelection();
+                    view.SelectRow(last);
+                    grid.ContextMenuStrip.Show(grid, 0, 0);
+                    grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Сравнить с предыдущей версией").PerformClick();
+                    grid.ContextMenuStrip.Close();
+
+                    using (Form shown = Application.OpenForms.Cast<Form>().Single(f => Find<CompareView>(f) != null))
+                        Assert.NotEmpty(Find<CompareView>(shown).RightChanges);
+                }
+            }
+            finally
+            {
+                cls.Hint = hint;
+                cls.Save();
+            }
+        }
     }
 }
