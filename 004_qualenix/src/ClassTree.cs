@@ -312,8 +312,8 @@ namespace qualenix
                         AddNode(root, null, true).Expanded = true;
                     else
                     {
-                        // The configured class is no node, yet its children are the top nodes: the configurator watches it too.
-                        if (BaseMode == ClassTreeMode.ClassConfig)
+                        // The configured class or the folder is no node, yet its children are the top nodes: it is watched too.
+                        if (BaseMode == ClassTreeMode.ClassConfig || root is Dir)
                             Watch(root);
                         AddChildren(root, null);
                     }
@@ -781,10 +781,10 @@ namespace qualenix
                 BeginInvoke(new ItemEvent(Item_Changed), sender);
                 return;
             }
-            // The configured class's children are the top nodes: the tree is built again and the opened nodes opened again.
+            // The configured class's (or the folder's) children are the top nodes: the tree is built again and the opened nodes opened again.
             // The class is no node: neither a change of a node nor the rebuild's focus is told, so the
             // configurator keeps what it shows.
-            if (sender == _root_item && _tree_mode == ClassTreeMode.ClassConfig)
+            if (sender == _root_item && (_tree_mode == ClassTreeMode.ClassConfig || sender is Dir))
             {
                 List<string> opened = new List<string>();
                 foreach (TreeListNode node in AllNodes(treeList1.Nodes))

@@ -101,6 +101,31 @@ namespace qualenix.Tests.Controls
             }
         }
 
+        /// <summary>A folder's window (the host's web) follows a file removed at its top as it does one in a sub-folder.</summary>
+        [Fact]
+        public void AFileRemovedAtTheFolderWindowsTopLeavesItsTree()
+        {
+            Dir web = core.Host.AppDir.GetDir("web");
+            string local = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "top-" + System.Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(local, "removed at the top");
+            File added = web.AddFile(local);
+            System.IO.File.Delete(local);
+            using (var form = new Form())
+            using (var tree = new ClassTree(web))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                Assert.Contains(added.Name, Items(tree.treeList1.Nodes).Select(i => i.Name));
+                added.Remove();
+                for (int i = 0; i < 50; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Equal(new[] { "img", "index.html", "site.xml" }, Items(tree.treeList1.Nodes).Select(i => i.Name).OrderBy(n => n));
+            }
+        }
+
         [Fact]
         public void ConfiguratorTreeShowsAMovedFieldAndANewSubFieldAtOnce()
         {
