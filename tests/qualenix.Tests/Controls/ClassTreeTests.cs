@@ -108,8 +108,10 @@ namespace qualenix.Tests.Controls
             Dir web = core.Host.AppDir.GetDir("web");
             string local = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "top-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(local, "removed at the top");
-            File added = web.AddFile(local);
+            Assert.True(web.SaveFile(local, "top.txt"));
             System.IO.File.Delete(local);
+            web.Reset();
+            File added = (File)web.Files["top.txt"];
             using (var form = new Form())
             using (var tree = new ClassTree(web))
             {
