@@ -35,33 +35,48 @@ namespace qualenix.Tests.App2
         public void AMethodSwitchedOnInTheMethodsSectionIsOfferedOnTheObjects()
         {
             Assert.False(Offered("ShowXml"));
-            using (var form = new Form())
+            // The server's events (the class reloaded after each save) reach the program through its main context: this
+            // thread's, as in the program, not a worker's at any moment between the test's steps.
+            var mainContext = typeof(Utils).GetField("_cnt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object priorMain = mainContext.GetValue(null);
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            Utils.MainSynchronizationContext = SynchronizationContext.Current;
+            try
             {
-                var config = new ConfigControl(form, core.Clients);
-                form.Show();
-                ClassTree tree = Find<ClassTree>(config);
-                TreeListNode section = tree.treeList1.Nodes.Single(n => n.Tag is ItemList);
-                Assert.Equal("[METHODS]", section.GetValue(0));
-                section.Expanded = true;
-                TreeListNode xml = section.Nodes.Single(n => n.Tag is Method && ((Method)n.Tag).Name == "ShowXml");
-
-                tree.FocusedNode = xml;
-                PropertyGridControl grid = Find<PropertyGridControl>(config);
-                for (int i = 0; i < 50 && !(grid.SelectedObject is Method); i++)
+                using (var form = new Form())
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(20);
+                    var config = new ConfigControl(form, core.Clients);
+                    form.Show();
+                    ClassTree tree = Find<ClassTree>(config);
+                    TreeListNode section = tree.treeList1.Nodes.Single(n => n.Tag is ItemList);
+                    Assert.Equal("[METHODS]", section.GetValue(0));
+                    section.Expanded = true;
+                    TreeListNode xml = section.Nodes.Single(n => n.Tag is Method && ((Method)n.Tag).Name == "ShowXml");
+
+                    tree.FocusedNode = xml;
+                    PropertyGridControl grid = Find<PropertyGridControl>(config);
+                    for (int i = 0; i < 50 && !(grid.SelectedObject is Method); i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                    Method shown = Assert.IsType<Method>(grid.SelectedObject);
+                    Assert.Equal("ShowXml", shown.Name);
+
+                    shown.Active = true;
+                    config.Save();
+                    Assert.True(Offered("ShowXml"));
+
+                    shown.Active = false;
+                    config.Save();
+                    Assert.False(Offered("ShowXml"));
                 }
-                Method shown = Assert.IsType<Method>(grid.SelectedObject);
-                Assert.Equal("ShowXml", shown.Name);
-
-                shown.Active = true;
-                config.Save();
-                Assert.True(Offered("ShowXml"));
-
-                shown.Active = false;
-                config.Save();
-                Assert.False(Offered("ShowXml"));
+            }
+            finally
+            {
+                mainContext.SetValue(null, priorMain);
+                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
 
