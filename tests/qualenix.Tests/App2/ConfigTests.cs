@@ -35,14 +35,8 @@ namespace qualenix.Tests.App2
         public void AMethodSwitchedOnInTheMethodsSectionIsOfferedOnTheObjects()
         {
             Assert.False(Offered("ShowXml"));
-            // The server's events (the class reloaded after each save) reach the program through its main context: this
-            // thread's, as in the program, not a worker's at any moment between the test's steps.
-            var mainContext = typeof(Utils).GetField("_cnt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            object priorMain = mainContext.GetValue(null);
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            Utils.MainSynchronizationContext = SynchronizationContext.Current;
-            try
+            // The server's events (the class reloaded after each save) reach the program on this thread, as in the program.
+            using (new ServerEventsOnThisThread())
             {
                 using (var form = new Form())
                 {
@@ -72,11 +66,6 @@ namespace qualenix.Tests.App2
                     config.Save();
                     Assert.False(Offered("ShowXml"));
                 }
-            }
-            finally
-            {
-                mainContext.SetValue(null, priorMain);
-                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
 

@@ -32,6 +32,19 @@ namespace qualenix.Tests.App2
             }
         }
 
+        /// <summary>Chooses 'Сравнить с предыдущей версией' in a history's row menu on its last row (of count).</summary>
+        private static void CompareLastRow(Control history, int count)
+        {
+            var grid = Find<global::DevExpress.XtraGrid.GridControl>(history);
+            var view = (BandedGridView)grid.FocusedView;
+            view.FocusedRowHandle = count - 1;
+            view.ClearSelection();
+            view.SelectRow(count - 1);
+            grid.ContextMenuStrip.Show(grid, 0, 0);
+            grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Сравнить с предыдущей версией").PerformClick();
+            grid.ContextMenuStrip.Close();
+        }
+
         [Fact]
         public void EachSaveOfAnObjectIsARowOfTheClassHistory()
         {
@@ -78,15 +91,7 @@ namespace qualenix.Tests.App2
                 // as the object's command makes it: the host exists, so Load runs as the parent is set
                 var history = new ObjectHistoryControl(form, obj, true) { Dock = DockStyle.Fill };
                 Application.DoEvents();
-                var grid = Find<global::DevExpress.XtraGrid.GridControl>(history);
-                var view = (BandedGridView)grid.FocusedView;
-                int last = history.DataSource.Count - 1;
-                view.FocusedRowHandle = last;
-                view.ClearSelection();
-                view.SelectRow(last);
-                grid.ContextMenuStrip.Show(grid, 0, 0);
-                grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Сравнить с предыдущей версией").PerformClick();
-                grid.ContextMenuStrip.Close();
+                CompareLastRow(history, history.DataSource.Count);
 
                 // the last row holds the object as the first save left it, the one before it as it was before
                 using (Form shown = Application.OpenForms.Cast<Form>().Single(f => Find<ObjectsComparer>(f) != null))
@@ -114,15 +119,7 @@ namespace qualenix.Tests.App2
                     var history = new BackupControl(form, cls) { Dock = DockStyle.Fill };
                     form.Show();
                     Application.DoEvents();
-                    var grid = Find<global::DevExpress.XtraGrid.GridControl>(history);
-                    var view = (BandedGridView)grid.FocusedView;
-                    int last = history.DataSource.Count - 1;
-                    view.FocusedRowHandle = last;
-                    view.ClearSelection();
-                    view.SelectRow(last);
-                    grid.ContextMenuStrip.Show(grid, 0, 0);
-                    grid.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Сравнить с предыдущей версией").PerformClick();
-                    grid.ContextMenuStrip.Close();
+                    CompareLastRow(history, history.DataSource.Count);
 
                     using (Form shown = Application.OpenForms.Cast<Form>().Single(f => Find<CompareView>(f) != null))
                         Assert.NotEmpty(Find<CompareView>(shown).RightChanges);

@@ -236,13 +236,7 @@ namespace qualenix.Tests.App2
         [Fact]
         public void GridFollowsSaveCreateAndDelete()
         {
-            // The server's events reach the program through its main context: this thread's, while the test runs.
-            var mainContext = typeof(Utils).GetField("_cnt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            object priorMain = mainContext.GetValue(null);
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            Utils.MainSynchronizationContext = SynchronizationContext.Current;
-            try
+            using (new ServerEventsOnThisThread())
             {
                 using (var form = new ViewForm(core.Clients, "GridControl"))
                 {
@@ -267,11 +261,6 @@ namespace qualenix.Tests.App2
                     Assert.DoesNotContain("ООО Переименованное", shown);
                     Assert.Contains("ООО Ромашка", shown);
                 }
-            }
-            finally
-            {
-                mainContext.SetValue(null, priorMain);
-                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
 
