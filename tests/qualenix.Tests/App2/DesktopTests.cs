@@ -223,6 +223,28 @@ namespace qualenix.Tests.App2
             desk.SetActiveControl(null, new NavBarGroup(group)); // IconForm.SetActiveControl, MainForm.SelectGroup
         }
 
+        /// <summary>Runs a step on the main window's desktop with the group's panel open (the panel's name given), then
+        /// removes the panel's saved shortcuts and opens the panel shown before.</summary>
+        private void OnOwnPanel(string group, Action<WorkTableControl, string> step)
+        {
+            window.Run(main =>
+            {
+                WorkTableControl desk = DeskOf(main.IconForm);
+                string was = desk.ActiveIconPanel.AccessibleName;
+                OpenPanel(desk, group);
+                string tab = desk.ActiveIconPanel.AccessibleName;
+                try
+                {
+                    step(desk, tab);
+                }
+                finally
+                {
+                    foreach (string key in desk.iconIni.ReadSection(tab)) desk.iconIni.Remove(tab, key);
+                    OpenPanel(desk, was);
+                }
+            });
+        }
+
         [Fact]
         public void AShortcutPutOnTheDesktopIsKeptAndComesBackWhereItWasPut()
         {
@@ -349,42 +371,30 @@ namespace qualenix.Tests.App2
         [Fact]
         public void DroppedObjectsBecomeTheSelectionWhichMovesAndGoesTogether()
         {
-            window.Run(main =>
+            OnOwnPanel("DesktopTests.Selection", (desk, tab) =>
             {
-                WorkTableControl desk = DeskOf(main.IconForm);
-                string was = desk.ActiveIconPanel.AccessibleName;
-                OpenPanel(desk, "DesktopTests.Selection");
-                string tab = desk.ActiveIconPanel.AccessibleName;
-                try
-                {
-                    Drop(desk, core.Clients, new Point(32, 32));
-                    IconControl first = Shortcuts(desk).Single();
-                    Assert.Equal(1, desk.Selected);
+                Drop(desk, core.Clients, new Point(32, 32));
+                IconControl first = Shortcuts(desk).Single();
+                Assert.Equal(1, desk.Selected);
 
-                    var list = new ObjectList(core.Clients, new[] { "000000000000111", "000000000000112" });
-                    Drop(desk, list, new Point(32, 128));
-                    // the dropped objects are the selection now; the earlier shortcut is left out
-                    Assert.Equal(3, Shortcuts(desk).Length);
-                    Assert.Equal(2, desk.Selected);
-                    Assert.DoesNotContain(first, desk.Selection);
-                    Point[] before = desk.Selection.Select(i => i.Location).ToArray();
+                var list = new ObjectList(core.Clients, new[] { "000000000000111", "000000000000112" });
+                Drop(desk, list, new Point(32, 128));
+                // the dropped objects are the selection now; the earlier shortcut is left out
+                Assert.Equal(3, Shortcuts(desk).Length);
+                Assert.Equal(2, desk.Selected);
+                Assert.DoesNotContain(first, desk.Selection);
+                Point[] before = desk.Selection.Select(i => i.Location).ToArray();
 
-                    // dragging the selection moves every selected shortcut by the drag's way
-                    Drop(desk, desk.Selection, new Point(40, 140), new Point(104, 172));
-                    Assert.Equal(before.Select(p => new Point(p.X + 64, p.Y + 32)), desk.Selection.Select(i => i.Location));
-                    foreach (IconControl icon in desk.Selection)
-                        Assert.Contains(icon.Location, desk.iconIni.ReadSection(tab).Select(k => SavedAt(desk, k)));
-                    Assert.Equal(new Point(32, 32), first.Location);
+                // dragging the selection moves every selected shortcut by the drag's way
+                Drop(desk, desk.Selection, new Point(40, 140), new Point(104, 172));
+                Assert.Equal(before.Select(p => new Point(p.X + 64, p.Y + 32)), desk.Selection.Select(i => i.Location));
+                foreach (IconControl icon in desk.Selection)
+                    Assert.Contains(icon.Location, desk.iconIni.ReadSection(tab).Select(k => SavedAt(desk, k)));
+                Assert.Equal(new Point(32, 32), first.Location);
 
-                    desk.RemoveSelected();
-                    Assert.Equal(new[] { first }, Shortcuts(desk));
-                    Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
-                }
-                finally
-                {
-                    foreach (string key in desk.iconIni.ReadSection(tab)) desk.iconIni.Remove(tab, key);
-                    OpenPanel(desk, was);
-                }
+                desk.RemoveSelected();
+                Assert.Equal(new[] { first }, Shortcuts(desk));
+                Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
             });
         }
 
@@ -453,32 +463,20 @@ namespace qualenix.Tests.App2
         [Fact]
         public void AShortcutDroppedOnTheBinTheDesktopShowsIsRemoved()
         {
-            window.Run(main =>
+            OnOwnPanel("DesktopTests.Bin", (desk, tab) =>
             {
-                WorkTableControl desk = DeskOf(main.IconForm);
-                string was = desk.ActiveIconPanel.AccessibleName;
-                OpenPanel(desk, "DesktopTests.Bin");
-                string tab = desk.ActiveIconPanel.AccessibleName;
-                try
-                {
-                    Drop(desk, core.Clients, new Point(32, 32));
-                    Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
+                Drop(desk, core.Clients, new Point(32, 32));
+                Assert.Equal(new[] { core.Clients.FullId }, desk.iconIni.ReadSection(tab));
 
-                    // the shortcut dragged over the desktop shows the bin, and is dropped on it
-                    var data = new DataObject(Shortcuts(desk).Single());
-                    Point over = desk.ActiveIconPanel.PointToScreen(new Point(200, 100));
-                    Raise(desk.ActiveIconPanel, "OnDragEnter", new DragEventArgs(data, 0, over.X, over.Y, DragDropEffects.Move, DragDropEffects.None));
-                    Form bin = Application.OpenForms.OfType<DeleteIconForm>().Single(f => f.Visible);
-                    Raise(bin, "OnDragDrop", new DragEventArgs(data, 0, bin.Left + 30, bin.Top + 30, DragDropEffects.Move, DragDropEffects.Move));
+                // the shortcut dragged over the desktop shows the bin, and is dropped on it
+                var data = new DataObject(Shortcuts(desk).Single());
+                Point over = desk.ActiveIconPanel.PointToScreen(new Point(200, 100));
+                Raise(desk.ActiveIconPanel, "OnDragEnter", new DragEventArgs(data, 0, over.X, over.Y, DragDropEffects.Move, DragDropEffects.None));
+                Form bin = Application.OpenForms.OfType<DeleteIconForm>().Single(f => f.Visible);
+                Raise(bin, "OnDragDrop", new DragEventArgs(data, 0, bin.Left + 30, bin.Top + 30, DragDropEffects.Move, DragDropEffects.Move));
 
-                    Assert.Empty(Shortcuts(desk));
-                    Assert.Empty(desk.iconIni.ReadSection(tab));
-                }
-                finally
-                {
-                    foreach (string key in desk.iconIni.ReadSection(tab)) desk.iconIni.Remove(tab, key);
-                    OpenPanel(desk, was);
-                }
+                Assert.Empty(Shortcuts(desk));
+                Assert.Empty(desk.iconIni.ReadSection(tab));
             });
         }
 
