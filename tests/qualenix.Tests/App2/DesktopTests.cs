@@ -7,6 +7,8 @@ using System.Threading;
 using System.Windows.Forms;
 using cyroVel;
 using cyroVel.AsyncSearch;
+using DevExpress.XtraBars;
+using DevExpress.XtraBars.Ribbon;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraNavBar;
@@ -148,8 +150,8 @@ namespace qualenix.Tests.App2
     /// desktop's file of shortcuts (a section per navigator group's panel) and made again with the
     /// desktop; the selected shortcuts move and go together. The main window's desktop is the
     /// IconForm (file INI\Icons); Init's command "Рабочий стол" gives an item a desktop of its own,
-    /// which also holds widgets (a view of an item in a tile), kept in the same file. Here too, as it
-    /// needs the one main window: the search box's popup.
+    /// which also holds widgets (a view of an item in a tile), kept in the same file. Here too, as they
+    /// need the one main window: the search box's popup and the status bar's task box.
     /// </summary>
     [Collection("Core")]
     public class DesktopTests : IClassFixture<MainWindowFixture>
@@ -458,6 +460,33 @@ namespace qualenix.Tests.App2
                         main.ClassTree.FocusedNode = focused;
                     });
             }
+        }
+
+        /// <summary>
+        /// The status bar while a task runs (a Progress, which the task monitor lists and reports through its OnStep):
+        /// the task's box and the stop button show; once it has ended both go, and the user's button is back where it
+        /// was with no control of the bar left over it.
+        /// </summary>
+        [Fact]
+        public void TheTaskBoxShowsWhileATaskRunsAndLeavesTheUserButtonFreeAfter()
+        {
+            window.Run(main =>
+            {
+                ToolStripItem[] items = ControlSearch.All(main).OfType<RibbonStatusBar>().Single().Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().ToArray();
+                Func<string, ToolStripItem> view = name => items.Single(i => ((BarItemLink)i.Tag).Item.Name == name);
+                ToolStripItem user = view("UserMenu");
+                Rectangle before = user.Bounds;
+                using (var task = new Progress(2, "DesktopTests"))
+                {
+                    task.Step();
+                    Assert.True(view("btnTasks").Visible);
+                    Assert.True(view("btnStop").Visible);
+                }
+                Assert.False(view("btnTasks").Available);
+                Assert.False(view("btnStop").Available);
+                Assert.Equal(before, user.Bounds);
+                Assert.DoesNotContain(user.Owner.Controls.Cast<Control>(), c => c.Visible && c.Bounds.IntersectsWith(user.Bounds));
+            });
         }
 
         [Fact]

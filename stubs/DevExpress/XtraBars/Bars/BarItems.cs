@@ -249,6 +249,8 @@ namespace DevExpress.XtraBars
             bool available = visibility != BarItemVisibility.Never && (link == null || link.Visible);
             // Mono's tool strip does not lay out an item again when it becomes available.
             if (view.Available != available && (view.Available = available) && view.Owner != null) view.Owner.PerformLayout();
+            // Nor does it hide a hosted control whose item goes: it would stay drawn over the items that take its place.
+            if (view is ToolStripControlHost) ((ToolStripControlHost)view).Control.Visible = available;
             view.Alignment = alignment == BarItemLinkAlignment.Right ? ToolStripItemAlignment.Right : ToolStripItemAlignment.Left;
             if (appearance != null)
             {
