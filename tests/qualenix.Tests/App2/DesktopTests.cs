@@ -479,7 +479,7 @@ namespace qualenix.Tests.App2
                 using (var task = new Progress(2, "DesktopTests"))
                 {
                     task.Step();
-                    Assert.True(view("btnTasks").Visible);
+                    Assert.True(((ToolStripControlHost)view("btnTasks")).Control.Visible);
                     Assert.True(view("btnStop").Visible);
                 }
                 Assert.False(view("btnTasks").Available);
