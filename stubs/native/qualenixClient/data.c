@@ -3,11 +3,13 @@
  * server behind it. This file: classes, objects, packs, indexes, users and roles over the
  * in-memory store (QUALENIXClass_, QUALENIXObject_, QUALENIXPack_, QUALENIXIndex_, QUALENIXUser_,
  * QUALENIXRole_). Saved objects and classes keep their earlier versions as history (backup) entries. Queries
- * are evaluated as XPath 1.0 by libxml2; a form it does not evaluate is an error (get_error), except
- * the "Names" index, which is computed here, and the "Grid" and "Tree" indexes (see index_xml).
+ * are evaluated as XPath 1.0 by libxml2, a form it does not evaluate by the XML library's stand-in (the client's
+ * XPath 2.0 / XQuery forms); any other is an error (get_error), except the "Names" index, which is computed
+ * here, and the "Grid" and "Tree" indexes (see index_xml).
  */
 #define _GNU_SOURCE
 #include "qc.h"
+#include <dlfcn.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -1225,12 +1227,44 @@ static xmlDocPtr pack_doc(xmlNodePtr c, const char *mask, const char *user, cons
 	return d;
 }
 
+/* A query libxml2 does not evaluate goes to the XML library's stand-in (libfastxmlparser.so, beside this library),
+ * which evaluates the client's XPath 2.0 / XQuery forms, over a copy of the document; NULL where it fails too. */
+static char *xml_lib_query(xmlDocPtr d, const char *xq)
+{
+	static void *lib;
+	Dl_info info;
+	char *r = NULL;
+	if (!lib && dladdr((void *)xml_lib_query, &info) && info.dli_fname && strrchr(info.dli_fname, '/')) {
+		char *path = xprintf("%.*s/libfastxmlparser.so", (int)(strrchr(info.dli_fname, '/') - info.dli_fname), info.dli_fname);
+		lib = dlopen(path, RTLD_NOW);
+		free(path);
+	}
+	if (lib) {
+		void *(*create)(void) = dlsym(lib, "XMLDocument_create");
+		int32_t (*load)(void *, const uint16_t *) = dlsym(lib, "XMLDocument_loadXML");
+		void *(*xquery)(void *, void *, const uint16_t *) = dlsym(lib, "XMLNode_xquery");
+		const uint16_t *(*text)(void *) = dlsym(lib, "XMLBuffer_c_str");
+		void (*release_text)(void *) = dlsym(lib, "XMLBuffer_release");
+		void (*release)(void *, void *) = dlsym(lib, "XMLNode_release");
+		char *xml = node_xml(xmlDocGetRootElement(d));
+		uint16_t *wxml = u16(xml), *wxq = u16(xq);
+		void *doc = create(), *b = load(doc, wxml) ? xquery(NULL, doc, wxq) : NULL;
+		r = b ? u8(text(b)) : NULL;
+		if (b) release_text(b);
+		release(NULL, doc);
+		free(xml); free(wxml); free(wxq);
+	}
+	return r;
+}
+
 static char *query_doc(item *h, xmlDocPtr d, const char *xq)
 {
 	char *err = NULL, *r = NULL;
 	xmlXPathObjectPtr res = eval_xpath(d, (xmlNodePtr)d, xq, &err);
-	if (!res) set_err(h, "%s", err);
-	else { r = xpath_result_string(res); xmlXPathFreeObject(res); clear_err(h); }
+	if (res) { r = xpath_result_string(res); xmlXPathFreeObject(res); }
+	else r = xml_lib_query(d, xq);
+	if (r) clear_err(h);
+	else set_err(h, "%s", err);
 	free(err);
 	return r;
 }
@@ -1478,7 +1512,7 @@ EXPORT void *QUALENIXIndex_search_2(item *h, const uint16_t *wphrase, int all)
 	return sb_own(r);
 }
 
-/* A union or cascade index runs its query over this index's XML; only XPath forms evaluate. */
+/* A union or cascade index runs its query over this index's XML (evaluated as query_doc does). */
 static item *derived_index(item *h, const char *name, const char *xq, const char *mask)
 {
 	item *r;
