@@ -45,7 +45,8 @@ namespace qualenix
         }
 
         /// <summary>
-        /// An object from a list of objects (a copy of the element becomes its document).
+        /// An object from a list of objects (a copy of the element becomes its document; its name is the class's
+        /// name constructor, XName, over it).
         /// </summary>
         public Object(xmlElement el, Class cls) : base(null, cls)
         {
@@ -54,7 +55,10 @@ namespace qualenix
             {
                 var doc = new xmlDocument();
                 if (doc.LoadXML(el.XML))
+                {
                     XmlDoc = doc;
+                    _name = cls.xNameParse(doc.Root);
+                }
             }
         }
 
