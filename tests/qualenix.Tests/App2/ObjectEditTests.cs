@@ -1,10 +1,12 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using qualenix.Tests.Core;
+using telveTor.Branding;
 using Xunit;
 
 namespace qualenix.Tests.App2
@@ -24,6 +26,20 @@ namespace qualenix.Tests.App2
         private static T[] FindAll<T>(Control parent) where T : Control
         {
             return parent.Controls.Cast<Control>().SelectMany(c => c is T ? new[] { (T)c } : FindAll<T>(c)).ToArray();
+        }
+
+        /// <summary>The grid of the form's table field (a contract's Позиции), once its rows are read.</summary>
+        private static DataGridView TableGrid(Form form)
+        {
+            DataGridView grid = null;
+            for (int i = 0; i < 150 && (grid == null || grid.Rows.Count == 0); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+                grid = FindAll<TableControl>(form).SelectMany(t => FindAll<DataGridView>(t)).FirstOrDefault();
+            }
+            Assert.NotNull(grid);
+            return grid;
         }
 
         [Fact]
@@ -89,14 +105,7 @@ namespace qualenix.Tests.App2
                     Application.DoEvents();
                     // The object's editor, as the program loads an object into the window that opens it.
                     form.LoadView(contract);
-                    DataGridView grid = null;
-                    for (int i = 0; i < 150 && (grid == null || grid.Rows.Count == 0); i++)
-                    {
-                        Application.DoEvents();
-                        Thread.Sleep(20);
-                        grid = FindAll<TableControl>(form).SelectMany(t => FindAll<DataGridView>(t)).FirstOrDefault();
-                    }
-                    Assert.NotNull(grid);
+                    DataGridView grid = TableGrid(form);
                     grid.Focus();
                     grid.CurrentCell = grid.Rows[0].Cells["product"];
                     grid.BeginEdit(true);
@@ -122,6 +131,54 @@ namespace qualenix.Tests.App2
                 xmlElement item = contract.Root.SelectElement("items");
                 Assert.Equal("Paper72", item.GetAttribute("product"));
                 Assert.Equal("16", item.GetAttribute("qty"));
+            }
+            finally
+            {
+                Common.MainForm = null;
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>A contract opened as its class's list opens it (Item.Run: a view form of its own): the first click in a
+        /// cell of its Позиции, nothing clicked before, begins the cell's edit, and the keys typed reach the cell.</summary>
+        [Fact]
+        public void FirstClickInATableCellOfANewEditorEditsIt()
+        {
+            Assert.Equal("cyroVel", typeof(main.Init).Assembly.GetName().Name);
+            Object contract = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры").GetObject("000000000000121");
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            Action<Control, int, int, int> send = (c, msg, w, l) =>
+                wndProc.Invoke(c, new object[] { Message.Create(c.Handle, msg, (IntPtr)w, (IntPtr)l) });
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                using (var main = new Controls.StructControlTests.MainWindow())
+                {
+                    Common.MainForm = main;
+                    if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
+                    using (var form = (Form)contract.Run())
+                    {
+                        DataGridView grid = TableGrid(form);
+                        // The fields take their values (posted to the window's loop) before the user clicks.
+                        for (int i = 0; i < 20; i++)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(20);
+                        }
+                        Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns["product"].Index, 0, false);
+                        int at = (cell.Y + cell.Height / 2) << 16 | (cell.X + cell.Width / 2);
+                        send(grid, 0x201, 1, at); // WM_LBUTTONDOWN, WM_LBUTTONUP
+                        send(grid, 0x202, 0, at);
+                        // The keys go to the control that holds the keyboard.
+                        Control keyboard = ControlSearch.All(form).Single(c => c.Focused);
+                        foreach (char key in "Pen72")
+                            send(keyboard, 0x102, key, 1); // WM_CHAR
+                        Assert.Equal("product", grid.CurrentCell.OwningColumn.Name);
+                        Assert.Equal("Pen72", grid.CurrentCell.EditedFormattedValue);
+                        grid.CancelEdit();
+                    }
+                }
             }
             finally
             {

@@ -236,10 +236,14 @@ namespace DevExpress.XtraEditors
             {
                 borderStyle = value;
                 var box = inner as TextBoxBase;
+                // Mono makes the box's window anew for another border, and the focus it held goes nowhere: it is given back.
+                bool focused = box != null && box.Focused;
                 if (box != null)
                     box.BorderStyle = value == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None
                         : value == BorderStyles.Simple || value == BorderStyles.Flat || value == BorderStyles.HotFlat || value == BorderStyles.UltraFlat
                             ? System.Windows.Forms.BorderStyle.FixedSingle : System.Windows.Forms.BorderStyle.Fixed3D;
+                if (focused)
+                    box.Focus();
             }
         }
 
