@@ -685,6 +685,13 @@ namespace qualenix
             LoadMenu();
             e.Cancel = contextMenu.Items.Count == 0;
         }
+
+        // The entries' keys act on the tree's item only while the tree has the keyboard: Mono runs a closed menu's
+        // shortcuts wherever the keyboard is in the window, before a list's own key handler.
+        private void treeList1_LostFocus(object sender, EventArgs e)
+        {
+            contextMenu.Items.Clear();
+        }
         #endregion
 
         #region Events
@@ -880,6 +887,7 @@ namespace qualenix
             this.treeList1.SelectionChanged += new System.EventHandler(this.treeList1_SelectionChanged);
             this.treeList1.BeforeDragNode += new DevExpress.XtraTreeList.BeforeDragNodeEventHandler(this.treeList1_BeforeDragNode);
             this.treeList1.DoubleClick += new System.EventHandler(this.treeList1_DoubleClick);
+            this.treeList1.LostFocus += new System.EventHandler(this.treeList1_LostFocus);
             // 
             // colName
             // 

@@ -140,7 +140,7 @@ namespace DevExpress.XtraTreeList
                 node.SetValue(column, e.Label);
                 CellValueChanged?.Invoke(this, args);
             };
-            // The tree list's own mouse, key and drag events come from the hosted TreeView.
+            // The tree list's own mouse, key, focus loss and drag events come from the hosted TreeView.
             View.Click += (s, e) => OnClick(e);
             // A double click is told once the button is up and the view has let the mouse go: a handler that opens a
             // window and waits for it (ShowWaitForm) would otherwise leave every later click to the tree.
@@ -163,6 +163,7 @@ namespace DevExpress.XtraTreeList
             View.KeyDown += (s, e) => OnKeyDown(e);
             View.KeyUp += (s, e) => OnKeyUp(e);
             View.KeyPress += (s, e) => OnKeyPress(e);
+            View.LostFocus += (s, e) => OnLostFocus(e);
             View.DragEnter += (s, e) => OnDragEnter(e);
             View.DragOver += (s, e) => OnDragOver(e);
             View.DragDrop += (s, e) => OnDragDrop(e);

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using cyroVel;
 using cyroVel.AsyncSearch;
 using DevExpress.XtraBars;
+using DevExpress.XtraBars.Docking;
 using DevExpress.XtraBars.Ribbon;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
@@ -202,6 +203,116 @@ namespace qualenix.Tests.App2
         private static void Raise(Control c, string method, EventArgs e)
         {
             typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>
+        /// A key pressed and let go on a control as the window's message loop hands it on: the key down goes to the
+        /// window's command keys first (ProcessCmdKey, where the menus' shortcuts run) and reaches the control only if
+        /// none took it.
+        /// </summary>
+        private static void Press(Control c, Keys key)
+        {
+            Message down = Message.Create(c.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)key, IntPtr.Zero);
+            if (c.PreProcessControlMessage(ref down) != PreProcessControlState.MessageProcessed)
+                Raise(c, "OnKeyDown", new KeyEventArgs(key));
+            Raise(c, "OnKeyUp", new KeyEventArgs(key));
+        }
+
+        /// <summary>
+        /// Контрагенты' list opened in the main window as the program opens a view; the step runs with АО Василёк's
+        /// row focused in the list's grid, which has the keyboard. The windows opened are closed after.
+        /// </summary>
+        private void OnListRow(Action<MainForm, DataGridView, Object> step)
+        {
+            Object obj = core.Clients.GetObject("000000000000112");
+            Func<DataGridViewRow, bool> isObj = r => r.Cells.Cast<DataGridViewCell>().Any(c => "АО Василёк".Equals(c.Value));
+            Form[] before = null;
+            DataGridView grid = null;
+            try
+            {
+                window.Run(main =>
+                {
+                    before = Application.OpenForms.Cast<Form>().ToArray();
+                    // The list loads on a worker and binds its rows through the context it was opened in: here the
+                    // window's own (Mono's installed one posts to the thread that used it first, maybe another test's).
+                    WindowsFormsSynchronizationContext.AutoInstall = false;
+                    SynchronizationContext own = SynchronizationContext.Current;
+                    SynchronizationContext.SetSynchronizationContext(Utils.MainSynchronizationContext);
+                    Common.OpenForm(new ViewForm(core.Clients, "GridControl"));
+                    Application.DoEvents();
+                    SynchronizationContext.SetSynchronizationContext(own);
+                    WindowsFormsSynchronizationContext.AutoInstall = true;
+                });
+                for (int i = 0; i < 200 && grid == null; i++)
+                {
+                    Thread.Sleep(50);
+                    window.Run(main =>
+                    {
+                        ViewForm list = Application.OpenForms.OfType<ViewForm>().Except(before.OfType<ViewForm>()).SingleOrDefault();
+                        DataGridView shown = list == null ? null : ControlSearch.Find<DataGridView>(list);
+                        if (shown != null && shown.Rows.Cast<DataGridViewRow>().Any(isObj)) grid = shown;
+                    });
+                }
+                window.Run(main =>
+                {
+                    Assert.NotNull(grid);
+                    grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(isObj).Cells[0];
+                    grid.Focus();
+                    step(main, grid, obj);
+                });
+            }
+            finally
+            {
+                if (before != null)
+                    window.Run(main =>
+                    {
+                        foreach (Form opened in Application.OpenForms.Cast<Form>().Except(before).ToArray()) opened.Dispose();
+                    });
+            }
+        }
+
+        /// <summary>
+        /// A key pressed in a list after the navigation tree's menu was opened (and closed) on the list's class runs
+        /// its command on the list's row: the closed menu's entries, made for the class, took the key first wherever
+        /// the keyboard was in the window, so F12 opened the class's XML.
+        /// </summary>
+        [Fact]
+        public void AListsKeyAfterTheTreesMenuWasOpenedRunsOnTheRow()
+        {
+            Method xml = core.Clients.FindMethod("ShowXml");
+            xml.Active = true;
+            TreeListNode focused = null;
+            Control panel = null;
+            try
+            {
+                OnListRow((main, grid, obj) =>
+                {
+                    focused = main.ClassTree.FocusedNode;
+                    main.ClassTree.SetFocusItem(core.Clients);
+                    // the navigation panel, hidden at the window's side, opened as a click on it opens it
+                    for (panel = main.ClassTree; !(panel is DockPanel); panel = panel.Parent) { }
+                    Raise(panel, "OnClick", EventArgs.Empty);
+                    TreeView tree = ControlSearch.Find<TreeView>(main.ClassTree);
+                    tree.Focus();
+                    main.ClassTree.DefaultContextMenu.Show(tree, Point.Empty);
+                    main.ClassTree.DefaultContextMenu.Close();
+                    Form[] open = Application.OpenForms.Cast<Form>().ToArray();
+
+                    grid.Focus();
+                    Press(grid, Keys.F12);
+                    ViewForm shown = Application.OpenForms.OfType<ViewForm>().Except(open.OfType<ViewForm>()).Single();
+                    Assert.Equal(obj.FullId, shown.RootContext.FullId);
+                });
+            }
+            finally
+            {
+                xml.Active = false;
+                window.Run(main =>
+                {
+                    main.ClassTree.FocusedNode = focused;
+                    (panel as DockPanel)?.HideImmediately();
+                });
+            }
         }
 
         private static Point SavedAt(WorkTableControl desk, string key)
