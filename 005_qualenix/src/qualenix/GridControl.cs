@@ -1280,10 +1280,10 @@ namespace qualenix
                 tbSearchText.Focus();
             }
 
-            // Runs every method of the run context whose shortcut matches the key and that is switched on, as its menu
-            // entry runs it (a view opens in a view form). It stops if a method disposed the context.
+            // Runs every method of the run context whose shortcut matches the key, as its menu entry runs it (a view
+            // opens in a view form). It stops if a method disposed the context.
             foreach (Method m in runable.Methods)
-                if (m.ShortCut == e.KeyData && m.Active)
+                if (m.ShortCut == e.KeyData)
                 {
                     Menus.Run(m, runable, runable);
                     if (runable.IsDisposed)

@@ -315,6 +315,21 @@ namespace qualenix.Tests.App2
             }
         }
 
+        /// <summary>
+        /// 'Копировать путь...' (Ctrl+F1), in no menu and switched off, runs by its key in a list: the row's FullId
+        /// goes to the clipboard.
+        /// </summary>
+        [Fact]
+        public void CtrlF1InAListPutsTheRowsFullIdOnTheClipboard()
+        {
+            OnListRow((main, grid, obj) =>
+            {
+                Clipboard.SetText("-");
+                Press(grid, Keys.Control | Keys.F1);
+                Assert.Equal(obj.FullId, Clipboard.GetText());
+            });
+        }
+
         private static Point SavedAt(WorkTableControl desk, string key)
         {
             string at = desk.iconIni.ReadArrayValue(desk.ActiveIconPanel.AccessibleName, key, 0);
