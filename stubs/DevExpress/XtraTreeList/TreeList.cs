@@ -217,7 +217,17 @@ namespace DevExpress.XtraTreeList
         {
             if (View == null || OptionsView == null || OptionsBehavior == null)
                 return;
-            View.CheckBoxes = OptionsView.ShowCheckBoxes;
+            bool checkBoxes = View.CheckBoxes;
+            syncing = true;
+            try
+            {
+                View.CheckBoxes = OptionsView.ShowCheckBoxes;
+                // Mono's TreeView closes every node as it drops its check boxes: they open again as the nodes are.
+                if (checkBoxes && !View.CheckBoxes)
+                    foreach (TreeNode viewNode in View.Nodes)
+                        ApplyExpanded(viewNode);
+            }
+            finally { syncing = false; }
             View.ShowPlusMinus = OptionsView.ShowButtons;
             View.ShowRootLines = OptionsView.ShowRoot;
             View.ShowLines = treeLineStyle != LineStyle.None;

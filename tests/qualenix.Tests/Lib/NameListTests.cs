@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using DevExpress.XtraTreeList.Nodes;
 using qualenix.Tests.App2;
 using qualenix.Tests.Core;
@@ -24,6 +25,11 @@ namespace qualenix.Tests.Lib
             return nodes.Cast<TreeListNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
         }
 
+        private static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+        }
+
         [Fact]
         public void TheListShowsTheClassObjectsByName()
         {
@@ -34,6 +40,28 @@ namespace qualenix.Tests.Lib
                 Assert.Equal(new[] { "АО Василёк", "ИП Лютиков", "ООО Ромашка" },
                     All(box.Nodes).Where(n => n.Tag is Object).Select(n => n.GetDisplayText(0)).ToArray());
             }
+        }
+
+        /// <summary>Dialog.SelectObject turns the list's check boxes off after its first fill: the filled list stays
+        /// expanded, the objects shown as the window opens.</summary>
+        [Fact]
+        public void SelectObjectOpensWithTheObjectsShown()
+        {
+            Common.Connection = core.Connection;
+            string[] names = { "АО Василёк", "ИП Лютиков", "ООО Ромашка" };
+            string[] shown = null;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                DialogForm form = Application.OpenForms.OfType<DialogForm>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Dispose();
+                shown = All(ControlSearch.Find<TreeView>(form).Nodes).Where(n => n.IsVisible).Select(n => n.Text).ToArray();
+                form.Close();
+            };
+            timer.Start();
+            Assert.Null(Dialog.SelectObject(new SelectMode(core.Clients)));
+            Assert.Equal(names, shown.Intersect(names));
         }
     }
 }
