@@ -80,15 +80,6 @@ namespace qualenix.Tests.App
             Nodes(view.Nodes).First(n => ((global::DevExpress.XtraTreeList.Nodes.TreeListNode)n.Tag).Tag is Item item && item.Id == id).Checked = true;
         }
 
-        private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                yield return node;
-                foreach (TreeNode d in Nodes(node.Nodes)) yield return d;
-            }
-        }
-
         private static bool Assigned(StructureItem item, string userId)
         {
             item.ResetUserLists();

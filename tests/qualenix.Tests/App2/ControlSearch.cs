@@ -4,7 +4,8 @@ using System.Windows.Forms;
 
 namespace qualenix.Tests.App2
 {
-    /// <summary>Finds a control of a type among a window's or control's children, depth first, or lists them all.</summary>
+    /// <summary>Finds a control of a type among a window's or control's children, depth first, or lists them all; lists a
+    /// tree view's nodes, depth first.</summary>
     static class ControlSearch
     {
         public static IEnumerable<Control> All(Control c)
@@ -20,6 +21,11 @@ namespace qualenix.Tests.App2
                 if (found != null) return found;
             }
             return null;
+        }
+
+        public static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
         }
     }
 }

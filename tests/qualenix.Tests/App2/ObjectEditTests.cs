@@ -48,14 +48,10 @@ namespace qualenix.Tests.App2
             // The program's command set (main.Init) makes the editor: its assembly is loaded first.
             Assert.Equal("cyroVel", typeof(main.Init).Assembly.GetName().Name);
             Object obj = core.Clients.GetObject("000000000000112");
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            try
+            Controls.StructControlTests.MainWindow.Run(() =>
             {
-                using (var main = new Controls.StructControlTests.MainWindow())
                 using (var form = new Form())
                 {
-                    Common.MainForm = main;
                     var editor = (ObjectControl)obj.Run(form, "ObjectView");
                     editor.Visible = true;
                     form.Show();
@@ -74,14 +70,9 @@ namespace qualenix.Tests.App2
                     editor.Save();
                     Assert.False(editor.Save_Enabled);
                 }
-                obj.ReloadFromServer();
-                Assert.Equal("7802000077", obj.Root.GetAttribute("inn"));
-            }
-            finally
-            {
-                Common.MainForm = null;
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
+            });
+            obj.ReloadFromServer();
+            Assert.Equal("7802000077", obj.Root.GetAttribute("inn"));
         }
 
         /// <summary>A table field's cells (a contract's Позиции, a TableControl over the grid): the text typed in a cell
@@ -93,14 +84,10 @@ namespace qualenix.Tests.App2
             Assert.Equal("cyroVel", typeof(main.Init).Assembly.GetName().Name);
             Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
             Object contract = contracts.GetObject("000000000000122");
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            try
+            Controls.StructControlTests.MainWindow.Run(() =>
             {
-                using (var main = new Controls.StructControlTests.MainWindow())
                 using (var form = new ViewForm(contract))
                 {
-                    Common.MainForm = main;
                     form.Show();
                     Application.DoEvents();
                     // The object's editor, as the program loads an object into the window that opens it.
@@ -127,16 +114,11 @@ namespace qualenix.Tests.App2
                     typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(save, new object[] { EventArgs.Empty });
                     Application.DoEvents();
                 }
-                contract.ReloadFromServer();
-                xmlElement item = contract.Root.SelectElement("items");
-                Assert.Equal("Paper72", item.GetAttribute("product"));
-                Assert.Equal("16", item.GetAttribute("qty"));
-            }
-            finally
-            {
-                Common.MainForm = null;
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
+            });
+            contract.ReloadFromServer();
+            xmlElement item = contract.Root.SelectElement("items");
+            Assert.Equal("Paper72", item.GetAttribute("product"));
+            Assert.Equal("16", item.GetAttribute("qty"));
         }
 
         /// <summary>A contract opened as its class's list opens it (Item.Run: a view form of its own): the first click in a
@@ -149,42 +131,31 @@ namespace qualenix.Tests.App2
             MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
             Action<Control, int, int, int> send = (c, msg, w, l) =>
                 wndProc.Invoke(c, new object[] { Message.Create(c.Handle, msg, (IntPtr)w, (IntPtr)l) });
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            try
+            Controls.StructControlTests.MainWindow.Run(() =>
             {
-                using (var main = new Controls.StructControlTests.MainWindow())
+                if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
+                using (var form = (Form)contract.Run())
                 {
-                    Common.MainForm = main;
-                    if (Branding.GlobalBranding == null) Branding.GlobalBranding = Branding.GetBrandingByHostId("localhost");
-                    using (var form = (Form)contract.Run())
+                    DataGridView grid = TableGrid(form);
+                    // The fields take their values (posted to the window's loop) before the user clicks.
+                    for (int i = 0; i < 20; i++)
                     {
-                        DataGridView grid = TableGrid(form);
-                        // The fields take their values (posted to the window's loop) before the user clicks.
-                        for (int i = 0; i < 20; i++)
-                        {
-                            Application.DoEvents();
-                            Thread.Sleep(20);
-                        }
-                        Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns["product"].Index, 0, false);
-                        int at = (cell.Y + cell.Height / 2) << 16 | (cell.X + cell.Width / 2);
-                        send(grid, 0x201, 1, at); // WM_LBUTTONDOWN, WM_LBUTTONUP
-                        send(grid, 0x202, 0, at);
-                        // The keys go to the control that holds the keyboard.
-                        Control keyboard = ControlSearch.All(form).Single(c => c.Focused);
-                        foreach (char key in "Pen72")
-                            send(keyboard, 0x102, key, 1); // WM_CHAR
-                        Assert.Equal("product", grid.CurrentCell.OwningColumn.Name);
-                        Assert.Equal("Pen72", grid.CurrentCell.EditedFormattedValue);
-                        grid.CancelEdit();
+                        Application.DoEvents();
+                        Thread.Sleep(20);
                     }
+                    Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns["product"].Index, 0, false);
+                    int at = (cell.Y + cell.Height / 2) << 16 | (cell.X + cell.Width / 2);
+                    send(grid, 0x201, 1, at); // WM_LBUTTONDOWN, WM_LBUTTONUP
+                    send(grid, 0x202, 0, at);
+                    // The keys go to the control that holds the keyboard.
+                    Control keyboard = ControlSearch.All(form).Single(c => c.Focused);
+                    foreach (char key in "Pen72")
+                        send(keyboard, 0x102, key, 1); // WM_CHAR
+                    Assert.Equal("product", grid.CurrentCell.OwningColumn.Name);
+                    Assert.Equal("Pen72", grid.CurrentCell.EditedFormattedValue);
+                    grid.CancelEdit();
                 }
-            }
-            finally
-            {
-                Common.MainForm = null;
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
+            });
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -38,6 +39,27 @@ namespace qualenix.Tests.Controls
             public void CreateIcon(Item item) { }
             public string getSkinName() { return string.Empty; }
             public void SetStatusText(string p) { }
+
+            /// <summary>Runs the step with such a window as the program's main window and the thread's context a Windows
+            /// Forms one, as the program runs an editor; both are taken back after.</summary>
+            internal static void Run(Action step)
+            {
+                SynchronizationContext previous = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                try
+                {
+                    using (var main = new MainWindow())
+                    {
+                        Common.MainForm = main;
+                        step();
+                    }
+                }
+                finally
+                {
+                    Common.MainForm = null;
+                    SynchronizationContext.SetSynchronizationContext(previous);
+                }
+            }
         }
 
         private static T[] FindAll<T>(Control parent) where T : Control
@@ -52,42 +74,39 @@ namespace qualenix.Tests.Controls
             Assert.Equal("cyroVel", typeof(main.Init).Assembly.GetName().Name);
             Class archive = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Архив договоров");
             Object obj = archive.GetObject("000000000000131");
-            SynchronizationContext previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             try
             {
-                using (var main = new MainWindow())
-                using (var form = new Form())
+                MainWindow.Run(() =>
                 {
-                    Common.MainForm = main;
-                    // As a view form opens an object's editor: the command makes it, the form shows it.
-                    var editor = (ObjectControl)obj.Run(form, "ObjectView");
-                    editor.Visible = true;
-                    form.Show();
-                    StringControl[] fields = new StringControl[0];
-                    for (int i = 0; i < 150 && (fields.Length < 2 || fields.Any(f => f.Root == null)); i++)
+                    using (var form = new Form())
                     {
-                        Application.DoEvents();
-                        Thread.Sleep(20);
-                        StructControl signer = FindAll<StructControl>(form).SingleOrDefault();
-                        if (signer != null) fields = FindAll<StringControl>(signer);
-                    }
-                    Application.DoEvents(); // a field control shows a record it is given in a posted call
-                    Assert.Equal(new[] { "person", "post" }, fields.Select(f => f.Field.Name));
-                    TextEdit person = FindAll<TextEdit>(fields[0]).Single(), post = FindAll<TextEdit>(fields[1]).Single();
-                    Assert.Equal("Иванов И.И.", person.Text);
-                    Assert.Equal("Директор", post.Text);
+                        // As a view form opens an object's editor: the command makes it, the form shows it.
+                        var editor = (ObjectControl)obj.Run(form, "ObjectView");
+                        editor.Visible = true;
+                        form.Show();
+                        StringControl[] fields = new StringControl[0];
+                        for (int i = 0; i < 150 && (fields.Length < 2 || fields.Any(f => f.Root == null)); i++)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(20);
+                            StructControl signer = FindAll<StructControl>(form).SingleOrDefault();
+                            if (signer != null) fields = FindAll<StringControl>(signer);
+                        }
+                        Application.DoEvents(); // a field control shows a record it is given in a posted call
+                        Assert.Equal(new[] { "person", "post" }, fields.Select(f => f.Field.Name));
+                        TextEdit person = FindAll<TextEdit>(fields[0]).Single(), post = FindAll<TextEdit>(fields[1]).Single();
+                        Assert.Equal("Иванов И.И.", person.Text);
+                        Assert.Equal("Директор", post.Text);
 
-                    post.Text = "Главный бухгалтер";
-                    Assert.Equal("Главный бухгалтер", obj.Root.SelectElement("signer").GetAttribute("post"));
-                    Assert.Equal("Иванов И.И.", obj.Root.SelectElement("signer").GetAttribute("person"));
-                }
+                        post.Text = "Главный бухгалтер";
+                        Assert.Equal("Главный бухгалтер", obj.Root.SelectElement("signer").GetAttribute("post"));
+                        Assert.Equal("Иванов И.И.", obj.Root.SelectElement("signer").GetAttribute("person"));
+                    }
+                });
             }
             finally
             {
-                Common.MainForm = null;
                 obj.RollBack();
-                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
     }

@@ -25,11 +25,6 @@ namespace qualenix.Tests.Lib
             return nodes.Cast<TreeListNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
         }
 
-        private static IEnumerable<TreeNode> All(TreeNodeCollection nodes)
-        {
-            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
-        }
-
         [Fact]
         public void TheListShowsTheClassObjectsByName()
         {
@@ -56,7 +51,7 @@ namespace qualenix.Tests.Lib
                 DialogForm form = Application.OpenForms.OfType<DialogForm>().FirstOrDefault(f => f.Visible);
                 if (form == null) return;
                 timer.Dispose();
-                shown = All(ControlSearch.Find<TreeView>(form).Nodes).Where(n => n.IsVisible).Select(n => n.Text).ToArray();
+                shown = ControlSearch.Nodes(ControlSearch.Find<TreeView>(form).Nodes).Where(n => n.IsVisible).Select(n => n.Text).ToArray();
                 form.Close();
             };
             timer.Start();
