@@ -272,6 +272,33 @@ namespace qualenix.Tests.App2
         }
 
         /// <summary>
+        /// The step runs on the window's thread after the navigation panel was opened (as a click on it opens it) and the
+        /// tree's menu opened and closed on Контрагенты, the tree holding the keyboard; given the tree's hosted view. The
+        /// focused node and the hidden panel are put back after.
+        /// </summary>
+        private void AfterTheTreesMenuOnClients(MainForm main, Action<TreeView> step)
+        {
+            TreeListNode focused = main.ClassTree.FocusedNode;
+            Control panel = main.ClassTree;
+            try
+            {
+                main.ClassTree.SetFocusItem(core.Clients);
+                for (; !(panel is DockPanel); panel = panel.Parent) { }
+                Raise(panel, "OnClick", EventArgs.Empty);
+                TreeView tree = ControlSearch.Find<TreeView>(main.ClassTree);
+                tree.Focus();
+                main.ClassTree.DefaultContextMenu.Show(tree, Point.Empty);
+                main.ClassTree.DefaultContextMenu.Close();
+                step(tree);
+            }
+            finally
+            {
+                main.ClassTree.FocusedNode = focused;
+                ((DockPanel)panel).HideImmediately();
+            }
+        }
+
+        /// <summary>
         /// A key pressed in a list after the navigation tree's menu was opened (and closed) on the list's class runs
         /// its command on the list's row: the closed menu's entries, made for the class, took the key first wherever
         /// the keyboard was in the window, so F12 opened the class's XML.
@@ -281,36 +308,55 @@ namespace qualenix.Tests.App2
         {
             Method xml = core.Clients.FindMethod("ShowXml");
             xml.Active = true;
-            TreeListNode focused = null;
-            Control panel = null;
             try
             {
-                OnListRow((main, grid, obj) =>
+                OnListRow((main, grid, obj) => AfterTheTreesMenuOnClients(main, tree =>
                 {
-                    focused = main.ClassTree.FocusedNode;
-                    main.ClassTree.SetFocusItem(core.Clients);
-                    // the navigation panel, hidden at the window's side, opened as a click on it opens it
-                    for (panel = main.ClassTree; !(panel is DockPanel); panel = panel.Parent) { }
-                    Raise(panel, "OnClick", EventArgs.Empty);
-                    TreeView tree = ControlSearch.Find<TreeView>(main.ClassTree);
-                    tree.Focus();
-                    main.ClassTree.DefaultContextMenu.Show(tree, Point.Empty);
-                    main.ClassTree.DefaultContextMenu.Close();
                     Form[] open = Application.OpenForms.Cast<Form>().ToArray();
-
                     grid.Focus();
                     Press(grid, Keys.F12);
                     ViewForm shown = Application.OpenForms.OfType<ViewForm>().Except(open.OfType<ViewForm>()).Single();
                     Assert.Equal(obj.FullId, shown.RootContext.FullId);
-                });
+                }));
             }
             finally
             {
                 xml.Active = false;
+            }
+        }
+
+        /// <summary>
+        /// A key in the navigation tree runs its command on the node selected there, not on the one whose menu was opened
+        /// last, also once the tree has the keyboard again: F1 ('Инфо...') puts the selected node's FullId on the clipboard.
+        /// </summary>
+        [Fact]
+        public void ATreesKeyRunsOnTheSelectedNode()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            Form[] before = null;
+            try
+            {
+                window.Run(main => AfterTheTreesMenuOnClients(main, tree =>
+                {
+                    before = Application.OpenForms.Cast<Form>().ToArray();
+                    main.ClassTree.SetFocusItem(contracts);
+                    Clipboard.SetText("-");
+                    Press(tree, Keys.F1);
+                    Assert.Equal(contracts.FullId, Clipboard.GetText());
+
+                    ControlSearch.All(main).OfType<TextBoxBase>().First(t => t.CanFocus).Focus();
+                    Assert.False(tree.Focused);
+                    tree.Focus();
+                    Clipboard.SetText("-");
+                    Press(tree, Keys.F1);
+                    Assert.Equal(contracts.FullId, Clipboard.GetText());
+                }));
+            }
+            finally
+            {
                 window.Run(main =>
                 {
-                    main.ClassTree.FocusedNode = focused;
-                    (panel as DockPanel)?.HideImmediately();
+                    foreach (Form opened in Application.OpenForms.Cast<Form>().Except(before ?? new Form[0]).ToArray()) opened.Dispose();
                 });
             }
         }
