@@ -689,7 +689,7 @@ namespace qualenix
         // The entries' keys act on the tree's item only while the tree has the keyboard: Mono runs a closed menu's
         // shortcuts wherever the keyboard is in the window, before a list's own key handler. So they are built for the
         // selected node when the tree gets the keyboard or its selection changes there, and go when it loses it.
-        private void treeList1_Enter(object sender, EventArgs e)
+        private void treeList1_GotFocus(object sender, EventArgs e)
         {
             LoadMenu();
         }
@@ -895,7 +895,7 @@ namespace qualenix
             this.treeList1.SelectionChanged += new System.EventHandler(this.treeList1_SelectionChanged);
             this.treeList1.BeforeDragNode += new DevExpress.XtraTreeList.BeforeDragNodeEventHandler(this.treeList1_BeforeDragNode);
             this.treeList1.DoubleClick += new System.EventHandler(this.treeList1_DoubleClick);
-            this.treeList1.Enter += new System.EventHandler(this.treeList1_Enter);
+            this.treeList1.GotFocus += new System.EventHandler(this.treeList1_GotFocus);
             this.treeList1.LostFocus += new System.EventHandler(this.treeList1_LostFocus);
             // 
             // colName

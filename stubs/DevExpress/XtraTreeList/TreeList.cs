@@ -163,6 +163,7 @@ namespace DevExpress.XtraTreeList
             View.KeyDown += (s, e) => OnKeyDown(e);
             View.KeyUp += (s, e) => OnKeyUp(e);
             View.KeyPress += (s, e) => OnKeyPress(e);
+            View.GotFocus += (s, e) => OnGotFocus(e);
             View.LostFocus += (s, e) => OnLostFocus(e);
             View.DragEnter += (s, e) => OnDragEnter(e);
             View.DragOver += (s, e) => OnDragOver(e);
