@@ -400,7 +400,8 @@ namespace qualenix
 
         private void Watch(Item item)
         {
-            if (_watched.Contains(item)) return;
+            // The item itself: items count as equal by name (File.Equals), and one read again is a new item of that name.
+            if (_watched.Exists(w => ReferenceEquals(w, item))) return;
             item.Changed += Item_Changed;
             _watched.Add(item);
         }
@@ -820,9 +821,9 @@ namespace qualenix
                 }
                 return;
             }
-            // Nodes already opened are read again; closed ones read the new children when opened.
+            // Nodes already opened (an empty one too) are read again; closed ones read the new children when opened.
             foreach (TreeListNode node in new List<TreeListNode>(AllNodes(treeList1.Nodes)))
-                if (node.Tag == sender && node.Nodes.Count > 0 && !IsPlaceholder(node))
+                if (node.Tag == sender && (node.Nodes.Count > 0 || node.Expanded) && !IsPlaceholder(node))
                 {
                     bool expanded = node.Expanded;
                     LoadChildren(node);

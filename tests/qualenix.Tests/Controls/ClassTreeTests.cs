@@ -25,6 +25,16 @@ namespace qualenix.Tests.Controls
             return nodes.Select(n => n.Tag as Item).ToArray();
         }
 
+        /// <summary>An item raises Changed on the window's loop, after a short wait (Item.FireOnChange).</summary>
+        private static void WaitForChanges()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
         [Fact]
         public void HostTreeListsThePartsAndReadsADomainsChildrenWhenOpened()
         {
@@ -119,12 +129,58 @@ namespace qualenix.Tests.Controls
                 form.Show();
                 Assert.Contains(added.Name, Items(tree.treeList1.Nodes).Select(i => i.Name));
                 added.Remove();
-                for (int i = 0; i < 50; i++)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
+                WaitForChanges();
                 Assert.Equal(new[] { "img", "index.html", "site.xml" }, Items(tree.treeList1.Nodes).Select(i => i.Name).OrderBy(n => n));
+            }
+        }
+
+        /// <summary>
+        /// A folder's window follows a sub-folder of a folder read again: its Dir is a new one (of the old one's name), whose
+        /// file removed leaves the tree; once that sub-folder is empty, its own 'Обновить' shows a file added to it.
+        /// </summary>
+        [Fact]
+        public void ASubFolderReadAgainFollowsItsRemoveAndItsRefresh()
+        {
+            Dir web = core.Host.AppDir.GetDir("web");
+            Dir img = web.GetDir("img");
+            string sub = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            string local = System.IO.Path.Combine(System.IO.Path.GetTempPath(), sub + ".txt");
+            System.IO.File.WriteAllText(local, "in a sub-folder");
+            Assert.True(img.SaveFile(local, sub + "\\alpha.txt"));
+            img.Reset();
+            using (var form = new Form())
+            using (var tree = new ClassTree(web))
+            {
+                form.Controls.Add(tree);
+                form.Show();
+                System.Func<TreeListNodes, string, TreeListNode> named = (nodes, name) => nodes.First(n => ((Item)n.Tag).Name == name);
+                TreeListNode imgNode = named(tree.treeList1.Nodes, "img");
+                imgNode.Expanded = true;
+                named(imgNode.Nodes, sub).Expanded = true;
+                try
+                {
+                    img = (Dir)imgNode.Tag;
+                    img.Reset();
+                    img.FireOnChange();
+                    WaitForChanges();
+                    TreeListNode subNode = named(imgNode.Nodes, sub);
+                    subNode.Expanded = true;
+                    ((File)named(subNode.Nodes, "alpha.txt").Tag).Remove();
+                    WaitForChanges();
+                    Assert.Empty(subNode.Nodes);
+
+                    Dir subDir = (Dir)subNode.Tag;
+                    Assert.True(subDir.SaveFile(local, "beta.txt"));
+                    subDir.Reset();
+                    subDir.FireOnChange();
+                    WaitForChanges();
+                    Assert.Equal(new[] { "beta.txt" }, Items(subNode.Nodes).Select(i => i.Name));
+                }
+                finally
+                {
+                    System.IO.File.Delete(local);
+                    ((Dir)named(imgNode.Nodes, sub).Tag).Remove();
+                }
             }
         }
 
