@@ -425,10 +425,20 @@ namespace qualenix
         private void LoadChildren(TreeListNode node)
         {
             Item item = node.Tag as Item;
+            List<object> before = new List<object>();
+            foreach (TreeListNode n in AllNodes(node.Nodes))
+                before.Add(n.Tag);
             node.Nodes.Clear();
-            if (item == null) return;
-            using (new WaitCursor())
-                AddChildren(item, node);
+            if (item != null)
+                using (new WaitCursor())
+                    AddChildren(item, node);
+            // An item that no node shows any more (one read again is a new item) is no longer watched.
+            List<object> shown = new List<object>();
+            foreach (TreeListNode n in AllNodes(treeList1.Nodes))
+                shown.Add(n.Tag);
+            foreach (object gone in before)
+                if (gone is Item && !shown.Exists(t => ReferenceEquals(t, gone)) && _watched.RemoveAll(w => ReferenceEquals(w, gone)) > 0)
+                    ((Item)gone).Changed -= Item_Changed;
         }
 
         /// <summary>
