@@ -1033,7 +1033,9 @@ namespace qualenix
             if (ignore_state)
                 return null;
             // The context must be set on Init before the call, because the handler reads its state
-            // from there. Callers check CheckState first so that StateMethod is not null.
+            // from there. Callers check CheckState first so that StateMethod is not null. Init is
+            // shared, so a command still running (waiting on a dialog) gets its context back.
+            Context running = Init.Context;
             Init.Context = cnt;
             try
             {
@@ -1046,6 +1048,10 @@ namespace qualenix
                 // error is not shown again on every menu refresh.
                 ignore_state = true;
                 return null;
+            }
+            finally
+            {
+                Init.Context = running;
             }
         }
 

@@ -359,6 +359,38 @@ namespace qualenix.Tests.App2
             core.Clients.DeleteObject(left[0], false);
         }
 
+        /// <summary>'Копировать/переместить объект(ы)' on Д-1, 'Копировать', Архив договоров ticked in the class chooser,
+        /// whose tree gets the keyboard meanwhile and builds its menu (state handlers on the shared Init): Д-1 is copied
+        /// there, the command having kept its own object.</summary>
+        [Fact]
+        public void CopyThroughAClassChooserWhoseTreeHasTheKeyboardCopiesTheObject()
+        {
+            Class[] demo = core.Demo.Class.Classes.OfType<Class>().ToArray();
+            Class contracts = demo.First(c => c.Name == "Договоры"), archive = demo.First(c => c.Name == "Архив договоров");
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                ClassTree chooser = Application.OpenForms.OfType<DialogForm>().Where(f => f.Visible).Select(f => Find<ClassTree>(f))
+                    .FirstOrDefault(t => t != null);
+                if (chooser == null) return;
+                timer.Dispose();
+                Items(chooser).First(i => i.Name == "tbUp").PerformClick();
+                chooser.ExpandByItem(archive, true).Checked = true;
+                Find<TreeView>(chooser).Focus();
+                chooser.FindForm().AcceptButton.PerformClick();
+            };
+            timer.Start();
+            using (var menu = new ContextMenuStrip())
+            {
+                Menus.CreateMenuItems(menu.Items, contracts.GetObject("000000000000121"), contracts);
+                ClickWhenShown("Копировать");
+                menu.Items.Cast<ToolStripItem>().First(i => ((RunableStruct)i.Tag).Method.Name == "MoveObject").PerformClick();
+            }
+            string copy = archive.XQuery("string(//OBJECT[@name='Д-1']/@oid)");
+            Assert.NotEqual("", copy);
+            archive.DeleteObject(copy, false);
+        }
+
         [Fact]
         public void TreeListsTheClassObjects()
         {

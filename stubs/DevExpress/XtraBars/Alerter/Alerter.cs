@@ -1,6 +1,7 @@
 // Stand-in for the DevExpress alert windows (DevExpress.XtraBars.Alerter), written from the way 005's
 // IconForm, MainForm and MessageMonitor use them: each message opens a small window at the bottom right of
-// the screen that closes itself after a while; clicking its text raises AlertClick. Not the vendor's code.
+// the screen that closes itself after a while and leaves the keyboard where it was; clicking its text raises
+// AlertClick. Not the vendor's code.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -131,7 +132,18 @@ namespace DevExpress.XtraBars.Alerter
             foreach (var f in forms) bottom = Math.Min(bottom, f.Top);
             form.Location = new Point(area.Right - form.Width - 4, bottom - form.Height - 4);
             forms.Add(form);
+            Control focused = FocusedIn(Application.OpenForms);
             form.Show();
+            // Mono gives a form it shows the keyboard (ShowWithoutActivation or not), and a click into the window that
+            // still has it does not take it back; an alert never takes it, so it goes back to the control that had it.
+            if (focused != null && !focused.IsDisposed) focused.Focus();
+        }
+
+        private static Control FocusedIn(System.Collections.IEnumerable controls)
+        {
+            foreach (Control c in controls)
+                if (c.ContainsFocus) return c.Focused ? c : FocusedIn(c.Controls) ?? c;
+            return null;
         }
 
         internal void OnAlertClick(AlertForm form)
