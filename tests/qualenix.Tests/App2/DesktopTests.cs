@@ -590,8 +590,8 @@ namespace qualenix.Tests.App2
                     before = Application.OpenForms.Cast<Form>().ToArray();
                     focused = main.ClassTree.FocusedNode;
                     ComboBoxEdit box = ControlSearch.All(main).OfType<ComboBoxEdit>().Single(b => b.InplaceType == InplaceType.Bars);
-                    // Договоры, Архив договоров (a word of three letters or more is taken for a short id and looked up)
-                    box.EditValue = "до";
+                    // Договоры, Архив договоров (a word of three letters or more, which Utils.SupposeItemId calls a ShortId)
+                    box.EditValue = "дог";
                     Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Return));
                 });
                 for (int i = 0; i < 200 && (list == null || list.Items.Count < 2); i++)

@@ -531,7 +531,9 @@ namespace qualenix.forms
 			if (string.IsNullOrEmpty(p)) return false;
 
 			var s = Utils.SupposeItemId(p);
-			if (s == Utils.SupposeItemIdResult.Error) return false;
+			// An item's id (typed parts, X:...) or number (an OID) is looked up directly; any other single part, a ShortId
+			// too, is a word for the search over the servers.
+			if (s == Utils.SupposeItemIdResult.Error || s == Utils.SupposeItemIdResult.ShortId && p.IndexOf(':') < 0 && !Utils.IsOID(p)) return false;
 
 			if (onItemRunAction == null)
 				Common.Find(p);
