@@ -235,6 +235,9 @@ namespace DevExpress.XtraTab
             try
             {
                 SuspendLayout();
+                // The keyboard leaves the pages first: Mono hands it on from a removed page before it mends the selected
+                // index, and this control's OnEnter then reads a page that is gone.
+                if (ContainsFocus && !Focused) Focus();
                 base.TabPages.Clear();
                 base.TabPages.AddRange(visible.ToArray());
                 if (selected != null && visible.Contains(selected)) SelectedTab = selected;
