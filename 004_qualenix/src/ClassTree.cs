@@ -689,6 +689,10 @@ namespace qualenix
             Item item = SelectedItem;
             if (item != null)
                 Menus.CreateMenuItems(contextMenu.Items, item, ContextItem);
+            // Built for a tree without the keyboard (the configurator mirrors them on its toolbar), the entries keep no keys.
+            if (!treeList1.ContainsFocus)
+                foreach (ToolStripItem entry in contextMenu.Items)
+                    if (entry is ToolStripMenuItem) ((ToolStripMenuItem)entry).ShortcutKeys = Keys.None;
         }
 
         private void contextMenu_Opening(object sender, CancelEventArgs e)

@@ -327,7 +327,8 @@ namespace qualenix.Tests.App2
 
         /// <summary>
         /// A key in the navigation tree runs its command on the node selected there, not on the one whose menu was opened
-        /// last, also once the tree has the keyboard again: F1 ('Инфо...') puts the selected node's FullId on the clipboard.
+        /// last, also once the tree has the keyboard again and with a class's configurator open: F1 ('Инфо...') puts the
+        /// selected node's FullId on the clipboard.
         /// </summary>
         [Fact]
         public void ATreesKeyRunsOnTheSelectedNode()
@@ -350,6 +351,20 @@ namespace qualenix.Tests.App2
                     Clipboard.SetText("-");
                     Press(tree, Keys.F1);
                     Assert.Equal(contracts.FullId, Clipboard.GetText());
+
+                    // Its configurator (F4) mirrors its own tree's menu on its toolbar; that tree has not had the keyboard.
+                    tree.Focus();
+                    Press(tree, Keys.F4);
+                    ClassTree fields = ControlSearch.Find<ClassTree>(ControlSearch.Find<ConfigControl>(main));
+                    for (int i = 0; i < 100 && fields.DefaultContextMenu.Items.Count == 0; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                    tree.Focus();
+                    main.ClassTree.SetFocusItem(core.Clients);
+                    Press(tree, Keys.F1);
+                    Assert.Equal(core.Clients.FullId, Clipboard.GetText());
                 }));
             }
             finally
