@@ -76,7 +76,14 @@ namespace DevExpress.XtraBars.Alerter
             Controls.Add(label);
             label.BringToFront();
             timer.Interval = 2000 + 1500 * (int)(AlertFormDisplaySpeed.Fastest - owner.FormDisplaySpeed);
-            timer.Tick += (s, e) => { timer.Stop(); Close(); };
+            // Mono's close of a window that is not active gives the active one's MDI child the keyboard; it stays where it was.
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                Control focused = AlertControl.FocusedIn(Application.OpenForms);
+                Close();
+                if (focused != null && !focused.IsDisposed) focused.Focus();
+            };
         }
 
         protected override bool ShowWithoutActivation { get { return true; } }
@@ -139,7 +146,7 @@ namespace DevExpress.XtraBars.Alerter
             if (focused != null && !focused.IsDisposed) focused.Focus();
         }
 
-        private static Control FocusedIn(System.Collections.IEnumerable controls)
+        internal static Control FocusedIn(System.Collections.IEnumerable controls)
         {
             foreach (Control c in controls)
                 if (c.ContainsFocus) return c.Focused ? c : FocusedIn(c.Controls) ?? c;
