@@ -76,14 +76,7 @@ namespace DevExpress.XtraBars.Alerter
             Controls.Add(label);
             label.BringToFront();
             timer.Interval = 2000 + 1500 * (int)(AlertFormDisplaySpeed.Fastest - owner.FormDisplaySpeed);
-            // Mono's close of a window that is not active gives the active one's MDI child the keyboard; it stays where it was.
-            timer.Tick += (s, e) =>
-            {
-                timer.Stop();
-                Control focused = AlertControl.FocusedIn(Application.OpenForms);
-                Close();
-                if (focused != null && !focused.IsDisposed) focused.Focus();
-            };
+            timer.Tick += (s, e) => { timer.Stop(); AlertControl.KeepingTheKeyboard(Close); };
         }
 
         protected override bool ShowWithoutActivation { get { return true; } }
@@ -139,14 +132,23 @@ namespace DevExpress.XtraBars.Alerter
             foreach (var f in forms) bottom = Math.Min(bottom, f.Top);
             form.Location = new Point(area.Right - form.Width - 4, bottom - form.Height - 4);
             forms.Add(form);
+            KeepingTheKeyboard(form.Show);
+        }
+
+        /// <summary>
+        /// Shows or closes an alert and gives the keyboard back to the control that had it: an alert never takes it, but
+        /// Mono gives a form it shows the keyboard (ShowWithoutActivation or not), and a click into the window that still
+        /// has it does not take it back; its close of a window that is not active selects the active form's control again
+        /// (for the main window, its active MDI child's).
+        /// </summary>
+        internal static void KeepingTheKeyboard(Action step)
+        {
             Control focused = FocusedIn(Application.OpenForms);
-            form.Show();
-            // Mono gives a form it shows the keyboard (ShowWithoutActivation or not), and a click into the window that
-            // still has it does not take it back; an alert never takes it, so it goes back to the control that had it.
+            step();
             if (focused != null && !focused.IsDisposed) focused.Focus();
         }
 
-        internal static Control FocusedIn(System.Collections.IEnumerable controls)
+        private static Control FocusedIn(System.Collections.IEnumerable controls)
         {
             foreach (Control c in controls)
                 if (c.ContainsFocus) return c.Focused ? c : FocusedIn(c.Controls) ?? c;
