@@ -153,8 +153,10 @@ namespace DevExpress.DashboardWpf.Internal {
 		void Assign(IList values) {
 			selection.CollectionChanged -= OnSelectionChanged;
 			selection.Clear();
-			foreach (var value in values) {
-				selection.Add((int)value);
+			if (values != null) {
+				foreach (var value in values) {
+					selection.Add((int)value);
+				}
 			}
 			selection.CollectionChanged += OnSelectionChanged;
 		}
