@@ -257,9 +257,12 @@ namespace DevExpress.DashboardWpf.Internal {
                     // longitude, and the cluster's points replace that row.
                     if (interactivityClient.ClustersContent != null) {
                         DashboardRestfulService.ClusterDto cluster = interactivityClient.ClustersContent.FirstOrDefault(content => content.Cluster.Latitude == (double)values[0] && content.Cluster.Longitude == (double)values[1]);
-                        itemState.MasterFilterValues.AddRange(
-                            cluster.Points.AsSelectionRows().Select(row => row.AsEnumerable().ToArray())
-                        );
+                        if (cluster != null)
+                            itemState.MasterFilterValues.AddRange(
+                                cluster.Points.AsSelectionRows().Select(row => row.AsEnumerable().ToArray())
+                            );
+                        else
+                            itemState.MasterFilterValues.Add(values.ToArray());
                     } else {
                         itemState.MasterFilterValues.Add(values.ToArray());
                     }
