@@ -130,7 +130,7 @@ namespace ixreTra
 			return Text;
 		}
 
-        protected virtual ItemType SourceOwnerCompatibleType(Item src_owner) { return ItemType.Item; }
+        protected virtual ItemType SourceOwnerCompatibleType(Item src_owner) { return ItemType.All; }
         protected virtual ItemType SourceDomainCompatibleType(Item src_domaion) { return ItemType.Item; }
         protected virtual ItemType SourceStorageCompatibleType(Item src_storage) 
         {
@@ -187,7 +187,8 @@ namespace ixreTra
 		protected virtual bool IsValidOwner(Item source)
 		{
 			if (source != null && source.Owner != null)
-				return (source.Owner.ItemType & SourceStorageCompatibleType(source)) != 0;
+				return (source.Owner.ItemType & SourceStorageCompatibleType(source)) != 0 &&
+					(source.ItemType & SourceOwnerCompatibleType(source.Owner)) != 0;
 			return false;
 		}
 

@@ -30,7 +30,7 @@ namespace ixreTra
 
         /// <summary>
         /// Maps an owner kind to the child kinds it may lose; fields, objects and XQuery owners
-        /// allow only children of their own kind. Action's owner check never calls this override.
+        /// allow only children of their own kind.
         /// </summary>
         protected override ItemType SourceOwnerCompatibleType(Item src_owner)
         {
