@@ -53,6 +53,7 @@ namespace ixreTra
 					case ItemType.Organization:
 					case ItemType.Class:
 					case ItemType.Executable:
+					case ItemType.Developer:
 						(src as StructureItem).MoveTo(Destination as QualenixItem);
 						break;
 				}
