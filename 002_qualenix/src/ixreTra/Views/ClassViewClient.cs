@@ -63,7 +63,10 @@ namespace ixreTra.Views
             }
             set
             {
+                SetLinkRoot(true);
                 LinkRoot.SetAttribute("Label", value);
+                _label = value;
+                SaveDomain();
             }
         }
         public override QUALENIXItem RemoteItem
@@ -341,8 +344,8 @@ namespace ixreTra.Views
                         if (link != null)
                         {
                             // Children whose link is flagged removed are left out and not
-                            // registered, but they are still created, and their event handlers are
-                            // hooked.
+                            // registered; they are disposed at once, which unhooks their event
+                            // handlers.
                             removed = link.GetBool("removed");
                             view.LinkRoot = link;
                         }
@@ -351,6 +354,8 @@ namespace ixreTra.Views
                             items.Add(view);
                             RegisterItem(view);
                         }
+                        else
+                            view.Dispose();
                     }
                     return items;
                 }
