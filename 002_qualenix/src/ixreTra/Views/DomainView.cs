@@ -203,6 +203,7 @@ namespace ixreTra.Views
         }
         public DomainView(StructureItem src, StructureItem owner): base(src.RemoteItem as QUALENIXDomain, owner)
         {
+            _source = src;
         }
 
         public override string ToString()
