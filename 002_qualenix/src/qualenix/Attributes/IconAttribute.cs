@@ -25,7 +25,7 @@ namespace qualenix.Attributes
         {
             get
             {
-                if (_icons != null) return Images.GetImageIndex(_icons);
+                if (_icons != null && _icons.Length > 0) return Images.GetImageIndex(_icons);
                 if (_bmp != null) return Images.GetImageIndex(_bmp);
                 if (Icon != null && Icon.Length > 0) return Images.getIndex(Icon);
 
