@@ -2740,9 +2740,8 @@ namespace qualenix
                     sb.Append(root);
                     sb.Append("/*\r\n            return element \r\n            {name(");
                     sb.Append(appDepthVariable);
-                    // The doubled backslashes make this literal insert the text "\r\n" into the
-                    // query rather than a line break.
-                    sb.Append(")} \\r\\n  {");
+                    // A line break separates the element name from its content.
+                    sb.Append(")} \r\n  {");
                     sb.Append(appDepthVariable);
                     sb.Append("/@*");
                     sb.Append(this.GetIndexXQuery(appDepthVariable, deep - 1));
@@ -3374,9 +3373,8 @@ namespace qualenix
             QUALENIXClass ncl;
             if (dest_class != null)
             {
-                // Values are put into the XML as they are, so quotes or ampersands in Name or
-                // Label would break it.
-                string s = "<CLASS ClassId=\"" + Id + "\" Name=\"" + Name + "\" Label=\"" + Label + "\" Author=\"" + AuthorId + "\" />";
+                // Name and Label are escaped before they are put into the XML.
+                string s = "<CLASS ClassId=\"" + Id + "\" Name=\"" + System.Security.SecurityElement.Escape(Name) + "\" Label=\"" + System.Security.SecurityElement.Escape(Label) + "\" Author=\"" + AuthorId + "\" />";
                 ncl = dest_class.RemoteClass.CreateClassByXML(s);
             }
             else ncl = null;
@@ -3848,10 +3846,9 @@ namespace qualenix
     attribute " + cnt + @" {sum($a/@" + cnt + @")} , 
     qualenix:first($a)/@*[name() != '" + cnt + @"'] , 
     qualenix:first($a/*)
- }";
-                            // This grouping runs through the class XQuery over the whole pack, not
-                            // over target; the other branch runs over target.
-                            string tg = XQuery(x);
+ }}";
+                            // The grouping runs over target, as in the other branch.
+                            string tg = target.XQuery(x);
                             if (tg.Length > 0)
                             {
                                 using (xmlDocument xTg = new xmlDocument())

@@ -80,6 +80,50 @@ namespace qualenix.Tests.Core
             Assert.Equal(new[] { made[2] }, made.Where(oid => core.Clients.LoadObjectXml(oid) != string.Empty));
             core.Clients.DeleteObject(made[2], false);
         }
+
+        /// <summary>A table field with a key and a quantity field joins its rows by the key, the quantities
+        /// summed.</summary>
+        [Fact]
+        public void JoinSumsATableFieldsRowsByTheirKey()
+        {
+            Class contracts = core.Demo.Class.Classes.OfType<Class>().First(c => c.Name == "Договоры");
+            var items = (TableField)contracts.Fields.OfType<Field>().Single(f => f.Name == "items");
+            items.KeyField = "@product";
+            items.QttField = "@qty";
+            try
+            {
+                string[] made = new[] { "2", "3" }.Select(qty =>
+                {
+                    Object o = contracts.CreateObject();
+                    o.Root.SetAttribute("name", "Д-" + qty);
+                    xmlElement row = o.Root.CreateChildElement("items");
+                    row.SetAttribute("product", "Бумага");
+                    row.SetAttribute("qty", qty);
+                    Assert.True(o.Save());
+                    return o.oid;
+                }).ToArray();
+                using (var main = new Controls.StructControlTests.MainWindow())
+                    try
+                    {
+                        Common.MainForm = main;
+                        main.Show();
+                        contracts.JoinObjects(new ObjectList(contracts, made), JoinMode.Any);
+                    }
+                    finally
+                    {
+                        Common.MainForm = null;
+                    }
+                string kept = made.Single(oid => contracts.LoadObjectXml(oid) != string.Empty);
+                using (var doc = new xmlDocument(contracts.LoadObjectXml(kept)))
+                    Assert.Equal(new[] { "5" }, doc.Root.SelectNodes("items").OfType<xmlElement>().Select(r => r.GetAttribute("qty")));
+                contracts.DeleteObject(kept, false);
+            }
+            finally
+            {
+                items.KeyField = string.Empty;
+                items.QttField = string.Empty;
+            }
+        }
     
         [Fact]
         public void ObjectListSplitsIntoPacksAndLoadsEachPacksObjects()
