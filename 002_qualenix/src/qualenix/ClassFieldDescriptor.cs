@@ -122,6 +122,11 @@ namespace qualenix
 				if (obj_str == null) return false;
 				return this_str.Equals(obj_str);
 			}
+			
+			public override int GetHashCode()
+			{
+				return ToString().GetHashCode();
+			}
 		}
 	}
 }
