@@ -328,7 +328,7 @@ namespace qualenix
                 if (IsDisposed) return null;
                 // Creates each missing step of ItemPath inside the class XML so that the item gets
                 // a node to write to.
-                if (Root == null && Class != null)
+                if (Root == null && Class != null && Class.Root != null)
                 {
                     xmlElement rc = Class.Root;
                     foreach (string sect in ItemPath.Split('/'))
