@@ -38,6 +38,7 @@ namespace qualenix
             ServerItem.Logout();
 
             ItemMap.Clear();
+            _hosts = null; _support_host = null; _current_host = null; _user = null; _autologin = -1;
             ItemFactory.Connections.Remove(this);
             RemoteItem = null;
         }
@@ -552,8 +553,9 @@ namespace qualenix
 
         public Item ObjectSearch(string search)
         {
-            // Only the support host's WORK part is searched. This throws when no support host is
-            // found.
+            // Only the support host's WORK part is searched. Nothing is returned when no support
+            // host is found.
+            if (SupportHost == null) return null;
             Part part = SupportHost.Parts["WORK"] as Part;
             if (part == null) return null;
 
