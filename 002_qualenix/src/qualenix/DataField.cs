@@ -256,7 +256,7 @@ namespace qualenix
 		{
 			_owner = owner;
 
-			// Subscribes only when a before-save script exists; the finalizer unsubscribes.
+			// Subscribes only when a before-save script exists; Dispose or the finalizer unsubscribes.
 			if (UpgradeField.BeforeObjectSave.Length > 0) Object.BeforeSave += Object_BeforeSave;
 
 			// Only table fields need their existing rows to carry ids.
@@ -288,6 +288,7 @@ namespace qualenix
             // Safe to call twice; the second call does nothing.
             if (IsDisposed) return;
 
+            if (Object != null) Object.BeforeSave -= Object_BeforeSave;
             _link_class = null;
             _source_field = null;
             base.Dispose();
@@ -594,9 +595,7 @@ namespace qualenix
 
         private void Reset(ResetGoal goal)
         {
-            // Drops the source link; properties that read it directly will fail until it is set
-            // again.
-            _source_field = null;
+            // Keeps the source link; with goal All the child list is dropped so Fields rebuilds it.
             if (goal == ResetGoal.All) _fields = null;
         }
 
