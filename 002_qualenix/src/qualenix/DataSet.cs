@@ -553,7 +553,7 @@ namespace qualenix
 							else if (f.Fields.Count > 0 && IgnoreHiddenAttrs)
 							{
 								var vAttr = new VirtualField(new xmlDocument(
-						"<ATTR Name='$" + f.Name + "' Label='$" + f.Label + "' List='True' HideOnGrid='True'/>")
+						"<ATTR Name='$" + f.Name + "' Label='$" + System.Security.SecurityElement.Escape(f.Label) + "' List='True' HideOnGrid='True'/>")
 						.Root);
 								vAttr.Fields.AddRange(f.Fields);
 								detailsFields.Add(vAttr);
@@ -692,6 +692,12 @@ namespace qualenix
 			AfterUpdate = null;
 			BeforeUpdate = null;
 			OnAddNew = null;
+
+			xmlDocument subscribedDoc = XmlDoc;
+			if (subscribedDoc != null)
+			{
+				UnSubscribeFromDocumentEvents(subscribedDoc);
+			}
 
 			if (detailsFields != null)
 			{
@@ -1221,7 +1227,7 @@ namespace qualenix
 					if (!field.Table && field.Fields.Count > 0 && IgnoreHiddenAttrs)
 					{
 						var vAttr = new VirtualField(new xmlDocument(
-								"<ATTR Name='$" + field.Name + "' Label='$" + field.Label + "' List='True' HideOnGrid='True'/>")
+								"<ATTR Name='$" + field.Name + "' Label='$" + System.Security.SecurityElement.Escape(field.Label) + "' List='True' HideOnGrid='True'/>")
 								.Root);
 						vAttr.Fields.AddRange(field.Fields);
 						if (GetPropertyDescriptor(vAttr) is PropertyDescriptor tablePropD)
@@ -1434,7 +1440,7 @@ namespace qualenix
 				return true;
 			}
 			Item detail = Details[relationIndex];
-			return detail == null || master.SelectElement(detail.Name) == null;
+			return detail == null || master.SelectElement(detail.Name.Replace("$", String.Empty)) == null;
 		}
 
 		#region EventHanlders
