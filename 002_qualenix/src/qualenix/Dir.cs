@@ -546,7 +546,7 @@ namespace qualenix
                 {
                     if (dirInfo.GetFiles(file.Name).Length == 0)
                     {
-                        RemoveFile(file);
+                        dir.RemoveFile(file);
                     }
                 }
             }
@@ -897,8 +897,14 @@ namespace qualenix
                 {
                     // Unlike Files, this walks ChildNodes; non-element nodes fail the cast and are
                     // skipped.
-                    foreach (xmlElement node in xml.Root.ChildNodes)
+                    foreach (object child in xml.Root.ChildNodes)
                     {
+                        var node = child as xmlElement;
+                        if (node == null)
+                        {
+                            continue;
+                        }
+
                         var element = node.CloneNode() as xmlElement;
                         if (element == null)
                         {
@@ -939,9 +945,8 @@ namespace qualenix
                     }
                     else if (Name.StartsWith("c."))
                     {
-                        // The "c." prefix is rewritten to "D:" as well, the same as "d.", not to
-                        // "C:".
-                        _dir_item_cashe.Item = ((Item)sd).FindClass(Name.Replace("c.", "D:"));
+                        // The "c." prefix is rewritten to "C:", the class id prefix.
+                        _dir_item_cashe.Item = ((Item)sd).FindClass(Name.Replace("c.", "C:"));
                     }
                     else if (Name.StartsWith("u."))
                     {
