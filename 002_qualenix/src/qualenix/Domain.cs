@@ -551,7 +551,7 @@ namespace qualenix {
                         }
                     }
             }
-            else if (files.Contains("class.ocl"))
+            else if (files != null && files.Contains("class.ocl"))
                 using (xmlDocument _xml = new xmlDocument(XML))
                     if (_xml.Root != null) {
                         // The ClassId is changed on a temporary copy of the XML, while Save below
@@ -970,8 +970,8 @@ namespace qualenix {
 
             if (_view == null && useSearch) {
                 Item item = source;
-                while (item != null) {
-                    // The walk stops at the first owner that is not a class.
+                while (item != null && _view == null) {
+                    // The walk stops at the first owner that is not a class, or once a link is found.
                     if (item.Owner.ItemType != ItemType.Class)
                         break;
                     item = item.Owner as Class;
