@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -53,7 +54,11 @@ namespace qualenix
                 string str;
                 if (Root == null || IsDisposed || string.IsNullOrEmpty(str = Root.GetAttribute("ForeColor")))
                 return base.ForeColor;
-                return Color.FromName(str);
+                Color c = Color.FromName(str);
+                int argb;
+                if (!c.IsKnownColor && int.TryParse(str, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb))
+                    return Color.FromArgb(argb);
+                return c;
             }
             set { if (Root != null && !IsDisposed) Root.SetAttribute("ForeColor", value.Name); }
         }
@@ -844,8 +849,8 @@ namespace qualenix
         }
 		public void copyTo(IFieldOwner to, bool move)
 		{
-			// Contains depends on Equals, which also compares the runtime type and TypeClass.
-			if (to.Fields.Contains(this))
+			// The owner's fields are looked up by name, since Fields skips duplicate names.
+			if (to.Fields.ContainsKey(Name))
 			{
 				Messages.ShowPopupMessage("Поле с таким именем уже есть.");
 				return;
