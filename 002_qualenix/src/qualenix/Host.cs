@@ -661,7 +661,9 @@ namespace qualenix
             foreach (Domain dm in Domains)
                 dm.Save();
             foreach (Host h in Connection.Hosts)
-                h.Save();
+                if (h != this)
+                    foreach (Domain dm in h.Domains)
+                        dm.Save();
             return true;
         }
         /// <summary>

@@ -32,6 +32,13 @@ namespace qualenix.Tests.Core
         }
 
         [Fact]
+        public void SavingAHostSavesTheConnectionsHostsAndEnds()
+        {
+            Assert.True(core.Host.Save());
+            Assert.True(core.Connection.Save());
+        }
+
+        [Fact]
         public void ClassWithFieldsIsConcreteAndTheDomainRootClassAbstract()
         {
             Assert.False(core.Clients.IsAbstract);
