@@ -15,6 +15,7 @@ namespace qualenix
 		}
 		
 		readonly Dictionary<int, byte[]> map = new Dictionary<int, byte[]>();
+		readonly Dictionary<int, KeyValuePair<object, string>> owners = new Dictionary<int, KeyValuePair<object, string>>();
 		
 		public ImageFieldDescriptor(Class cls, string name)
 			: base(name)
@@ -31,8 +32,10 @@ namespace qualenix
 	    	string val = Get(component);
 	    	if (string.IsNullOrEmpty(val))
 	    		return result;
-	    	if (map.TryGetValue(key, out result))
+	    	KeyValuePair<object, string> owner;
+	    	if (owners.TryGetValue(key, out owner) && ReferenceEquals(owner.Key, component) && owner.Value == val && map.TryGetValue(key, out result))
 	    			return result;
+	    	result = null;
 	    		
 	    		string path = string.Empty;
 			Object o = GetObject(component);
@@ -61,6 +64,7 @@ namespace qualenix
 				// Caches even a null result, so a missing file is not searched again.
 				map.Remove(key);
 				map.Add(key, result);
+				owners[key] = new KeyValuePair<object, string>(component, val);
 			}
 	    	catch
 	    	{
