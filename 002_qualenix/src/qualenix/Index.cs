@@ -471,8 +471,8 @@ namespace qualenix
 
         /// <summary>
         /// With async set, the query runs on a BackgroundWorker while the UI thread pumps messages
-        /// every 20 ms. StopXQuery only sets the cancel request flag; the DoWork handler never
-        /// checks it, and the result becomes empty only if the worker reports it was cancelled. An
+        /// every 20 ms. StopXQuery sets the cancel request flag; the DoWork handler checks it
+        /// after the server call, and the worker then reports it was cancelled with an empty result. An
         /// empty reply with a nonempty server error is shown as an exception, and the result is
         /// empty.
         /// </summary>
@@ -484,6 +484,7 @@ namespace qualenix
             {
                 using (BackgroundWorker bw = new BackgroundWorker())
                 {
+                    bw.WorkerSupportsCancellation = true;
                     bw.DoWork += (sender, e) =>
                     {
                         string InnerResult;
@@ -511,6 +512,12 @@ namespace qualenix
                         {
                             InnerResult = string.Empty;
                             this.showException(ex);
+                        }
+
+                        if (bw.CancellationPending)
+                        {
+                            e.Cancel = true;
+                            return;
                         }
 
                         e.Result = InnerResult;
@@ -728,7 +735,9 @@ namespace qualenix
                         }
                     );
                     packPattern = packs[0];
-                    packPattern = packPattern.Remove(packPattern.IndexOf('*'), 1);
+                    int starPos = packPattern.IndexOf('*');
+                    if (starPos >= 0)
+                        packPattern = packPattern.Remove(starPos, 1);
                 }
                 else
                 {
