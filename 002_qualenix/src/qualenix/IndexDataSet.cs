@@ -168,8 +168,10 @@ namespace qualenix
 			// Guards against a second Dispose, whether it comes from user code or the finalizer.
 			if (IsDisposed) { return; }
 			IsDisposed = true;
+			if (timerUpdate != null) { timerUpdate.Stop(); }
 			if (Index != null)
 			{
+				if (XmlDoc != null) { UnSubscribeFromDocumentEvents(XmlDoc); }
 				Index.RemoveUse();
 				Index.Dispose();
 				Index = null;
@@ -391,6 +393,7 @@ namespace qualenix
 		{
 			if (el == null) { return; }
             ulong id = el.ID;
+			xmlElIdSet.Remove(id);
 			Remove(el);
 		}
 		
@@ -578,7 +581,7 @@ namespace qualenix
 			catch { }
 		}
 		
-		void OnDocumentXMLChanged(xmlDocument doc) { UpdateTimer.Stop(); }
+		void OnDocumentXMLChanged(xmlDocument doc) { UpdateTimer.Stop(); UpdateTimer.Start(); }
 		
 		void OnDocumentChanged(xmlDocument.DocumentEventType type, xmlDocument doc)
 		{
