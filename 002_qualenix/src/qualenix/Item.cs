@@ -624,11 +624,14 @@ namespace qualenix
                 }
             }
 
-            // Only the one element just past the new length is removed. Shrinking from 5 to 2
-            // removes key[3] and leaves key[4] and key[5].
+            // Every element past the new length is removed. Shrinking from 5 to 2 removes key[3],
+            // key[4] and key[5].
             xmlElement extra_element = Root.SelectElement(key + "[" + (values.Length + 1).ToString() + "]");
-            if (extra_element != null)
+            while (extra_element != null)
+            {
                 extra_element.Remove();
+                extra_element = Root.SelectElement(key + "[" + (values.Length + 1).ToString() + "]");
+            }
         }
 
         #region Id
