@@ -133,7 +133,7 @@ namespace qualenix {
             get {
                 // If the owner is itself a domain, that domain is used. Otherwise the owner's
                 // domain is used.
-                return Owner as Domain ?? Owner.Domain;
+                return Owner == null ? null : (Owner as Domain ?? Owner.Domain);
             }
         }
 
@@ -204,6 +204,8 @@ namespace qualenix {
                         // A nested category counts only when something beneath it is visible.
                         if (ca != null && ca.IsVisible) 
                             return true;
+                        if (ca != null)
+                            continue;
 						var cv = item as ClassView;
 						// A view counts unless it is hidden, but a hidden view still counts at
 						// admin access. A hidden view falls through to the next check.
