@@ -181,9 +181,9 @@ namespace qualenix
         {
             lock (this.SyncRoot)
             {
-                foreach (Item item in array)
+                foreach (Item item in this.itemMap.Values)
                 {
-                    Add(item);
+                    array[arrayIndex++] = item;
                 }
             }
         }
@@ -912,6 +912,7 @@ namespace qualenix
             if (ContainsKey(id))
                 return true;
             // Falls back to a scan by Id when the id is neither a key nor an alias.
+            lock (this.SyncRoot)
             foreach (Item item in this)
             {
                 if (item.Id == id)
