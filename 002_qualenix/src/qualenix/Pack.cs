@@ -118,7 +118,7 @@ namespace qualenix {
 					case PackMode.Year: return "substring($f, 1 , 4)";
 					case PackMode.Alpha: return "substring($f, 1 , 1)";
 					case PackMode.Field: return "$f";
-					case PackMode.Concat: return "concat(($f)";
+					case PackMode.Concat: return "concat(($f), '')";
 					default: return string.Empty;
 				}
 			}
