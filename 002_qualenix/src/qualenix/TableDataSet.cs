@@ -64,6 +64,8 @@ namespace qualenix {
 		private bool treeMode;
 
 		public bool IsDisposed;
+
+		Item usedContext;
 		#endregion
 
     #region Events
@@ -415,9 +417,9 @@ namespace qualenix {
 
 		public TableDataSet( Item item ) {
 			RunContext = item;
-			// Every context gets a use count here, but Dispose releases it only for Index
-			// contexts.
+			// The use count taken here is released in Dispose.
 			item.AddUse();
+			usedContext = item;
 			ResetXMLListeners();
 		}
 		
@@ -496,6 +498,25 @@ namespace qualenix {
 			}
 			IsDisposed = true;
 
+			if ( is_disposing ) {
+				xmlDocument doc = XmlDoc;
+				if ( doc != null ) {
+					UnSubscribeFromDocumentEvents( doc );
+				}
+				if ( timerReload != null ) {
+					timerReload.Dispose();
+					timerReload = null;
+				}
+				if ( timerUpdate != null ) {
+					timerUpdate.Dispose();
+					timerUpdate = null;
+				}
+				foreach ( TableDataSet ds in detailsDataSetsDict.Values ) {
+					ds.Dispose();
+				}
+				detailsDataSetsDict.Clear();
+			}
+
 			if ( detailsFields != null ) {
 				detailsFields.Dispose();
 				detailsFields = null;
@@ -509,12 +530,15 @@ namespace qualenix {
 				detailsDataSet = null;
 			}
 
-			// Only Index contexts are released and disposed here. Other contexts are just dropped.
+			// The context counted in the constructor is released here, and disposed when it is an Index.
+			if ( usedContext != null ) {
+				usedContext.RemoveUse();
+				if ( usedContext is Index ) {
+					usedContext.Dispose();
+				}
+				usedContext = null;
+			}
 			if ( RunContext != null ) {
-        if ( RunContext is Index ) {
-					RunContext.RemoveUse();
-          RunContext.Dispose();
-        }
 				RunContext = null;
 			}
 
@@ -816,8 +840,8 @@ namespace qualenix {
 			if ( el == null ) {
 				return;
 			}
-			// Only the list entry is removed. Its ID stays in xmlElIdSet until the next
-			// ClearElements.
+			// The list entry and its ID in xmlElIdSet are removed.
+			xmlElIdSet.Remove( el.ID );
 			base.Remove( el );
 		}
 
