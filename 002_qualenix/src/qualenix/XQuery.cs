@@ -192,6 +192,8 @@ namespace qualenix
 		}
 		public override bool Remove()
 		{
+			if(Root == null)
+				return false;
 			using(new UpdateObject(this.Class))
 				Root.Remove();
 			return true;
