@@ -885,11 +885,11 @@ namespace qualenix
                         //месяц
                         for (int m = 1; m <= 12; m++)
                         {
+                            res = CompressPackMask(from, to, new DateTime(current.Year, m, 1, 0, 0, 0), stage + 1);
                             if (sb.Length > 0 && res.Length > 0)
                             {
                                 sb.Append(';');
                             }
-                            res = CompressPackMask(from, to, new DateTime(current.Year, m, 1, 0, 0, 0), stage + 1);
                             sb.Append(res);
                         }
                     }
@@ -1262,7 +1262,8 @@ namespace qualenix
                         string xp = numbers[row - 1];
                         if (xp.Length > 0)
                         {
-                            string orig = xp.Substring(xp.IndexOf("attribute") + 9);
+                            int ai = xp.IndexOf("attribute");
+                            string orig = ai < 0 ? string.Empty : xp.Substring(ai + 9);
                             string xpath = string.Empty;
                             if (orig.Length > 0)
                             {
@@ -1667,9 +1668,9 @@ namespace qualenix
                     {
                         string s = _xmlSpecialChars[i, 1];
                         // The ampersand at p is left as it is when the text at p already begins
-                        // one of the five entities. Otherwise every '&' in the string is escaped
-                        // in one Replace call, and the loop carries on from p + 1.
-                        if (xml.IndexOf(s, p, len, StringComparison.Ordinal) > 0)
+                        // one of the five entities. Otherwise only the '&' at p is escaped, and
+                        // the loop carries on from p + 1.
+                        if (xml.IndexOf(s, p, len, StringComparison.Ordinal) >= 0)
                         {
                             replace = false;
                             break;
@@ -1678,7 +1679,7 @@ namespace qualenix
                 }
                 if (replace)
                 {
-                    xml = xml.Replace(_xmlSpecialChars[0, 0], _xmlSpecialChars[0, 1]);
+                    xml = xml.Remove(p, 1).Insert(p, _xmlSpecialChars[0, 1]);
                 }
             }
             // Row 0 ('&') is handled by the loop above and must run before the other rows. Each
@@ -1962,7 +1963,7 @@ namespace qualenix
             bool withQualenixLabel = pattern.StartsWith("qualenix:", StringComparison.CurrentCultureIgnoreCase);
             int count = 0;
             int countDel = 0;
-            int prew_pos = withQualenixLabel ? 4 : 0;
+            int prew_pos = withQualenixLabel ? 9 : 0;
             int dot_pos = 0;
             for (int n = prew_pos; n < pattern.Length; n++)
             {
@@ -2205,10 +2206,11 @@ namespace qualenix
                 {
                     case '&':
                         //пропускаем корректные теги
+                        bool skipped = false;
                         if (i + 3 < inner.Length)
                         {
-                            int n = (i + 5 < inner.Length) ? inner.Length - i - 1 : 6;
-                            if (inner.Length > i + n)
+                            int n = inner.Length - i;
+                            if (inner.Length >= i + n)
                             {
                                 string s = inner.Substring(i, n);
                                 for (int k = 0; k < es.Length; k++)
@@ -2217,9 +2219,15 @@ namespace qualenix
                                     if (s.StartsWith(e))
                                     {
                                         i += e.Length;
+                                        skipped = true;
+                                        break;
                                     }
                                 }
                             }
+                        }
+                        if (skipped)
+                        {
+                            continue;
                         }
                         //замена
                         l = 5;

@@ -234,6 +234,15 @@ namespace qualenix.Tests.App2
         /// <summary>An open class list follows the class's objects as the server holds them: a new object appears once
         /// saved, its saved change shows, and it goes once deleted.</summary>
         [Fact]
+        public void APeriodsPackMaskHasNoEmptyEntry()
+        {
+            // The compact pack panel reads the period's end year from the mask's last entry.
+            string[] entries = Utils.CompressPackMask(new DateTime(2026, 1, 10), new DateTime(2026, 1, 20)).Split(';');
+            Assert.Equal("2026-01-20*", entries.Last());
+            Assert.DoesNotContain("", entries);
+        }
+
+        [Fact]
         public void GridFollowsSaveCreateAndDelete()
         {
             using (new ServerEventsOnThisThread())
