@@ -59,6 +59,7 @@ namespace qualenix.AttributeEditors {
 				// формируем выражения для записи в базу
 				List<object> objs = this.editor.ObjectsResult;
 				string expr = string.Empty;
+				int fieldCount = 0;
 				Pack contextPack = null;
 				foreach( object o in objs ) {
 					Pack curPack = o as Pack;
@@ -73,12 +74,13 @@ namespace qualenix.AttributeEditors {
 					expr += curPack.XQ;
 					// The server expression is saved through the last package with a field.
 					contextPack = curPack;
+					fieldCount++;
 				}
 				// записываем в базу
 				if( !string.IsNullOrEmpty( expr ) ) {
 					// concat wraps the list only when there is more than one object. The count
-					// includes skipped items, so one usable package out of two is still wrapped.
-					if( objs.Count != 1 ) {
+					// includes only packages with a field, so skipped items are not counted.
+					if( fieldCount != 1 ) {
 						expr = "concat(" + expr + ")";
 					}
 					// contextPack is set whenever expr is not empty, so it is not null here.
