@@ -114,8 +114,8 @@ namespace qualenix.AttributeEditors {
 						xqExplorer.SourcePath = "qualenix://" + ( cls.LastObject ).FullId;
 					}
 					xqExplorer.TreeContextItem = fld;
-					// A null value would throw here.
-					xqExplorer.XQText = value.ToString();
+					// A null value opens the editor with empty text.
+					xqExplorer.XQText = value != null ? value.ToString() : string.Empty;
 					if( xqExplorer.ShowWaitForm( caption ) == DialogResult.OK ) {
 						value = xqExplorer.XQText;
 					}
