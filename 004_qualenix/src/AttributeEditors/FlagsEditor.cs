@@ -44,9 +44,8 @@ namespace qualenix.AttributeEditors
                     if ((int)fi.GetValue(fi) == (int)0) {
                         NoneName = fi.Name;
                     }
-                    // An item starts checked when its name appears as a substring of the value
-                    // text, so a name inside a longer name also matches.
-                    clb.Items.Add(fi.Name, ((value.ToString().IndexOf(fi.Name) > -1)));
+                    // An item starts checked when its name is one of the names in the value text.
+                    clb.Items.Add(fi.Name, ((Array.IndexOf(value.ToString().Split(new string[] { ", " }, StringSplitOptions.None), fi.Name) > -1)));
                 }
             }
 
@@ -57,9 +56,8 @@ namespace qualenix.AttributeEditors
             {
                 if (clb.GetItemChecked(i)) {
                     FieldInfo fi = fields[i + 1];
-                    // Checked values are added rather than OR-ed, so overlapping bits would be
-                    // counted twice.
-                    res += (int)fi.GetValue(fi);
+                    // Checked values are OR-ed, so overlapping bits are counted once.
+                    res |= (int)fi.GetValue(fi);
                 }
             }
             // The result is an int, not the enum type.
