@@ -50,18 +50,21 @@ namespace qualenix.AttributeEditors
                 {
                     Method m = e.Context.Instance as Method;
                     Image img;
+                    Image loaded = Image.FromFile(ss);
                     if (m == null)
                     {
-                        img = Image.FromFile(ss);
+                        img = loaded;
                     }
                     else
                     {
-                        img = Image.FromFile(ss);
+                        img = loaded;
                         // For a Method instance the picture is passed through Images.GetImage with
                         // the method's _Icons before painting.
                         img = Images.GetImage((Bitmap)img, m._Icons);
                     }
                     e.Graphics.DrawImage(img, e.Bounds);
+                    if (img != loaded) img.Dispose();
+                    loaded.Dispose();
                     return;
                 }
                 base.PaintValue(e);
