@@ -39,6 +39,7 @@ namespace qualenix.AttributeEditors {
 				if( edSvc == null ) {
 					return this.result;
 				}
+				this.cls = null;
 				if( context.Instance is Item ) {
 					Item item = context.Instance as Item;
 					qualenix.Attributes.ExpressionContextAttribute contextAttr = (qualenix.Attributes.ExpressionContextAttribute)context.PropertyDescriptor.Attributes[typeof( qualenix.Attributes.ExpressionContextAttribute )];
