@@ -32,6 +32,7 @@ namespace qualenix.AttributeEditors
             edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
             if (edSvc != null)
             {
+                result = null;
                 if (value != null && value is Class)
                 {
                     result = value as Class;
