@@ -27,11 +27,15 @@ namespace qualenix.AttributeEditors
             edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
             if (edSvc != null)
             {
-                // A non-string value leaves result as it was, so it can carry over from an earlier
+                // A non-string value clears result, so nothing carries over from an earlier
                 // edit by this instance.
                 if (value != null && value is string)
                 {
                     result = (string)value;
+                }
+                else
+                {
+                    result = null;
                 }
                 Field fld = null;
                 if (context.Instance is Field)
