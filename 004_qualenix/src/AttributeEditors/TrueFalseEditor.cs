@@ -36,6 +36,8 @@ namespace qualenix.AttributeEditors {
 		/// <returns>Измененное значение.</returns>
 		public override object EditValue( ITypeDescriptorContext context, IServiceProvider provider, object value ) {
 			this.result = (string)value;
+			cls = null;
+			fld = null;
 			try {
 				edSvc = (IWindowsFormsEditorService)provider.GetService( typeof( IWindowsFormsEditorService ) );
 				if( edSvc == null ) {
@@ -121,7 +123,7 @@ namespace qualenix.AttributeEditors {
 				edSvc.CloseDropDown();
 				// Index 2 opens the expression editor.
 				if( this.listBox.SelectedIndex > 1 ) {
-					string orig = this.result.ToLower();
+					string orig = ( this.result ?? string.Empty ).ToLower();
 					// A plain true or false literal is cleared first, so the editor opens empty
 					// instead of on "True" or "False".
 					if( orig == "true" || orig == "false" ) {
