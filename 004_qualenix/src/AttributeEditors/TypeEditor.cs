@@ -34,6 +34,8 @@ namespace qualenix.AttributeEditors {
 			if( edSvc != null ) {
 				if( value != null ) {
 					this.result = value.ToString();
+				} else {
+					this.result = null;
 				}
 
 				this.viewContext = context.Instance as Item;
