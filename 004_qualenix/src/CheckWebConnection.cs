@@ -24,21 +24,22 @@ namespace qualenix
             try
             {
                 URL = url;
-                Uri uriResult;
-                if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uriResult))
-                    throw new Exception("Указан некорректный адрес\n" + url);
-                // The lookup starts before the timer exists; a throw here skips the timer, so
-                // OnResult is never raised and the error stays stored.
-                DoGetHostEntryAsync(uriResult.Host);
                 // Ticks every 500 ms on the UI thread, so the result event is raised there rather
                 // than on the thread pool.
                 timer = new Timer { Interval = 500 };
                 timer.Tick += OnTimerTick;
                 timer.Start();
+                Uri uriResult;
+                if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uriResult))
+                    throw new Exception("Указан некорректный адрес\n" + url);
+                // The lookup starts after the timer exists; a throw here is stored and
+                // reported through OnResult on the next tick.
+                DoGetHostEntryAsync(uriResult.Host);
             }
             catch (Exception error)
             {
                 this.error = error.Message;
+                time = 100;
             }
         }
         /// <summary>
