@@ -486,6 +486,7 @@ namespace qualenix
                     {
                         created.Name = ctl.SearchValue;
                     }
+                    return created;
                 }
             }
             catch (Exception e)
