@@ -47,7 +47,7 @@ namespace qualenix
                 // "WC_Main" gives "Main".
                 if (string.IsNullOrEmpty(_label))
                 {
-                    _label = Name;
+                    _label = Name ?? "";
                 }
                 if (_label.StartsWith(this.NamePrefix))
                 {
