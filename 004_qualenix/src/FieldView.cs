@@ -47,9 +47,10 @@ namespace qualenix
             }
             set
             {
-                // Writes the base label, yet the getter reads only _label, which stays empty;
-                // reads therefore always rebuild from Name.
+                // Writes the base label and _label, which the getter reads;
+                // an empty value makes reads rebuild from Name.
                 base.Label = value;
+                _label = value;
             }
         }
 
