@@ -339,7 +339,7 @@ namespace qualenix
                             bt.Text = Utils.TextCut(ms.DisplayName, 9);
 
 
-                        bool IsDropEvent = mt.Init.GetDropMethod(mt.Name) != null;
+                        bool IsDropEvent = mt.Init != null && mt.Init.GetDropMethod(mt.Name) != null;
 
                         bool IsDrop = ms.Extention.Count > 0 || IsDropEvent;
                         // A button with sub-actions, from the state or from a drop method on the
