@@ -75,11 +75,10 @@ namespace qualenix
             {
                 if (!string.IsNullOrEmpty(_label))
                 {
-                    // Cuts at the first character of the extension, the first '.', not at the
-                    // suffix, so "a.b.xml" becomes "a".
+                    // Strips only the extension suffix, so "a.b.xml" becomes "a.b".
                     if (_label.EndsWith(Extension))
                     {
-                        _label = _label.Substring(0, _label.IndexOf(Extension[0]));
+                        _label = _label.Substring(0, _label.Length - Extension.Length);
                     }
                 }
                 else
@@ -218,12 +217,11 @@ namespace qualenix
         #region Methods
 
         /// <summary>
-        /// Uses the reference hash while Equals compares by value, so views equal by Equals can
-        /// land in different hash buckets.
+        /// Hashes the Name, which Equals compares, so views equal by Equals share a hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Name == null ? 0 : Name.GetHashCode();
         }
         /// <summary>
         /// Only drops the references to Context and SourceClass; afterwards Type reports EmptyView
