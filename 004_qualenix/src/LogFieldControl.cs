@@ -69,11 +69,12 @@ namespace qualenix {
 		}
 
         private void unlockFieldButton_Click(object sender, EventArgs e) {
-            // Stays disabled until a changed value is saved.
+            // Stays disabled until a changed value is saved or the reason dialog is cancelled.
             this.unlockFieldButton.Enabled = false;
 
             // Element 0 holds the reason text and element 1 the dialog result.
             BaseValue = Dialog.ShowEditableField("Укажите основание", "Не указано основание");
+            if (BaseValue[1] != "OK") { this.unlockFieldButton.Enabled = true; BaseValue = null; return; }
             if(BaseValue[1] == "OK") {
                 // The value before editing, compared on save to tell whether anything changed.
                 OldValue = this.EditableField.getValue(this.Root);
