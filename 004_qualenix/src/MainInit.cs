@@ -993,15 +993,17 @@ namespace qualenix {
 
                 // Грузим список значений
                 DataField field = repos.Tag as DataField;
+                Field plainField = repos.Tag as Field;
                 repos.BeginUpdate();
                 try
                 {
                     repos.Items.Clear();
-                    if (field != null)
+                    if (plainField != null)
                     {
+                        string[] values = field != null ? field.getValueList(GetRowElement(sender)) : plainField.GetValueList();
                         // Only the part after '=' is added as an item, matching the display text
                         // the selection handler compares against.
-                        foreach (string value in field.getValueList(GetRowElement(sender)))
+                        foreach (string value in values)
                         {
                             var sepS = value.IndexOf('=');
                             var valueDisplayed = (sepS >= 0) ? value.Substring(sepS + 1) : value;
@@ -1116,6 +1118,11 @@ namespace qualenix {
                             object oSel = Dialog.ShowSelectBox(oMap, "Выберите модуль для запуска");
                             if (oSel != null)
                             {
+                                if (((KeyValuePair<string, MainInit>)oSel).Value == this)
+                                {
+                                    res.Load(file_name);
+                                    return res;
+                                }
                                 xmlDocument oRes = ((KeyValuePair<string, MainInit>)oSel).Value.GetXML(file_name);
                                 if (oRes != null && oRes.Root != null)
                                     return oRes;
