@@ -135,7 +135,7 @@ namespace qualenix {
                             id = Field.TypeClass.Id;
 
                         if (id != null)
-                            _settings_file_name = id + "_";
+                            _settings_file_name += id + "_";
 
                         _settings_file_name += this.Field.Name + "_" + SetFileName;
                     }
