@@ -25,8 +25,7 @@ namespace qualenix
         /// </summary>
         public string GetMask()
         {
-            // Hidden panels contribute "*", but only as one extra entry in the list, not as a "#"
-            // position of each combination.
+            // Hidden panels contribute "*" as a "#" position of each combination.
             List<string> allHyp = new List<string>();
             foreach (PackPanelCompact ppcTemp in Controls)
             {
@@ -35,7 +34,7 @@ namespace qualenix
                     List<string> newAllHyp = new List<string>();
                     foreach (string user in ppcTemp.PackMask.Split(';'))
                     {
-                        // The first visible panel seeds the list; each later one multiplies it, so
+                        // The first panel seeds the list; each later visible one multiplies it, so
                         // the result grows as the product of the counts.
                         if (allHyp.Count == 0)
                         {
@@ -53,8 +52,11 @@ namespace qualenix
                 }
                 else
                 {
-                    // Adds a separate "*" entry to whatever has been built so far.
-                    allHyp.Add("*");
+                    // Adds a "*" position to each combination built so far.
+                    if (allHyp.Count == 0)
+                        allHyp.Add("*");
+                    else
+                        for (int i = 0; i < allHyp.Count; i++) allHyp[i] += "#*";
                 }
             }
 
