@@ -144,6 +144,7 @@ namespace qualenix
         private EventHandler _lostFocusEventHandler;
         private EventHandler _realSetValueTimerTick;
         private Timer _realSetValueTimer;
+        private string _realSetValueTimerValue;
 
         protected Control DataControl = null;
         protected ComboBoxEdit DropDownControl;
@@ -169,6 +170,7 @@ namespace qualenix
                 if ((_root == null) && !Visible)
                     return;
                 _value = null;
+                _bgColor = null;
                 using (new UpdateObject(Object))
                 {
                     // A record whose IsNull is true is stored as null, so Root never returns such
@@ -204,7 +206,7 @@ namespace qualenix
                 // The colour is read from the BGColor attribute of the field's element in the
                 // record. Names are turned into colours with Color.FromName.
                 if (Field != null)
-                    if (!String.IsNullOrWhiteSpace(_bgColor))
+                    if (String.IsNullOrWhiteSpace(_bgColor))
                         try
                         {
                             _bgColor = Root.XQuery(this.Field.Name + "/string(@BGColor)");
@@ -290,8 +292,8 @@ namespace qualenix
             set
             {
                 // Reading Value here fills the cache, so setting the value it already holds does
-                // nothing and triggers no before or after methods.
-                if (Object == null || Value == value || Field == null || Root == null || this.Root.IsDisposed)
+                // nothing and triggers no before or after methods, unless a timed write is pending.
+                if (Object == null || (Value == value && _realSetValueTimer == null) || Field == null || Root == null || this.Root.IsDisposed)
                     return;
                 switch (Field.SetValueMode)
                 {
@@ -329,17 +331,18 @@ namespace qualenix
                             {
                                 _realSetValueTimer = new Timer();
                                 _realSetValueTimer.Interval = Field.SetValueTimerInterval;
-                                // The lambda captures the value from the edit that created the
-                                // timer; later edits only restart the timer.
+                                // The lambda writes the value stored by the latest edit; later
+                                // edits update that value and restart the timer.
                                 _realSetValueTimerTick = new EventHandler((sender, e) =>
                                 {
-                                    RealSetValue(value, DataField, Class, Root);
+                                    RealSetValue(_realSetValueTimerValue, DataField, Class, Root);
                                     _realSetValueTimer.Tick -= _realSetValueTimerTick;
                                     _realSetValueTimer.Dispose();
                                     _realSetValueTimer = null;
                                 });
                                 _realSetValueTimer.Tick += _realSetValueTimerTick;
                             }
+                            _realSetValueTimerValue = value;
                             _realSetValueTimer.Stop();
                             _realSetValueTimer.Start();
                             break;
