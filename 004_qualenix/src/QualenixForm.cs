@@ -607,9 +607,8 @@ namespace qualenix
         this.Hide();
       }
 
-      // The layout is saved asynchronously through the message queue, after the closing work has
-      // finished.
-      this.BeginInvoke((Action)(() => Common.SaveFormLayout(this)));
+      // The layout is saved once the closing work has finished, while the form is still alive.
+      Common.SaveFormLayout(this);
     }
 
     private void QualenixForm_FormClosing(object sender, FormClosingEventArgs e)

@@ -528,10 +528,12 @@ namespace qualenix.Tests.App2
                         desk.iconIni.Save();
                     }
 
-                    using (var form = new ViewForm(core.Demo, "WorkTableControl") { Size = new Size(1000, 700) })
+                    using (var form = new ViewForm(core.Demo, "WorkTableControl"))
                     {
                         form.Show();
                         Application.DoEvents();
+                        // given after the layout an earlier window of the item left is restored
+                        form.Size = new Size(1000, 700);
                         WidgetControl widget = widgetOf(form);
                         Assert.Equal(new Rectangle(320, 32, 400, 200), widget.Bounds);
                         Assert.IsType<GridControl>(widget.ViewControl);
