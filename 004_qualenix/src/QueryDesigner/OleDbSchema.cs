@@ -329,10 +329,11 @@ namespace QueryDesigner {
                 DataColumn dc = Tables[key].Columns[colList];
                 dc.Unique = true;
                 dc.AllowDBNull = false;
-                // Every column type except String and Byte is tried as a read-only auto-increment.
-                // A setter that throws is ignored, and the unique, non-null and primary-key
-                // settings still apply.
-                if (dc.DataType != typeof(String) && dc.DataType != typeof(Byte)) {
+                // Only Int16, Int32, Int64 and Decimal columns, which DataColumn auto-increments
+                // without changing their type, are made read-only auto-increment. A setter that
+                // throws is ignored, and the unique, non-null and primary-key settings still apply.
+                if (dc.DataType == typeof(Int16) || dc.DataType == typeof(Int32)
+                    || dc.DataType == typeof(Int64) || dc.DataType == typeof(Decimal)) {
                     try {
                         dc.AutoIncrement = true;
                         dc.ReadOnly = true;
