@@ -68,7 +68,7 @@ namespace qualenix.Services {
 		/// </summary>
 		public ClassCopyControl(Item item)
 			: this() {
-			this.Init(item as ItemList);
+			this.Init(item);
 		}
 
 		/// <summary>
@@ -510,10 +510,18 @@ namespace qualenix.Services {
 
 			List<string> ret = new List<string>();
 			// Matches row attributes by lower-cased file name, but returns names in their original
-			// case; folded names such as icon.png only match if a row attribute has that exact
-			// name.
+			// case; icon and help files are matched under their folded column names.
 			foreach (File file in cls.Dir.Files) {
-				if (row.GetBool(file.Name.ToLower())) {
+				string key = file.Name.ToLower();
+				if (key.StartsWith("icon")) {
+					key = "icon";
+				}
+
+				if (key.StartsWith("help")) {
+					key = "help";
+				}
+
+				if (row.GetBool(key)) {
 					ret.Add(file.Name);
 				}
 			}
