@@ -23,7 +23,7 @@ namespace qualenix.Services
         /// drop-down, context menu used by several controls) is walked only once; the object's old
         /// Tag is overwritten.
         /// </summary>
-        static readonly ClearedMark clearedMark = new ClearedMark();
+        static ClearedMark clearedMark = new ClearedMark();
 
         static void __ClearBeforeBaseAction(object obj)
         {
@@ -63,21 +63,25 @@ namespace qualenix.Services
         /// </summary>
         public static void ClearAndChildsDispose(object ctrl)
         {
+            clearedMark = new ClearedMark();
             Clear(ctrl, __ClearAllAndDisposeAction, __ClearAllAction);
         }
 
         public static void ClearAndDispose(object ctrl)
         {
+            clearedMark = new ClearedMark();
             Clear(ctrl, __ClearAllAndDisposeAction);
         }
 
         public static void Clear(object obj)
         {
+            clearedMark = new ClearedMark();
             Clear(obj, __ClearAllAction);
         }
 
         public static void ClearBeforeBase(object obj)
         {
+            clearedMark = new ClearedMark();
             Clear(obj, __ClearBeforeBaseAction);
         }
 
@@ -87,6 +91,7 @@ namespace qualenix.Services
         /// </summary>
         public static void ClearAfterBase(object obj)
         {
+            clearedMark = new ClearedMark();
             Clear(obj, __ClearAfterBaseAndDisposeAction, __ClearAfterBaseAction);
         }
 
@@ -231,6 +236,7 @@ namespace qualenix.Services
 
         public static void Clear(IList list)
         {
+            clearedMark = new ClearedMark();
             Clear(list, __ClearAllAction);
         }
 
