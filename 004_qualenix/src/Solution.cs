@@ -158,7 +158,8 @@ namespace qualenix
 						ProjectMap.Add((Class)root, p);
 					}
 				}
-			} catch (Exception) {
+			} catch (Exception e) {
+				Messages.showException(e);
 			}
 		}
 		
@@ -183,7 +184,7 @@ namespace qualenix
 					string bld = p.UniqueName;
 					foreach (Project module in ProjectMap.Values)
 					{
-						if (module != null && module.Prj.UniqueName == bld) {
+						if (module != null && module.Prj != null && module.Prj.UniqueName == bld) {
 							module.IncreaseVersion(false);
 							break;
 						}
@@ -260,7 +261,7 @@ namespace qualenix
 					if (projectsWithError != null && projectsWithError.Contains(bld)) continue;
 					foreach (Project module in ProjectMap.Values)
 					{
-						if (module != null && module.Prj.UniqueName == bld) {
+						if (module != null && module.Prj != null && module.Prj.UniqueName == bld) {
 							module.AfterSuccessBuild();
 							break;
 						}
