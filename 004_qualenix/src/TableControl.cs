@@ -1191,11 +1191,15 @@ namespace qualenix {
         return 0;
       if (idx >= gv.VisibleColumns.Count)
         idx = 0;
-      // This loop ends only because getAvailableCell returns early when every column is read-only.
-      while (gv.GetVisibleColumn(idx).ReadOnly) {
+      // The search stops after one pass over the visible columns, so it also ends when every
+      // visible column is read-only.
+      int left = gv.VisibleColumns.Count;
+      while (gv.GetVisibleColumn(idx).ReadOnly && left-- > 0) {
         idx++;
         if (idx == gridBand.View.VisibleColumns.Count)
           idx = needNewRow(idx);
+        if (idx >= gv.VisibleColumns.Count)
+          idx = 0;
       }
       return idx;
     }
