@@ -759,8 +759,8 @@ namespace qualenix
         /// <summary>
         /// Creates one row under Root. The tree hierarchy comes only from the "parent" attribute,
         /// which matches ParentFieldName, and never from XML nesting. The timer is stopped first so
-        /// each click creates exactly one row. Nothing is created when no row is focused, since
-        /// CurElement then returns null. An empty OID also aborts the creation without any message.
+        /// each click creates exactly one row. A nested row is not created when no row is focused,
+        /// since CurElement then returns null. An empty OID also aborts the creation without any message.
         /// </summary>
         void OnCreateRecordTick(object sender, EventArgs e)
         {
@@ -770,7 +770,7 @@ namespace qualenix
                 return;
 
             xmlElement parent_node = CurElement;
-            if (parent_node == null)
+            if (parent_node == null && create_child)
                 return;
 
             try
@@ -943,6 +943,7 @@ namespace qualenix
             if (changeSize)
                 treeList.Size = new Size(Width - Width/3, Height - Height/3);
             SetControls();
+            ReloadSubForm();
         }
 
         void OnHideDetailClick(object sender, EventArgs e)
