@@ -171,9 +171,8 @@ namespace qualenix
 					if (cls.TypeClass != null)
 						settingsFile = filter(getSettingsFile(cls.TypeClass, context, prefix));
 
-				// The container result overwrites any type-class result without checking whether
-				// it is empty.
-				if (cls.Parent != null)
+				// The container is searched only when the type class gave no result.
+				if (((settingsFile == null) || (settingsFile.Count <= 0)) && (cls.Parent != null))
 					settingsFile = filter(getSettingsFile(cls.Parent as Class, context, prefix));
 
 				if ((settingsFile == null) || (settingsFile.Count <= 0))
@@ -203,7 +202,7 @@ namespace qualenix
 						settingsFile = getSettingsFile(cls.TypeClass, view);
 
 				// и в контейнере класса
-				if (cls.Parent != null)
+				if (((settingsFile == null) || (settingsFile.Count <= 0)) && (cls.Parent != null))
 					settingsFile = getSettingsFile(cls.Parent as Class, view);
 
 				// среди видов предка
