@@ -296,9 +296,9 @@ namespace qualenix.Visual.Installer
 
         private int itemHintHeight = 15;
 
-        private int selectedItemIndex = -1;
+        private int selectedItemIndex = -10;
 
-        private int actevedItemIndex = -1;
+        private int actevedItemIndex = -10;
 
         private bool changed = true;
 
