@@ -82,13 +82,18 @@ namespace qualenix
             else
                 text += ":)";
 
+            int textStart = this.Selection.SelectionStart;
             this.Selection.SelectedText = text;
-            // The new selection start is read from the editor after the text is replaced, so it is
-            // always at least zero.
-            start = this.Selection.SelectionStart;
+            // With nothing selected, the caret is kept on the same character of the commented
+            // line; otherwise the inserted comment is selected.
             if (start > -1)
             {
                 this.Selection.SelectionStart = start;
+                this.Selection.SelectionLength = 0;
+            }
+            else
+            {
+                this.Selection.SelectionStart = textStart;
                 this.Selection.SelectionLength = text.Length;
             }
         }
