@@ -77,6 +77,7 @@ namespace qualenix {
 				// In this mode rows are only appended for keys not yet shown. Existing rows are
 				// cleared only when Fields is empty.
 				if(definition != null && !definition.Contains("<METADATA>") && xqds.Fields != null) {
+					treeField.BeginUpdate();
 					if(xqds.Fields.Count == 0)
 						treeField.Nodes.Clear();
 
@@ -140,7 +141,7 @@ namespace qualenix {
 			}
 			string definition = XQText;
 			
-			string regex = string.Format(FIELD_NAME, name) + FIELD_LABEL + FIELD_TYPE + FIELD_FORMAT;
+			string regex = string.Format(FIELD_NAME, Regex.Escape(name)) + FIELD_LABEL + FIELD_TYPE + FIELD_FORMAT;
 			// Every element matching this name is deleted from the text.
 			definition = Regex.Replace(definition, regex, string.Empty);
 			
@@ -159,7 +160,7 @@ namespace qualenix {
 			// The new element goes just before the closing METADATA tag, on its own tab-indented
 			// line.
 			if(index > 0 && XQText != null) {
-				string regex = string.Format(FIELD_NAME, field) + FIELD_LABEL + FIELD_TYPE + FIELD_FORMAT;
+				string regex = string.Format(FIELD_NAME, Regex.Escape(field)) + FIELD_LABEL + FIELD_TYPE + FIELD_FORMAT;
 				if(Regex.IsMatch(XQText, regex)) {
 					Messages.ShowPopupMessage("Поле с именем '" + field + "' уже существует.");
 					return;
@@ -222,7 +223,7 @@ namespace qualenix {
 			string elementOpen;
 			string attr;
 			Match match;
-			elementOpen = string.Format(FIELD_NAME, key);
+			elementOpen = string.Format(FIELD_NAME, Regex.Escape(key));
 			attr = elementOpen + FIELD_LABEL + FIELD_TYPE + FIELD_FORMAT;
 			match = Regex.Match(definition, attr);
 
@@ -251,7 +252,7 @@ namespace qualenix {
 			// value "int", <FIELD Name='id' Label='X'/> becomes <FIELD Name='id' Label='X'
 			// Type='int'/>.
 			string element = elementOpen + label + type + format + @"/>";
-			definition = Regex.Replace(definition, attr, element);
+			definition = Regex.Replace(definition, attr, m => element);
 
 			XQText = definition;
 		}
