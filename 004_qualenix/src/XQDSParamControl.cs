@@ -84,7 +84,8 @@ namespace qualenix {
 
 		#region TreeParam events
 		private void treeParam_CellValueChanged(object sender, CellValueChangedEventArgs e) {
-			XQDS.SetParam((string)e.Node.GetValue(0), e.Value);
+			if(xqds != null)
+				XQDS.SetParam((string)e.Node.GetValue(0), e.Value);
 		}
 		private void treeParam_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e) {
 			if(e.Button != MouseButtons.Right)
@@ -126,6 +127,8 @@ namespace qualenix {
 		private DevExpress.XtraTreeList.Columns.TreeListColumn columnParamValue;
 
 		protected override void Dispose(bool disposing) {
+			if(disposing && xqds != null)
+				xqds.XQueryChanged -= this.XQChanged;
 			if(disposing && components != null) {
 				components.Dispose();
 				if(xqds != null) {
