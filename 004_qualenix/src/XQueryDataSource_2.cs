@@ -186,6 +186,7 @@ namespace qualenix {
             }
             set {
                 sourceItem = null;
+                ds = null;
                 if (value!=null) {
                     xmlDocument doc = new xmlDocument();
                     // Bad XML throws before Root is touched, so the stored attributes stay as they
@@ -416,6 +417,7 @@ namespace qualenix {
             fieldNode.SetAttribute("label", label);
             fieldNode.SetAttribute("type", type);
             fieldNode.SetAttribute("format", format);
+            ds = null;
             RaiseChangedEvent();
         }
         #endregion
