@@ -126,6 +126,14 @@ namespace qualenix.controls
 
 			bw.RunWorkerCompleted += (s, a) =>
 			{
+				if (IsDisposed || main_list == null) return;
+
+				if (a.Error != null)
+				{
+					Messages.showException(a.Error);
+					return;
+				}
+
 				ItemList _list = a.Result as ItemList;
 
 				// If the fetch added nothing new, the search widens with GoUp(). That sets
@@ -232,7 +240,12 @@ namespace qualenix.controls
 					case ItemType.CONFIGURATION:
 						return "./D[@t='CONFIGURATION' and contains(lower-case(concat(@l,@n)), '#VAL#')]";
 
-					case ItemType.FORM | ItemType.FORM_SIMPLE | ItemType.FORM_FILTER | ItemType.FORM_PERIOD | ItemType.FORM_ACTIONS | ItemType.FORM_SELECT:
+					case ItemType.FORM:
+					case ItemType.FORM_SIMPLE:
+					case ItemType.FORM_FILTER:
+					case ItemType.FORM_PERIOD:
+					case ItemType.FORM_ACTIONS:
+					case ItemType.FORM_SELECT:
 						return "(D, D//D)[contains(lower-case(concat(@l,@n)), '#VAL#')]";
 
 					case ItemType.DEVELOPER:
