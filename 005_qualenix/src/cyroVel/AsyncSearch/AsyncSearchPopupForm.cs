@@ -224,12 +224,14 @@ namespace cyroVel.AsyncSearch {
 		/// Метод выполнения открытия выбранного элемента
 		/// </summary>
 		private void openSelectedItem() {
+			Source selected = nearComponents.SelectedItem as Source;
 			// The form is closed before the item is opened, so the deactivation that follows does
 			// not act on an open pop-up.
 			Close();
-			// This assumes an item is selected. If SelectedItem is null or not a Source, the cast
-			// gives null and reading Item throws.
-			qualenix.Item item = (nearComponents.SelectedItem as Source).Item;
+			// Nothing is opened when no Source is selected.
+			if (selected == null)
+				return;
+			qualenix.Item item = selected.Item;
 			if (item == null)
 				return;
 			(qualenix.Common.MainForm as MainForm).ClassTree.ExpandByItem(item, true);
