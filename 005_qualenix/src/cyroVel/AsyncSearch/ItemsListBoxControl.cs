@@ -176,7 +176,7 @@ namespace cyroVel.AsyncSearch
             base.OnMouseDown(e);
 
             dragGate = 0;
-            dropedObject = ((Source)SelectedItem).Item;
+            dropedObject = SelectedItem == null ? null : ((Source)SelectedItem).Item;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
