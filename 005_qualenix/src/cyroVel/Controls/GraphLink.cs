@@ -104,7 +104,7 @@ namespace cyroVel.Controls
         }
 
         /// <summary>
-        /// A link with a missing end reports visible, but getTrack then returns no points. A link
+        /// A link with a missing end reports hidden, and getTrack then returns no points. A link
         /// whose two ends fold into the same visible ancestor is hidden.
         /// </summary>
         public bool isVisibled()
@@ -113,7 +113,7 @@ namespace cyroVel.Controls
             GraphNode outNode = Out;
             if (inNode == null || outNode == null)
             {
-                return true;
+                return false;
             }
             return inNode != outNode && inNode.Visible && outNode.Visible;
         }
