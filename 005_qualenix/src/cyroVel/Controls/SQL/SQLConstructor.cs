@@ -50,8 +50,13 @@ namespace cyroVel.Controls.SQL
             var root = this;
             foreach (var item in vector)
             {
-                root.AddNode(item);
-                root = item;
+                var existing = root._subItems.FirstOrDefault(n => n.Field == item.Field);
+                if (existing == null)
+                {
+                    root.AddNode(item);
+                    existing = item;
+                }
+                root = existing;
             }
         }
     }
