@@ -27,6 +27,7 @@ namespace cyroVel.Controls.SQL
 
             DataSource = new Model();
             DataSource.ItemAdded += Source_ItemAdded;
+            DataSource.ItemRemoved += (sender, item) => removeColumnControls(item);
 
             table.AutoScroll = true;
             table.BorderStyle = BorderStyle.FixedSingle;
@@ -230,17 +231,17 @@ namespace cyroVel.Controls.SQL
             protected override void OnItemAdded(Column item)
             {
                 base.OnItemAdded(item);
-                item.ItemAdding += item_ItemAdded;
+                item.ItemAdded += item_ItemAdded;
             }
             protected override void OnItemRemoved(Column item)
             {
                 base.OnItemRemoved(item);
-                item.ItemAdding -= item_ItemAdded;
+                item.ItemAdded -= item_ItemAdded;
             }
             private void item_ItemAdded(ManagedArray<Cell> sender, Cell item)
             {
                 var column = getItem(item);
-                OnItemAdded(column);
+                base.OnItemAdded(column);
             }
             public Column getItem(Object embed)
             {
