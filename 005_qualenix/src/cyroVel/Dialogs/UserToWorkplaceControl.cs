@@ -210,12 +210,11 @@ namespace cyroVel.Dialogs
 			// removal, and ticking it again takes that removal back.
 			List<Domain> list = exist ? lstDelItem : lstAddItem;
 
-			// Remove drops one occurrence, so queue entries stay balanced only while each tick
-			// toggles the stored state.
+			// Remove drops one occurrence, so a domain is queued at most once.
 			if (exist && nodeChecked || !exist && !nodeChecked)
 			{
 				list.Remove(domain);
-			} else
+			} else if (!list.Contains(domain))
 			{
 				list.Add(domain);
 			}
@@ -424,13 +423,15 @@ namespace cyroVel.Dialogs
 			lstDelItem.Clear();
 
 			progressPanel.Visible = true;
-			var worker = new BackgroundWorker();
+			var worker = _worker = new BackgroundWorker();
 			worker.DoWork += Worker_DoWork;
 			worker.RunWorkerCompleted += Worker_RunWorkerCompleted;
 			// The argument is read on the UI thread before the worker starts. In class mode it
 			// falls back to the focused workplace when no class is selected.
 			worker.RunWorkerAsync(_classMode ? CurrentClass as object ?? CurrentWorkplace : CurrentUser);
 		}
+
+		private BackgroundWorker _worker;
 
 		private struct AllNChecked
 		{
@@ -472,6 +473,11 @@ namespace cyroVel.Dialogs
 				worker.DoWork -= Worker_DoWork;
 				worker.RunWorkerCompleted -= Worker_RunWorkerCompleted;
 				worker.Dispose();
+			}
+
+			if (sender != _worker)
+			{
+				return;
 			}
 
 			AllNChecked all_n_chk = (AllNChecked)e.Result;
