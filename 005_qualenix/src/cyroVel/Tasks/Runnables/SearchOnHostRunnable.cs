@@ -50,7 +50,9 @@ namespace cyroVel.Tasks.Runnables {
             _pattern = pattern;
         }
 
-        private bool canNext = false;
+        private volatile bool canNext = false;
+        private bool interrupted = false;
+        private readonly object stateLock = new object();
         private int iteration = 0;
 
         /// <summary>
@@ -58,8 +60,10 @@ namespace cyroVel.Tasks.Runnables {
         /// processed runs to completion.
         /// </summary>
         public void resume() {
-            canNext = true;
-            iteration = 0;
+            lock (stateLock) {
+                canNext = !interrupted;
+                iteration = 0;
+            }
         }
 
         private class AttrComparerType {
@@ -187,7 +191,10 @@ namespace cyroVel.Tasks.Runnables {
         }
 
         public void interrupt() {
-            canNext = false;
+            lock (stateLock) {
+                interrupted = true;
+                canNext = false;
+            }
         }
     }
 }
