@@ -84,6 +84,10 @@ namespace qualenix
 						CloseButton.Dispose();
 						CloseButton = null;
 					}
+
+					Host.OnActivate -= Host_OnActivate;
+					Host.OnDeactivate -= Host_OnDeactivate;
+					Host.Changed -= Host_Changed;
 				}
 				catch
 				{ }
