@@ -177,8 +177,11 @@ namespace qualenix
         public override void Close()
         {
             // Closing reloads the class from the server and resets it, which drops unsaved edits.
-            Class.ReloadClassFromServer();
-            Class.Reset();
+            if (Class != null)
+            {
+                Class.ReloadClassFromServer();
+                Class.Reset();
+            }
             base.Close();
         }
         /// <summary>
