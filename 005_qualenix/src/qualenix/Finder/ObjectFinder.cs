@@ -107,9 +107,11 @@ namespace qualenix.Finder
 
             foreach (Field field in parent.Fields.Cast<Field>()
                                     .Where(f => fields.Contains(f))
-                                    .Where(f => selectedFields.Contains(f)))
+                                    .Where(f => selectedFields.Contains(f) || f.Fields.Count > 0))
             {
                 string epath;
+                if (selectedFields.Contains(field))
+                {
                 // A field with neither XValue nor Type is a grouping field when it has children,
                 // which are counted. Otherwise it is a plain attribute, which is stored
                 // upper-cased.
@@ -145,6 +147,7 @@ namespace qualenix.Finder
 
                     attributes.Add(xAttr.ToString());
                 }
+                }
 
                 if (field.Fields.Count > 0)
                 {
@@ -178,6 +181,8 @@ namespace qualenix.Finder
             xpath = string.Join(",\r\n", new string[] { xpath, epaths_join });
             if (xpath.EndsWith(",\r\n", StringComparison.Ordinal))
                 xpath = xpath.Remove(xpath.LastIndexOf(','));
+            if (xpath.StartsWith(",\r\n", StringComparison.Ordinal))
+                xpath = xpath.Substring(3);
 
             // Only the attribute part is indented here; nested elements carry their own tabs.
             if (xpath.StartsWith("$", StringComparison.Ordinal))
@@ -441,10 +446,9 @@ namespace qualenix.Finder
         {
             // Single quotes are doubled so the key stays inside the XQuery string literal.
             searchValue = searchValue.Replace("'", "''");
-            // A ';' after the first character keeps the whole key as one contains() call.
-            // Otherwise the key is split on ';' into alternatives for contains-any-of, for example
-            // "A" gives contains-any-of(@f, ('A')).
-            if (searchValue.IndexOf(';') > 0)
+            // A key without ';' is searched as one contains() call.
+            // Otherwise the key is split on ';' into alternatives for contains-any-of.
+            if (searchValue.IndexOf(';') < 0)
                 return string.Format(TEMPLATE_CONTAINS, text, searchValue);
 
             var param = SearchOption.GetSelectedValues(searchValue).Select(item => "'" + item + "'");
