@@ -325,7 +325,7 @@ namespace qualenix
             // The quick filter compares the focused column to the focused value's text. Pressing
             // F7 again on the same value removes that filter instead of adding a second one.
             var newFilter = "[" + bandedGridView.FocusedColumn.FieldName + "] = '" +
-                            bandedGridView.FocusedValue + "'";
+                            Convert.ToString(bandedGridView.FocusedValue).Replace("'", "''") + "'";
             for (var i = 0; i < bandedGridView.ActiveFilter.Count; i++)
             {
                 var info = bandedGridView.ActiveFilter[i];
@@ -946,6 +946,12 @@ namespace qualenix
                     var curFindFilter = bandedGridView.FindFilterText;
                     try
                     {
+                        if (x.Exception != null)
+                        {
+                            DataSet = null;
+                            Messages.showException(x.Exception.GetBaseException());
+                            return;
+                        }
                         // DataSource is set to null first, so the grid rebinds even when the same
                         // DataSet reference is assigned again.
                         xtraGridControl.DataSource = null; 
@@ -1262,7 +1268,7 @@ namespace qualenix
             if (e.Control)
                 bandedGridView.ShowEditor();
             else
-                BeginInvoke(new Action(() => RunEnter(ViewForm.ViewMode != ViewMode.ResultPack)));
+                BeginInvoke(new Action(() => RunEnter(ViewForm == null || ViewForm.ViewMode != ViewMode.ResultPack)));
         }
 
         private void GridView_KeyUp(object sender, KeyEventArgs e)
