@@ -240,11 +240,10 @@ namespace qualenix
                         {
                             _item = Host.FindItem(itPath);
                         }
-                        if (_item == null && !string.IsNullOrEmpty(clPath))
+                        if (_item == null && !string.IsNullOrEmpty(clPath) && _inPath.IndexOf("/C:") >= 0)
                         {
-                            // Only reached when clPath is set, which means some segment starts
-                            // with "C:". IndexOf can still give -1 when that segment is the first
-                            // one with no leading '/', and Remove(-1) then throws.
+                            // Only reached when clPath is set and the path holds a "/C:" segment,
+                            // so IndexOf below finds it.
                             int ind = _inPath.IndexOf("/C:");
                             string qpath = _inPath.Substring(ind + 1);
                             string hpath = _inPath.Remove(ind);
