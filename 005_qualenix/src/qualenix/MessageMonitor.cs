@@ -532,13 +532,13 @@ public class MessageMonitor : QualenixControl {
 
   private void tcMessages_CloseButtonClick(object sender, EventArgs e) {
     var args = (ClosePageButtonEventArgs)e;
-    // A null PrevPage is taken as the header close button, which clears every category.
-    if (args.PrevPage == null) {
+    // A null Page is taken as the header close button, which clears every category.
+    if (args.Page == null) {
       tcMessages.TabPages.Clear();
       MsgCount = 0;
     }
     else {
-      if (args.PrevPage is XtraTabPage tabPage) {
+      if (args.Page is XtraTabPage tabPage) {
         // Subtracts the closed tab's counter so MsgCount stays equal to the sum of the remaining
         // tab tags.
         MsgCount -= (int)tabPage.Tag;
