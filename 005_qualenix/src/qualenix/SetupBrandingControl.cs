@@ -163,7 +163,7 @@ namespace qualenix
                             // The file is read as UTF-8 first because Save always writes UTF-8.
                             // The reader is kept in a field and stays open until the file is
                             // removed or the control is disposed.
-                            _streamReader = new StreamReader(file, Encoding.UTF8);
+                            _streamReader = new StreamReader(file, new UTF8Encoding(false, true));
                             _iniData = FileIniDataParser.ReadData(_streamReader);
                         }
                         catch
