@@ -905,6 +905,15 @@ namespace qualenix
                         if (!p.Step()) return;
                         Object ItemObject = this.Class.GetObject(id);
 
+                        // An object is not placed under itself or under one of its own descendants.
+                        bool isAncestor = false;
+                        for (DevExpress.XtraTreeList.Nodes.TreeListNode n = nodeInfo.Node; n != null && !isAncestor; n = n.ParentNode)
+                        {
+                            xmlElement rec = (xmlElement)this.treeList.GetDataRecordByNode(n);
+                            isAncestor = (xmlNode)rec != null && rec.GetAttribute("oid") == ItemObject.Id;
+                        }
+                        if (isAncestor) continue;
+
                         // The parent is set inside an update scope, and the object is saved after
                         // the scope is disposed.
                         using (new UpdateObject(ItemObject))
