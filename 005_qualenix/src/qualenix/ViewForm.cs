@@ -467,14 +467,18 @@ namespace qualenix
 
         protected override bool CheckSave(bool check_dialog_result)
         {
-            // A form with a single page uses the base save check. Otherwise every page is closed
-            // with force, and CloseView closes the form itself once one page is left. The result
-            // is always true.
+            // A form with a single page uses the base save check. Otherwise every page but the
+            // last is closed with force, and a page that stays open cancels the check. The last
+            // page then uses the base save check.
             if (xtraTabControl.TabPages.Count == 1) return base.CheckSave(check_dialog_result);
-            while (xtraTabControl.TabPages.Count > 0)
+            while (xtraTabControl.TabPages.Count > 1)
+            {
+                int count = xtraTabControl.TabPages.Count;
                 CloseView(xtraTabControl.SelectedTabPage, true);
+                if (xtraTabControl.TabPages.Count == count) return false;
+            }
 
-            return true;
+            return base.CheckSave(check_dialog_result);
         }
 
         #region Trees
