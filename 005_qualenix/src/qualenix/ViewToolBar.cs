@@ -161,6 +161,7 @@ namespace qualenix
                     if (_runContext is Class tmp1) tmp1.Changed += ViewToolBar_Changed;
 
                     CreateRunContextItems();
+                    if (_viewContext == null && _runContext != null) CreateViewContextItems();
                 }
                 catch (Exception e)
                 {
