@@ -44,5 +44,31 @@ namespace qualenix.Tests.App2
                 Assert.Equal(obj.oid, editor.Object.oid);
             }
         }
+
+        [Fact]
+        public void AnObjectMadeAfterTheWindowClosedTakesNoParentFromIt()
+        {
+            using (var form = new ViewForm(core.Clients, "StructureControl"))
+            {
+                form.Show();
+                Application.DoEvents();
+                var list = Find<CheckBoxControl>(Find<ObjectStructureControl>(form));
+                list.FocusItem(list.Nodes.Cast<TreeListNode>().Select(n => n.Tag).OfType<Object>().First(o => o.oid == "000000000000112"));
+                for (int i = 0; i < 50; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+            }
+            Object made = core.Clients.CreateObject();
+            try
+            {
+                Assert.Equal("", made.Root.GetAttribute("p"));
+            }
+            finally
+            {
+                core.Clients.DeleteObject(made.oid, false);
+            }
+        }
     }
 }
