@@ -126,8 +126,10 @@ namespace qualenix
 		
 		private void itemRename_Click(object sender, EventArgs e)
 		{
-			var newname=Dialog.InputBox("Заголовок виджета", this.Text);
+			var newname=Dialog.InputBox("Заголовок виджета", label1.Text);
 			this.Text = newname;
+			label1.Text = newname;
+			_root.SetAttribute("Label", newname);
 		}
 		/// <summary>
 		/// The list is rebuilt on every opening, so it follows the item's current methods; only
