@@ -325,8 +325,11 @@ namespace qualenix.forms {
 				foreach (Class cls in h.Starts.Sorted) {
 
 					// A class auto-starts when its AUTOEXEC ini entry is true. If the entry is
-					// absent, the branding default decides.
-					if (Common.AutoExecIni.ReadBool("AUTOEXEC", cls.Id, Branding.Branding.GlobalBranding.IsAutoExecClass(cls.Id))) {
+					// absent, the branding default decides. Launch and system auto-start classes
+					// are always passed on.
+					Method start = cls.FindMethod("Start");
+					if (Common.AutoExecIni.ReadBool("AUTOEXEC", cls.Id, Branding.Branding.GlobalBranding.IsAutoExecClass(cls.Id)) ||
+						((start != null) && ((start.Modifier == MethodArea.Launch) || start.IsSystemAutoStart))) {
 						autoStarts.Add(cls);
 					}
 				}
@@ -421,6 +424,8 @@ namespace qualenix.forms {
 			avaliable = new ItemList(UniqueType.PathId);
 			avaliable.AddRange(res);
 			foreach (Class cls in Connection.MainHost.Starts) {
+				Method start = cls.FindMethod("Start");
+				if ((start != null) && ((start.Modifier == MethodArea.Launch) || start.IsSystemAutoStart)) { continue; }
 				if (avaliable.Contains(cls)) {
 					Common.AutoExecIni.Write("AUTOEXEC", cls.Id, true);
 					AutoStart(Connection.MainHost, cls);
