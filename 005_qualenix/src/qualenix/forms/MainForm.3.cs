@@ -345,6 +345,7 @@ namespace qualenix.forms
 				else
 				{
 					ci = (BarCheckItem)ext.ItemLinks[0].Item;
+					ci.CheckedChanged -= ci_CheckedChanged;
 				}
 
 				ci.Checked = host.Active;
@@ -675,7 +676,7 @@ namespace qualenix.forms
 
 			// A drop over any part of the ribbon makes a ribbon button, and an item that already
 			// has a button gets a message instead; a drop anywhere else makes a desktop icon.
-			if (ribbonControl.CalcHitInfo(ribbonControl.PointToClient(new Point(e.X, e.Y))) != null)
+			if (ribbonControl.ClientRectangle.Contains(ribbonControl.PointToClient(new Point(e.X, e.Y))))
 			{
 				if (barButtonsMap[i.FullId] == null) { AddBarButton(i); }
 				else { Messages.ShowPopupMessage("Ярлык для \"" + i.Name + "\" уже создан."); }
@@ -756,8 +757,8 @@ namespace qualenix.forms
 			#endregion
 			try
 			{
-				// lockClose cancels the close, but nav bar groups are still saved and the
-				// connection is still disposed, because that part runs either way.
+				// lockClose cancels the close, but nav bar groups are still saved, because that
+				// part runs either way; the connection is disposed only when the close goes on.
 				e.Cancel = lockClose;
 				if (!e.Cancel)
 				{
@@ -817,7 +818,7 @@ namespace qualenix.forms
 					MainIni.Write("SETTINGS", "InfoNavBar.NavControl", InfoNavBar.ActiveGroup.Caption);
 				#endregion;
 
-				Connection.Dispose();
+				if (!e.Cancel) Connection.Dispose();
 				#endregion;
 			}
 			catch { }
