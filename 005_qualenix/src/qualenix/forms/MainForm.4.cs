@@ -123,7 +123,8 @@ namespace qualenix.forms
                 // four are closed and one stays, and nothing is asked when fewer than two are
                 // open.
                 if (MdiChildren.Length < 2 || !Dialog.Confirm("Закрыть все окна?")) return;
-                while (MdiChildren.Length > 1) MdiChildren[MdiChildren.Length - 1].Close();
+                System.Windows.Forms.Form[] children = MdiChildren;
+                for (int i = children.Length - 1; i > 0; i--) children[i].Close();
             }
             finally
             {
@@ -401,6 +402,7 @@ namespace qualenix.forms
             {
                 foreach (string o in FormTypeMap.Keys)
                 {
+                    if (FormTypeMap[o].Count <= 0) continue;
                     if (!formBarMap.TryGetValue(o, out ToolStripDropDownButton btn))
                     {
                         btn = new ToolStripDropDownButton()
@@ -664,6 +666,8 @@ namespace qualenix.forms
                 cmd.SetAttribute("Name", cmd_name);
                 cmd.SetAttribute("Val", "last");
 
+                if (Common.Connection.SupportHost != null)
+                {
                 cmd = doc.Root.CreateChildElement("R");
                 if (cmd == null) return;
                 cmd_name = " Сервер поддержки '" + Common.Connection.SupportHost.Label + "' {v." + Utils.GetShortVersion(Common.Connection.SupportHost.Version).ToString() + "}";
@@ -676,6 +680,7 @@ namespace qualenix.forms
                 }
                 cmd.SetAttribute("Name", cmd_name);
                 cmd.SetAttribute("Val", "suport");
+                }
 
                 using (CheckBoxControl chb = new CheckBoxControl())
                 {
