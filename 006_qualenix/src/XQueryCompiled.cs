@@ -106,7 +106,7 @@ namespace qualenix
             get
             {
                 // A valid query reports an empty error without asking the native side.
-                if (IsValidate()) return string.Empty;
+                if (IsNull || IsValidate()) return string.Empty;
 
                 IntPtr err = _GetError(_xq);
                 if (err == IntPtr.Zero) return string.Empty;
