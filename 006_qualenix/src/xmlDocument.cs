@@ -147,6 +147,7 @@ namespace qualenix
 			toCopy._OnNodeChanged_CALLBACK += new OnNodeChanged_CALLBACK(_OnNodeChanged);
 			toCopy._OnDocumentChanged_CALLBACK += new OnDocumentChanged_CALLBACK(_OnDocumentChanged);
 			toCopy.OnXMLChanged += new XMLChanged(OwnerDocumentOnXMLChanged);
+			this._source = toCopy;
 		}
 
 		private void OwnerDocumentOnXMLChanged(xmlDocument doc)
@@ -166,6 +167,15 @@ namespace qualenix
 
 		protected override void Dispose(bool is_disposing)
 		{
+			if (this._source != null)
+			{
+				this._source._OnAttributeChanged_CALLBACK -= new OnAttributeChanged_CALLBACK(_OnAttributeChanged);
+				this._source._OnNodeChanged_CALLBACK -= new OnNodeChanged_CALLBACK(_OnNodeChanged);
+				this._source._OnDocumentChanged_CALLBACK -= new OnDocumentChanged_CALLBACK(_OnDocumentChanged);
+				this._source.OnXMLChanged -= new XMLChanged(OwnerDocumentOnXMLChanged);
+				this._source = null;
+			}
+
 			// A document whose native creation failed has no callbacks or profile to detach.
 			if (this.IsNull)
 				return;
@@ -355,10 +365,10 @@ namespace qualenix
 		public bool Save(Stream stream)
 		{
 			string XML = this.XML;
-			// ASCII gives one byte per character, so XML.Length equals the number of bytes
-			// written.
-			System.Text.Encoding ascii = new ASCIIEncoding();
-			stream.Write(ascii.GetBytes(XML), 0, XML.Length);
+			// The document is written as UTF-8 without a byte order mark.
+			System.Text.Encoding ascii = new UTF8Encoding(false);
+			byte[] bytes = ascii.GetBytes(XML);
+			stream.Write(bytes, 0, bytes.Length);
 
 			return true;
 		}
@@ -522,6 +532,8 @@ namespace qualenix
 		private bool _use_validate = false;
 
 		private RootStorage _root = new RootStorage();
+
+		private xmlDocument _source;
 
 		#endregion
 
