@@ -553,7 +553,11 @@ namespace qualenix
                 if (dest.Count > 0)
                 {
                     foreach(xmlNode n in dest)
-                        (n as xmlAttribute).SetValue(value);
+                    {
+                        xmlAttribute a = n as xmlAttribute;
+                        if (a != null)
+                            a.SetValue(value);
+                    }
                     return;
                 }
                 xmlElement node = this;
@@ -801,7 +805,7 @@ namespace qualenix
                 String attr_name = "Name";
                 foreach (xmlNode node in Attributes)
                     if ((node as xmlAttribute).Name != attr_name)
-                        attr_name = Name;
+                        attr_name = (node as xmlAttribute).Name;
                 if (attr_name.Length > 0 && root.GetAttribute(attr_name) == GetAttribute(attr_name))
                     Remove();
             }
