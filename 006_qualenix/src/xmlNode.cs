@@ -298,7 +298,7 @@ namespace qualenix
                         return;
                     // Existing children are removed only after the new content has parsed, then
                     // the parsed children are appended from the temporary document.
-                    this.RemoveNodes("*");
+                    this.RemoveNodes("node()");
                     this.AppendList(tmp_doc.Root.ChildNodes);
                 }
             }
