@@ -198,13 +198,12 @@ namespace qualenix
             current = GetParentNext();
 
             // Raise the node events
-            if (!(current is xmlDocument))
-                RaiseOnStartNode(this, new NodeReadingEventArgs(current, level));
+            if (current != null)
+                RaiseNodeEvents();
 
-            else // end of document
+            else // end of document, OnEndDocument was raised by GetParentNext
             {
                 current = null;
-                RaiseOnEndDocument(this, new DocumentReadingEventArgs(doc));
             }
 
             return current;
