@@ -53,8 +53,8 @@ namespace qualenix.AttributeEditors
                     }
 
                     edSvc.DropDownControl(listBox);
-                    // Returns null when nothing is selected, which clears the property.
-                    return listBox.SelectedItem;
+                    // Keeps the current value when nothing is selected.
+                    return listBox.SelectedItem ?? s;
                 }
             }
             catch
