@@ -63,7 +63,7 @@ namespace qualenix
             {
                 if (string.IsNullOrEmpty(_label))
                 {
-                    _label = Name;
+                    _label = Name ?? "";
                 }
                 if (_label.StartsWith(this.NamePrefix))
                 {
