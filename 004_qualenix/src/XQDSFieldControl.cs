@@ -305,6 +305,10 @@ namespace qualenix {
 		private DevExpress.XtraTreeList.Columns.TreeListColumn columnFieldFormat;
 
 		protected override void Dispose(bool disposing) {
+			if(disposing && xqds != null) {
+				xqds.XQueryChanged -= this.XQChanged;
+				xqds.Changed -= this.xqds_Changed;
+			}
 			if(disposing && components != null) {
 				components.Dispose();
 				if(xqds != null) {
