@@ -1096,6 +1096,7 @@ namespace qualenix
 			{
 				return;
 			}
+			xmlElIdSet.Remove(el.ID);
 			Remove(el);
 		}
 
