@@ -1202,6 +1202,7 @@ namespace qualenix {
 		
 		void OnDocumentXMLChanged( xmlDocument doc ) {
 			UpdateTimer.Stop();
+			UpdateTimer.Start();
 		}
 		
 		void OnDocumentChanged( xmlDocument.DocumentEventType type, xmlDocument doc ) {
