@@ -1025,7 +1025,7 @@ namespace qualenix
             ClosePageButtonEventArgs args = e as ClosePageButtonEventArgs;
             if (args == null) return;
 
-            XtraTabPage page = args.PrevPage as XtraTabPage;
+            XtraTabPage page = args.Page as XtraTabPage;
             CloseTabPage(page, false);
         }
 
