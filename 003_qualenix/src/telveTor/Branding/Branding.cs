@@ -57,7 +57,7 @@ using IniParser.Model;
                 {
                     // UTF-8 is tried first; if the parse throws, the file is read again with the
                     // system ANSI code page.
-                    this.data = this.ini.ReadData(new StreamReader(path + "settings.ini", Encoding.UTF8));
+                    this.data = this.ini.ReadData(new StreamReader(path + "settings.ini", new UTF8Encoding(false, true)));
                     // brand_path keeps its trailing backslash, so image settings are joined to it
                     // by plain concatenation.
                     this.brand_path = path;
