@@ -363,8 +363,7 @@ namespace qualenix.forms
 				ci.EndUpdate();
 				ext.EndUpdate();
 
-				// ItemPress is added on every rebuild, including for items that were already in
-				// the menu, so one item can end up with more than one handler.
+				ext.ItemPress -= edit_ItemClick;
 				ext.ItemPress += edit_ItemClick;
 
 				host.RemoteEvent += Host_RemoteEvent;
