@@ -16,6 +16,7 @@ namespace qualenix
                 // The helper clears the control before base disposal and again after it.
                 Services.Visual.ClearBeforeBase(this);
                 if (this.timerReload != null) this.timerReload.Stop();
+                if (this.Class != null) this.Class.OnNewObject -= new ObjectEvent(this.Class_OnNewObject);
                 if (this.toolStripMain != null) Services.Visual.ClearAndDispose(this.toolStripMain);
                 if (this.contextMenuStripMain != null) Services.Visual.ClearAndDispose(this.contextMenuStripMain);
             }
