@@ -152,6 +152,8 @@ namespace ixreTra.Views
                             items.Add(view);
                             RegisterItem(view);
                         }
+                        else
+                            view.Dispose();
                     }
                 }
                 return items;
