@@ -368,7 +368,7 @@ namespace ixreTra.Views
             {
                 SetLinkRoot();
                 if (LinkRoot == null)
-                    return "<CLASS Name='" + Name + "' Label='" + Label + "' ClassId='" + Id + "'></CLASS>";
+                    return "<CLASS Name='" + System.Security.SecurityElement.Escape(Name) + "' Label='" + System.Security.SecurityElement.Escape(Label) + "' ClassId='" + Id + "'></CLASS>";
             }
             String xml;
             var el_cls = LinkRoot.SelectElement("CLASS");
@@ -379,7 +379,7 @@ namespace ixreTra.Views
                 var name = LinkRoot.GetAttribute("Name");
                 var lbl = LinkRoot.GetAttribute("Label");
                 var id = LinkRoot.extractId();
-                xml = "<CLASS Name='" + name + "' Label='" + lbl + "' ClassId='" + id+ "'></CLASS>";
+                xml = "<CLASS Name='" + System.Security.SecurityElement.Escape(name) + "' Label='" + System.Security.SecurityElement.Escape(lbl) + "' ClassId='" + id+ "'></CLASS>";
             }
             if (string.IsNullOrEmpty(xml))
             {
