@@ -35,7 +35,7 @@ namespace qualenix.Tests.DevExpress
         [Fact]
         public void ListItemLinkClickRaisesListItemClickWithItsIndex()
         {
-            // MainForm.2 picks the saved skin by clicking the link at the string's index.
+            // MainForm.StartUp picks the saved skin by clicking the link at the string's index.
             var list = new BarListItem();
             list.Strings.Add("Без стиля");
             int idx = list.Strings.Add("Caramel");
