@@ -366,8 +366,8 @@ namespace qualenix
 		{
 			string XML = this.XML;
 			// The document is written as UTF-8 without a byte order mark.
-			System.Text.Encoding ascii = new UTF8Encoding(false);
-			byte[] bytes = ascii.GetBytes(XML);
+			System.Text.Encoding utf8 = new UTF8Encoding(false);
+			byte[] bytes = utf8.GetBytes(XML);
 			stream.Write(bytes, 0, bytes.Length);
 
 			return true;

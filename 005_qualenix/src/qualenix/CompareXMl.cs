@@ -121,8 +121,6 @@ namespace qualenix
                 // always survives as a difference.
                 if (!string.IsNullOrEmpty(attrValue) && oneAttrs[i].Value.Equals(attrValue))
                 {
-                    // Removing an attribute shifts the later attributes down one place, so the one
-                    // that moves into the removed slot is not compared on this pass.
                     one.RemoveAttribute(oneAttrs[i].Name);
                 }
             }
