@@ -64,19 +64,7 @@ namespace qualenix.Tests.Core
                 Assert.True(o.Save());
                 return o.oid;
             }).ToArray();
-            // The join's progress goes to the task monitor through the main window (a main window closed by another
-            // test leaves its monitor listening).
-            using (var main = new Controls.StructControlTests.MainWindow())
-                try
-                {
-                    Common.MainForm = main;
-                    main.Show();
-                    core.Clients.JoinObjects(new ObjectList(core.Clients, made), JoinMode.LastDate);
-                }
-                finally
-                {
-                    Common.MainForm = null;
-                }
+            Join(core.Clients, made, JoinMode.LastDate);
             Assert.Equal(new[] { made[2] }, made.Where(oid => core.Clients.LoadObjectXml(oid) != string.Empty));
             core.Clients.DeleteObject(made[2], false);
         }
@@ -102,17 +90,7 @@ namespace qualenix.Tests.Core
                     Assert.True(o.Save());
                     return o.oid;
                 }).ToArray();
-                using (var main = new Controls.StructControlTests.MainWindow())
-                    try
-                    {
-                        Common.MainForm = main;
-                        main.Show();
-                        contracts.JoinObjects(new ObjectList(contracts, made), JoinMode.Any);
-                    }
-                    finally
-                    {
-                        Common.MainForm = null;
-                    }
+                Join(contracts, made, JoinMode.Any);
                 string kept = made.Single(oid => contracts.LoadObjectXml(oid) != string.Empty);
                 using (var doc = new xmlDocument(contracts.LoadObjectXml(kept)))
                     Assert.Equal(new[] { "5" }, doc.Root.SelectNodes("items").OfType<xmlElement>().Select(r => r.GetAttribute("qty")));
@@ -125,6 +103,23 @@ namespace qualenix.Tests.Core
             }
         }
     
+        /// <summary>The join's progress goes to the task monitor through the main window (a main window closed by
+        /// another test leaves its monitor listening).</summary>
+        private static void Join(Class cls, string[] oids, JoinMode mode)
+        {
+            using (var main = new Controls.StructControlTests.MainWindow())
+                try
+                {
+                    Common.MainForm = main;
+                    main.Show();
+                    cls.JoinObjects(new ObjectList(cls, oids), mode);
+                }
+                finally
+                {
+                    Common.MainForm = null;
+                }
+        }
+
         [Fact]
         public void ObjectListSplitsIntoPacksAndLoadsEachPacksObjects()
         {
