@@ -9,7 +9,6 @@ namespace qualenix.Visual.Grid
         private System.ComponentModel.IContainer components;
         private CheckBoxControl checkBoxControl1;
         private DevExpress.XtraEditors.SplitContainerControl splitContainerControl1;
-        private bool classHandlersAttached;
 
         public override bool ShowStandartToolButtons { get { return false; } }
         public override Item RunContext { get { return checkBoxControl1.FocusedValue as Item; } }
@@ -34,7 +33,6 @@ namespace qualenix.Visual.Grid
             Class.OnChangeClass += Class_OnChangeClass;
             Class.OnChangeData += Class_OnChangeData;
             Class.OnNewObject += Class_OnNewObject;
-            classHandlersAttached = true;
             checkBoxControl1.UseSearch = false;
             checkBoxControl1.Init(Class.ObjectList.Objects, null);
         }
@@ -124,12 +122,11 @@ namespace qualenix.Visual.Grid
             // Repeated disposal returns early.
             if (IsDisposed)
                 return;
-            if (disposing && classHandlersAttached)
+            if (disposing && Class != null)
             {
                 Class.OnChangeClass -= Class_OnChangeClass;
                 Class.OnChangeData -= Class_OnChangeData;
                 Class.OnNewObject -= Class_OnNewObject;
-                classHandlersAttached = false;
             }
             base.Dispose(disposing);
             if (disposing && components != null)
