@@ -327,9 +327,7 @@ namespace qualenix.forms {
 					// A class auto-starts when its AUTOEXEC ini entry is true. If the entry is
 					// absent, the branding default decides. Launch and system auto-start classes
 					// are always passed on.
-					Method start = cls.FindMethod("Start");
-					if (Common.AutoExecIni.ReadBool("AUTOEXEC", cls.Id, Branding.Branding.GlobalBranding.IsAutoExecClass(cls.Id)) ||
-						((start != null) && ((start.Modifier == MethodArea.Launch) || start.IsSystemAutoStart))) {
+					if (Common.AutoExecIni.ReadBool("AUTOEXEC", cls.Id, Branding.Branding.GlobalBranding.IsAutoExecClass(cls.Id)) || StartsRegardless(cls)) {
 						autoStarts.Add(cls);
 					}
 				}
@@ -402,6 +400,14 @@ namespace qualenix.forms {
 			return Common.AutoExecIni.ReadBool("AUTOEXEC", cid, isAE);
 		}
 
+		/// <summary>
+		/// Launch and system auto-start classes start regardless of the user's choice.
+		/// </summary>
+		private static bool StartsRegardless(Class cls) {
+			Method start = cls.FindMethod("Start");
+			return (start != null) && ((start.Modifier == MethodArea.Launch) || start.IsSystemAutoStart);
+		}
+
 		private void AutoSrartManager() {
 			if (Connection.MainHost == null) { return; }
 			ItemList selected = new ItemList();
@@ -424,8 +430,7 @@ namespace qualenix.forms {
 			avaliable = new ItemList(UniqueType.PathId);
 			avaliable.AddRange(res);
 			foreach (Class cls in Connection.MainHost.Starts) {
-				Method start = cls.FindMethod("Start");
-				if ((start != null) && ((start.Modifier == MethodArea.Launch) || start.IsSystemAutoStart)) { continue; }
+				if (StartsRegardless(cls)) { continue; }
 				if (avaliable.Contains(cls)) {
 					Common.AutoExecIni.Write("AUTOEXEC", cls.Id, true);
 					AutoStart(Connection.MainHost, cls);
