@@ -331,15 +331,7 @@ namespace qualenix.Services {
 							continue;
 						}
 
-						// All files whose names start with icon or help fold into one column each,
-						// so icon.png and icon32.png share the "icon" column.
-						if (file_name.StartsWith("icon")) {
-							file_name = "icon";
-						}
-
-						if (file_name.StartsWith("help")) {
-							file_name = "help";
-						}
+						file_name = ColumnName(file_name);
 
 						if (file_name.StartsWith("preview")) {
 							continue;
@@ -512,21 +504,28 @@ namespace qualenix.Services {
 			// Matches row attributes by lower-cased file name, but returns names in their original
 			// case; icon and help files are matched under their folded column names.
 			foreach (File file in cls.Dir.Files) {
-				string key = file.Name.ToLower();
-				if (key.StartsWith("icon")) {
-					key = "icon";
-				}
-
-				if (key.StartsWith("help")) {
-					key = "help";
-				}
-
-				if (row.GetBool(key)) {
+				if (row.GetBool(ColumnName(file.Name.ToLower()))) {
 					ret.Add(file.Name);
 				}
 			}
 
 			return ret.ToArray();
+		}
+
+		/// <summary>
+		/// All files whose lower-cased names start with icon or help fold into one column each,
+		/// so icon.png and icon32.png share the "icon" column.
+		/// </summary>
+		static string ColumnName(string file_name) {
+			if (file_name.StartsWith("icon")) {
+				return "icon";
+			}
+
+			if (file_name.StartsWith("help")) {
+				return "help";
+			}
+
+			return file_name;
 		}
 
 		#region .: Управление элементами :.
