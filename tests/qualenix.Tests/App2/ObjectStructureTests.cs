@@ -26,17 +26,8 @@ namespace qualenix.Tests.App2
         {
             using (var form = new ViewForm(core.Clients, "StructureControl"))
             {
-                form.Show();
-                Application.DoEvents();
+                Object obj = ShowWithAnObjectClicked(form);
                 var structure = Find<ObjectStructureControl>(form);
-                var list = Find<CheckBoxControl>(structure);
-                Object obj = list.Nodes.Cast<TreeListNode>().Select(n => n.Tag).OfType<Object>().First(o => o.oid == "000000000000112");
-                list.FocusItem(obj);
-                for (int i = 0; i < 50; i++)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
                 SplitContainerControl split = Find<SplitContainerControl>(structure);
                 var editor = split.Panel2.Controls.OfType<ObjectControl>().SingleOrDefault();
                 Assert.NotNull(editor);
@@ -49,17 +40,7 @@ namespace qualenix.Tests.App2
         public void AnObjectMadeAfterTheWindowClosedTakesNoParentFromIt()
         {
             using (var form = new ViewForm(core.Clients, "StructureControl"))
-            {
-                form.Show();
-                Application.DoEvents();
-                var list = Find<CheckBoxControl>(Find<ObjectStructureControl>(form));
-                list.FocusItem(list.Nodes.Cast<TreeListNode>().Select(n => n.Tag).OfType<Object>().First(o => o.oid == "000000000000112"));
-                for (int i = 0; i < 50; i++)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
-            }
+                ShowWithAnObjectClicked(form);
             Object made = core.Clients.CreateObject();
             try
             {
@@ -69,6 +50,22 @@ namespace qualenix.Tests.App2
             {
                 core.Clients.DeleteObject(made.oid, false);
             }
+        }
+
+        /// <summary>Shows the window and clicks АО Василёк in its list, its editor given time to come up.</summary>
+        private static Object ShowWithAnObjectClicked(ViewForm form)
+        {
+            form.Show();
+            Application.DoEvents();
+            var list = Find<CheckBoxControl>(Find<ObjectStructureControl>(form));
+            Object obj = list.Nodes.Cast<TreeListNode>().Select(n => n.Tag).OfType<Object>().First(o => o.oid == "000000000000112");
+            list.FocusItem(obj);
+            for (int i = 0; i < 50; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return obj;
         }
     }
 }
