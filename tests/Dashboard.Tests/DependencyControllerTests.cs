@@ -63,6 +63,19 @@ namespace Dashboard.Tests {
 		}
 
 		[Fact]
+		public void TwoItemsChangedWithinTheDelayBothLoadAgain() {
+			Provider provider = new Provider("filter", "chart", "ignoring");
+			DashboardDependencyController controller = Load(provider);
+			provider.Items["chart"].RaiseChanged(true, false, false);
+			provider.Items["ignoring"].RaiseChanged(true, false, false);
+			Data.Pump(() => loadRequests > 0);
+			controller.LoadData(error);
+			Data.Pump(() => provider.Items.Values.All(item => item.IsLoaded));
+			Assert.Equal(2, provider.Items["chart"].Loads.Count);
+			Assert.Equal(2, provider.Items["ignoring"].Loads.Count);
+		}
+
+		[Fact]
 		public void OfTwoItemsThatFilterEachOtherTheOneWithASelectionFilters() {
 			dashboard.Items.Clear();
 			dashboard.Items.Add(Data.Item("a", DashboardItemMasterFilterMode.Multiple, false));

@@ -20,7 +20,7 @@ namespace DevExpress.DashboardWpf.Internal
         protected IDashboardInteractivityItemProvider ItemProvider { get { return itemProvider; } }
         /// <summary>
         /// Pending reload set: item name to the master items whose state it must be loaded with.
-        /// Emptied when a load starts and on every item change.
+        /// Emptied when a load starts; item changes add to it.
         /// </summary>
         protected Dictionary<string, IList<string>> ItemToMaster {
             get;
@@ -179,7 +179,6 @@ namespace DevExpress.DashboardWpf.Internal
             // Each change restarts the delay, so a burst of changes within 350 ms triggers one
             // load.
             timer.Stop();
-            ItemToMaster = new Dictionary<string, IList<string>>();
             if (e.SelectMasterFilterItem) {
                 InvalidateItem(e.ItemName);
             }
