@@ -321,18 +321,10 @@ namespace qualenix
       if (disposing && (components != null))
         components.Dispose();
 
-      // Clearing shares the lists' fate with whoever passed them to Init, because the references
-      // are kept, not copied.
-      if (AvailableItems != null)
-      {
-        AvailableItems.Clear();
-        AvailableItems = null;
-      }
-      if (AssignedItems != null)
-      {
-        AssignedItems.Clear();
-        AssignedItems = null;
-      }
+      // The lists given to Init are the caller's own (kept, not copied), so they are let go, not
+      // cleared.
+      AvailableItems = null;
+      AssignedItems = null;
       if (_itemList != null)
       {
         _itemList.Clear();

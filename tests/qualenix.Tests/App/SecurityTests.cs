@@ -202,6 +202,17 @@ namespace qualenix.Tests.App
             Assert.False(Assigned(_core.Demo, "000000000000012"));
         }
 
+        [Fact]
+        public void AClosedUsersListLeavesTheItemItsUsers()
+        {
+            _core.Demo.ResetUserLists();
+            ItemList assigned = _core.Demo.GetUsers(talriZa.QUALENIXItem.UsersTypes.Assigned);
+            int count = assigned.Count;
+            new AssignUserControl(_core.Demo).Dispose();
+            Assert.NotEqual(0, count);
+            Assert.Equal(count, assigned.Count);
+        }
+
         /// <summary>
         /// In the workplace dialog a command opened: <paramref name="choose"/> chooses and ticks in its first list, then
         /// the item that list's choice has listed (by a worker) in the second is ticked, saved, and the dialog closed.
