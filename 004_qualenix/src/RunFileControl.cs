@@ -245,17 +245,17 @@ namespace qualenix
             if (contr == null)
                 return;
 
-            // A viewer with a parent has already been loaded. Each viewer reads the file at most
-            // once, and later switches only change visibility.
-            if (contr.Parent != null)
-                return;
-
             try
             {
-                // The viewer is parented before loading, so it can find its host form and a window
-                // handle while it reads the file.
-                contr.Parent = this;
-                contr.LoadFile(FileName);
+                // A viewer with a parent has already been loaded. Each viewer reads the file at
+                // most once, and later switches only change visibility. The viewer is parented
+                // before loading, so it can find its host form and a window handle while it reads
+                // the file.
+                if (contr.Parent == null)
+                {
+                    contr.Parent = this;
+                    contr.LoadFile(FileName);
+                }
             }
             finally
             {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -75,6 +76,40 @@ namespace qualenix.Tests.Controls
             }
             finally
             {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AFileOpenedWithTwoViewersShowsTheOneChosenAgain()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ctl-twoviewers.xml");
+            System.IO.File.WriteAllText(file, "<a b=\"1\"/>");
+            Common.Connection = core.Connection;
+            // A second module for .xml: the file opens with a viewer of each, on two tabs.
+            Common.RegFileExtention(core.Connection.MainInit, ".xml");
+            Form form = null;
+            try
+            {
+                form = (Form)Common.RunServiceFile(file);
+                var tabs = App2.ControlSearch.Find<global::DevExpress.XtraTab.XtraTabControl>(form);
+                Func<int, Control> viewer = i => (Control)tabs.TabPages[i].Tag;
+                Func<Func<bool>, bool> wait = done =>
+                {
+                    for (var watch = System.Diagnostics.Stopwatch.StartNew(); !done() && watch.Elapsed.TotalSeconds < 5; System.Threading.Thread.Sleep(20))
+                        Application.DoEvents();
+                    return done();
+                };
+                Assert.True(wait(() => viewer(0).Visible));
+                tabs.SelectedTabPageIndex = 1;
+                Assert.True(wait(() => viewer(1).Visible));
+                tabs.SelectedTabPageIndex = 0;
+                Assert.True(wait(() => viewer(0).Visible && !viewer(1).Visible));
+            }
+            finally
+            {
+                Common.FileExtMap.Remove(".xml");
+                form?.Close();
                 System.IO.File.Delete(file);
             }
         }
