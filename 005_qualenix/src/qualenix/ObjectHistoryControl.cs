@@ -494,27 +494,22 @@ return
 
 					GetBackupInfo();
 
-					// The date filter and the grid handlers are attached only when the history
-					// load produced a data source.
-					if (base.DataSource != null)
-					{
-						var panel = new Panel();
+					var panel = new Panel();
 
-						// Компонент для фильтра даты
-						var dateCtrl = new DatePeriodControl(listDates, _date);
-						dateCtrl.OnChangeDate += datePeriodControl_OnChangeDate;
-						panel.Controls.Add(dateCtrl);
+					// Компонент для фильтра даты
+					var dateCtrl = new DatePeriodControl(listDates, _date);
+					dateCtrl.OnChangeDate += datePeriodControl_OnChangeDate;
+					panel.Controls.Add(dateCtrl);
 
-						_tschFilterDateHost = new ToolStripHostControlPack(panel);
-						_tsFilterDate.Items.Add(_tschFilterDateHost);
+					_tschFilterDateHost = new ToolStripHostControlPack(panel);
+					_tsFilterDate.Items.Add(_tschFilterDateHost);
 
-						VisiblePackPanels(true);
+					VisiblePackPanels(true);
 
-						dataViewControl1.OnRowDoubleClick += dataViewControl1_OnRowDoubleClick;
-						dataViewControl1.gridToolBar1.GridControl.ContextMenuStrip.Opening += ContextMenuStrip_Opening;
+					dataViewControl1.OnRowDoubleClick += dataViewControl1_OnRowDoubleClick;
+					dataViewControl1.gridToolBar1.GridControl.ContextMenuStrip.Opening += ContextMenuStrip_Opening;
 
-						UpdateToolBar(_tsFilterDate);
-					}
+					UpdateToolBar(_tsFilterDate);
 				}
 			    
                 UpdateServicePanel(dataViewControl1.gridToolBar1, DockStyle.Fill);
