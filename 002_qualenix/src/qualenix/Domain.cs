@@ -554,10 +554,9 @@ namespace qualenix {
             else if (files != null && files.Contains("class.ocl"))
                 using (xmlDocument _xml = new xmlDocument(XML))
                     if (_xml.Root != null) {
-                        // The ClassId is changed on a temporary copy of the XML, while Save below
-                        // is passed the unchanged XML.
+                        // The ClassId is changed on a copy of the XML, and that copy is saved.
                         _xml.Root.SetAttribute("ClassId", _result.Id);
-                        _result.Class.Save(XML);
+                        _result.Class.Save(_xml.Root.XML);
                     }
             return _result;
         }
