@@ -297,7 +297,8 @@ namespace qualenix
                 }
                 else if (filter.IndexOf('@') > -1)
                 {
-                    xq = XPATH_SELECT_ALL_CHILDS;
+                    // An attribute reference makes the filter a condition on the children.
+                    xq = XPATH_SELECT_ALL_CHILDS + "[" + filter + "]";
 				}
 				else if (filter.Contains(Environment.NewLine) || filter.IndexOf('\n') >= 0)
 				{
