@@ -1564,12 +1564,12 @@ namespace qualenix
         public static string ToUniversalTime(DateTime dateTime, bool withMs)
         {
             // The "s" format has no zone. UTC values get "Z"; Local and Unspecified values get the
-            // local offset, such as "+03:00". Milliseconds are appended without padding, so 5 ms
-            // gives ".5".
+            // local offset, such as "+03:00". Milliseconds are appended as three digits, so 5 ms
+            // gives ".005".
             string result = dateTime.ToString("s");
             if (withMs && dateTime.Millisecond != 0)
             {
-                result += "." + dateTime.Millisecond;
+                result += "." + dateTime.Millisecond.ToString("000");
             }
             if (dateTime.Kind == DateTimeKind.Utc)
             {
