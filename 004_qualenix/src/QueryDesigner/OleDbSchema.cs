@@ -288,20 +288,29 @@ namespace QueryDesigner {
                 string FKTABLE_NAME = (string)dr[FK_TABLE_NAME];
                 string PKCOLUMN_NAME = (string)dr[PK_COLUMN_NAME];
                 string FKCOLUMN_NAME = (string)dr[FK_COLUMN_NAME];
-                // Both ends must be loaded tables, and a self-reference is skipped.
+                // Both ends must be loaded tables, and a self-reference is skipped. A key over
+                // several columns has a row per column; the row of its first column (ORDINAL 1)
+                // makes the relation.
                 if (Tables.Contains(PKTABLE_NAME)
                     && Tables.Contains(FKTABLE_NAME)
-                    && PKTABLE_NAME != FKTABLE_NAME) {
-                    // Each foreign-key row becomes its own relation, so a repeated name gets the
+                    && PKTABLE_NAME != FKTABLE_NAME
+                    && Convert.ToInt64(dr["ORDINAL"]) == 1) {
+                    // Each foreign key becomes its own relation, so a repeated name gets the
                     // relation count appended, for example "Orders_Items5".
                     string relationName = PKTABLE_NAME + "_" + FKTABLE_NAME;
                     if (Relations.Contains(relationName)) {
                         relationName += Relations.Count.ToString();
                     }
-                    DataColumn parentCol = Tables[PKTABLE_NAME].Columns[PKCOLUMN_NAME];
-                    DataColumn childCol = Tables[FKTABLE_NAME].Columns[FKCOLUMN_NAME];
+                    List<DataColumn> parentCols = new List<DataColumn>();
+                    List<DataColumn> childCols = new List<DataColumn>();
+                    foreach (DataRow col in schFks.Rows) {
+                        if (Equals(col["FK_NAME"], dr["FK_NAME"]) && (string)col[PK_TABLE_NAME] == PKTABLE_NAME && (string)col[FK_TABLE_NAME] == FKTABLE_NAME) {
+                            parentCols.Add(Tables[PKTABLE_NAME].Columns[(string)col[PK_COLUMN_NAME]]);
+                            childCols.Add(Tables[FKTABLE_NAME].Columns[(string)col[FK_COLUMN_NAME]]);
+                        }
+                    }
                     // Passing true also creates the matching unique and foreign-key constraints.
-                    Relations.Add(relationName, parentCol, childCol, true);
+                    Relations.Add(relationName, parentCols.ToArray(), childCols.ToArray(), true);
                 }
             }
         }
