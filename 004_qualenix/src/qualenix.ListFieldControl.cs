@@ -105,6 +105,8 @@ namespace qualenix
 			foreach (xmlElement Elt in DataSet)
 			{
 				ObjectControl SubControl = new ObjectControl(DataField);
+				// Each panel edits its own record, as the detail editors of the table and tree do.
+				SubControl.Root = Elt;
 
 				SubControl.Dock = DockStyle.Top;
 				SubControl.Parent = ListPanel;
