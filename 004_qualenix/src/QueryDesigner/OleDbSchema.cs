@@ -286,8 +286,6 @@ namespace QueryDesigner {
             foreach (DataRow dr in schFks.Rows) {
                 string PKTABLE_NAME = (string)dr[PK_TABLE_NAME];
                 string FKTABLE_NAME = (string)dr[FK_TABLE_NAME];
-                string PKCOLUMN_NAME = (string)dr[PK_COLUMN_NAME];
-                string FKCOLUMN_NAME = (string)dr[FK_COLUMN_NAME];
                 // Both ends must be loaded tables, and a self-reference is skipped. A key over
                 // several columns has a row per column; the row of its first column (ORDINAL 1)
                 // makes the relation.
